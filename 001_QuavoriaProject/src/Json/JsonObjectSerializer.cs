@@ -1,0 +1,50 @@
+using System;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+
+namespace Quavoria.Project.Json
+{
+    /// <summary>
+    /// A static class to avoid multiple painfull creation of Stream reader/writer setups
+    /// </summary>
+    public static class JsonObjectSerializer
+    {
+        /// <summary>
+        /// Adds a string enum converter to the options and sets camelCase names. A caller's options
+        /// object is modified, and passing the same one twice adds the converter again.
+        /// </summary>
+        public static String Serialize<T>(T so, JsonSerializerOptions options = null)
+        {
+            if(options == null)
+                options = new JsonSerializerOptions();
+
+            options.Converters.Add(new JsonStringEnumConverter());
+            options.PropertyNamingPolicy = JsonNamingPolicy.CamelCase;
+
+            String s = JsonSerializer.Serialize(so, options);
+
+
+            return s;
+        }
+
+
+
+        /// <summary>
+        /// Uses the same enum and naming settings as Serialize, so its output reads back.
+        /// </summary>
+        public static T DeSerialize<T>(string s)
+        {
+
+            var options = new JsonSerializerOptions();
+            options.Converters.Add(new JsonStringEnumConverter());
+            options.PropertyNamingPolicy = JsonNamingPolicy.CamelCase;
+
+            var so = JsonSerializer.Deserialize<T>(s, options);
+
+            return so;
+        }
+
+
+    }
+}

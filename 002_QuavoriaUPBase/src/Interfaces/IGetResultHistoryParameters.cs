@@ -1,0 +1,16 @@
+using Rhp = Quavoria.UP.Base.Models.ResultDatabase.ResultHistoryParameters;
+
+namespace Quavoria.UP.Base.Interfaces
+{
+    /// <summary>
+    /// Supplies the parameters for a result history query.
+    /// </summary>
+    public interface IGetResultHistoryParameters
+    {
+        #region Public Methods
+
+        public Rhp GetParameters();
+
+        #endregion
+    }
+}

@@ -1,0 +1,12 @@
+using Sstp = Quavoria.UP.Base.Models.ResultDatabase.SvalStatTableParameters;
+
+namespace Quavoria.UP.Base.Interfaces
+{
+    /// <summary>
+    /// Supplies the parameters for the single value statistics table.
+    /// </summary>
+    public interface IGetSvalStatTableParameters
+    {
+        public Sstp GetSvalStatTableParameters();
+    }
+}

@@ -1,0 +1,11 @@
+namespace Quavoria.UP.Base.Models
+{
+    /// <summary>
+    /// Kinds of downloadable file.
+    /// </summary>
+    public enum DownloadFileType
+    {
+        Archive,
+        Wav
+    }
+}

@@ -1,0 +1,11 @@
+namespace Quavoria.UP.Base.WebApi
+{
+    /// <summary>
+    /// Serialization format.
+    /// </summary>
+    public enum SerializationType
+    {
+        Xml,
+        Binary
+    }
+}

@@ -1,0 +1,8 @@
+namespace Quavoria.UP.Custodian.Interfaces
+{
+    public interface IUiMessageService
+    {
+        void AttachLogging();
+
+    }
+}

@@ -1,0 +1,103 @@
+using Quavoria.UP.Custodian.Interfaces;
+using Quavoria.UP.Custodian.Models;
+using System.Net;
+using System.Threading.Tasks;
+using System.Security.Claims;
+using System.IdentityModel.Tokens.Jwt;
+using System;
+using Microsoft.IdentityModel.Tokens;
+using Quavoria.UP.Base.WebApi;
+
+namespace Quavoria.UP.Custodian.Services
+{
+    /// <summary>
+    /// Authentication to custodian api service
+    /// </summary>
+    public class JWTAuthenticatedByKey : IAuthenticationManager
+    {
+        AuthenticationResponse _authenticationResponse;
+
+        public CookieContainer Cookies { get; }
+
+        public Base.Interfaces.IUser User { get; set; }
+
+        /// <summary>
+        /// Default constructor. If no <see cref="AuthenticateRequest"/> if passed to it, then uses its own info.
+        /// </summary>
+        /// <param name="authenticationRequest"></param>
+        public JWTAuthenticatedByKey(AuthenticateRequest authenticationRequest = null)
+        {
+            Cookies = new CookieContainer();
+        }
+
+        public async Task<AuthenticationResponse> GetAuthentication(AuthenticateRequest request = null)
+        {
+            // Just for the async to work
+            await Task.Run(() => { });
+
+            if (request == null)
+            {
+                if (_authenticationResponse != null)
+                {
+                    return _authenticationResponse;
+                }
+                if (User != null)
+                {
+                    var tokenHandler = new JwtSecurityTokenHandler();
+                    var key = System.Text.Encoding.ASCII.GetBytes("REPLACE_WITH_SIGNING_KEY");
+                    var tokenDescriptor = new SecurityTokenDescriptor
+                    {
+                        Subject = new ClaimsIdentity(new Claim[]
+                        {
+                            new Claim(ClaimTypes.Name, User.GetUserName()),
+                            new Claim("user", User.GetUserName()),
+                            new Claim("groups", User.GetUserGroups().Count > 0 ? string.Join(",",User.GetUserGroups()): "")
+                        }),
+
+                        SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(key), SecurityAlgorithms.HmacSha256)
+
+                    };
+                    var toHttpToken = tokenHandler.CreateToken(tokenDescriptor);
+                    var jwtToken = tokenHandler.WriteToken(toHttpToken);
+
+                    _authenticationResponse = new AuthenticationResponse()
+                    {
+                        JwtToken = jwtToken
+                    };
+                    return _authenticationResponse;
+                }
+                return new AuthenticationResponse();
+            }
+
+            var tokenHandler2 = new JwtSecurityTokenHandler();
+
+            var tokenDescriptor2 = new SecurityTokenDescriptor
+            {
+                Subject = new ClaimsIdentity(new Claim[]
+                {
+                    new Claim(ClaimTypes.Name, request.User.Name),
+                    new Claim("user", request.User.Name),
+                    new Claim("groups", request.User.DomainGroups.Count > 0 ? string.Join(",",request.User.DomainGroups): "")
+                }),
+
+            };
+            var toHttpToken2 = tokenHandler2.CreateToken(tokenDescriptor2);
+            var jwtToken2 = tokenHandler2.WriteToken(toHttpToken2);
+
+            _authenticationResponse = new AuthenticationResponse()
+            {
+                JwtToken = jwtToken2
+            };
+
+            return _authenticationResponse;
+
+        }
+        public async Task<bool> RefreshAuthentication()
+        {
+            await Task.Run(() => { });
+
+            return true;
+        }
+
+    }
+}
