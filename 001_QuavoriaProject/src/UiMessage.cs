@@ -8,15 +8,16 @@ namespace Quavoria.Project
         /// The numeric values index the MessageType array, so new members need a matching label
         /// there.
         /// </summary>
-        public enum eType : int { Hidden = 0, Info, Message, Warning, Alarm, Fatal }
+        public enum eType : int { Hidden = 0, Info, Message, Warning, Alarm, Fatal, Error, Success, Debug, Highlight, Exception, UiReject, Decision, MsgApp, MsgUi, MsgErr }
 
         /// <summary>
-        /// et outside 0..5 throws IndexOutOfRangeException.
+        /// et outside 0..15 throws IndexOutOfRangeException.
         /// </summary>
         public static string MessageType(int et)
         {
-            // The labels follow eType order: Hidden, Info, Message, Warning, Alarm, Fatal.
-            return new string[] { "(H)", "(I)", "(M)", "(W)", "(A*)", "(F**)" }[et];
+            // The labels follow eType order: Hidden, Info, Message, Warning, Alarm, Fatal, Error, Success,
+            // Debug, Highlight, Exception, UiReject, Decision, MsgApp, MsgUi, MsgErr.
+            return new string[] { "(H)", "(I)", "(M)", "(W)", "(A*)", "(F**)", "(E*)", "(S)", "(D)", "(HL)", "(X**)", "(R)", "(?)", "(MA)", "(MU)", "(ME*)" }[et];
         }
         public delegate void OnUiMessageDelegate(String text, Int32 style);
         public delegate void OnUiMessageDelegateEnum(String text, string detailedMessage, eType messageType);

@@ -1,5 +1,4 @@
 using Quavoria.Project.CoreApi.Interfaces;
-using Quavoria.Project.CoreApi.Models;
 using Quavoria.Project.Json;
 
 namespace Quavoria.Project.CoreApi.Services

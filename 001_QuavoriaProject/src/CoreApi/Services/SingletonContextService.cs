@@ -1,5 +1,4 @@
 using Quavoria.Project.CoreApi.Interfaces;
-using Quavoria.Project.CoreApi.Models;
 
 namespace Quavoria.Project.CoreApi.Services
 
