@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Xml.Serialization;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace Quavoria.UP.Mvvm.WPF.ViewModel
 {
@@ -78,7 +79,7 @@ namespace Quavoria.UP.Mvvm.WPF.ViewModel
         /// </summary>
         /// <param name="propertyName">The property that has a new value.</param>
         protected virtual void OnPropertyChanged(
-            string propertyName,
+            [CallerMemberName] string propertyName = null,
             bool modified = false)
         {
             // Plain display updates pass no flag and leave HasPropertyChanged as it is.
