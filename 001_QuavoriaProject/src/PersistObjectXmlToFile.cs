@@ -36,12 +36,12 @@ namespace Quavoria.Project
             public XElement Load()
             {
                 XElement lNodeLevel = m_doc.Root;
-                // An empty document gets the full path built with an empty Instance. The returned
-                // Root is then a non-null result that holds no stored object.
+                // An empty document gets the full path built with an empty Instance; nothing is
+                // stored yet.
                 if (lNodeLevel == null)
                 {
                     CreateNodesInEmptyDocument();
-                    return m_doc.Root;
+                    return null;
                 }
                 for (int i = 0; i < cHcount; i++)
                 {

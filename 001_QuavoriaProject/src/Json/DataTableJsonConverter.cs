@@ -40,11 +40,13 @@ namespace Quavoria.Project.Json
                 if (reader.TokenType != JsonTokenType.PropertyName)
                     throw new JsonException();
 
+                // Write follows the options' naming policy (camelCase from JsonObjectSerializer),
+                // so the names are matched regardless of case.
                 var propertyName = reader.GetString();
 
-                if (propertyName == "TableName")
+                if (string.Equals(propertyName, "TableName", StringComparison.OrdinalIgnoreCase))
                     table.TableName = JsonSerializer.Deserialize<string>(ref reader, options);
-                else if (propertyName == "Columns")
+                else if (string.Equals(propertyName, "Columns", StringComparison.OrdinalIgnoreCase))
                 {
                     // Columns must come before Rows in the JSON, because rows are mapped onto the
                     // columns already added.
@@ -65,7 +67,7 @@ namespace Quavoria.Project.Json
                             table.Columns[table.Columns.Count - 1].MaxLength = item.MaxLength;
                     }
                 }
-                else if (propertyName == "Rows")
+                else if (string.Equals(propertyName, "Rows", StringComparison.OrdinalIgnoreCase))
                 {
                     // Each row must have at least as many cells as there are columns, or the
                     // indexing throws.
