@@ -5,6 +5,7 @@ using Quavoria.UP.Base.Models;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.IO;
@@ -424,7 +425,7 @@ namespace Quavoria.UP.Database.Models
 
         private void AndOrConcatenation(IDbManager databaseManager, List<QueryObject> queryObjects, ref string sqlString, List<IdNameTableItem> selections = null)
         {
-            foreach (QueryObject item in queryObjects.Where(i => i.SqlWhereConstruction == SqlWhere.AND))
+            foreach (QueryObject item in queryObjects.Where(i => i.SqlWhereConstruction == SqlWhere.AndConcatenation))
             {
                 string whereString = GetSqlWherePartString(item, databaseManager, queryObjects, selections);
 
@@ -446,7 +447,7 @@ namespace Quavoria.UP.Database.Models
                 sqlString += ")";
             }
 
-            foreach (QueryObject item in queryObjects.Where(i => i.SqlWhereConstruction == SqlWhere.OR))
+            foreach (QueryObject item in queryObjects.Where(i => i.SqlWhereConstruction == SqlWhere.OrConcatenation))
             {
                 string whereString = GetSqlWherePartString(item, databaseManager, queryObjects, selections);
 
@@ -558,7 +559,7 @@ namespace Quavoria.UP.Database.Models
                 {
                     if (topNqO.UseAsProxy)
                     {
-                        sqlString = " WHERE " + topNqO.SubKey + " IN (SELECT " + topNqO.SubKey + " FROM (SELECT DISTINCT TOP(" + topNqO.N + ") " + topNqO.SubKey + "," + topNqO.OrderBy + " " + topNqO.FromPart + " " + (whereOmitted ? "WHERE" : "") + sqlString + " ORDER BY " + topNqO.OrderBy + " " + (topNqO.SortDirection == SortDirection.ASC ? "ASC" : "DESC") + ") q)";
+                        sqlString = " WHERE " + topNqO.SubKey + " IN (SELECT " + topNqO.SubKey + " FROM (SELECT DISTINCT TOP(" + topNqO.N + ") " + topNqO.SubKey + "," + topNqO.OrderBy + " " + topNqO.FromPart + " " + (whereOmitted ? "WHERE" : "") + sqlString + " ORDER BY " + topNqO.OrderBy + " " + (topNqO.SortDirection == ListSortDirection.Ascending ? "ASC" : "DESC") + ") q)";
                     }
                     else
                     {
@@ -579,19 +580,19 @@ namespace Quavoria.UP.Database.Models
                                     dateRangeSqlString += " AND " + noDate;
                                 }
 
-                                sqlString = (String.IsNullOrEmpty(sqlString) ? " WHERE " : sqlString + " AND ") + topNqO.SubKey + " IN (SELECT " + topNqO.SubKey + " FROM (SELECT DISTINCT TOP(" + topNqO.N + ") " + topNqO.SubKey + "," + topNqO.OrderBy + " " + topNqO.FromPart + " " + (!String.IsNullOrEmpty(dateRangeSqlString) ? " WHERE " + dateRangeSqlString : " ") + " ORDER BY " + topNqO.OrderBy + " " + (topNqO.SortDirection == SortDirection.ASC ? "ASC" : "DESC") + ") q)";
+                                sqlString = (String.IsNullOrEmpty(sqlString) ? " WHERE " : sqlString + " AND ") + topNqO.SubKey + " IN (SELECT " + topNqO.SubKey + " FROM (SELECT DISTINCT TOP(" + topNqO.N + ") " + topNqO.SubKey + "," + topNqO.OrderBy + " " + topNqO.FromPart + " " + (!String.IsNullOrEmpty(dateRangeSqlString) ? " WHERE " + dateRangeSqlString : " ") + " ORDER BY " + topNqO.OrderBy + " " + (topNqO.SortDirection == ListSortDirection.Ascending ? "ASC" : "DESC") + ") q)";
                             }
                             else
                             {
                                 string dateRangeSqlString = "";
-                                sqlString = (String.IsNullOrEmpty(sqlString) ? " WHERE " : sqlString + " AND ") + topNqO.SubKey + " IN (SELECT " + topNqO.SubKey + " FROM (SELECT DISTINCT TOP(" + topNqO.N + ") " + topNqO.SubKey + "," + topNqO.OrderBy + " " + topNqO.FromPart + " " + (!String.IsNullOrEmpty(dateRangeSqlString) ? " WHERE " + dateRangeSqlString : " ") + " ORDER BY " + topNqO.OrderBy + " " + (topNqO.SortDirection == SortDirection.ASC ? "ASC" : "DESC") + ") q)";
+                                sqlString = (String.IsNullOrEmpty(sqlString) ? " WHERE " : sqlString + " AND ") + topNqO.SubKey + " IN (SELECT " + topNqO.SubKey + " FROM (SELECT DISTINCT TOP(" + topNqO.N + ") " + topNqO.SubKey + "," + topNqO.OrderBy + " " + topNqO.FromPart + " " + (!String.IsNullOrEmpty(dateRangeSqlString) ? " WHERE " + dateRangeSqlString : " ") + " ORDER BY " + topNqO.OrderBy + " " + (topNqO.SortDirection == ListSortDirection.Ascending ? "ASC" : "DESC") + ") q)";
                             }
                         }
                         else
                         {
                             string hasErrorSqlString = GetAdditionalWhereParts("HasErrorEntries", databaseManager, qoc);
 
-                            sqlString = (String.IsNullOrEmpty(sqlString) ? " WHERE " : sqlString + " AND ") + topNqO.SubKey + " IN (SELECT " + topNqO.SubKey + " FROM (SELECT DISTINCT TOP(" + topNqO.N + ") " + topNqO.SubKey + "," + topNqO.OrderBy + " " + topNqO.FromPart + " " + (!String.IsNullOrEmpty(hasErrorSqlString) ? " WHERE " + hasErrorSqlString : " ") + " ORDER BY " + topNqO.OrderBy + " " + (topNqO.SortDirection == SortDirection.ASC ? "ASC" : "DESC") + ") q)";
+                            sqlString = (String.IsNullOrEmpty(sqlString) ? " WHERE " : sqlString + " AND ") + topNqO.SubKey + " IN (SELECT " + topNqO.SubKey + " FROM (SELECT DISTINCT TOP(" + topNqO.N + ") " + topNqO.SubKey + "," + topNqO.OrderBy + " " + topNqO.FromPart + " " + (!String.IsNullOrEmpty(hasErrorSqlString) ? " WHERE " + hasErrorSqlString : " ") + " ORDER BY " + topNqO.OrderBy + " " + (topNqO.SortDirection == ListSortDirection.Ascending ? "ASC" : "DESC") + ") q)";
                         }
                     }
                 }
@@ -1107,16 +1108,16 @@ namespace Quavoria.UP.Database.Models
             {
                 switch (qo.Target)
                 {
-                    case QueryObjectTarget.HasAdditionalInfo:
+                    case QueryObjectTarget.AdditionalInfo:
                         result = SetAdditionalInfo(qo, databaseManager, queryObjects);
                         break;
                     case QueryObjectTarget.ErrorSequence:
                         result = SetErrorSequence(qo);
                         break;
-                    case QueryObjectTarget.ErrorCategory:
+                    case QueryObjectTarget.ErrorGroups:
                         result = SetErrorGroups(qo);
                         break;
-                    case QueryObjectTarget.Category:
+                    case QueryObjectTarget.ErrorCategories:
                         result = SetErrorCategories(qo);
                         break;
                     case QueryObjectTarget.ReferenceUnits:
@@ -1202,9 +1203,9 @@ namespace Quavoria.UP.Database.Models
                             break;
                     }
 
-                    if (queryObjects.Any(i => i.Target == QueryObjectTarget.AdditionalInfo))
+                    if (queryObjects.Any(i => i.Target == QueryObjectTarget.AdditionalKeys))
                     {
-                        IdNameTableQueryObject idNameQO = queryObjects.Where(i => i.Target == QueryObjectTarget.AdditionalInfo).First() as IdNameTableQueryObject;
+                        IdNameTableQueryObject idNameQO = queryObjects.Where(i => i.Target == QueryObjectTarget.AdditionalKeys).First() as IdNameTableQueryObject;
                         if (idNameQO.IdNameTable.SelectedItems.Count > 0 & !idNameQO.IdNameTable.SelectedItems.Any(i => i.Name == "*"))
                         {
                             sqlString += " (SELECT FkIdent FROM AdditionalInfo WHERE KeyId IN (" + string.Join(",", idNameQO.IdNameTable.SelectedItems.Select(i => i.Id)) + ")";
@@ -1232,7 +1233,7 @@ namespace Quavoria.UP.Database.Models
 
                 switch (referenceUnits)
                 {
-                    case ReferenceUnits.IsRef:
+                    case ReferenceUnits.Include:
                         if (qO.IdNameTable.SelectedItems.Count > 0)
                         {
                             if (qO.IdNameTable.SelectedItems.Any(i => i.Id == 0))
@@ -1249,7 +1250,7 @@ namespace Quavoria.UP.Database.Models
                             }
                         }
                         break;
-                    case ReferenceUnits.IsNotRef:
+                    case ReferenceUnits.Exclude:
                         if (qO.IdNameTable.SelectedItems.Count > 0)
                         {
                             if (qO.IdNameTable.SelectedItems.Any(i => i.Id == 0))
@@ -1440,12 +1441,12 @@ namespace Quavoria.UP.Database.Models
 
                 switch (errorSequence)
                 {
-                    case ErrorSequence.NoErrors:
+                    case ErrorSequence.AllErrors:
                         break;
-                    case ErrorSequence.NFirstErrors:
+                    case ErrorSequence.FirstError:
                         sqlString = GetFirstError();
                         break;
-                    case ErrorSequence.NExceptFirstErrors:
+                    case ErrorSequence.NErrors:
                         sqlString = GetNErrors(qO);
                         break;
                 }
@@ -1545,19 +1546,19 @@ namespace Quavoria.UP.Database.Models
 
                 switch (testRepetition)
                 {
-                    case TestRepetition.First:
+                    case TestRepetition.FirstTest:
                         sqlString = GetFirstTest(queryObjects);
                         break;
-                    case TestRepetition.Last:
+                    case TestRepetition.LastTest:
                         sqlString = GetLastTest(queryObjects);
                         break;
                     case TestRepetition.CurrentRejects:
                         sqlString = GetCurrentRejects(queryObjects);
                         break;
-                    case TestRepetition.Direct:
+                    case TestRepetition.DirectTest:
                         sqlString = GetDirectTest(qO, queryObjects);
                         break;
-                    case TestRepetition.NExceptFirstTest:
+                    case TestRepetition.NTests:
                         sqlString = GetNTests(qO);
                         break;
                 }
@@ -1606,16 +1607,16 @@ namespace Quavoria.UP.Database.Models
             bool dateActive = false;
             bool topNActive = false;
 
-            if (queryObjects.Any(i => i.Target == QueryObjectTarget.Date))
+            if (queryObjects.Any(i => i.Target == QueryObjectTarget.Time))
             {
-                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.Date).First() as DateTimeQueryObject).IsActive)
+                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.Time).First() as DateTimeQueryObject).IsActive)
                 {
                     dateActive = true;
                 }
             }
-            if (queryObjects.Any(i => i.Target == QueryObjectTarget.TopN))
+            if (queryObjects.Any(i => i.Target == QueryObjectTarget.LastNMeasurements))
             {
-                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.TopN).First() as TopNQueryObject).IsActive)
+                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.LastNMeasurements).First() as TopNQueryObject).IsActive)
                 {
                     topNActive = true;
                 }
@@ -1633,16 +1634,16 @@ namespace Quavoria.UP.Database.Models
             bool dateActive = false;
             bool topNActive = false;
 
-            if (queryObjects.Any(i => i.Target == QueryObjectTarget.Date))
+            if (queryObjects.Any(i => i.Target == QueryObjectTarget.Time))
             {
-                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.Date).First() as DateTimeQueryObject).IsActive)
+                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.Time).First() as DateTimeQueryObject).IsActive)
                 {
                     dateActive = true;
                 }
             }
-            if (queryObjects.Any(i => i.Target == QueryObjectTarget.TopN))
+            if (queryObjects.Any(i => i.Target == QueryObjectTarget.LastNMeasurements))
             {
-                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.TopN).First() as TopNQueryObject).IsActive)
+                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.LastNMeasurements).First() as TopNQueryObject).IsActive)
                 {
                     topNActive = true;
                 }
@@ -1662,16 +1663,16 @@ namespace Quavoria.UP.Database.Models
             bool dateActive = false;
             bool topNActive = false;
 
-            if (queryObjects.Any(i => i.Target == QueryObjectTarget.Date))
+            if (queryObjects.Any(i => i.Target == QueryObjectTarget.Time))
             {
-                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.Date).First() as DateTimeQueryObject).IsActive)
+                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.Time).First() as DateTimeQueryObject).IsActive)
                 {
                     dateActive = true;
                 }
             }
-            if (queryObjects.Any(i => i.Target == QueryObjectTarget.TopN))
+            if (queryObjects.Any(i => i.Target == QueryObjectTarget.LastNMeasurements))
             {
-                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.TopN).First() as TopNQueryObject).IsActive)
+                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.LastNMeasurements).First() as TopNQueryObject).IsActive)
                 {
                     topNActive = true;
                 }
@@ -1722,9 +1723,9 @@ namespace Quavoria.UP.Database.Models
             string sqlString = "";
 
             bool dateActive = false;
-            if (queryObjects.Any(i => i.Target == QueryObjectTarget.Date))
+            if (queryObjects.Any(i => i.Target == QueryObjectTarget.Time))
             {
-                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.Date).First() as DateTimeQueryObject).IsActive)
+                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.Time).First() as DateTimeQueryObject).IsActive)
                 {
                     dateActive = true;
                 }
@@ -2119,39 +2120,39 @@ namespace Quavoria.UP.Database.Models
 
                 switch (topNGroupBy)
                 {
-                    case TopNGroupBy.TopNRejections:
+                    case TopNGroupBy.ErrorCode:
                         qO.GroupByTarget = "ErrorData.FkInternCode AS ErrorCode, ErrorCodes.Text as RejectMessage, ErrorData.FkInternCode as Category";
                         qO.GroupBy = "ErrorData.FkInternCode, ErrorCodes.Text";
                         break;
-                    case TopNGroupBy.TopNType:
+                    case TopNGroupBy.Type:
                         qO.GroupByTarget = "TypeId.Id AS ErrorCode, TypeId.Name as RejectMessage, TypeId.Name as Category";
                         qO.GroupBy = "TypeId.Id, TypeId.Name";
                         break;
-                    case TopNGroupBy.TopNTypeFamily:
+                    case TopNGroupBy.BaseType:
                         qO.GroupByTarget = "BaseTypeId.Id AS ErrorCode, BaseTypeId.Text as RejectMessage, BaseTypeId.Text as Category";
                         qO.GroupBy = "BaseTypeId.Id, BaseTypeId.Text";
                         break;
-                    case TopNGroupBy.TopNBenches:
+                    case TopNGroupBy.TestBench:
                         qO.GroupByTarget = "BenchId.Id AS ErrorCode, BenchId.Name as RejectMessage, BenchId.Name as Category";
                         qO.GroupBy = "BenchId.Id, BenchId.Name";
                         break;
-                    case TopNGroupBy.TopNInstrument:
+                    case TopNGroupBy.Instrument:
                         qO.GroupByTarget = "InstrumentId.Id AS ErrorCode, InstrumentId.Text as RejectMessage, InstrumentId.Text as Category";
                         qO.GroupBy = "InstrumentId.Id, InstrumentId.Text";
                         break;
-                    case TopNGroupBy.TopNParameter:
+                    case TopNGroupBy.Parameter:
                         qO.GroupByTarget = "InstrParamId.Id AS ErrorCode, InstrParamId.Text as RejectMessage, InstrParamId.Text as Category";
                         qO.GroupBy = "InstrParamId.Id, InstrParamId.Text";
                         break;
-                    case TopNGroupBy.TopNMode:
+                    case TopNGroupBy.Mode:
                         qO.GroupByTarget = "ModeId.Id AS ErrorCode, ModeId.Text as RejectMessage, ModeId.Text as Category";
                         qO.GroupBy = "ModeId.Id, ModeId.Text";
                         break;
-                    case TopNGroupBy.TopNLocation:
+                    case TopNGroupBy.Location:
                         qO.GroupByTarget = "LocationId.Id AS ErrorCode, LocationId.Text as RejectMessage, LocationId.Text as Category";
                         qO.GroupBy = "LocationId.Id, LocationId.Text";
                         break;
-                    case TopNGroupBy.TopNInstance:
+                    case TopNGroupBy.Channel:
                         qO.GroupByTarget = "InstanceId.Id AS ErrorCode, InstanceId.Text as RejectMessage, InstanceId.Text as Category";
                         qO.GroupBy = "InstanceId.Id, InstanceId.Text";
                         break;

@@ -1119,16 +1119,16 @@ namespace Quavoria.UP.Database.Models
 
             switch (dbType)
             {
-                case Base.Database.Models.QuavoriaDbType.MsSqlResultDb:
+                case Base.Database.Models.QuavoriaDbType.ResultDb:
                     DbCommands = new MsSqlResultDbCommands();
                     break;
-                case Base.Database.Models.QuavoriaDbType.MsSqlParamDb:
+                case Base.Database.Models.QuavoriaDbType.ParamDb:
                     DbCommands = new MsSqlParamDbCommands();
                     break;
-                case Base.Database.Models.QuavoriaDbType.MsSqlPersDb:
+                case Base.Database.Models.QuavoriaDbType.PersistenceDb:
                     DbCommands = new MsSqlPersistenceDbCommands();
                     break;
-                case Base.Database.Models.QuavoriaDbType.MsSql:
+                case Base.Database.Models.QuavoriaDbType.Unspecified:
                     DbCommands = new MsSqlDbCommands();
                     break;
             }
@@ -1241,7 +1241,7 @@ namespace Quavoria.UP.Database.Models
             // Logging goes through IParamDbCommands, which SetDbCommandsInstance only provides for
             // MsSqlParamDb. This throw happens outside the try block, so it reaches the caller
             // instead of being displayed.
-            if (TargetDb != Base.Database.Models.QuavoriaDbType.MsSqlParamDb) throw new Exception("The database must be of type 'ParamDb' in order to execute this function.");
+            if (TargetDb != Base.Database.Models.QuavoriaDbType.ParamDb) throw new Exception("The database must be of type 'ParamDb' in order to execute this function.");
 
             var result = false;
             var cmd = "";

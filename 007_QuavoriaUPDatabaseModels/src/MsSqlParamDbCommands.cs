@@ -46,7 +46,7 @@ namespace Quavoria.UP.Database.Models
             {
                 // The change count covers edits since this user's newest open login. If the user
                 // has no open login, the subquery yields NULL, no row compares true, and the count
-                // is 0, so the result is UNEDITED.
+                // is 0, so the result is NotChanged.
                 string _mainCommand = "SELECT COUNT(Id) FROM DatabaseChangeLog " +
                     "WHERE TimeOfChange >= (SELECT MAX(LoginTime) FROM DatabaseLog " +
                     "WHERE LoginUser = @user AND LoggedOut = 0)";
@@ -58,19 +58,19 @@ namespace Quavoria.UP.Database.Models
                 // 360 is handed through unchanged.
                 if (dbManager.ExecuteScalar(_mainCommand, 360) > 0) 
                 {
-                    _status.Status = DbChangeStatus.EDITED;
+                    _status.Status = DbChangeStatus.Changed;
                 }
                 else
                 {
-                    _status.Status = DbChangeStatus.UNEDITED;
+                    _status.Status = DbChangeStatus.NotChanged;
                 }
             }
             catch (Exception _e) 
             {
-                // Failures are not rethrown. The caller has to check for UNKOWN and read
+                // Failures are not rethrown. The caller has to check for Indeterminate and read
                 // ErrorMessage.
                 _status.ErrorMessage = _e.Message;
-                _status.Status = DbChangeStatus.UNKOWN;
+                _status.Status = DbChangeStatus.Indeterminate;
             }
 
             return _status;
@@ -95,17 +95,17 @@ namespace Quavoria.UP.Database.Models
 
                 if (dbManager.ExecuteScalar(_mainCommand, 360) > 0)
                 {
-                    _status.Status = DbChangeStatus.EDITED;
+                    _status.Status = DbChangeStatus.Changed;
                 }
                 else
                 {
-                    _status.Status = DbChangeStatus.UNEDITED;
+                    _status.Status = DbChangeStatus.NotChanged;
                 }
             }
             catch (Exception _e)
             {
                 _status.ErrorMessage = _e.Message;
-                _status.Status = DbChangeStatus.UNKOWN;
+                _status.Status = DbChangeStatus.Indeterminate;
             }
 
             return _status;

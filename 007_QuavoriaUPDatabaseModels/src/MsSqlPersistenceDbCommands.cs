@@ -156,7 +156,7 @@ namespace Quavoria.UP.Database.Models
             else
             {
                 string _title = (obj as Microsoft.Data.SqlClient.SqlConnection).Database + ":" + e.Message;
-                UiMessage.Display(_text, _title, UiMessage.eType.Information);
+                UiMessage.Display(_text, _title, UiMessage.eType.Info);
             }
         }
 

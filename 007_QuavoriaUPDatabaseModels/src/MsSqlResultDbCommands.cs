@@ -128,25 +128,25 @@ namespace Quavoria.UP.Database.Models
                                     COUNT(*) AS AllUnits
                                     FROM MainData LEFT JOIN ErrorData ON MainData.PkIdent = ErrorData.FkIdent";
 
-            List<QueryObjectTarget> queryObjectTargets = new List<QueryObjectTarget> { QueryObjectTarget.DATETIME, QueryObjectTarget.TOPN };
+            List<QueryObjectTarget> queryObjectTargets = new List<QueryObjectTarget> { QueryObjectTarget.Time, QueryObjectTarget.LastNMeasurements };
 
             List<QueryObjectTarget> inactiveTargets = new List<QueryObjectTarget>();
             // This projection result is not used.
             tm.QueryObjectList.QueryObjects.Select(i => { return i.Target; }).ToList();
 
-            // Every filter except DATETIME and TOPN is switched to WHERE, so that the overall row
-            // is limited only by date and TOP N. Targets that were already WHERE are remembered so
+            // Every filter except Time and LastNMeasurements is switched to Omit, so that the overall row
+            // is limited only by date and TOP N. Targets that were already Omit are remembered so
             // they are left that way afterwards.
             foreach (var qo in tm.QueryObjectList.QueryObjects) 
             {
-                if (qo.SqlWhereConstruction == SqlWhere.WHERE) 
+                if (qo.SqlWhereConstruction == SqlWhere.Omit) 
                 {
                     inactiveTargets.Add(qo.Target);
                 }
 
                 if (!queryObjectTargets.Contains(qo.Target)) 
                 {
-                    qo.SqlWhereConstruction = SqlWhere.WHERE;
+                    qo.SqlWhereConstruction = SqlWhere.Omit;
                 }
             }
 
@@ -168,7 +168,7 @@ namespace Quavoria.UP.Database.Models
             {
                 if (!queryObjectTargets.Contains(qo.Target) & !inactiveTargets.Contains(qo.Target))
                 {
-                    qo.SqlWhereConstruction = SqlWhere.AND;
+                    qo.SqlWhereConstruction = SqlWhere.AndConcatenation;
                 }
             }
 
@@ -189,10 +189,10 @@ namespace Quavoria.UP.Database.Models
             bool useProxyQuery = false;
             // A TOP N object that is active and used as proxy changes how the filtered row is
             // built; any other case uses the PkIdent IN proxy subquery.
-            if (tm.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.TOPN; })) 
+            if (tm.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.LastNMeasurements; })) 
             {
                 if (tm.QueryObjectList.QueryObjects
-                    .Where(i => { return i.Target == QueryObjectTarget.TOPN; })
+                    .Where(i => { return i.Target == QueryObjectTarget.LastNMeasurements; })
                     .First() is TopNQueryObject topNQueryObject) 
                 {
                     if (topNQueryObject.IsActive & topNQueryObject.UseAsProxy) 
@@ -213,21 +213,21 @@ namespace Quavoria.UP.Database.Models
 
                 proxyQuery = "SELECT PkIdent FROM MainData LEFT JOIN ErrorData ON MainData.PkIdent = ErrorData.FkIdent";
 
-                List<QueryObjectTarget> queryObjectTargets = new List<QueryObjectTarget> { QueryObjectTarget.DATETIME, QueryObjectTarget.TOPN };
+                List<QueryObjectTarget> queryObjectTargets = new List<QueryObjectTarget> { QueryObjectTarget.Time, QueryObjectTarget.LastNMeasurements };
 
                 List<QueryObjectTarget> inactiveTargets = new List<QueryObjectTarget>();
                 tm.QueryObjectList.QueryObjects.Select(i => { return i.Target; }).ToList();
 
                 foreach (var lao in tm.QueryObjectList.QueryObjects)
                 {
-                    if (lao.SqlWhereConstruction == SqlWhere.WHERE)
+                    if (lao.SqlWhereConstruction == SqlWhere.Omit)
                     {
                         inactiveTargets.Add(lao.Target);
                     }
 
                     if (!queryObjectTargets.Contains(lao.Target))
                     {
-                        lao.SqlWhereConstruction = SqlWhere.WHERE;
+                        lao.SqlWhereConstruction = SqlWhere.Omit;
                     }
                 }
 
@@ -243,7 +243,7 @@ namespace Quavoria.UP.Database.Models
                 {
                     if (!queryObjectTargets.Contains(qo.Target) & !inactiveTargets.Contains(qo.Target))
                     {
-                        qo.SqlWhereConstruction = SqlWhere.AND;
+                        qo.SqlWhereConstruction = SqlWhere.AndConcatenation;
                     }
                 }
 
@@ -331,10 +331,10 @@ namespace Quavoria.UP.Database.Models
             string groupBy = "";
 
             // check for groupby query object target
-            if (topNRejectsModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.GROUPBY; }))
+            if (topNRejectsModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.TopNGroupBy; }))
             {
                 if (topNRejectsModel.QueryObjectList.QueryObjects
-                    .Where(i => { return i.Target == QueryObjectTarget.GROUPBY; })
+                    .Where(i => { return i.Target == QueryObjectTarget.TopNGroupBy; })
                     .First() is GroupByQueryObject ob)
                 {
                     // Building the WHERE part is what fills GroupByTarget and GroupBy on the
@@ -572,11 +572,11 @@ namespace Quavoria.UP.Database.Models
 
                 // When TOP N and static SQL are both active, the static SQL part is appended
                 // explicitly, because the general where string may not contain it.
-                if (rejectMessagesModel.QueryObjectList.ContainsQueryObject(QueryObjectTarget.TOPN)
-                    && rejectMessagesModel.QueryObjectList.ContainsQueryObject(QueryObjectTarget.STATIC_SQL))
+                if (rejectMessagesModel.QueryObjectList.ContainsQueryObject(QueryObjectTarget.LastNMeasurements)
+                    && rejectMessagesModel.QueryObjectList.ContainsQueryObject(QueryObjectTarget.ErrorSequence))
                 {
-                    if (rejectMessagesModel.QueryObjectList.GetQueryObjectByKey(QueryObjectTarget.TOPN) is TopNQueryObject topNQobject
-                        && rejectMessagesModel.QueryObjectList.GetQueryObjectByKey(QueryObjectTarget.STATIC_SQL) is StaticSqlQueryObject staticSqlQueryObject)
+                    if (rejectMessagesModel.QueryObjectList.GetQueryObjectByKey(QueryObjectTarget.LastNMeasurements) is TopNQueryObject topNQobject
+                        && rejectMessagesModel.QueryObjectList.GetQueryObjectByKey(QueryObjectTarget.ErrorSequence) is StaticSqlQueryObject staticSqlQueryObject)
                     {
                         if (topNQobject.IsActive && staticSqlQueryObject.IsActive)
                         {
@@ -802,10 +802,10 @@ namespace Quavoria.UP.Database.Models
                 {
                     whereString2 = dbManager.DbCommands.GetSqlWhereString(dbManager, timeSeriesModel.QueryObjectList, 0, false, combination);
 
-                    if (timeSeriesModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.TOPN; }))
+                    if (timeSeriesModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.LastNMeasurements; }))
                     {
                         if (timeSeriesModel.QueryObjectList.QueryObjects
-                            .Where(i => { return i.Target == QueryObjectTarget.TOPN; })
+                            .Where(i => { return i.Target == QueryObjectTarget.LastNMeasurements; })
                             .First() as TopNQueryObject is TopNQueryObject topNQueryObject)
                         {
                             if (topNQueryObject.N > 0)
@@ -815,7 +815,7 @@ namespace Quavoria.UP.Database.Models
                                 // same point as the top errors. The keys are cleared right after,
                                 // so other queries are not narrowed.
                                 timeSeriesModel.QueryObjectList.IncludedKeys = new List<QueryObjectTarget>
-                                    { QueryObjectTarget.INSTRUMENT, QueryObjectTarget.IPPARAM, QueryObjectTarget.MODE, QueryObjectTarget.LOCATION, QueryObjectTarget.INSTANCE };
+                                    { QueryObjectTarget.Instrument, QueryObjectTarget.Parameter, QueryObjectTarget.Mode, QueryObjectTarget.Location, QueryObjectTarget.Instance };
                                 whereString2 += " AND " + dbManager.DbCommands.GetSqlWhereStringOnly(dbManager, timeSeriesModel.QueryObjectList, 0, true, combination);
                                 timeSeriesModel.QueryObjectList.ClearIncludedKeys();
                             }
@@ -845,16 +845,16 @@ namespace Quavoria.UP.Database.Models
             {
                 whereString2 = dbManager.DbCommands.GetSqlWhereString(dbManager, timeSeriesModel.QueryObjectList, 0, false);
 
-                if (timeSeriesModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.TOPN; }))
+                if (timeSeriesModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.LastNMeasurements; }))
                 {
                     if (timeSeriesModel.QueryObjectList.QueryObjects
-                        .Where(i => { return i.Target == QueryObjectTarget.TOPN; })
+                        .Where(i => { return i.Target == QueryObjectTarget.LastNMeasurements; })
                         .First() as TopNQueryObject is TopNQueryObject topNQueryObject)
                     {
                         if (topNQueryObject.N > 0)
                         {
                             timeSeriesModel.QueryObjectList.IncludedKeys = new List<QueryObjectTarget>
-                                    { QueryObjectTarget.INSTRUMENT, QueryObjectTarget.IPPARAM, QueryObjectTarget.MODE, QueryObjectTarget.LOCATION, QueryObjectTarget.INSTANCE };
+                                    { QueryObjectTarget.Instrument, QueryObjectTarget.Parameter, QueryObjectTarget.Mode, QueryObjectTarget.Location, QueryObjectTarget.Instance };
 
                             whereString2 += " AND " + dbManager.DbCommands.GetSqlWhereStringOnly(dbManager, timeSeriesModel.QueryObjectList, 0, true);
                             timeSeriesModel.QueryObjectList.ClearIncludedKeys();
@@ -900,7 +900,7 @@ namespace Quavoria.UP.Database.Models
 
             switch (boxplotModel.Parameters.GroupBy)
             {
-                case QueryObjectTarget.TYPE:
+                case QueryObjectTarget.Type:
                     {
                         groupSelectString = "TypeID.Name AS Descriptor, MainData.Type AS DescriptorId,";
                         mainJoinString = "INNER JOIN TypeID ON MainData.[Type] = TypeID.Id";
@@ -908,7 +908,7 @@ namespace Quavoria.UP.Database.Models
                         orderString = "Partition By TypeID.Name Order By TypeID.Name";
                     }
                     break;
-                case QueryObjectTarget.BASETYPE:
+                case QueryObjectTarget.BaseType:
                     {
                         groupSelectString = "BaseTypeID.Text AS Descriptor, MainData.BaseType AS DescriptorId,";
                         mainJoinString = "INNER JOIN BaseTypeID ON MainData.BaseType = BaseTypeID.Id ";
@@ -916,7 +916,7 @@ namespace Quavoria.UP.Database.Models
                         orderString = "Partition By BaseTypeID.Text Order By BaseTypeID.Text";
                     }
                     break;
-                case QueryObjectTarget.BENCH:
+                case QueryObjectTarget.TestBench:
                     {
                         groupSelectString = "BenchID.Name AS Descriptor, MainData.TestBench AS DescriptorId,";
                         mainJoinString = "INNER JOIN BenchID ON MainData.TestBench = BenchID.Id ";
@@ -924,7 +924,7 @@ namespace Quavoria.UP.Database.Models
                         orderString = "Partition By BenchID.Name Order By BenchID.Name";
                     }
                     break;
-                case QueryObjectTarget.MODE:
+                case QueryObjectTarget.Mode:
                     {
                         groupSelectString = "ModeId.Text AS Descriptor, ProtocolData.FkMode AS DescriptorId,";
                         mainJoinString = "INNER JOIN ModeId ON ProtocolData.FkMode = ModeId.Id";
@@ -932,7 +932,7 @@ namespace Quavoria.UP.Database.Models
                         orderString = "Partition By ModeId.Text Order By ModeId.Text";
                     }
                     break;
-                case QueryObjectTarget.LOCATION:
+                case QueryObjectTarget.Location:
                     {
                         groupSelectString = "LocationId.Text AS Descriptor, ProtocolData.FkLocation AS DescriptorId,";
                         mainJoinString = "INNER JOIN LocationId ON ProtocolData.FkLocation = LocationId.Id";
@@ -940,7 +940,7 @@ namespace Quavoria.UP.Database.Models
                         orderString = "Partition By LocationId.Text Order By LocationId.Text";
                     }
                     break;
-                case QueryObjectTarget.INSTANCE:
+                case QueryObjectTarget.Instance:
                     {
                         groupSelectString = "InstanceId.Text AS Descriptor, ProtocolData.FkChannel AS DescriptorId,";
                         mainJoinString = "INNER JOIN InstanceId ON ProtocolData.FkChannel = InstanceId.Id";
@@ -948,7 +948,7 @@ namespace Quavoria.UP.Database.Models
                         orderString = "Partition By InstanceId.Text Order By InstanceId.Text";
                     }
                     break;
-                case QueryObjectTarget.IPPARAM:
+                case QueryObjectTarget.Parameter:
                     {
                         groupSelectString = "InstrParamId.Text AS Descriptor, ProtocolData.FkParameter AS DescriptorId,";
                         mainJoinString = "INNER JOIN InstrParamId ON ProtocolData.FkParameter = InstrParamId.Id";
@@ -960,16 +960,16 @@ namespace Quavoria.UP.Database.Models
 
             whereString = dbManager.DbCommands.GetSqlWhereString(dbManager, boxplotModel.QueryObjectList, 0, false);
 
-            if (boxplotModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.TOPN; }))
+            if (boxplotModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.LastNMeasurements; }))
             {
                 if (boxplotModel.QueryObjectList.QueryObjects
-                    .Where(i => { return i.Target == QueryObjectTarget.TOPN; })
+                    .Where(i => { return i.Target == QueryObjectTarget.LastNMeasurements; })
                     .First() as TopNQueryObject is TopNQueryObject topNQueryObject)
                 {
                     if (topNQueryObject.N > 0)
                     {
                         boxplotModel.QueryObjectList.IncludedKeys = new List<QueryObjectTarget>
-                                    { QueryObjectTarget.INSTRUMENT, QueryObjectTarget.IPPARAM, QueryObjectTarget.MODE, QueryObjectTarget.LOCATION, QueryObjectTarget.INSTANCE };
+                                    { QueryObjectTarget.Instrument, QueryObjectTarget.Parameter, QueryObjectTarget.Mode, QueryObjectTarget.Location, QueryObjectTarget.Instance };
                         whereString += " AND " + dbManager.DbCommands.GetSqlWhereStringOnly(dbManager, boxplotModel.QueryObjectList, 0, true);
                         boxplotModel.QueryObjectList.ClearIncludedKeys();
                     }
@@ -1027,16 +1027,16 @@ namespace Quavoria.UP.Database.Models
                 {
                     whereString = dbManager.DbCommands.GetSqlWhereString(dbManager, tableModel.QueryObjectList, 0, false, combination);
 
-                    if (tableModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.TOPN; }))
+                    if (tableModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.LastNMeasurements; }))
                     {
                         if (tableModel.QueryObjectList.QueryObjects
-                            .Where(i => { return i.Target == QueryObjectTarget.TOPN; })
+                            .Where(i => { return i.Target == QueryObjectTarget.LastNMeasurements; })
                             .First() as TopNQueryObject is TopNQueryObject topNQueryObject)
                         {
                             if (topNQueryObject.N > 0)
                             {
                                 tableModel.QueryObjectList.IncludedKeys = new List<QueryObjectTarget>
-                                    { QueryObjectTarget.INSTRUMENT, QueryObjectTarget.IPPARAM, QueryObjectTarget.MODE, QueryObjectTarget.LOCATION, QueryObjectTarget.INSTANCE };
+                                    { QueryObjectTarget.Instrument, QueryObjectTarget.Parameter, QueryObjectTarget.Mode, QueryObjectTarget.Location, QueryObjectTarget.Instance };
                                 // In the combination branch this where-only part is built without
                                 // the combination, unlike the time series method.
                                 whereString += " AND " + dbManager.DbCommands.GetSqlWhereStringOnly(dbManager, tableModel.QueryObjectList, 0, true);
@@ -1062,16 +1062,16 @@ namespace Quavoria.UP.Database.Models
             else 
             {
                 whereString = dbManager.DbCommands.GetSqlWhereString(dbManager, tableModel.QueryObjectList, 0, false);
-                if (tableModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.TOPN; })) 
+                if (tableModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.LastNMeasurements; })) 
                 {
                     if (tableModel.QueryObjectList.QueryObjects
-                        .Where(i => { return i.Target == QueryObjectTarget.TOPN; })
+                        .Where(i => { return i.Target == QueryObjectTarget.LastNMeasurements; })
                         .First() as TopNQueryObject is TopNQueryObject topNQueryObject) 
                     {
                         if (topNQueryObject.N > 0) 
                         {
                             tableModel.QueryObjectList.IncludedKeys = new List<QueryObjectTarget>
-                                { QueryObjectTarget.INSTRUMENT, QueryObjectTarget.IPPARAM, QueryObjectTarget.MODE, QueryObjectTarget.LOCATION, QueryObjectTarget.INSTANCE };
+                                { QueryObjectTarget.Instrument, QueryObjectTarget.Parameter, QueryObjectTarget.Mode, QueryObjectTarget.Location, QueryObjectTarget.Instance };
                             whereString += " AND " + dbManager.DbCommands.GetSqlWhereStringOnly(dbManager, tableModel.QueryObjectList, 0, true);
                             tableModel.QueryObjectList.ClearIncludedKeys();
                         }
@@ -1361,17 +1361,17 @@ namespace Quavoria.UP.Database.Models
 
 
             int iRepeated = 1;
-            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.RESULT; }))
+            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.TestRepetition; }))
             {
                 QueryObject qobject = historyCount.QueryObjectList.QueryObjects
-                    .Where(i => { return i.Target == QueryObjectTarget.RESULT; })
+                    .Where(i => { return i.Target == QueryObjectTarget.TestRepetition; })
                     .First();
 
                 if (qobject.StaticSqlStringEnum is TestRepetition enumeration)
                 {
                     if (qobject.IsActive)
                     {
-                        // The RESULT query object carries a TestRepetition enum value that doubles
+                        // The TestRepetition query object carries a TestRepetition enum value that doubles
                         // as the CountType key in WeeklyResultDetails. It defaults to 1 when the
                         // object is missing or inactive.
                         iRepeated = Convert.ToInt32(enumeration);
@@ -1381,10 +1381,10 @@ namespace Quavoria.UP.Database.Models
 
             DateTime from = DateTime.Now;
             DateTime until = DateTime.Now;
-            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.DATETIME; }))
+            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.Time; }))
             {
                 if (historyCount.QueryObjectList.QueryObjects
-                    .Where(i => { return i.Target == QueryObjectTarget.DATETIME; })
+                    .Where(i => { return i.Target == QueryObjectTarget.Time; })
                     .First() as DateTimeQueryObject is DateTimeQueryObject forValue)
                 {
                     // DateTime.MinValue marks an unset bound, and an unset bound falls back to the
@@ -1396,7 +1396,7 @@ namespace Quavoria.UP.Database.Models
                 }
 
                 if (historyCount.QueryObjectList.QueryObjects
-                    .Where(i => { return i.Target == QueryObjectTarget.DATETIME; })
+                    .Where(i => { return i.Target == QueryObjectTarget.Time; })
                     .First() as DateTimeQueryObject is DateTimeQueryObject untilValue)
                 {
                     if (untilValue.Until != DateTime.MinValue)
@@ -1413,10 +1413,10 @@ namespace Quavoria.UP.Database.Models
                 " AND Wr.[WeekNr] >= (SELECT DATEDIFF(wk, 0, '" + from.ToString(new CultureInfo("en-Us")) + "'))" +
                 " AND Wr.[WeekNr] <= (SELECT DATEDIFF(wk, 0, '" + until.ToString(new CultureInfo("en-Us")) + "'))";
 
-            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.BENCH; }))
+            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.TestBench; }))
             {
                 IdNameTableQueryObject bo = historyCount.QueryObjectList.QueryObjects
-                    .Where(i => { return i.Target == QueryObjectTarget.BENCH; })
+                    .Where(i => { return i.Target == QueryObjectTarget.TestBench; })
                     .First() as IdNameTableQueryObject;
                 // An empty selection or a "*" entry means all benches, which the weekly detail
                 // rows store under TestBench 0, so the query reads the pre-aggregated total row
@@ -1440,10 +1440,10 @@ namespace Quavoria.UP.Database.Models
                 query += " AND Wd.[TestBench] = 0 ";
             }
 
-            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.BASETYPE; }))
+            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.BaseType; }))
             {
                 IdNameTableQueryObject bo = historyCount.QueryObjectList.QueryObjects
-                    .Where(i => { return i.Target == QueryObjectTarget.BASETYPE; })
+                    .Where(i => { return i.Target == QueryObjectTarget.BaseType; })
                     .First() as IdNameTableQueryObject;
                 if (bo.IsVisible)
                 {
@@ -1475,10 +1475,10 @@ namespace Quavoria.UP.Database.Models
             }
             
 
-            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.TYPE; }))
+            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.Type; }))
             {
                 IdNameTableQueryObject to = historyCount.QueryObjectList.QueryObjects
-                    .Where(i => { return i.Target == QueryObjectTarget.TYPE; })
+                    .Where(i => { return i.Target == QueryObjectTarget.Type; })
                     .First() as IdNameTableQueryObject;
                 if (to.IsVisible)
                 {
@@ -1548,10 +1548,10 @@ namespace Quavoria.UP.Database.Models
 
             DateTime from = DateTime.Now;
 
-            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.DATETIME; }))
+            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.Time; }))
             {
                 if (historyCount.QueryObjectList.QueryObjects
-                    .Where(i => { return i.Target == QueryObjectTarget.DATETIME; })
+                    .Where(i => { return i.Target == QueryObjectTarget.Time; })
                     .First() as DateTimeQueryObject is DateTimeQueryObject forValue)
                 {
                     if (forValue.From != DateTime.MinValue)
@@ -1564,10 +1564,10 @@ namespace Quavoria.UP.Database.Models
 
             DateTime until = DateTime.Now;
 
-            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.DATETIME; }))
+            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.Time; }))
             {
                 if (historyCount.QueryObjectList.QueryObjects
-                    .Where(i => { return i.Target == QueryObjectTarget.DATETIME; })
+                    .Where(i => { return i.Target == QueryObjectTarget.Time; })
                     .First() as DateTimeQueryObject is DateTimeQueryObject untilValue)
                 {
                     if (untilValue.Until != DateTime.MinValue)
@@ -1589,10 +1589,10 @@ namespace Quavoria.UP.Database.Models
                 dbManager.AddParameterWithValueAndType("@fixDaysOffset", SqlDbType.Int, 2, ParameterDirection.Input);
             }
 
-            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.RESULT; }))
+            if (historyCount.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.TestRepetition; }))
             {
                 if (historyCount.QueryObjectList.QueryObjects
-                    .Where(i => { return i.Target == QueryObjectTarget.RESULT; })
+                    .Where(i => { return i.Target == QueryObjectTarget.TestRepetition; })
                     .First() as StaticSqlQueryObject is StaticSqlQueryObject staticSqlValue)
                 {
                     if (staticSqlValue.Parameters != null && staticSqlValue.Parameters.Count > 0)
@@ -1778,12 +1778,12 @@ namespace Quavoria.UP.Database.Models
             // IncludedKeys limits the second where string to unit-level filters. Error-level
             // filters cannot apply here, because this select reads MainData without ErrorData. The
             // keys are added to the list and are not cleared in this method.
-            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.DATETIME);
-            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.RESULT);
-            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.BENCH);
-            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.TYPE);
-            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.BASETYPE);
-            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.TESTKIND);
+            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.Time);
+            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.TestRepetition);
+            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.TestBench);
+            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.Type);
+            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.BaseType);
+            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.TestKind);
 
             // The where string is rebuilt after IncludedKeys is set, so it differs from the one
             // used for #TOPN above.
@@ -1809,12 +1809,12 @@ namespace Quavoria.UP.Database.Models
 
             // As in the TOP N variant, only unit-level filters are kept, because this select has
             // no ErrorData join.
-            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.DATETIME);
-            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.RESULT);
-            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.BENCH);
-            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.BASETYPE);
-            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.TYPE);
-            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.TESTKIND);
+            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.Time);
+            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.TestRepetition);
+            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.TestBench);
+            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.BaseType);
+            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.Type);
+            historyRejects.QueryObjectList.IncludedKeys.Add(QueryObjectTarget.TestKind);
 
             string whereString = dbManager.DbCommands.GetSqlWhereString(dbManager, historyRejects.QueryObjectList, 0, false);
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 
 namespace Quavoria.UP.Base.Interfaces
 {
+#if false // IThematicModel is declared in IThematicModel.cs
     /// <summary>
     /// Common interface of the thematic models; SetViewType reports whether the view type was set.
     /// </summary>
@@ -12,6 +13,7 @@ namespace Quavoria.UP.Base.Interfaces
     {
         bool SetViewType(ViewType viewType);
     }
+#endif
 
     /// <summary>
     /// Thematic model with a list of production lines.

@@ -670,7 +670,7 @@ namespace Quavoria.UP.Base.Models
         }
 
         /// <summary>
-        /// Returns "" for any host other than Host1, when Server is empty, or when SQL login is
+        /// Returns "" for any host other than MsSqlServer, when Server is empty, or when SQL login is
         /// chosen without a user name. Example: server "(local)", database "L1_ProdDb", Windows
         /// authentication, timeout 3 gives
         /// "Server=(local);Database=L1_ProdDb;Trusted_Connection=True;Connection Timeout=3".
@@ -679,7 +679,7 @@ namespace Quavoria.UP.Base.Models
         {
             string connectionString = "";
 
-            if (sqlDbHost == SqlServerHost.Host1)
+            if (sqlDbHost == SqlServerHost.MsSqlServer)
             {
                 if (!(string.IsNullOrEmpty(this.Server) || string.IsNullOrEmpty(this.Server) || (string.IsNullOrEmpty(this.User) && string.IsNullOrEmpty(this.User) && !this.UseWindowsAuthentication)))
                 {

@@ -1,4 +1,3 @@
-using Quavoria.UP.Base.BaseControls;
 using Quavoria.UP.Base.Database.Models;
 using Quavoria.UP.Base.Utility;
 using System;

@@ -333,8 +333,8 @@ namespace Quavoria.UP.Base.Models
             long count = 1;
 
             // Only active IdNameTable filters among the given targets take part, and a
-            // SqlWhereConstruction of None leaves a filter out of the product entirely.
-            foreach (IdNameTableQueryObject qo in QueryObjects.Where(i => (i is IdNameTableQueryObject) & selectionTargets.Contains(i.Target) & i.IsActive & i.SqlWhereConstruction != SqlWhere.None))
+            // SqlWhereConstruction of Omit leaves a filter out of the product entirely.
+            foreach (IdNameTableQueryObject qo in QueryObjects.Where(i => (i is IdNameTableQueryObject) & selectionTargets.Contains(i.Target) & i.IsActive & i.SqlWhereConstruction != SqlWhere.Omit))
             {
                 // A filter whose "Concatenate" parameter is true adds no factor, because its
                 // selections are treated as one value rather than separate combinations.
@@ -369,7 +369,7 @@ namespace Quavoria.UP.Base.Models
         {
             long count = 1;
 
-            foreach (IdNameTableQueryObject qo in QueryObjects.Where(i => (i is IdNameTableQueryObject) & selectionTargets.Contains(i.Target) & i.IsActive & i.SqlWhereConstruction != SqlWhere.None))
+            foreach (IdNameTableQueryObject qo in QueryObjects.Where(i => (i is IdNameTableQueryObject) & selectionTargets.Contains(i.Target) & i.IsActive & i.SqlWhereConstruction != SqlWhere.Omit))
             {
                 // A "Concatenate" key whose value is anything other than true does not skip the
                 // filter.
@@ -399,7 +399,7 @@ namespace Quavoria.UP.Base.Models
         {
             long count = 1;
 
-            foreach (IdNameTableQueryObject qo in QueryObjects.Where(i => (i is IdNameTableQueryObject) & selectionTargets.Contains(i.Target) & i.IsActive & i.SqlWhereConstruction != SqlWhere.None))
+            foreach (IdNameTableQueryObject qo in QueryObjects.Where(i => (i is IdNameTableQueryObject) & selectionTargets.Contains(i.Target) & i.IsActive & i.SqlWhereConstruction != SqlWhere.Omit))
             {
                 if (qo.Parameters.Any(i => i.Key == "Concatenate"))
                     if (qo.Parameters.Where(i => i.Key == "Concatenate").First().ObjectValue.Equals(true))
@@ -438,7 +438,7 @@ namespace Quavoria.UP.Base.Models
 
             // This count ignores the "Concatenate" parameter, so it can report more combinations
             // than CheckSelectionPermutations allows through.
-            foreach (IdNameTableQueryObject qo in QueryObjects.Where(i => (i is IdNameTableQueryObject) & selectionTargets.Contains(i.Target) & i.IsActive & i.SqlWhereConstruction != SqlWhere.None))
+            foreach (IdNameTableQueryObject qo in QueryObjects.Where(i => (i is IdNameTableQueryObject) & selectionTargets.Contains(i.Target) & i.IsActive & i.SqlWhereConstruction != SqlWhere.Omit))
             {
                 if (qo.IdNameTable.SelectedItems.Count > 1)   //It´s only important to browse thru selected items when
                     count *= qo.IdNameTable.SelectedItems.Count;
@@ -474,7 +474,7 @@ namespace Quavoria.UP.Base.Models
             // foundItems serve only for their keys in the message.
             long valueCount = 0;
 
-            foreach (IdNameTableQueryObject qo in QueryObjects.Where(i => (i is IdNameTableQueryObject) & selectionTargets.Contains(i.Target) & i.IsActive & i.SqlWhereConstruction != SqlWhere.None))
+            foreach (IdNameTableQueryObject qo in QueryObjects.Where(i => (i is IdNameTableQueryObject) & selectionTargets.Contains(i.Target) & i.IsActive & i.SqlWhereConstruction != SqlWhere.Omit))
             {
                 if (qo.IdNameTable.SelectedItems.Count > 1)   //It´s only important to browse thru selected items when
                 {
@@ -513,7 +513,7 @@ namespace Quavoria.UP.Base.Models
         {
             int valueCount = 0;
 
-            foreach (IdNameTableQueryObject qo in QueryObjects.Where(i => (i is IdNameTableQueryObject) & selectionTargets.Contains(i.Target) & i.IsActive & i.SqlWhereConstruction != SqlWhere.None))
+            foreach (IdNameTableQueryObject qo in QueryObjects.Where(i => (i is IdNameTableQueryObject) & selectionTargets.Contains(i.Target) & i.IsActive & i.SqlWhereConstruction != SqlWhere.Omit))
             {
                 // & binds tighter than |, so this reads as "more than one selected, or exactly the
                 // lone wildcard".

@@ -113,7 +113,7 @@ namespace Quavoria.UP.Base.Models
                     Tables = { resultMessages, resultElementsInfo}
                 };
             }
-            else if (ReturnType == WebApiReturnType.Value)
+            else if (ReturnType == WebApiReturnType.DataTable)
             {
                 // In value mode only the messages table is returned, without element info, and the
                 // additional where conditions are left in place.

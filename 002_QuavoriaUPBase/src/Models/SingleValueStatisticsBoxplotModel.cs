@@ -1,12 +1,7 @@
-using Quavoria.UP.Base.Attributes;
-using Quavoria.UP.Base.Classes;
-using Quavoria.UP.Base.Database.Commands;
 using Quavoria.UP.Base.Database.Models;
 using Quavoria.UP.Base.Interfaces;
 using Quavoria.UP.Base.Models.ResultDatabase;
-using Quavoria.UP.Base.Settings;
 using Quavoria.UP.Base.Utility;
-using Quavoria.UP.Web;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -226,10 +221,10 @@ namespace Quavoria.UP.Base.Models
             {
                 QueryObjectsDefinitions.Add(new QueryObjectInfo(
                     target: QueryObjectTarget.OrderBy,
-                    sqlColumnName: @"Dummy.Dummy",
+                    queryKey: @"Dummy.Dummy",
                     source: QueryObjectSource.Database,
-                    type: QueryObjectType.OrderBy,
-                    db: QuavoriaDbType.ResultDb,
+                    queryType: QueryObjectType.OrderBy,
+                    queryTarget: QuavoriaDbType.ResultDb,
                     childClassProperties: new List<KeyValueObject>
                     {
                         new KeyValueObject(@"SqlWhereConstruction", SqlWhere.Omit),

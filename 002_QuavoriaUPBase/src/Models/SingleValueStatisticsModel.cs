@@ -1,12 +1,7 @@
-using Quavoria.UP.Base.Attributes;
-using Quavoria.UP.Base.Classes;
-using Quavoria.UP.Base.Database.Commands;
 using Quavoria.UP.Base.Database.Models;
 using Quavoria.UP.Base.Interfaces;
 using Quavoria.UP.Base.Models.ResultDatabase;
-using Quavoria.UP.Base.Settings;
 using Quavoria.UP.Base.Utility;
-using Quavoria.UP.Web;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -235,10 +230,10 @@ namespace Quavoria.UP.Base.Models
                 // excluded from each id-name table.
                 QueryObjectsDefinitions.Add(new QueryObjectInfo(
                     target: QueryObjectTarget.Instrument,
-                    sqlColumnName: @"ProtocolData.FkInstrument",
+                    queryKey: @"ProtocolData.FkInstrument",
                     source: QueryObjectSource.Database,
-                    type: QueryObjectType.IdNameTable,
-                    db: QuavoriaDbType.ResultDb,
+                    queryType: QueryObjectType.IdNameTable,
+                    queryTarget: QuavoriaDbType.ResultDb,
                     childClassProperties: new List<KeyValueObject>
                     {
                         new KeyValueObject(@"SqlWhereConstruction", SqlWhere.AndConcatenation),
@@ -264,10 +259,10 @@ namespace Quavoria.UP.Base.Models
             {
                 QueryObjectsDefinitions.Add(new QueryObjectInfo(
                     target: QueryObjectTarget.Parameter,
-                    sqlColumnName: @"ProtocolData.FkParameter",
+                    queryKey: @"ProtocolData.FkParameter",
                     source: QueryObjectSource.Database,
-                    type: QueryObjectType.IdNameTable,
-                    db: QuavoriaDbType.ResultDb,
+                    queryType: QueryObjectType.IdNameTable,
+                    queryTarget: QuavoriaDbType.ResultDb,
                     childClassProperties: new List<KeyValueObject>
                     {
                         new KeyValueObject(@"SqlWhereConstruction", SqlWhere.AndConcatenation),
@@ -296,10 +291,10 @@ namespace Quavoria.UP.Base.Models
             {
                 QueryObjectsDefinitions.Add(new QueryObjectInfo(
                     target: QueryObjectTarget.Mode,
-                    sqlColumnName: @"ProtocolData.FkMode",
+                    queryKey: @"ProtocolData.FkMode",
                     source: QueryObjectSource.Database,
-                    type: QueryObjectType.IdNameTable,
-                    db: QuavoriaDbType.ResultDb,
+                    queryType: QueryObjectType.IdNameTable,
+                    queryTarget: QuavoriaDbType.ResultDb,
                     childClassProperties: new List<KeyValueObject>
                     {
                         new KeyValueObject(@"SqlWhereConstruction", SqlWhere.AndConcatenation),
@@ -328,10 +323,10 @@ namespace Quavoria.UP.Base.Models
             {
                 QueryObjectsDefinitions.Add(new QueryObjectInfo(
                     target: QueryObjectTarget.Location,
-                    sqlColumnName: @"ProtocolData.FkLocation",
+                    queryKey: @"ProtocolData.FkLocation",
                     source: QueryObjectSource.Database,
-                    type: QueryObjectType.IdNameTable,
-                    db: QuavoriaDbType.ResultDb,
+                    queryType: QueryObjectType.IdNameTable,
+                    queryTarget: QuavoriaDbType.ResultDb,
                     childClassProperties: new List<KeyValueObject>
                     {
                         new KeyValueObject(@"SqlWhereConstruction", SqlWhere.AndConcatenation),
@@ -360,10 +355,10 @@ namespace Quavoria.UP.Base.Models
             {
                 QueryObjectsDefinitions.Add(new QueryObjectInfo(
                     target: QueryObjectTarget.Instance,
-                    sqlColumnName: @"ProtocolData.FkChannel",
+                    queryKey: @"ProtocolData.FkChannel",
                     source: QueryObjectSource.Database,
-                    type: QueryObjectType.IdNameTable,
-                    db: QuavoriaDbType.ResultDb,
+                    queryType: QueryObjectType.IdNameTable,
+                    queryTarget: QuavoriaDbType.ResultDb,
                     childClassProperties: new List<KeyValueObject>
                     {
                         new KeyValueObject(@"SqlWhereConstruction", SqlWhere.AndConcatenation),

@@ -1,13 +1,7 @@
-using Quavoria.UP.Base.Attributes;
-using Quavoria.UP.Base.Classes;
-using Quavoria.UP.Base.Database.Commands;
 using Quavoria.UP.Base.Database.Models;
-using Quavoria.UP.Base.Exceptions;
 using Quavoria.UP.Base.Interfaces;
 using Quavoria.UP.Base.Models.ResultDatabase;
-using Quavoria.UP.Base.Settings;
 using Quavoria.UP.Base.Utility;
-using Quavoria.UP.Web;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -241,10 +235,10 @@ namespace Quavoria.UP.Base.Models
             {
                 QueryObjectsDefinitions.Add(new QueryObjectInfo(
                     target: QueryObjectTarget.Serial,
-                    sqlColumnName: @"MainData.Serial",
+                    queryKey: @"MainData.Serial",
                     source: QueryObjectSource.Database,
-                    type: QueryObjectType.ValueList,
-                    db: QuavoriaDbType.ResultDb,
+                    queryType: QueryObjectType.ValueList,
+                    queryTarget: QuavoriaDbType.ResultDb,
                     childClassProperties: new List<KeyValueObject>
                     {
                         new KeyValueObject(@"SqlWhereConstruction", SqlWhere.AndConcatenation),
@@ -263,10 +257,10 @@ namespace Quavoria.UP.Base.Models
             {
                 QueryObjectsDefinitions.Add(new QueryObjectInfo(
                     target: QueryObjectTarget.OrderBy,
-                    sqlColumnName: @"Dummy.Dummy",
+                    queryKey: @"Dummy.Dummy",
                     source: QueryObjectSource.Database,
-                    type: QueryObjectType.OrderBy,
-                    db: QuavoriaDbType.ResultDb,
+                    queryType: QueryObjectType.OrderBy,
+                    queryTarget: QuavoriaDbType.ResultDb,
                     childClassProperties: new List<KeyValueObject>
                     {
                         new KeyValueObject(@"SqlWhereConstruction", SqlWhere.Omit),

@@ -240,7 +240,7 @@ namespace Quavoria.UP.Base.Models
             // assignment wins, so only one message is ever reported. A missing collection or
             // connection string overrides an undefined command.
             string returnValue = "";
-            if (SelectedCommand == WebApiCommand.NotDefined)
+            if (SelectedCommand == WebApiCommand.CommandUnknown)
                 returnValue = "The ThematicModel's SelectedCommand is not defined.";
             // QueryObjectList itself is assumed non-null here; only its QueryObjects collection is
             // checked. A target other than ParamDb or ResultDb needs no connection string.

@@ -106,7 +106,7 @@ namespace Quavoria.UP.Base.Models
                 };
                 return dataSet;
             }
-            else if (ReturnType == WebApiReturnType.Chart)
+            else if (ReturnType == WebApiReturnType.DataTable)
             {
                 var resultDbCommands = dbManager.DbCommands as IResultDbCommands;
                 var dataTable = resultDbCommands.GetTopNRejects(dbManager, this);

@@ -900,13 +900,13 @@ namespace Quavoria.UP.Base.Utility
             // The second filter, when it matches anything, replaces the first. Only active,
             // filterable objects whose target is not in queryObjectTargets are kept. If it matches
             // nothing, the unrestricted list stays.
-            if (qoc.QueryObjects.Any(i => i.IsActive && i.SqlWhereConstruction != SqlWhereConstruction.NoPropertyToManipulate))
+            if (qoc.QueryObjects.Any(i => i.IsActive && i.SqlWhereConstruction != SqlWhere.Omit))
             {
-                queryObjects = qoc.QueryObjects.Where(i => i.IsActive && i.SqlWhereConstruction != SqlWhereConstruction.NoPropertyToManipulate).ToList();
+                queryObjects = qoc.QueryObjects.Where(i => i.IsActive && i.SqlWhereConstruction != SqlWhere.Omit).ToList();
             }
-            if (queryObjectTargets != null && qoc.QueryObjects.Any(i => !queryObjectTargets.Contains(i.Target) && i.IsActive && i.SqlWhereConstruction != SqlWhereConstruction.NoPropertyToManipulate))
+            if (queryObjectTargets != null && qoc.QueryObjects.Any(i => !queryObjectTargets.Contains(i.Target) && i.IsActive && i.SqlWhereConstruction != SqlWhere.Omit))
             {
-                queryObjects = qoc.QueryObjects.Where(i => !queryObjectTargets.Contains(i.Target) && i.IsActive && i.SqlWhereConstruction != SqlWhereConstruction.NoPropertyToManipulate).ToList();
+                queryObjects = qoc.QueryObjects.Where(i => !queryObjectTargets.Contains(i.Target) && i.IsActive && i.SqlWhereConstruction != SqlWhere.Omit).ToList();
             }
 
             List<FilterDocOds_Record> records = new List<FilterDocOds_Record>();

@@ -5,6 +5,8 @@ namespace Quavoria.UP.Base.WebApi
     /// </summary>
     public enum CommunicationValidation
     {
+        // First, so it is the value of a response whose service sent no check (service version 1).
+        Undefined,
         Compatible,
         ClientOutdated,
         ServiceOutdated,

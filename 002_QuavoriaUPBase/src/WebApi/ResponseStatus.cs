@@ -28,7 +28,10 @@ namespace Quavoria.UP.Base.WebApi
         File_NotFound = 1300,
         File_PermissionDenied = 1301,
         File_WrongFileFormat = 1302,
-        File_InvalidFileSignature = 1303
+        File_InvalidFileSignature = 1303,
+
+        NoPersistanceData = 1400,
+        User_NoPersistanceData = 1401
         #endregion
     }
 }

@@ -6,6 +6,10 @@ namespace Quavoria.UP.Base.WebApi
     public enum SerializationType
     {
         Xml,
-        Binary
+        Binary,
+        /// <summary>
+        /// DataTable or DataSet as JSON, read with DataTableCustomFormatter.
+        /// </summary>
+        Custom
     }
 }

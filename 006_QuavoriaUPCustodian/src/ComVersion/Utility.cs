@@ -9,18 +9,18 @@ namespace Quavoria.UP.Custodian.ComVersion
         {
             if (client_major.Equals(0) && Versions.This.Major.Equals(1) && Versions.This.Minor.Equals(0))
             {
-                return CommunicationValidation.Ok;
+                return Base.WebApi.CommunicationValidation.Compatible;
             }
             if (client_major > Versions.This.Major)
             {
-                return CommunicationValidation.Incompatible;
+                return Base.WebApi.CommunicationValidation.ServiceOutdated;
             }
             if (client_major == Versions.This.Major)
             {
-                return CommunicationValidation.Ok;
+                return Base.WebApi.CommunicationValidation.Compatible;
             }
 
-            return CommunicationValidation.OutOfDate;
+            return Base.WebApi.CommunicationValidation.ClientOutdated;
 
         }
     }

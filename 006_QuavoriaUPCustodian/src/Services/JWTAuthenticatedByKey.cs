@@ -44,7 +44,7 @@ namespace Quavoria.UP.Custodian.Services
                 if (User != null)
                 {
                     var tokenHandler = new JwtSecurityTokenHandler();
-                    var key = System.Text.Encoding.ASCII.GetBytes("REPLACE_WITH_SIGNING_KEY");
+                    var key = System.Text.Encoding.ASCII.GetBytes("REPLACE_WITH_SIGNING_KEY_OF_32_BYTES");
                     var tokenDescriptor = new SecurityTokenDescriptor
                     {
                         Subject = new ClaimsIdentity(new Claim[]

@@ -27,7 +27,7 @@ namespace Quavoria.UP.Custodian.Services
                 case UiMessage.eType.Debug:
                     _logger.LogDebug(message);
                     break;
-                case UiMessage.eType.Information:
+                case UiMessage.eType.Info:
                 case UiMessage.eType.Highlight:
                     _logger.LogInformation(message);
                     break;
@@ -35,7 +35,7 @@ namespace Quavoria.UP.Custodian.Services
                     _logger.LogWarning(message);
                     break;
                 case UiMessage.eType.Error:
-                case UiMessage.eType.FatalError:
+                case UiMessage.eType.Fatal:
                     _logger.LogError(message);
                     break;
                 default:

@@ -16,7 +16,7 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
         /// Any null among the three columns gives 0. A result of 2 or 4 counts as "good after
         /// repeat" (4) when this is not the last test and the last result was 1.
         /// </summary>
-        public static int RepeatResultIndex(DataRow r)
+        public static int RepeatResultIndex(this DataRow r)
         {
             // the column RepeatResult has the following coding
             // PlannedToRepeat  ->  returns 0
@@ -49,7 +49,7 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
         }
 
 
-        public static string RepeatResultText(DataRow r)
+        public static string RepeatResultText(this DataRow r)
         {
             int ri = RepeatResultIndex(r);
             string rt = "";
@@ -99,7 +99,7 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
         /// Missing times become DateTime.MinValue, so a missing first-test time produces a very
         /// large age in days.
         /// </summary>
-        public static string AgeOfUnit(DataRow r)
+        public static string AgeOfUnit(this DataRow r)
         {
             return Age(RecordTools.DateTimeRowItem(r, "Time").Subtract(RecordTools.DateTimeRowItem(r, "TimeOfFirstTest")));
         }
@@ -141,7 +141,7 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
 
     public static class RecordTools
     {
-        public static bool BoolRowItem(DataRow r, string sel)
+        public static bool BoolRowItem(this DataRow r, string sel)
         {
             bool ok = false;
             try
@@ -159,7 +159,7 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
         /// T must be the exact boxed type of the column value, otherwise the cast throws and is
         /// rethrown with the column name.
         /// </summary>
-        public static string RowItem<T>(DataRow r, string sel)
+        public static string RowItem<T>(this DataRow r, string sel)
         {
             string ri = String.Empty;
             try
@@ -173,12 +173,12 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
             return ri;
         }
 
-        public static int IntRowItem(DataRow r, string sel)
+        public static int IntRowItem(this DataRow r, string sel)
         {
             return IntRowItem(r, sel, -1);
         }
 
-        public static int IntRowItem(DataRow r, string sel, int defInt)
+        public static int IntRowItem(this DataRow r, string sel, int defInt)
         {
             int ri = defInt;
             try
@@ -192,12 +192,12 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
             return ri;
         }
 
-        public static string RoundedFloatRowItem(DataRow r, string sel)
+        public static string RoundedFloatRowItem(this DataRow r, string sel)
         {
             return RoundedFloatRowItem(r, sel, -1.0);
         }
 
-        public static string RoundedFloatRowItem(DataRow r, string sel, double defFloat)
+        public static string RoundedFloatRowItem(this DataRow r, string sel, double defFloat)
         {
             double ri = defFloat;
             try
@@ -227,7 +227,7 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
             return "f" + (3 - lg10v).ToString();
         }
 
-        public static DateTime DateTimeRowItem(DataRow r, string sel)
+        public static DateTime DateTimeRowItem(this DataRow r, string sel)
         {
             DateTime ri = DateTime.MinValue;
             try
@@ -241,7 +241,7 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
             return ri;
         }
 
-        public static string TimeRowItem(DataRow r, string sel)
+        public static string TimeRowItem(this DataRow r, string sel)
         {
             try
             {

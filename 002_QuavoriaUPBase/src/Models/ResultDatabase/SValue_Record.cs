@@ -1,4 +1,3 @@
-using Quavoria.UP.Base.Models.Definitions;
 using System;
 
 namespace Quavoria.UP.Base.Models.ResultDatabase

@@ -70,6 +70,9 @@ public class TotalRollup
     protected SortedList<string,SortKeyAndId> m_benchNames;
     protected Dictionary<string,SortKeyAndId> m_typeNames;
     protected List<StringAndQuantity> m_typeQuantity;
+    // Period covered by the records; the total rows carry it.
+    protected DateTime m_dateFrom;
+    protected DateTime m_dateUntil;
     #endregion
 
     #region Sort Helper
@@ -165,6 +168,14 @@ public class TotalRollup
         {
             m_typeNames.Add(r.TypeName,new SortKeyAndId(0,r.TypeId));
         }
+        if( m_dateFrom == default(DateTime) || r.DateFrom < m_dateFrom )
+        {
+            m_dateFrom = r.DateFrom;
+        }
+        if( r.DateUntil > m_dateUntil )
+        {
+            m_dateUntil = r.DateUntil;
+        }
     }
 
     protected void AddRollupDataAndProvideSortIndex( List<TestResultCountOds_Record> trs )
@@ -247,7 +258,7 @@ public class TotalRollup
                 }
             }
             // Total row per bench; type id -1 and type sort key 1 put it ahead of the real types.
-            TestResultCountOds_Record r = new TestResultCountOds_Record(b.Key,"Total",ok,nok,all,-1,b.Value.ItemId);
+            TestResultCountOds_Record r = new TestResultCountOds_Record(b.Key,"Total",ok,nok,all,-1,b.Value.ItemId,m_dateFrom,m_dateUntil);
             r.BenchSortKey = m_benchNames[b.Key].SortKey;
             r.TypeSortKey = 1;
             trs.Add(r);
@@ -268,14 +279,14 @@ public class TotalRollup
             }
             // Total row per type; its unit count is also stored in m_typeQuantity for ranking the
             // types.
-            TestResultCountOds_Record r = new TestResultCountOds_Record("Total",t.Key,ok,nok,all,t.Value.ItemId,-1);
+            TestResultCountOds_Record r = new TestResultCountOds_Record("Total",t.Key,ok,nok,all,t.Value.ItemId,-1,m_dateFrom,m_dateUntil);
             r.TypeSortKey = m_typeNames[t.Key].SortKey;
             r.BenchSortKey = 1;
             trs.Add(r);
             m_typeQuantity.Add(new StringAndQuantity(r.TypeName,all));
         }
         // Grand total over every bench and type pair.
-        TestResultCountOds_Record rTotal = new TestResultCountOds_Record("Total","Total",tOk,tNok,tAll,-1,-1);
+        TestResultCountOds_Record rTotal = new TestResultCountOds_Record("Total","Total",tOk,tNok,tAll,-1,-1,m_dateFrom,m_dateUntil);
         rTotal.TypeSortKey = 1;
         rTotal.BenchSortKey = 1;
         trs.Add(rTotal);
