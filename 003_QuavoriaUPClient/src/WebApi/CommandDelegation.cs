@@ -5,7 +5,6 @@ using Quavoria.UP.Base.Database;
 using Quavoria.UP.Base.Models;
 using Quavoria.UP.Base.Database.Models;
 
-using Quavoria.UP.Base.Database.Adapter;
 using System;
 using System.Threading.Tasks;
 
@@ -14,17 +13,18 @@ using Quavoria.UP.Base.Interfaces;
 using Quavoria.UP.Base.WebApi;
 using Quavoria.UP.Base.FileDownload;
 using Quavoria.UP.Base.LangResources;
-using Models = Quavoria.UP.Base.Models;
 
 namespace Quavoria.UP.Client.WebApi
 {
+    using Models = Quavoria.UP.Base.Models;
+
     /// <summary>
     /// Routes a command either to the local database through DbManager or to the web service,
     /// always reporting the outcome in a CmdDelReturn rather than throwing.
     /// </summary>
     public static class CommandDelegation
     {
-        public static async Task<CmdDelReturn> Delegate(bool isLocal, ThematicModel thematicModel, CommonAppWorkspace commonAppWorkspace, SerializationType serializationType = SerializationType.Data, Type returnType = null, bool netFramework = true)
+        public static async Task<CmdDelReturn> Delegate(bool isLocal, ThematicModel thematicModel, CommonAppWorkspace commonAppWorkspace, SerializationType serializationType = SerializationType.Xml, Type returnType = null, bool netFramework = true)
         {
             var dummyCmdInfo = new CmdDelReturn();
             // Base checks run before the token reset so an invalid model or missing DbManager
@@ -64,7 +64,7 @@ namespace Quavoria.UP.Client.WebApi
             
         }
 
-        public static async Task<CmdDelReturn> InitialRequest(CommonAppWorkspace commonAppWorkspace, SerializationType serializationType = SerializationType.Data, Type returnType = null, string customerReportLogoKey = "", string downloadLocation = "", bool netFramework = true)
+        public static async Task<CmdDelReturn> InitialRequest(CommonAppWorkspace commonAppWorkspace, SerializationType serializationType = SerializationType.Xml, Type returnType = null, string customerReportLogoKey = "", string downloadLocation = "", bool netFramework = true)
         {
             var cmdReturn = await WebApiCommunicator.SendInitialRequest(commonAppWorkspace, serializationType, returnType, customerReportLogoKey, downloadLocation, netFramework);
             if (cmdReturn == null)
@@ -256,12 +256,12 @@ namespace Quavoria.UP.Client.WebApi
         private static async Task<bool> CheckLocalRequirements(CommonAppWorkspace commonAppWorkspace, CmdDelReturn cmdDelReturn, ThematicModel thematicModel = null)
         {
             // The command set must be selected for the target before the connection string is
-            // switched; targets other than Results and Param keep the current connection string.
+            // switched; targets other than ResultDb and ParamDb keep the current connection string.
             commonAppWorkspace.DbManager.SetDbCommandsInstance(thematicModel.Target);
             
-            if (thematicModel.Target == QuavoriaDbType.Results)
+            if (thematicModel.Target == QuavoriaDbType.ResultDb)
                 commonAppWorkspace.DbManager.ConnectionString = thematicModel.QueryObjectList.ResultDbConnectionString;
-            else if (thematicModel.Target == QuavoriaDbType.Param)
+            else if (thematicModel.Target == QuavoriaDbType.ParamDb)
                 commonAppWorkspace.DbManager.ConnectionString = thematicModel.QueryObjectList.ParamDbConnectionString;
 
             try

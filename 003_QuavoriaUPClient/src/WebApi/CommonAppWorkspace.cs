@@ -6,12 +6,9 @@ using Quavoria.UP.Base.Models;
 using System;
 using System.Security;
 using Quavoria.Project;
-using Quavoria.Project.XmlFunction;
-using Quavoria.UP.Base.Database.Adapter;
 using Quavoria.UP.Database.Models;
 using Quavoria.UP.Custodian.Services;
 using Quavoria.UP.Custodian.Interfaces;
-using Quavoria.UP.Base.Custodian;
 
 namespace Quavoria.UP.Client.WebApi
 {
@@ -57,7 +54,7 @@ namespace Quavoria.UP.Client.WebApi
         /// The serializer context is stamped with the user name, and the user is handed to the
         /// authentication manager, so User reads it back from there.
         /// </summary>
-        public CommonAppWorkspace(ObjectSerializerContext sc, IUser user, IAuthenticationManager authenticationManager, SqlServerHost sqlServerHost = SqlServerHost.None)
+        public CommonAppWorkspace(ObjectSerializerContext sc, IUser user, IAuthenticationManager authenticationManager, SqlServerHost sqlServerHost = SqlServerHost.MsSqlServer)
         {
             sc.User = user.GetUserName();
             ObjectSerializerContext = sc;
@@ -83,14 +80,14 @@ namespace Quavoria.UP.Client.WebApi
             {
                 if (string.IsNullOrEmpty(ApplicationName))
                 {
-                    ApplicationName = ApplicationType.ProfessionalOpenReportGenerator.ToString();
+                    ApplicationName = ApplicationType.AnalysisToolbox.ToString();
                 }
 
                 FactoryModel = FactoryModel.Create(nameof(FactoryModel), ObjectSerializerContext);
 
                 // A DbManager set before initialization is kept; a default one is only created
-                // when no SQL host is chosen.
-                if (DbManager == null && SqlServerHost == SqlServerHost.None)
+                // for an MS SQL Server host.
+                if (DbManager == null && SqlServerHost == SqlServerHost.MsSqlServer)
                 {
                     DbManager = new MsSqlDbManager();
                 }
@@ -106,7 +103,7 @@ namespace Quavoria.UP.Client.WebApi
 
         /// <summary>
         /// Database persistence reuses the existing context and ignores the arguments; the other
-        /// types build a new zipped context that keeps persisted objects open.
+        /// types build a new zipped context.
         /// </summary>
         public ObjectSerializerContext CreateObjectSerializerContext(string applicationName, string userName, SecureString password = null)
         {
@@ -125,12 +122,11 @@ namespace Quavoria.UP.Client.WebApi
                         applicationName,
                         userName,
                         new PersistObjectXmlToCustodian(SerializationServiceConnection, AuthenticationManager, password),
-                        eSerializationFormat.Zipped,
-                        keepPersistObjectsOpen: true
+                        eSerializationFormat.Zipped
                         );
 
             }
-            else if(WebApiRequestPersistanceType == ConnectionStoreGeneral.eConnectionType.LocalXmlFile)
+            else if(WebApiRequestPersistanceType == ConnectionStoreGeneral.eConnectionType.File)
             {
                 return
                     new ObjectSerializerContext
@@ -139,8 +135,7 @@ namespace Quavoria.UP.Client.WebApi
                        SerializationDatabaseConnection,
                        applicationName,
                        userName,
-                       eSerializationFormat.Zipped,
-                       keepPersistObjectsOpen: true
+                       eSerializationFormat.Zipped
                       );
             }
 
@@ -151,8 +146,7 @@ namespace Quavoria.UP.Client.WebApi
                         SerializationServiceConnection,
                         applicationName,
                         userName,
-                        eSerializationFormat.Zipped,
-                        keepPersistObjectsOpen: true
+                        eSerializationFormat.Zipped
                         );
         }
 

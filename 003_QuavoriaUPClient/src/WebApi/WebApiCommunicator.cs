@@ -9,12 +9,10 @@
     using System.Runtime.Serialization;
     using System.Threading.Tasks;
     using Quavoria.Project;
-    using Quavoria.Project.Reflection;
     using Quavoria.UP.Base.ApiVersion;
     using Quavoria.UP.Base.Database;
     using Quavoria.UP.Base.LangResources;
     using Quavoria.UP.Base.Models;
-    using Quavoria.UP.Base.Plots;
     using Quavoria.UP.Base.Utility;
     using Quavoria.UP.Base.WebApi;
     using Quavoria.UP.Custodian.Models;
@@ -64,8 +62,8 @@
                     if (returnCode == 0)
                         return cmdDelReturn;
 
-                    // check serialization type
-                    if (serializationType == SerializationType.Xml)
+                    // every serialization type but Custom is answered with an XmlTransferObject
+                    if (serializationType != SerializationType.Custom)
                     {
                         using (var stream = await response.Content.ReadAsStreamAsync())
                         {
@@ -160,8 +158,8 @@
                     if (returnCode == 0)
                         return cmdDelReturn;
 
-                    // check serialization type
-                    if (serializationType == SerializationType.Xml)
+                    // every serialization type but Custom is answered with an XmlTransferObject
+                    if (serializationType != SerializationType.Custom)
                     {
                         // get response as Xml serialized string
                         using (var stream = await response.Content.ReadAsStreamAsync())
@@ -222,7 +220,7 @@
         /// <param name="serializationType">The type of serialization.</param>
         /// <param name="netFramework">Indicates if the Quavoria Web API targets the .NET Framework.</param>
         /// <returns>The CmdDelReturn object.</returns>
-        public static async Task<CmdDelReturn> SendConnectionTest(CommonAppWorkspace commonAppWorkspace, WebServiceType webServiceType, SerializationType serializationType, bool netFramework = true)
+        public static async Task<CmdDelReturn> SendConnectionTest(CommonAppWorkspace commonAppWorkspace, WebServiceType webServiceType, SerializationType serializationType = SerializationType.Xml, bool netFramework = true)
         {
             var cmdDelReturn = new CmdDelReturn();
 
@@ -410,7 +408,7 @@
                             }
 
                             cmdDelReturn.Value = filePath;
-                            UiMessage.Display("Wav '" + fileName + "' successfully downloaded to " + downloadSettings.DownloadedWavLocation, UiMessage.eType.Information);
+                            UiMessage.Display("Wav '" + fileName + "' successfully downloaded to " + downloadSettings.DownloadedWavLocation, UiMessage.eType.Info);
                         }
                         else if (returnCode == 2)
                         {
@@ -511,7 +509,7 @@
                             }
 
                             cmdDelReturn.Value = filePath;
-                            UiMessage.Display("Archive '" + fileName + "' successfully downloaded to " + downloadSettings.DownloadedArchiveLocation, UiMessage.eType.Information);
+                            UiMessage.Display("Archive '" + fileName + "' successfully downloaded to " + downloadSettings.DownloadedArchiveLocation, UiMessage.eType.Info);
                         }
                         else if (returnCode == 2)
                         {
@@ -710,9 +708,9 @@
         /// <param name="xmlTransferObject">The XmlTransferObject object.</param>
         private static void CheckQuavoriaStatusCode(CmdDelReturn cmdDelReturn, XmlTransferObject xmlTransferObject)
         {
-            // check client version
-            if (xmlTransferObject.Communication.Equals(CommunicationValidation.Undefined) && xmlTransferObject.Major == 1)
-                xmlTransferObject.Communication = CommunicationValidation.Outdated;
+            // check client version (a 1.x service sends no Communication, which reads as the first member, Compatible)
+            if (xmlTransferObject.Communication.Equals(CommunicationValidation.Compatible) && xmlTransferObject.Major == 1)
+                xmlTransferObject.Communication = CommunicationValidation.ServiceOutdated;
 
             switch (xmlTransferObject.Communication)
             {
@@ -722,7 +720,7 @@
                     // Major and Minor after a version mismatch.
                     cmdDelReturn.Value = xmlTransferObject;
                     break;
-                case CommunicationValidation.Outdated:
+                case CommunicationValidation.ServiceOutdated:
                     cmdDelReturn.SetError(LangResource.WebApiCommunicator_ServiceOutdated + $" (Service: {xmlTransferObject.Major.ToString()}.{xmlTransferObject.Minor.ToString()}, Client: {Versions.This.ToString()}).", UiMessage.eType.Error);
                     cmdDelReturn.Value = xmlTransferObject;
                     break;
@@ -739,28 +737,28 @@
                     cmdDelReturn.Value = xmlTransferObject;
                     break;
                 case ResponseStatus.RequestCanceled:
-                    cmdDelReturn.SetError(LangResource.WebApiCommunicator_RequestCanceled, UiMessage.eType.Information, productMessage);
+                    cmdDelReturn.SetError(LangResource.WebApiCommunicator_RequestCanceled, UiMessage.eType.Info, productMessage);
                     break;
-                case ResponseStatus.NoPermissionFound:
+                case ResponseStatus.PermissionModel_NotFound:
                     cmdDelReturn.SetError(LangResource.WebApiCommunicator_NoPermissionFound + xmlTransferObject.User, UiMessage.eType.Error, productMessage);
                     break;
-                case ResponseStatus.PermissionDenied:
+                case ResponseStatus.PermissionModel_Denied:
                     cmdDelReturn.SetError(LangResource.WebApiCommunicator_PermissionDenied + xmlTransferObject.User, UiMessage.eType.Error, productMessage);
                     break;
                 case ResponseStatus.Values_NoData:
-                    cmdDelReturn.SetError(LangResource.WebApiCommunicator_Values_NoData, UiMessage.eType.Information, productMessage);
+                    cmdDelReturn.SetError(LangResource.WebApiCommunicator_Values_NoData, UiMessage.eType.Info, productMessage);
                     break;
                 case ResponseStatus.UserSpecificFactoryModel_NoLines:
-                    cmdDelReturn.SetError(LangResource.WebApiCommunicator_UserSpecificFactoryModel_NoLines, UiMessage.eType.Information, productMessage);
+                    cmdDelReturn.SetError(LangResource.WebApiCommunicator_UserSpecificFactoryModel_NoLines, UiMessage.eType.Info, productMessage);
                     break;
-                case ResponseStatus.FileNotFound:
+                case ResponseStatus.File_NotFound:
                     cmdDelReturn.SetError(LangResource.WebApiCommunicator_FileNotFound, UiMessage.eType.Warning, productMessage);
                     break;
-                case ResponseStatus.NoFilePermission:
+                case ResponseStatus.File_PermissionDenied:
                     cmdDelReturn.SetError(LangResource.WebApiCommunicator_NoFilePermission, UiMessage.eType.Error, productMessage);
                     break;
                 case ResponseStatus.File_InvalidFileSignature:
-                    cmdDelReturn.SetError(LangResource.WebApiCommunicator_File_InvalidFileSignature, UiMessage.eType.Information, productMessage);
+                    cmdDelReturn.SetError(LangResource.WebApiCommunicator_File_InvalidFileSignature, UiMessage.eType.Info, productMessage);
                     break;
                 case ResponseStatus.File_WrongFileFormat:
                     cmdDelReturn.SetError(LangResource.WebApiCommunicator_File_WrongFileFormat, UiMessage.eType.Error, productMessage);
