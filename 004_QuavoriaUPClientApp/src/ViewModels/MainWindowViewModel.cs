@@ -1163,7 +1163,7 @@ namespace Quavoria.UP.Client.App.ViewModels
                 {
                     Quavoria.Project.UiMessage.Display(e.Error.Message, e.Error.Message, Quavoria.Project.UiMessage.eType.Error);
                     Quavoria.Project.UiMessage.eType mType = Quavoria.Project.UiMessage.eType.Error;
-                    string msg = Quavoria.UP.Client.WPF.Models.Utility.CheckErrorMessage(BgwOperation.ToString(), e.Error.Message, ref mType);
+                    string msg = Quavoria.UP.Client.WPF.Models.Utility.CheckErrorMessage(BgwOperation.ToString(), e.Error.Message, out mType);
                     SortedList<string, Object> values = new SortedList<string, Object>()
                     {
                         { "Msg", msg },

@@ -10,23 +10,12 @@ using Quavoria.UP.Base.Models;
 using System.Dynamic;
 using Quavoria.UP.Mvvm.WPF.ViewModel;
 
-using Quavoria.UP.Base.Models.QueryObjects;
-using Quavoria.UP.Base.Misc;
 
 using Quavoria.UP.Client.WPF;
 using Quavoria.UP.Client.WPF.Models;
-using Quavoria.UP.Client.WPF.DialogViewModels;
-using Quavoria.UP.Client.WPF.DialogViewModels.ReportColumnsMetaDataDialog;
-using Quavoria.UP.Client.WPF.Mediators;
-using Quavoria.UP.Client.WPF.ClavisConfig;
-using Quavoria.UP.Client.WPF.ClavisConfig.DataViewModels;
-using Quavoria.UP.Client.WPF.ClavisConfig.ViewModels;
-using Quavoria.UP.Client.WPF.ReportEditor.DataViewModels;
 using System.Windows.Controls;
 using System.Windows;
 using Quavoria.UP.Client.WPF.DataViewModels.General;
-using Quavoria.ViewModelProvider;
-using Quavoria.ViewModelProvider.View;
 
 namespace Quavoria.UP.Client.WPF.ContainerViewModels
 {

@@ -1,6 +1,5 @@
 using Quavoria.Project;
 using Quavoria.UP.Client.WPF.DataViewModels.General;
-using Quavoria.UP.Client.WPF.WizardWorkList;
 using System.Collections.Generic;
 using System.Data;
 using System.Xml.Serialization;

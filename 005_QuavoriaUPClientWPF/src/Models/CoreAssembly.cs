@@ -10,6 +10,6 @@ namespace Quavoria.UP.Client.WPF.Models
         /// <summary>
         /// Read once, from the assembly containing CoreAssembly rather than the entry assembly.
         /// </summary>
-        public static readonly Version Version = Reference.GetName().Version;
+        public static readonly System.Version Version = Reference.GetName().Version;
     }
 }

@@ -1,5 +1,5 @@
 using Quavoria.Project.Json;
-using Quavoria.UP.Base.Utility.WebPalFunctions;
+using static Quavoria.UP.Base.Utility.WebPalFunctions;
 using System;
 using System.Data;
 using System.Globalization;

@@ -1,5 +1,4 @@
 using System;
-using Quavoria.UP.Base.Models.QueryObjects;
 
 namespace Quavoria.UP.Client.WPF.Models
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Quavoria.UP.Client.WPF.ReportEditor.DataViewModels;
 using Quavoria.UP.Client.WPF.DataViewModels.General;
 
 namespace Quavoria.UP.Client.WPF.Models

@@ -2,12 +2,8 @@ using Quavoria.UP.Base.Models;
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using Quavoria.UP.Client.WPF.DataViewModels.General.BenchDatabase;
 using Quavoria.UP.Client.WPF.DataViewModels.General;
 using System.Windows;
-using Quavoria.UP.Client.WPF.DataViewModels.General.InjectorDatabase;
-using Quavoria.UP.Client.WPF.DataViewModels.General.PlungerDatabase;
-using Quavoria.UP.Client.WPF.DataViewModels.General.ToolsDatabase;
 
 
 namespace Quavoria.UP.Client.WPF.Models

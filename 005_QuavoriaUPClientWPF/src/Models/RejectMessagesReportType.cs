@@ -1,4 +1,3 @@
-using Quavoria.UP.Base.Models.TaskResultDB.Report;
 
 namespace Quavoria.UP.Client.WPF.Models
 {

@@ -1,4 +1,4 @@
-using Quavoria.Project.UiMessage;
+using static Quavoria.Project.UiMessage;
 using Quavoria.UP.Base.Database.Models;
 using Quavoria.UP.Base.Models;
 using Quavoria.UP.Base.Utility;

@@ -1,5 +1,5 @@
 using Quavoria.Project.Json;
-using Quavoria.Project.UiMessage;
+using static Quavoria.Project.UiMessage;
 using Quavoria.UP.Base.Models;
 using Quavoria.UP.Base.Utility;
 using Quavoria.UP.Base.WebApi;

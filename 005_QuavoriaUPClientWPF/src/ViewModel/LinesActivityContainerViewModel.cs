@@ -1,10 +1,9 @@
-using Quavoria.Project.UiMessage;
+using static Quavoria.Project.UiMessage;
 using Quavoria.UP.Base.Models;
 using Quavoria.UP.Base.Utility;
 using Quavoria.UP.Base.WebApi;
 using Quavoria.UP.Client.WebApi;
 using Quavoria.UP.Client.WPF.ContainerViewModels;
-using Quavoria.UP.Client.WPF.DataViewModels.Base;
 using Quavoria.UP.Client.WPF.DataViewModels.General;
 using Quavoria.UP.Client.WPF.LangResources;
 using Quavoria.UP.Client.WPF.Models;

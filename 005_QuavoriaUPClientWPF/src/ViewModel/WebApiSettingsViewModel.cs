@@ -1,5 +1,5 @@
 using Quavoria.Project;
-using Quavoria.Project.ConnectionStoreGeneral;
+using static Quavoria.Project.ConnectionStoreGeneral;
 using Quavoria.UP.Base.Database;
 using Quavoria.UP.Base.Database.Models;
 using Quavoria.UP.Base.LangResources;

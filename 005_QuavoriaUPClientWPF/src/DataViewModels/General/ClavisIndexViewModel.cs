@@ -1,7 +1,5 @@
 using Quavoria.UP.Base.Database.Models;
 using Quavoria.UP.Base.Models;
-using Quavoria.UP.Client.WPF.Common;
-using Quavoria.UP.Client.WPF.DataViewModels.Filters;
 using System;
 
 namespace Quavoria.UP.Client.WPF.DataViewModels.General

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Quavoria.UP.Base.Models;
 using Quavoria.UP.Client.WPF.Models;
 using Quavoria.UP.Mvvm.WPF.ViewModel;
-using Quavoria.UP.Mvvm.WPF.Model.Data;
 using System.Globalization;
 using System.Reflection;
 

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using Quavoria.UP.Base.Models;
-using Quavoria.UP.Mvvm.WPF.Core.Wpf;
 using System.Windows.Data;
 
 namespace Quavoria.UP.Client.WPF.DataViewModels.General

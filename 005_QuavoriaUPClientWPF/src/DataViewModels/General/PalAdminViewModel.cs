@@ -1,8 +1,6 @@
 using Quavoria.UP.Base.Database.Models;
 using Quavoria.UP.Base.Models;
 using Quavoria.UP.Base.Utility;
-using Quavoria.UP.Client.WPF.Common;
-using Quavoria.UP.Client.WPF.DataViewModels.Filters;
 using System;
 using System.Collections.Generic;
 

@@ -1,13 +1,7 @@
-using Quavoria.UP.Base.ExceptionLogging;
-using Quavoria.UP.Base.Extensions;
 using Quavoria.UP.Base.Models;
-using Quavoria.UP.Client.WPF.Helpers;
 using Quavoria.UP.Client.WPF.Models;
 using Quavoria.UP.Client.WPF.ViewModel;
 using Quavoria.UP.Mvvm.WPF;
-using Quavoria.UP.Mvvm.WPF.Helpers;
-using Quavoria.UP.Reporting.Interfaces;
-using Quavoria.UP.Reporting.WPF.ViewModel;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

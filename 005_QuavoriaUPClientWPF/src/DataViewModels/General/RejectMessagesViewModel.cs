@@ -8,7 +8,6 @@ using System.Text;
 using System.Windows.Input;
 using Quavoria.UP.Base.Models.ResultDatabase;
 using Quavoria.UP.Base.Utility;
-using Quavoria.UP.Client.WPF.DataViewModels.Filters;
 namespace Quavoria.UP.Client.WPF.DataViewModels.General
 {
     /// <summary>

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using Quavoria.UP.Base.Models.ResultDatabase;
 using Quavoria.UP.Base.Utility;
-using Quavoria.UP.Client.WPF.DataViewModels.Filters;
 namespace Quavoria.UP.Client.WPF.DataViewModels.General
 {
     /// <summary>

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Dynamic.Core;
 using System.Text;
-using Quavoria.UP.Client.WPF.Utility;
 using System.IO;
 using System.Reflection;
 

@@ -1,7 +1,5 @@
 using Quavoria.UP.Base.Models;
 using Quavoria.UP.Base.Utility;
-using Quavoria.UP.Client.WPF.Common;
-using Quavoria.UP.Client.WPF.DataViewModels.Filters;
 using System;
 using System.Collections.Generic;
 

@@ -7,12 +7,10 @@ using System.Linq;
 using System.Windows.Input;
 using Quavoria.UP.Base;
 using Quavoria.UP.Base.ApiVersion;
-using Quavoria.UP.Base.Converters;
 using Quavoria.UP.Base.Database.Models;
 using Quavoria.UP.Base.LangResources;
 using Quavoria.UP.Base.Models;
 using Quavoria.UP.Mvvm.WPF.ViewModel;
-using Quavoria.UP.Client.WPF.DataViewModels.DataAnalysis;
 
 namespace Quavoria.UP.Client.WPF.DataViewModels.General
 {

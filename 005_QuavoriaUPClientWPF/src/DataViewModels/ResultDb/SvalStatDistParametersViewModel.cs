@@ -1,6 +1,5 @@
 using Quavoria.UP.Base.Models;
 using Quavoria.UP.Base.Models.ResultDatabase;
-using Quavoria.UP.Base.Services.LocalizationSubscriberServices;
 using Quavoria.UP.Client.WPF.Models;
 using Quavoria.UP.Client.WPF.ViewModel;
 using Quavoria.UP.Mvvm.WPF.ViewModel;
