@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Quavoria.UP.Base;
 using Quavoria.UP.Base.Models.ResultDatabase;
-using Quavoria.UP.Base.Models.ResultDatabase.UserTableExport;
 namespace Quavoria.UP.Reporting.WPF.Tools
 {
     /// <summary>

@@ -47,20 +47,28 @@ namespace Quavoria.UP.Reporting.WPF.Tools {
             m_doc = new XmlDocument();
             // With no resolver, loading never fetches external DTDs or entities.
             m_doc.XmlResolver = null;
-            // With no path the document stays empty and m_nsmgr stays null.
-            if (m_report.ReportPath == "") {
+            // With no path and no embedded resource the document stays empty and m_nsmgr stays
+            // null.
+            if (string.IsNullOrEmpty(m_report.ReportPath) && string.IsNullOrEmpty(m_report.ReportEmbeddedResource)) {
                 return false;
             }
             try {
-                // ---
-                // The report path is relative, so resolve the physical path
-                // against the application base directory.
-                // ---
-                string reportPath = m_report.ReportPath;
-                // Example: the base directory plus "Reports/TopNReject/TopNRejectPie.rdlc" gives
-                // an absolute path with backslash separators under that directory.
-                string fullPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, reportPath));
-                m_doc.Load(fullPath);
+                if (string.IsNullOrEmpty(m_report.ReportPath)) {
+                    // A definition embedded in this assembly, such as RejectMessages.rdlc.
+                    using (Stream stream = typeof(ProcessReport).Assembly.GetManifestResourceStream(m_report.ReportEmbeddedResource)) {
+                        m_doc.Load(stream);
+                    }
+                } else {
+                    // ---
+                    // The report path is relative, so resolve the physical path
+                    // against the application base directory.
+                    // ---
+                    string reportPath = m_report.ReportPath;
+                    // Example: the base directory plus "Reports/TopNReject/TopNRejectPie.rdlc" gives
+                    // an absolute path with backslash separators under that directory.
+                    string fullPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, reportPath));
+                    m_doc.Load(fullPath);
+                }
             } catch(XmlException) {
                 // Only malformed XML returns false; a missing file or an access failure propagates
                 // to the caller.

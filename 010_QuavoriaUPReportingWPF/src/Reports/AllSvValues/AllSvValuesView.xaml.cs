@@ -58,7 +58,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.AllSvValues
         private void _reportViewer_ZoomChange(object sender, Microsoft.Reporting.WinForms.ZoomChangeEventArgs e)
         {
             IZoomChanged zoomChanged = (IZoomChanged)this.DataContext;
-            zoomChanged.TriggerZoomChanged(new ZoomSettings(e.ZoomMode, e.ZoomPercent));
+            zoomChanged.TriggerZoomChanged(new ZoomSettings((ZoomSetting)e.ZoomMode, e.ZoomPercent));
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.AllSvValues
                 }
 
                 ZoomSettings zoomSettings = ((IGetZoomSettings)this.DataContext).GetZoomSettings();
-                this._reportViewer.ZoomMode = zoomSettings.ZoomMode;
+                this._reportViewer.ZoomMode = (Microsoft.Reporting.WinForms.ZoomMode)zoomSettings.ZoomMode;
                 // Zero keeps the viewer's default percent for the chosen mode.
                 if (zoomSettings.ZoomPercent > 0)
                 {

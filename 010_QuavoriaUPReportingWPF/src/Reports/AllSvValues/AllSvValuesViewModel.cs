@@ -10,7 +10,6 @@ using Quavoria.UP.Mvvm.WPF.ViewModel;
 using Quavoria.UP.Reporting.WPF.Tools;
 
 using Quavoria.UP.Base.Models;
-using Quavoria.UP.Base.DataModel;
 using Quavoria.UP.Base.Interfaces;
 
 using Quavoria.UP.Reporting.LangResource;
@@ -77,7 +76,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.AllSvValues
         /// <summary>
         /// Percent 0 means not set; the view ignores percents that are not above 0.
         /// </summary>
-        private ZoomSettings m_zoomSettings = new ZoomSettings(ZoomSetting.ZoomPercent, 0);
+        private ZoomSettings m_zoomSettings = new ZoomSettings(ZoomSetting.Percent, 0);
 
         public ZoomSettings GetZoomSettings()
         {

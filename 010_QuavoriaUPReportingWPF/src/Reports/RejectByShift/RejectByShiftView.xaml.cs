@@ -51,7 +51,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectByShift
         /// </summary>
         private void _reportViewer_ZoomChange(object sender, ZoomChangeEventArgs e)
         {
-            ((IZoomChanged)DataContext).TriggerZoomChanged(new ZoomSettings(e.ZoomMode, e.ZoomPercent));
+            ((IZoomChanged)DataContext).TriggerZoomChanged(new ZoomSettings((ZoomSetting)e.ZoomMode, e.ZoomPercent));
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectByShift
 
                 // Set zoom settings
                 ZoomSettings zoomSettings = ((IGetZoomSettings)DataContext).GetZoomSettings();
-                _reportViewer.ZoomMode = zoomSettings.ZoomMode;
+                _reportViewer.ZoomMode = (ZoomMode)zoomSettings.ZoomMode;
                 // A zero or negative percent keeps the viewer's current percent and only applies
                 // the mode.
                 if (zoomSettings.ZoomPercent > 0) { _reportViewer.ZoomPercent = zoomSettings.ZoomPercent; }
@@ -142,7 +142,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectByShift
                 else
                 {
                     loop = 0;
-                    Project.UiMessage.Display(Base.LangResources.LangResource.ReportViewer_ReportGenerationError, ex.Message, Project.UiMessage.eType.ERROR);
+                    Project.UiMessage.Display(Base.LangResources.LangResource.ReportViewer_ReportGenerationError, ex.Message, Project.UiMessage.eType.Error);
                 }
             }
         }

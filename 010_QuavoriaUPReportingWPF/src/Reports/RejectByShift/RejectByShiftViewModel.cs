@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 
 using Quavoria.UP.Mvvm.WPF.ViewModel;
 using Quavoria.UP.Reporting.WPF.Tools;
 
 using Quavoria.UP.Base.Models;
-using Quavoria.UP.Base.DataModel;
 using Quavoria.UP.Base.Interfaces;
 
 using Quavoria.UP.Reporting.LangResource;
@@ -81,7 +81,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectByShift
         /// ZoomPercent 0 means no percent has been chosen yet; the view skips setting ZoomPercent
         /// when it is not above 0.
         /// </summary>
-        private ZoomSettings m_zoomSettings = new ZoomSettings(ZoomSetting.ZoomPercent, 0);
+        private ZoomSettings m_zoomSettings = new ZoomSettings(ZoomSetting.Percent, 0);
 
         public ZoomSettings GetZoomSettings()
         {
@@ -266,15 +266,12 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectByShift
                 m_tbReject = tbReject;
             }
 
-            m_rejectByShiftParameters = new RejectByShiftParameters()
-            {
-                HeaderTitle = headerTitle,
-            };
-
             if (resultCountOverviewOds_Records != null)
             {
                 m_resultCountOverview = resultCountOverviewOds_Records;
             }
+
+            m_rejectByShiftParameters = NewRejectByShiftParameters(headerTitle);
 
             if (filterDocOds_Records != null)
             {
@@ -310,10 +307,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectByShift
             };
             ;
 
-            m_rejectByShiftParameters = new RejectByShiftParameters()
-            {
-                HeaderTitle = "Base Type",
-            };
+            m_rejectByShiftParameters = NewRejectByShiftParameters("Base Type");
 
             m_filter = new List<FilterDocOds_Record>()
             {
@@ -338,6 +332,26 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectByShift
                 ,CustomerReportLogo = logo
                 ,QuavoriaReportLogo = logo
             };
+        }
+
+        /// <summary>
+        /// The counts come from the overall record (Id 1), or the first one when there is none;
+        /// Selected lists the types of the rejects.
+        /// </summary>
+        private RejectByShiftParameters NewRejectByShiftParameters(string headerTitle)
+        {
+            var parameters = new RejectByShiftParameters() { HeaderTitle = headerTitle };
+            ResultCountOverviewOds_Record count = m_resultCountOverview?.FirstOrDefault(i => i.Id == 1) ?? m_resultCountOverview?.FirstOrDefault();
+            if (count != null)
+            {
+                parameters.Good = count.GoodUnits;
+                parameters.Reject = count.BadUnits;
+                parameters.Suspicious = count.Warnings;
+                parameters.Critical = count.NotEvaluatedUnits;
+                parameters.Total = count.AllUnits;
+            }
+            parameters.Selected = m_tbReject == null ? "" : string.Join(", ", m_tbReject.Select(i => i.Type).Distinct());
+            return parameters;
         }
 
         #endregion // methods

@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using System.IO;
-using Quavoria.UP.Base.LanguageSupport;
 using System.Reflection;
 
 namespace Quavoria.UP.Reporting.WPF.Reports.RejectMessages
@@ -55,7 +54,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectMessages
 
 		void _reportViewer_ZoomChange(object sender, ZoomChangeEventArgs e)
 		{
-			((IZoomChanged)DataContext).TriggerZoomChanged(new Base.Models.ZoomSettings(e.ZoomMode, e.ZoomPercent));
+			((IZoomChanged)DataContext).TriggerZoomChanged(new Base.Models.ZoomSettings((Base.Models.ZoomSetting)e.ZoomMode, e.ZoomPercent));
 		}
 
 		/// <summary>
@@ -131,7 +130,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectMessages
 				}
 
 				Base.Models.ZoomSettings zoomSetting = ((IGetZoomSettings)DataContext).GetZoomSettings();
-				_reportViewer.ZoomMode = zoomSetting.ZoomMode;
+				_reportViewer.ZoomMode = (ZoomMode)zoomSetting.ZoomMode;
 				
 				// A zero or negative percent leaves the viewer on the zoom mode alone.
 				if (zoomSetting.ZoomPercent > 0) 
@@ -168,7 +167,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectMessages
                 else
 				{
 					loop = 0;
-					Project.UiMessage.Display(Base.LangResources.LangResource.ReportViewer_ReportGenerationError, ex.Message, Project.UiMessage.eType.ERROR);
+					Project.UiMessage.Display(Base.LangResources.LangResource.ReportViewer_ReportGenerationError, ex.Message, Project.UiMessage.eType.Error);
 				}				
 			}
 		}

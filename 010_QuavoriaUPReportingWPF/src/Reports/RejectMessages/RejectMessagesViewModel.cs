@@ -17,7 +17,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectMessages
         List<FilterDocOds_Record> m_filter;
         List<StatusMessageSv> m_statusMessage;
         ReportEnvironment m_reportEnvironment;
-        ZoomSettings m_zoomSettings = new ZoomSettings(ZoomSetting.FullView);
+        ZoomSettings m_zoomSettings = new ZoomSettings(ZoomSetting.FullPage);
 
         /// <summary>
         /// From IGetRejectMessagesOds

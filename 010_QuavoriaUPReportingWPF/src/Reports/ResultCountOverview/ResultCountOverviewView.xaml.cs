@@ -63,7 +63,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.ResultCountOverview
         private void _reportViewer_ZoomChange(object sender, ZoomChangeEventArgs e)
         {
             IZoomChanged vm = (IZoomChanged)DataContext;
-            vm.TriggerZoomChanged(new Base.Models.ZoomSettings(e.ZoomMode, e.ZoomPercent));
+            vm.TriggerZoomChanged(new Base.Models.ZoomSettings((Base.Models.ZoomSetting)e.ZoomMode, e.ZoomPercent));
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.ResultCountOverview
 
                 //set zoom
                 Base.Models.ZoomSettings zoom = ((IGetZoomSettings)this.DataContext).GetZoomSettings();
-                _reportViewer.ZoomMode = zoom.ZoomMode;
+                _reportViewer.ZoomMode = (ZoomMode)zoom.ZoomMode;
                 // A percent of 0 means no stored percent, so only the zoom mode is applied.
                 if (zoom.ZoomPercent > 0)
                 {

@@ -50,7 +50,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.ResultHistoryRejects
         /// </summary>
         private void _reportViewer_ZoomChange(object sender, ZoomChangeEventArgs e)
         {
-            ((IZoomChanged)DataContext).TriggerZoomChanged(new ZoomSettings(e.ZoomMode, e.ZoomPercent));
+            ((IZoomChanged)DataContext).TriggerZoomChanged(new ZoomSettings((ZoomSetting)e.ZoomMode, e.ZoomPercent));
         }
 
         private void ConnectUpdateCommandToViewmodel(object sender, RoutedEventArgs e)
@@ -135,7 +135,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.ResultHistoryRejects
                 }
 
                 var z = ((IGetZoomSettings)DataContext).GetZoomSettings();
-                _reportViewer.ZoomMode = z.ZoomMode;
+                _reportViewer.ZoomMode = (ZoomMode)z.ZoomMode;
 
                 // A percent of zero or below leaves the viewer's current percent in place and only
                 // the zoom mode is applied.
@@ -174,7 +174,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.ResultHistoryRejects
                 else
                 {
                     loop = 0;
-                    UiMessage.Display(LangResource.ReportViewer_ReportGenerationError, ex.Message, UiMessage.eType.ERROR);
+                    UiMessage.Display(Base.LangResources.LangResource.ReportViewer_ReportGenerationError, ex.Message, UiMessage.eType.Error);
                 }
 
             }

@@ -56,7 +56,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalOfSerial
         /// <param name="e"></param>
         private void _reportViewer_ZoomChange(object sender, ZoomChangeEventArgs e)
         {
-            ((IZoomChanged)this.DataContext).TriggerZoomChanged(new Base.Models.ZoomSettings(e.ZoomMode, e.ZoomPercent));
+            ((IZoomChanged)this.DataContext).TriggerZoomChanged(new Base.Models.ZoomSettings((Base.Models.ZoomSetting)e.ZoomMode, e.ZoomPercent));
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalOfSerial
 
                 // Restore the last ZoomMode
                 var zoomSettings = ((IGetZoomSettings)DataContext).GetZoomSettings();
-                _reportViewer.ZoomMode = zoomSettings.ZoomMode;
+                _reportViewer.ZoomMode = (ZoomMode)zoomSettings.ZoomMode;
                 // A percent of zero or less keeps the zoom mode alone and does not override it
                 // with a percent.
                 if (zoomSettings.ZoomPercent > 0)

@@ -117,7 +117,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalOfSerial
             }
         }
 
-        private ZoomSettings m_zoomSettings = new ZoomSettings(ZoomSetting.FitPage, 0);
+        private ZoomSettings m_zoomSettings = new ZoomSettings(ZoomSetting.FullPage, 0);
         public ZoomSettings ZoomSettings
         {
             get { return m_zoomSettings; }

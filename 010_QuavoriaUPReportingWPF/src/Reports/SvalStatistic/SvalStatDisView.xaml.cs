@@ -90,7 +90,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
         void _reportViewer_ZoomChange(object sender, Microsoft.Reporting.WinForms.ZoomChangeEventArgs e)
         {
             (DataContext as IZoomChanged).TriggerZoomChanged(
-                new Base.Models.ZoomSettings(e.ZoomMode, e.ZoomPercent));
+                new Base.Models.ZoomSettings((Base.Models.ZoomSetting)e.ZoomMode, e.ZoomPercent));
         }
 
         void ConnectUpdateCommandToViewmodel(object sender, RoutedEventArgs e)
@@ -192,7 +192,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
                     (DataContext as IGetSvalStatDistParameters).GetSvalStatDistParameters());
 
                 ZoomSettings zoomSettings = (DataContext as IGetZoomSettings).GetZoomSettings();
-                _reportViewer.ZoomMode = zoomSettings.ZoomMode;
+                _reportViewer.ZoomMode = (ZoomMode)zoomSettings.ZoomMode;
                 // A zero or negative percent from the view model is skipped, leaving the viewer's
                 // current percent.
                 if (zoomSettings.ZoomPercent > 0)

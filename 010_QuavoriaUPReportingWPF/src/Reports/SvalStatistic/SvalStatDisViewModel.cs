@@ -28,7 +28,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
         private List<FilterDocOds_Record> m_filter;
         private List<StatusMessageSv> m_statusMessage;
         private ReportEnvironment m_reportEnvironment;
-        private ZoomSettings m_zoomSettings = new ZoomSettings(ZoomSetting.Auto, 0);
+        private ZoomSettings m_zoomSettings = new ZoomSettings(ZoomSetting.PageWidth, 0);
         private enum eXCategory { Index, IndexTime, Time, ProdTime };
         private ViewCommand m_triggeredViewCommand;
         private eXCategory m_xCategory;
@@ -363,35 +363,35 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
             }
             else
             {
-                DistributionModel.eAxisType         axisType         = DistributionModel.eAxisType.ValueAxis;
-                DistributionModel.eDistributionType distributionType = DistributionModel.eDistributionType.Gaussian;
+                DistributionModel.eAxisType         axisType         = DistributionModel.eAxisType.Normal;
+                DistributionModel.eDistributionType distributionType = DistributionModel.eDistributionType.Normal;
 
                 switch (m_svalStatDistParameters.DistributionAxisType)
                 {
-                    case TimeSeriesDistributionAxis.Value:
-                        axisType = DistributionModel.eAxisType.ValueAxis;
+                    case TimeSeriesDistributionAxis.Linear:
+                        axisType = DistributionModel.eAxisType.Normal;
                         break;
-                    case TimeSeriesDistributionAxis.Time:
-                        axisType = DistributionModel.eAxisType.TimeAxis;
+                    case TimeSeriesDistributionAxis.Log:
+                        axisType = DistributionModel.eAxisType.Log;
                         break;
-                    case TimeSeriesDistributionAxis.DeltaTime:
-                        axisType = DistributionModel.eAxisType.DeltaTimeAxis;
+                    case TimeSeriesDistributionAxis.SqrRoot:
+                        axisType = DistributionModel.eAxisType.Sqr;
                         break;
                     default:
-                        axisType = DistributionModel.eAxisType.ValueAxis;
+                        axisType = DistributionModel.eAxisType.Normal;
                         break;
                 }
 
                 switch (m_svalStatDistParameters.DistributionModelType)
                 {
-                    case TimeSeriesDistributionModel.Gaussian:
-                        distributionType = DistributionModel.eDistributionType.Gaussian;
+                    case TimeSeriesDistributionModel.Gauss:
+                        distributionType = DistributionModel.eDistributionType.Normal;
                         break;
-                    case TimeSeriesDistributionModel.LogNormal:
-                        distributionType = DistributionModel.eDistributionType.LogNormal;
+                    case TimeSeriesDistributionModel.TwoSidedGauss:
+                        distributionType = DistributionModel.eDistributionType.HalfNormal;
                         break;
                     default:
-                        distributionType = DistributionModel.eDistributionType.Gaussian;
+                        distributionType = DistributionModel.eDistributionType.Normal;
                         break;
                 }
 
@@ -597,8 +597,8 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
                                                       false,
                                                       100f,
                                                       50.0f,
-                                                      DistributionModel.eAxisType.ValueAxis,
-                      DistributionModel.eDistributionType.Gaussian);
+                                                      DistributionModel.eAxisType.Normal,
+                      DistributionModel.eDistributionType.Normal);
             m_svalDistribution = distributionOds.GetDistribution(m_svalStatistic);
 
             m_usedCurveColors = new List<int> {0,1,3,4,5};
@@ -745,7 +745,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
                         fastAver = fastAverager.NextAverage((float)record.Value);
 
                         var averRecord = new SvalStatistic_Record(record.Index, record.Time, record.ValueDescriptor, 3,
-                            Base.LangResources.LangResource.SingleValueStatistics_FastAverage, record.Serial, fastAver);
+                            Base.LangResources.LangResource.SingleValueStatistics_FastAverage, record.Serial, fastAver, record.IsTimeOfSerial);
                         averages.Add(averRecord);
                     }
                     if (m_svalStatParameters.ShowSlowAverage)
@@ -756,7 +756,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
                         slowAver = slowAverager.NextAverage((float)record.Value);
 
                         var averRecord = new SvalStatistic_Record(record.Index, record.Time, record.ValueDescriptor, 4,
-                            Base.LangResources.LangResource.SingleValueStatistics_SlowAverage, record.Serial, slowAver);
+                            Base.LangResources.LangResource.SingleValueStatistics_SlowAverage, record.Serial, slowAver, record.IsTimeOfSerial);
                         averages.Add(averRecord);
                     }
                     // A difference record is written only where the gap is larger than trendDelta,
@@ -768,7 +768,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
                     {
                         var difAver = Math.Abs(fastAver - slowAver);
                         var trendRecord = new SvalStatistic_Record(record.Index, record.Time, record.ValueDescriptor, 5,
-                            Base.LangResources.LangResource.SingleValueStatistics_AverageDiff, record.Serial, difAver);
+                            Base.LangResources.LangResource.SingleValueStatistics_AverageDiff, record.Serial, difAver, record.IsTimeOfSerial);
                         averages.Add(trendRecord);
                     }
                 }
@@ -800,7 +800,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
                         // The extra limit is a flat curve: one record per value record, with the
                         // same index, time and serial and the constant ExtraLimit as its value.
                         var s3 = new SvalStatistic_Record(record.Index, record.Time, record.ValueDescriptor, 2,
-                            Base.LangResources.LangResource.SingleValueStatistics_ExtraLimit, record.Serial, m_svalStatParameters.ExtraLimit);
+                            Base.LangResources.LangResource.SingleValueStatistics_ExtraLimit, record.Serial, m_svalStatParameters.ExtraLimit, record.IsTimeOfSerial);
                         extra.Add(s3);
                     }
                 }

@@ -141,7 +141,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
       set
       {
         m_triggeredViewCommand = value;
-        OnPropertyChanged("TriggeredViewCommand", raiseEventAlwaysTriggered: false);
+        OnPropertyChanged("TriggeredViewCommand", false);
       }
     }
 
@@ -154,7 +154,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
       set
       {
         m_zoomSettings = value;
-        OnPropertyChanged("ZoomSettings", raiseEventAlwaysTriggered: false);
+        OnPropertyChanged("ZoomSettings", false);
       }
     }
 

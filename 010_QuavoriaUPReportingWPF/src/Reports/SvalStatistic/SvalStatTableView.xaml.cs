@@ -66,7 +66,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
     /// <param name="e">Zoom details</param> 
     void _reportViewer_ZoomChange(object sender, ZoomChangeEventArgs e)
     {
-      ((IZoomChanged)DataContext).TriggerZoomChanged(new ZoomSettings(e.ZoomMode, e.ZoomPercent));
+      ((IZoomChanged)DataContext).TriggerZoomChanged(new ZoomSettings((ZoomSetting)e.ZoomMode, e.ZoomPercent));
     }
 
     void ConnectUpdateCommandToViewmodel(object sender, RoutedEventArgs e)
@@ -151,7 +151,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
 
         // Restore zoom settings 
         var zoomSettings = ((IGetZoomSettings)DataContext).GetZoomSettings();
-        _reportViewer.ZoomMode = zoomSettings.ZoomMode;
+        _reportViewer.ZoomMode = (ZoomMode)zoomSettings.ZoomMode;
         // A percent of 0 means none was stored; the mode alone is then applied.
         if(zoomSettings.ZoomPercent > 0)
           _reportViewer.ZoomPercent = zoomSettings.ZoomPercent;

@@ -102,7 +102,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
         /// Starts at fit-page with zero percent; the view only applies a percent above zero, so
         /// zero here leaves the mode alone.
         /// </summary>
-        private ZoomSettings m_zoomSettings = new ZoomSettings(ZoomSetting.FitPage, 0);
+        private ZoomSettings m_zoomSettings = new ZoomSettings(ZoomSetting.FullPage, 0);
 
         public ZoomSettings ZoomSettings
         {

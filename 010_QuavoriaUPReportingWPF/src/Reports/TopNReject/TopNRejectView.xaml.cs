@@ -57,7 +57,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.TopNReject {
         /// model.
         /// </summary>
         private void _reportViewer_ZoomChange(object sender, ZoomChangeEventArgs e) {
-            (DataContext as IZoomChanged).TriggerZoomChanged(new ZoomSettings(e.ZoomMode, e.ZoomPercent));
+            (DataContext as IZoomChanged).TriggerZoomChanged(new ZoomSettings((ZoomSetting)e.ZoomMode, e.ZoomPercent));
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.TopNReject {
 
                 // Set the zoom state
                 ZoomSettings zoomSettings = (DataContext as IGetZoomSettings).GetZoomSettings();
-                _reportViewer.ZoomMode = zoomSettings.ZoomMode;
+                _reportViewer.ZoomMode = (ZoomMode)zoomSettings.ZoomMode;
                 // A percent of 0 leaves the viewer's current percent, e.g. for PageWidth mode.
                 if (zoomSettings.ZoomPercent > 0) {
                     _reportViewer.ZoomPercent = zoomSettings.ZoomPercent;
