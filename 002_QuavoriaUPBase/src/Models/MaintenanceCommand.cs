@@ -5,6 +5,7 @@ namespace Quavoria.UP.Base.Models
     /// </summary>
     public enum MaintenanceCommand
     {
-        Stop
+        Stop,
+        Reload
     }
 }

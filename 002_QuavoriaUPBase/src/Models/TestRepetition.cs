@@ -9,6 +9,7 @@ namespace Quavoria.UP.Base.Models
         FirstTest = 3,
         CurrentRejects = 4,
         DirectTest = 5,
-        NTests = 6
+        NTests = 6,
+        AllTests = 7
     }
 }

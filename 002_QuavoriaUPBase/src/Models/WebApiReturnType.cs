@@ -9,6 +9,10 @@ namespace Quavoria.UP.Base.Models
         Report,
         Xml,
         View,
-        File
+        File,
+        /// <summary>
+        /// No result is requested.
+        /// </summary>
+        None
     }
 }

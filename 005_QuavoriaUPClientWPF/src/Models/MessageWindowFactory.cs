@@ -39,7 +39,7 @@ namespace Quavoria.UP.Client.WPF.Models
             string msg = arguments.ContainsKey("Msg") ? arguments["Msg"].ToString() : "";
             string label = arguments.ContainsKey("Label") ? arguments["Label"].ToString() : "";
             UiMessage.eType msgType = arguments.ContainsKey("MsgType") ? (UiMessage.eType)arguments["MsgType"] : UiMessage.eType.UiReject;
-            MessageBoxType msgBoxType = arguments.ContainsKey("MsgBoxType") ? (MessageBoxType)arguments["MsgBoxType"] : MessageBoxType.OK;
+            MessageBoxType msgBoxType = arguments.ContainsKey("MsgBoxType") ? (MessageBoxType)arguments["MsgBoxType"] : MessageBoxType.Ok;
             // Link stays null when absent, unlike the text fields, which default to an empty
             // string.
             string link = arguments.ContainsKey("Link") ? arguments["Link"].ToString() : null;
@@ -60,7 +60,7 @@ namespace Quavoria.UP.Client.WPF.Models
             string msg = arguments.ContainsKey("Msg") ? arguments["Msg"].ToString() : "";
             string label = arguments.ContainsKey("Label") ? arguments["Label"].ToString() : "";
             UiMessage.eType msgType = arguments.ContainsKey("MsgType") ? (UiMessage.eType)arguments["MsgType"] : UiMessage.eType.UiReject;
-            MessageBoxType msgBoxType = arguments.ContainsKey("MsgBoxType") ? (MessageBoxType)arguments["MsgBoxType"] : MessageBoxType.OK;
+            MessageBoxType msgBoxType = arguments.ContainsKey("MsgBoxType") ? (MessageBoxType)arguments["MsgBoxType"] : MessageBoxType.Ok;
             
             dialogViewModel = new CommandBoxViewModel(new CommandBoxModel(msg, label, msgType, msgBoxType), commandCollection);
 
@@ -76,7 +76,7 @@ namespace Quavoria.UP.Client.WPF.Models
             string msg = arguments.ContainsKey("Msg") ? arguments["Msg"].ToString() : "";
             string label = arguments.ContainsKey("Label") ? arguments["Label"].ToString() : "";
             UiMessage.eType msgType = arguments.ContainsKey("MsgType") ? (UiMessage.eType)arguments["MsgType"] : UiMessage.eType.UiReject;
-            MessageBoxType msgBoxType = arguments.ContainsKey("MsgBoxType") ? (MessageBoxType)arguments["MsgBoxType"] : MessageBoxType.OK;
+            MessageBoxType msgBoxType = arguments.ContainsKey("MsgBoxType") ? (MessageBoxType)arguments["MsgBoxType"] : MessageBoxType.Ok;
 
             dialogViewModel = new FeaturesBoxViewModel(new FeaturesBoxModel(msg, label, msgType, msgBoxType), featuresCollection);
 
@@ -96,7 +96,7 @@ namespace Quavoria.UP.Client.WPF.Models
             UiMessage.eType msgType = arguments.ContainsKey("MsgType") ? (UiMessage.eType)arguments["MsgType"] : UiMessage.eType.UiReject;
             // The favorites dialog defaults to Yes/No buttons, whereas the other dialogs default
             // to OK.
-            MessageBoxType msgBoxType = arguments.ContainsKey("MsgBoxType") ? (MessageBoxType)arguments["MsgBoxType"] : MessageBoxType.YESNO;
+            MessageBoxType msgBoxType = arguments.ContainsKey("MsgBoxType") ? (MessageBoxType)arguments["MsgBoxType"] : MessageBoxType.OkCancel;
 
             dialogViewModel = new GeneralViewModels.FavoritesBoxViewModel(new FavoritesBoxModel(msg, label, msgType, msgBoxType), favorites);
 

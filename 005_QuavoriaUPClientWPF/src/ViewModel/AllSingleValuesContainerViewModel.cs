@@ -371,8 +371,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (checkReturn.ObjectValue is eType)
                 {
                     eType msgType = (eType)checkReturn.ObjectValue;
-                    var msgBoxType = MessageBoxType.OK;
-                    if (msgType == eType.Question) msgBoxType = MessageBoxType.YesNo;
+                    var msgBoxType = MessageBoxType.Ok;
+                    if (msgType == eType.Decision) msgBoxType = MessageBoxType.OkCancel;
                     SortedList<string, object> messageArguments = new SortedList<string, object>
                     {
                         { "Msg", checkReturn.Key },
@@ -382,13 +382,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     messageWindowFactory.CreateNewWindow(messageArguments);
                     // An OK box is information only and always stops here; a Yes/No question
                     // continues only when the user does not cancel.
-                    if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.OK) return;
+                    if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.Ok) return;
                 }
                 // Opening in a new tab hands the selection to another tab instead of loading here,
                 // so this tab's worker stays idle.
                 if (IsOpenInNewTab)
                 {
-                    Utility.OpenInNewTab(SelectedViewModel, ThematicModelType.AllSvWA);
+                    Utility.OpenInNewTab(SelectedViewModel, ThematicModelType.AllSingleValues);
                 }
                 else
                 {
@@ -432,13 +432,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             // as a DataSet, the other path as a DataTable.
             if (IsWebPalReport)
             {
-                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.WebpalFunctions;
-                result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.NewtonSoft, typeof(DataSet), true);
+                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Report;
+                result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataSet), true);
             }
             else
             {
                 SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataTable;
-                result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.NewtonSoft, typeof(DataTable), true);
+                result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataTable), true);
             }
             return result;
         }
@@ -495,7 +495,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         {
                             { "Msg", msg },
                             { "MsgType", msgType },
-                            { "MsgBoxType", MessageBoxType.OK }
+                            { "MsgBoxType", MessageBoxType.Ok }
                         };
                 messageWindowFactory.CreateNewWindow(messageArguments);
             }
@@ -517,7 +517,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         if (TransferedViewModel != null & TransferedLoadData)
                         {
                             //Transfered Load Data
-                            if (TransferedViewModel.ReturnType == WebApiReturnType.WebpalFunctions) IsWebPalReport = true; else IsWebPalReport = false;
+                            if (TransferedViewModel.ReturnType == WebApiReturnType.Report) IsWebPalReport = true; else IsWebPalReport = false;
                             BgwOperation = BackgoundWorkerOperation.LoadData;
                             // This runs from RunWorkerCompleted of the same worker; by the time
                             // the completed handler runs the worker is no longer busy, so starting
@@ -548,8 +548,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                             SortedList<string, object> messageArguments = new SortedList<string, object>
                             {
                                { "Msg", LangResources.LangResources.General_NoData },
-                               { "MsgType", eType.Information },
-                               { "MsgBoxType", MessageBoxType.OK }
+                               { "MsgType", eType.Info },
+                               { "MsgBoxType", MessageBoxType.Ok }
                             };
                             messageWindowFactory.CreateNewWindow(messageArguments);
                         }

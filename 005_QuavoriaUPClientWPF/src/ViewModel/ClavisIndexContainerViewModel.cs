@@ -98,7 +98,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 {
                     if (IsOpenInNewTab)
                     {
-                        Utility.OpenInNewTab(value, ThematicModelType.LineConfig);
+                        Utility.OpenInNewTab(value, ThematicModelType.ClavisIndex);
                         return;
                     }
                     selectedViewModel.PropertyChanged -= OnViewModelPropertyChanged;
@@ -345,16 +345,16 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
                 if (kv.ObjectValue is UiMessage.eType msgType)
                 {
-                    var msgBtnType = MessageBoxType.OK;
+                    var msgBtnType = MessageBoxType.Ok;
                     if (msgType == UiMessage.eType.Decision)
-                        msgBtnType = MessageBoxType.DecisionCancel;
+                        msgBtnType = MessageBoxType.OkCancel;
 
                     if (messageWindowFactory != null)
                     {
                         var properties = new SortedList<string, object> { { "Msg", kv.Key }, { "MsgType", msgType }, { "MsgBoxType", msgBtnType } };
                         messageWindowFactory.CreateNewWindow(properties);
 
-                        if (messageWindowFactory.IsCancel || msgBtnType == MessageBoxType.OK)
+                        if (messageWindowFactory.IsCancel || msgBtnType == MessageBoxType.Ok)
                             return;
                     }
                 }
@@ -413,7 +413,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         private void GetDistinctColumnValues()
         {
-            DTableViewModel.GetDistinctColumnValues(SelectedViewModel);
+            DTableViewModel.GetDistinctColumnValues(SelectedViewModel, false);
         }
 
         private void AdjustSelectionBox(bool enableAll)

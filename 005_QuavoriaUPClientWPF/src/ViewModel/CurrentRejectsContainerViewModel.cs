@@ -517,7 +517,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             {
                 foreach (FMLine item in AppWorkspace.FactoryModel.Lines)
                 {
-                    FMLineViewModel flvm = new FMLineViewModel(item);
+                    FMLineViewModel flvm = new FMLineViewModel(item, null);
                     flvm.PropertyChanged += OnViewModelPropertyChanged;
                     Lines.Add(flvm);
                 }
@@ -612,9 +612,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             // The indexer throws if the line has no id/name tables.
             selectedViewModel.UpdateIdNameTables(ConfigurationParameters.IdNameTableCollection[rejectStatsByBench.Line]);
 
-            if (selectedViewModel.ContainsQueryObjectViewModel(QueryObjectTarget.FMTestRegTestBench))
+            if (selectedViewModel.ContainsQueryObjectViewModel(QueryObjectTarget.TestBench))
             {
-                IdNameTableQueryObjectViewModel vmQueryObject = selectedViewModel.GetQueryObjectViewModelByKey(QueryObjectTarget.FMTestRegTestBench, false) as IdNameTableQueryObjectViewModel;
+                IdNameTableQueryObjectViewModel vmQueryObject = selectedViewModel.GetQueryObjectViewModelByKey(QueryObjectTarget.TestBench, false) as IdNameTableQueryObjectViewModel;
 
                 // "*" means all test benches. The bench filter is switched on only for a specific
                 // bench, but the item is passed on in either case.
@@ -663,15 +663,15 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             }
 
             // For any other command, an empty CmdDelReturn is returned.
-            if (SelectedViewModel.SelectedCommand == WebApiCommand.GetCurrentRejects)
+            if (SelectedViewModel.SelectedCommand == WebApiCommand.SelectData)
             {
-                // The result is requested as Raw and deserialized as a DataSet, which is the form
-                // LoadDynamicReport expects.
-                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Raw;
+                // The result is requested as plain data, not a report, and deserialized as a
+                // DataSet, which is the form LoadDynamicReport expects.
+                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataTable;
                 pmCommandDelegation = await CommandDelegation.Delegate(IsLocal,
                                                                        SelectedViewModel.ThematicModel,
                                                                        AppWorkspace,
-                                                                       SerializationType.PmJSonString,
+                                                                       SerializationType.Xml,
                                                                        typeof(DataSet),
                                                                        true);
             }
@@ -693,11 +693,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             if (ViewModelCollection != null)
             {
-                // With AutomaticChangePersistence on, the collection is serialized as
-                // ToBeTriggered. Otherwise it is serialized as a workspace request.
+                // With AutomaticChangePersistence on, the written selections also become their
+                // backup. Otherwise they are only written.
                 ViewModelCollection.Serialize(ConfigurationParameters.AutomaticChangePersistence ?
-                                              ThematicModelSerialization.ToBeTriggered :
-                                              ThematicModelSerialization.WorkspaceRequest);
+                                              ThematicModelSerialization.SetBackup :
+                                              ThematicModelSerialization.None);
             }
 
             // The worker handlers are detached, so a job that is still running does not update
@@ -720,7 +720,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             {
                 if(!BgWorker.IsBusy)
                 {
-                    SelectedViewModel.SelectedCommand = WebApiCommand.GetCurrentRejects;
+                    SelectedViewModel.SelectedCommand = WebApiCommand.SelectData;
 
                     KeyValueObject check = SelectedViewModel.CheckSelection();
                     Project.UiMessage.eType msgType;
@@ -730,10 +730,10 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     {
                         msgType = (Project.UiMessage.eType)check.ObjectValue;
 
-                        MessageBoxType msgBoxType = MessageBoxType.YesNo;
+                        MessageBoxType msgBoxType = MessageBoxType.OkCancel;
 
-                        if (msgType == Project.UiMessage.eType.ERROR)
-                            msgBoxType = MessageBoxType.OkOnly;
+                        if (msgType == Project.UiMessage.eType.Error)
+                            msgBoxType = MessageBoxType.Ok;
 
                         SortedList<string, object> args = new SortedList<string, object>
                         {
@@ -745,7 +745,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         messageWindowFactory.CreateNewWindow(args);
                         // A Yes/No box always stops the run, whatever the answer. An error box
                         // stops it only when the window reports cancel.
-                        if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.YesNo)
+                        if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.OkCancel)
                             return;
                     }
 
@@ -756,8 +756,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         SortedList<string, object> args = new SortedList<string, object>
                         {
                             { "Msg", "Please select at least 1 line." },
-                            { "MsgType", Project.UiMessage.eType.ERROR},
-                            { "MsgBoxType", MessageBoxType.OkOnly}
+                            { "MsgType", Project.UiMessage.eType.Error},
+                            { "MsgBoxType", MessageBoxType.Ok}
                         };
 
                         messageWindowFactory.CreateNewWindow(args);
@@ -811,7 +811,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 {
                     { "Msg", msg},
                     { "MsgType", msgtype},
-                    { "MsgBoxType", MessageBoxType.YesNo}
+                    { "MsgBoxType", MessageBoxType.OkCancel}
                 };
                 messageWindowFactory.CreateNewWindow(args);
                 return;
@@ -845,7 +845,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 }
                 else if (BgwOperation == BackgoundWorkerOperation.LoadData)
                 {
-                    if (SelectedViewModel.SelectedCommand == WebApiCommand.GetCurrentRejects)
+                    if (SelectedViewModel.SelectedCommand == WebApiCommand.SelectData)
                     {
                         // The result is kept in Data so that Update can re-render it later without
                         // a new query.
@@ -858,7 +858,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         private void LoadFromDatabaseBGW(DoWorkEventArgs e)
         {
-            if (SelectedViewModel.SelectedCommand == WebApiCommand.GetCurrentRejects)
+            if (SelectedViewModel.SelectedCommand == WebApiCommand.SelectData)
             {
                 // .Result blocks the worker thread until the delegation finishes. DoWork has no
                 // dispatcher context, so this wait does not touch the UI thread.

@@ -586,13 +586,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 }
             }
 
-            if (SelectedViewModel.SelectedCommand == WebApiCommand.DatabaseMonitoring)
+            if (SelectedViewModel.SelectedCommand == WebApiCommand.SelectData)
             {
                 // The return type is set to 0 before each delegation.
                 SelectedViewModel.ThematicModel.ReturnType = 0;
 
                 del = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace,
-                          SerializationType.Json, typeof(DataSet), true);
+                          SerializationType.Xml, typeof(DataSet), true);
             }
 
             return del;
@@ -609,8 +609,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             if (ViewModelCollection != null)
             {
-                // Selections are saved on close only when AutomaticChangePersistence is true.
-                ViewModelCollection.Serialize(this.ConfigurationParameters.AutomaticChangePersistence == true ? ThematicModelSerialization.Save : ThematicModelSerialization.None);
+                // The written selections become their backup only when AutomaticChangePersistence is true.
+                ViewModelCollection.Serialize(this.ConfigurationParameters.AutomaticChangePersistence == true ? ThematicModelSerialization.SetBackup : ThematicModelSerialization.None);
             }
 
             // Handlers are detached so a worker still finishing after close does not update this
@@ -624,17 +624,17 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             if (SelectedViewModel != null && !BgWorker.IsBusy)
             {
                 {
-                    SelectedViewModel.SelectedCommand = WebApiCommand.DatabaseMonitoring;
+                    SelectedViewModel.SelectedCommand = WebApiCommand.SelectData;
                     {
                         KeyValueObject keyValue = SelectedViewModel.CheckSelection();
                         // CheckSelection signals a problem by putting an eType in ObjectValue. An
                         // ok box always stops execution; a warning stops only if the user cancels.
                         if (keyValue.ObjectValue is eType message)
                         {
-                            MessageBoxType messageBoxType = MessageBoxType.ok;
-                            if (message == eType.WARNING)
+                            MessageBoxType messageBoxType = MessageBoxType.Ok;
+                            if (message == eType.Warning)
                             {
-                                messageBoxType = MessageBoxType.warning_yes_cancel;
+                                messageBoxType = MessageBoxType.OkCancel;
                             }
                             SortedList<String, object> values = new SortedList<String, object> {
                                 { "Msg", keyValue.Key } ,
@@ -642,7 +642,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                                 { "MsgBoxType", messageBoxType } };
                             messageWindowFactory.CreateNewWindow(values);
 
-                            if (messageWindowFactory.IsCancel || messageBoxType == MessageBoxType.ok) return;
+                            if (messageWindowFactory.IsCancel || messageBoxType == MessageBoxType.Ok) return;
                         }
 
                         // An empty line list always stops here, even though the message box offers
@@ -651,8 +651,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         {
                             SortedList<String, object> values = new SortedList<String, object> {
                                 { "Msg", "Please select at least 1 line." } ,
-                                { "MsgType", eType.WARNING },
-                                { "MsgBoxType", MessageBoxType.warning_yes_cancel } };
+                                { "MsgType", eType.Warning },
+                                { "MsgBoxType", MessageBoxType.OkCancel } };
                             messageWindowFactory.CreateNewWindow(values);
                             return;
                         }
@@ -756,7 +756,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 SortedList<String, object> values = new SortedList<String, object> {
                             { "Msg", msg } ,
                             { "MsgType", type1 },
-                            { "MsgBoxType",  MessageBoxType.ok } };
+                            { "MsgBoxType",  MessageBoxType.Ok } };
                 messageWindowFactory.CreateNewWindow(values);
                 return;
             }
@@ -789,7 +789,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 }
                 else if (BgwOperation == BackgoundWorkerOperation.LoadData)
                 {
-                    if (SelectedViewModel.SelectedCommand == WebApiCommand.DatabaseMonitoring)
+                    if (SelectedViewModel.SelectedCommand == WebApiCommand.SelectData)
                     {
                         // The raw DataSet is kept so a later Update notification can rebuild the
                         // table without querying again.
@@ -802,7 +802,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         private void LoadFromDatabaseBGW(DoWorkEventArgs e)
         {
-            if (SelectedViewModel.SelectedCommand == WebApiCommand.DatabaseMonitoring)
+            if (SelectedViewModel.SelectedCommand == WebApiCommand.SelectData)
             {
                 // Blocks the worker thread on the async Load; this runs inside DoWork, so no UI
                 // thread is held while waiting.

@@ -400,15 +400,15 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             {
                 string l = "";
 
-                if (this.DbType == QuavoriaDbType.Parameter)
+                if (this.DbType == QuavoriaDbType.ParamDb)
                 {
                     l = Utility.GetLocalizedString(nameof(LangResources.LangResources.FacMod_ParamDb));
                 }
-                else if (this.DbType == QuavoriaDbType.Result)
+                else if (this.DbType == QuavoriaDbType.ResultDb)
                 {
                     l = Utility.GetLocalizedString(nameof(LangResources.LangResources.FacMod_ResultDb));
                 }
-                else if (this.DbType == QuavoriaDbType.Persistence)
+                else if (this.DbType == QuavoriaDbType.PersistenceDb)
                 {
                     l = Utility.GetLocalizedString(nameof(LangResources.LangResources.FacMod_PersistenceDb));
                 }
@@ -479,7 +479,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 SortedList<string, object> messageInfo = new SortedList<string, object>();
                 messageInfo.Add("Msg", e.Message);
                 messageInfo.Add("MsgType", Quavoria.Project.UiMessage.eType.Error);
-                messageInfo.Add("MsgBoxType", MessageBoxType.Null);
+                messageInfo.Add("MsgBoxType", MessageBoxType.Ok);
                 messageWindowFactory.CreateNewWindow(messageInfo);
             }
 
@@ -500,7 +500,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 SortedList<string, object> messageInfo = new SortedList<string, object>();
                 messageInfo.Add("Msg", e.Message);
                 messageInfo.Add("MsgType", Quavoria.Project.UiMessage.eType.Error);
-                messageInfo.Add("MsgBoxType", MessageBoxType.Null);
+                messageInfo.Add("MsgBoxType", MessageBoxType.Ok);
                 messageWindowFactory.CreateNewWindow(messageInfo);
             }
 

@@ -639,7 +639,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                         if (AcwProjectFile.Success) {
                             string acwProject = String.Empty;
                             _factoryModel.SerializeToXml(ref acwProject);
-                            AppWorkspace.DbManager.SetDbCommandsInstance(QuavoriaDbType.Persistence);
+                            AppWorkspace.DbManager.SetDbCommandsInstance(QuavoriaDbType.PersistenceDb);
 
                             // With no download location, the method returns before PostSave runs.
                             // Modified and the line flags stay set, so the next save tries again.
@@ -660,7 +660,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                                 SortedList<string, object> para = new SortedList<string, object> {
                                     {"Msg", msg },
                                     {"MsgType", UiMessage.eType.Info },
-                                    {"MsgBoxType", MessageBoxType.Standard }
+                                    {"MsgBoxType", MessageBoxType.Ok }
                                 };
 
                                 messageWindowFactory.CreateNewWindow(para);
@@ -671,7 +671,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                                 SortedList<string, object> para = new SortedList<string, object> {
                                     {"Msg", msg },
                                     {"MsgType", UiMessage.eType.Error },
-                                    {"MsgBoxType", MessageBoxType.Standard }
+                                    {"MsgBoxType", MessageBoxType.Ok }
                                 };
 
                                 messageWindowFactory.CreateNewWindow(para);
@@ -690,7 +690,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                         SortedList<string, object> para = new SortedList<string, object> {
                             {"Msg", msg },
                             {"MsgType", UiMessage.eType.Exception },
-                            {"MsgBoxType", MessageBoxType.Standard }
+                            {"MsgBoxType", MessageBoxType.Ok }
                         };
 
                         messageWindowFactory.CreateNewWindow(para);
@@ -714,7 +714,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                 SortedList<string, object> para = new SortedList<string, object> {
                     {"Msg", LangResources.LangResources.FactoryModelViewModel_NoChanges },
                     {"MsgType", UiMessage.eType.Info },
-                    {"MsgBoxType", MessageBoxType.Standard }
+                    {"MsgBoxType", MessageBoxType.Ok }
                 };
 
                 messageWindowFactory.CreateNewWindow(para);
@@ -805,7 +805,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                 SortedList<string, object> para = new SortedList<string, object> {
                     {"Msg", msg },
                     {"MsgType", UiMessage.eType.Exception },
-                    {"MsgBoxType", MessageBoxType.Standard }
+                    {"MsgBoxType", MessageBoxType.Ok }
                 };
 
                 messageWindowFactory.CreateNewWindow(para);
@@ -905,7 +905,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                 SortedList<string, object> para = new SortedList<string, object> {
                     {"Msg", LangResources.LangResources.FactoryModelViewModel_SerializationSuccess },
                     {"MsgType", UiMessage.eType.Info },
-                    {"MsgBoxType", MessageBoxType.Standard }
+                    {"MsgBoxType", MessageBoxType.Ok }
                 };
 
                 messageWindowFactory.CreateNewWindow(para);
@@ -927,7 +927,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                 SortedList<string, object> para = new SortedList<string, object> {
                     {"Msg", LangResources.LangResources.FactoryModelViewModel_SerializationFailure },
                     {"MsgType", UiMessage.eType.Error },
-                    {"MsgBoxType", MessageBoxType.Standard }
+                    {"MsgBoxType", MessageBoxType.Ok }
                 };
 
                 messageWindowFactory.CreateNewWindow(para);
@@ -1056,8 +1056,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
         /// module flags in the configuration decide which table sets are requested.
         /// </summary>
         private async Task<CmdDelReturn> RequestIdNameTables(FMLine line) {
-            GeneralThematicModel op = new GeneralThematicModel("LoadIdNameTables", line, QuavoriaDbType.None) {
-                SelectedCommand = WebApiCommand.GetDataSet
+            GeneralThematicModel op = new GeneralThematicModel("LoadIdNameTables", line, QuavoriaDbType.Unspecified) {
+                SelectedCommand = WebApiCommand.LoadIdNameTables
             };
 
             if (line.ResultDb != null) {
@@ -1079,7 +1079,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                 op.AddRequestParameter(new KeyValueObject("UpdateDatabase", false));
             }            
 
-            return await CommandDelegation.Delegate(IsLocal, op, AppWorkspace, SerializationType.DataContractBinary, typeof(DataSet));
+            return await CommandDelegation.Delegate(IsLocal, op, AppWorkspace, SerializationType.Xml, typeof(DataSet));
         }
 
         /// <summary>
@@ -1088,25 +1088,25 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
         /// </summary>
         private async Task<CmdDelReturn> RequestUpdateIdNameTables(FMLine line, QuavoriaDbType target) {
             GeneralThematicModel op = new GeneralThematicModel("UpdateIdNameTables", line, target) {
-                SelectedCommand = WebApiCommand.GetDataSet
+                SelectedCommand = WebApiCommand.LoadIdNameTables
             };
 
-            if (target == QuavoriaDbType.Result) {
+            if (target == QuavoriaDbType.ResultDb) {
                 op.QueryObjectList.ResultDbConnectionString = line.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
 
-            if (target == QuavoriaDbType.Parameter) {
+            if (target == QuavoriaDbType.ParamDb) {
                 op.QueryObjectList.ParamDbConnectionString = line.ParamDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
 
-            if (target == QuavoriaDbType.Result) {
+            if (target == QuavoriaDbType.ResultDb) {
                 op.AddRequestParameter(new KeyValueObject("LoadResultDbTables", true));
             }
             else {
                 op.AddRequestParameter(new KeyValueObject("LoadResultDbTables", false));
             }
 
-            if (target == QuavoriaDbType.Parameter) {
+            if (target == QuavoriaDbType.ParamDb) {
                 op.AddRequestParameter(new KeyValueObject("LoadParamDbTables", true));
             }
             else {
@@ -1115,22 +1115,22 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
 
             op.AddRequestParameter(new KeyValueObject("UpdateDatabase", false));
 
-            return await CommandDelegation.Delegate(IsLocal, op, AppWorkspace, SerializationType.DataContractBinary, typeof(DataSet));
+            return await CommandDelegation.Delegate(IsLocal, op, AppWorkspace, SerializationType.Xml, typeof(DataSet));
         }
 
         private async Task<CmdDelReturn> RequestDatabaseConnectionTest(FMLine line, QuavoriaDbType target)
         {
             GeneralThematicModel op = new GeneralThematicModel("DatabaseConnectionTest", line, target)
             {
-                SelectedCommand = WebApiCommand.LoginObject
+                SelectedCommand = WebApiCommand.TestDatabaseConnectivity
             };
 
-            if (target == QuavoriaDbType.Result)
+            if (target == QuavoriaDbType.ResultDb)
             {
                 op.QueryObjectList.ResultDbConnectionString = line.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
 
-            if (target == QuavoriaDbType.Parameter)
+            if (target == QuavoriaDbType.ParamDb)
             {
                 op.QueryObjectList.ParamDbConnectionString = line.ParamDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
@@ -1142,15 +1142,15 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
         {
             GeneralThematicModel op = new GeneralThematicModel("DatabaseUpdate", line, target)
             {
-                SelectedCommand = WebApiCommand.DbInfo
+                SelectedCommand = WebApiCommand.UpdateDatabase
             };
 
-            if (target == QuavoriaDbType.Result)
+            if (target == QuavoriaDbType.ResultDb)
             {
                 op.QueryObjectList.ResultDbConnectionString = line.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
 
-            if (target == QuavoriaDbType.Parameter)
+            if (target == QuavoriaDbType.ParamDb)
             {
                 op.QueryObjectList.ParamDbConnectionString = line.ParamDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
@@ -1163,7 +1163,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
         /// taken from SelectedLine. Both must have a ParamDb.
         /// </summary>
         private async Task<CmdDelReturn> RequestChangeNotification(FMLine line) {
-            GeneralThematicModel op = new GeneralThematicModel("RequestChangeNotification", line, QuavoriaDbType.Parameter) {
+            GeneralThematicModel op = new GeneralThematicModel("RequestChangeNotification", line, QuavoriaDbType.ParamDb) {
                 SelectedCommand = WebApiCommand.ChangeNotification
             };
 
@@ -1174,8 +1174,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
         }
 
         private async Task<CmdDelReturn> RequestDbEditStatus(FMLine line) {
-            GeneralThematicModel op = new GeneralThematicModel("QueryDbEditStatus", line, QuavoriaDbType.Parameter) {
-                SelectedCommand = WebApiCommand.DbEditStatus
+            GeneralThematicModel op = new GeneralThematicModel("QueryDbEditStatus", line, QuavoriaDbType.ParamDb) {
+                SelectedCommand = WebApiCommand.CheckDbEditStatus4User
             };
 
             op.QueryObjectList.ParamDbConnectionString = line.ParamDb.GetConnectionString(AppWorkspace.SqlServerHost);
@@ -1189,8 +1189,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
         /// cancellation of the shared worker is requested before the claim is sent.
         /// </summary>
         private async Task<CmdDelReturn> RequestClaimEdit(FMLineViewModel line) {
-            GeneralThematicModel op = new GeneralThematicModel("QueryClaimEdit", line.Line, QuavoriaDbType.Parameter) {
-                SelectedCommand = WebApiCommand.Claim
+            GeneralThematicModel op = new GeneralThematicModel("QueryClaimEdit", line.Line, QuavoriaDbType.ParamDb) {
+                SelectedCommand = WebApiCommand.ClaimEdit
             };
 
             op.QueryObjectList.ParamDbConnectionString = line.ParamDb.GetConnectionString(AppWorkspace.SqlServerHost);
@@ -1206,7 +1206,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
         }
 
         private async Task<CmdDelReturn> RequestReleaseClaim(FMLineViewModel line, bool restoreDatabase) {
-            GeneralThematicModel op = new GeneralThematicModel("QueryReleaseClaim", line.Line, QuavoriaDbType.Parameter) {
+            GeneralThematicModel op = new GeneralThematicModel("QueryReleaseClaim", line.Line, QuavoriaDbType.ParamDb) {
                 SelectedCommand = WebApiCommand.ReleaseClaim
             };
 
@@ -1224,7 +1224,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
         /// the connection test fails, the test reply is returned.
         /// </summary>
         private async Task<CmdDelReturn> SendReloadCommand() {
-            CmdDelReturn returnValue = await WebApiCommunicator.SendMaintenanceCommand(AppWorkspace, MaintenanceCommand.Reload, WebServiceType.QuavoriaMain, SerializationType.Xml);
+            CmdDelReturn returnValue = await WebApiCommunicator.SendMaintenanceCommand(AppWorkspace, MaintenanceCommand.Reload, WebServiceType.WebApi, SerializationType.Xml);
             
             bool success = false;
             if (returnValue != null && !returnValue.IsException && returnValue.Value is XmlTransferObject) { success = true; }
@@ -1233,7 +1233,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
             // the Main WebService is reachable again.
             if (!success) { return returnValue; }
 
-            CmdDelReturn returnValue_2 = await WebApiCommunicator.SendConnectionTest(AppWorkspace, WebServiceType.QuavoriaMain, SerializationType.Xml);
+            CmdDelReturn returnValue_2 = await WebApiCommunicator.SendConnectionTest(AppWorkspace, WebServiceType.WebApi, SerializationType.Xml);
             bool success_2 = false;
             if (returnValue_2 != null && !returnValue_2.IsException && returnValue_2.Value is XmlTransferObject) { success_2 = true; }
 
@@ -1559,7 +1559,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                     SortedList<string, object> para = new SortedList<string, object> {
                         {"Msg", msg },
                         {"MsgType", UiMessage.eType.Exception },
-                        {"MsgBoxType", MessageBoxType.Standard }
+                        {"MsgBoxType", MessageBoxType.Ok }
                     };
 
                     messageWindowFactory.CreateNewWindow(para);
@@ -1593,7 +1593,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                             SortedList<string, object> para = new SortedList<string, object> {
                                 {"Msg", LangResources.LangResources.SqlDbVM_DatabaseSyncSuccess },
                                 {"MsgType", UiMessage.eType.Info },
-                                {"MsgBoxType", MessageBoxType.Standard }
+                                {"MsgBoxType", MessageBoxType.Ok }
                             };
 
                             messageWindowFactory.CreateNewWindow(para);
@@ -1635,7 +1635,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                                 SortedList<string, object> para_1 = new SortedList<string, object> {
                                     {"Msg", LangResources.LangResources.SqlDbVM_DatabaseConnectionFailure + login.ErrorMessage },
                                     {"MsgType", UiMessage.eType.Error },
-                                    {"MsgBoxType", MessageBoxType.Standard }
+                                    {"MsgBoxType", MessageBoxType.Ok }
                                 };
 
                                 messageWindowFactory.CreateNewWindow(para_1);
@@ -1646,7 +1646,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                             SortedList<string, object> para = new SortedList<string, object> {
                                     {"Msg", LangResources.LangResources.SqlDbVM_DatabaseConnectionSuccess },
                                     {"MsgType", UiMessage.eType.Info },
-                                    {"MsgBoxType", MessageBoxType.Standard }
+                                    {"MsgBoxType", MessageBoxType.Ok }
                                 };
 
                             messageWindowFactory.CreateNewWindow(para);
@@ -1658,7 +1658,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                         SortedList<string, object> para_2 = new SortedList<string, object> {
                             {"Msg", LangResources.LangResources.SqlDbVM_DatabaseConnectionFailure },
                             {"MsgType", UiMessage.eType.Error },
-                            {"MsgBoxType", MessageBoxType.Standard }
+                            {"MsgBoxType", MessageBoxType.Ok }
                         };
 
                         messageWindowFactory.CreateNewWindow(para_2);
@@ -1681,7 +1681,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                                 SortedList<string, object> para_1 = new SortedList<string, object> {
                                     {"Msg", LangResources.LangResources.SqlDbVM_DatabaseUpdateFailure + information.ErrorMessage },
                                     {"MsgType", UiMessage.eType.Error },
-                                    {"MsgBoxType", MessageBoxType.Standard }
+                                    {"MsgBoxType", MessageBoxType.Ok }
                                 };
 
                                 messageWindowFactory.CreateNewWindow(para_1);
@@ -1691,7 +1691,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                             SortedList<string, object> para = new SortedList<string, object> {
                                     {"Msg", LangResources.LangResources.SqlDbVM_DatabaseUpdateSuccess },
                                     {"MsgType", UiMessage.eType.Info },
-                                    {"MsgBoxType", MessageBoxType.Standard }
+                                    {"MsgBoxType", MessageBoxType.Ok }
                                 };
 
                             messageWindowFactory.CreateNewWindow(para);
@@ -1703,7 +1703,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                         SortedList<string, object> para_2 = new SortedList<string, object> {
                             {"Msg", LangResources.LangResources.SqlDbVM_DatabaseUpdateFailure },
                             {"MsgType", UiMessage.eType.Error },
-                            {"MsgBoxType", MessageBoxType.Standard }
+                            {"MsgBoxType", MessageBoxType.Ok }
                         };
 
                         messageWindowFactory.CreateNewWindow(para_2);
@@ -1728,7 +1728,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                             SortedList<string, object> para_1 = new SortedList<string, object> {
                                 {"Msg", LangResources.LangResources.SqlDbVM_UploadLogoFailure + success.ErrorMessage },
                                 {"MsgType", UiMessage.eType.Error },
-                                {"MsgBoxType", MessageBoxType.Standard }
+                                {"MsgBoxType", MessageBoxType.Ok }
                             };
 
                             messageWindowFactory.CreateNewWindow(para_1);
@@ -1739,7 +1739,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                         SortedList<string, object> para = new SortedList<string, object> {
                                 {"Msg", LangResources.LangResources.SqlDbVM_UploadLogoSuccess },
                                 {"MsgType", UiMessage.eType.Info },
-                                {"MsgBoxType", MessageBoxType.Standard }
+                                {"MsgBoxType", MessageBoxType.Ok }
                             };
 
                         messageWindowFactory.CreateNewWindow(para);

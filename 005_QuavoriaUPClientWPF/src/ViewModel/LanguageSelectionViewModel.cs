@@ -115,7 +115,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 {
                     { "Msg", translateMsg },
                     { "MsgType", UiMessage.eType.Info },
-                    { "MsgBoxType", Base.Models.MessageBoxType.Null }
+                    { "MsgBoxType", Base.Models.MessageBoxType.Ok }
                 };
 
                 messageWindowFactory.CreateNewWindow(messageInfo);

@@ -698,14 +698,14 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 }
             }
 
-            // Only LoadCsv sends a request; for any other command, the empty CmdDelReturn created
+            // Only SelectData sends a request; for any other command, the empty CmdDelReturn created
             // above is returned unchanged.
-            if (this.SelectedViewModel.SelectedCommand == WebApiCommand.LoadCsv)
+            if (this.SelectedViewModel.SelectedCommand == WebApiCommand.SelectData)
             {
 
-                this.SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.CsvPathAndData;
+                this.SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataTable;
 
-                ret = await CommandDelegation.Delegate(this.IsLocal, this.SelectedViewModel.ThematicModel, this.AppWorkspace, SerializationType.FromJson, typeof(DataSet), true);
+                ret = await CommandDelegation.Delegate(this.IsLocal, this.SelectedViewModel.ThematicModel, this.AppWorkspace, SerializationType.Xml, typeof(DataSet), true);
 
             }
 
@@ -718,8 +718,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         #region Misc
 
         /// <summary>
-        /// Cancels a running web request, then saves the selections. They are written as Json only
-        /// when AutomaticChangePersistence is on, and otherwise saved with no serialisation. The
+        /// Cancels a running web request, then saves the selections. They become their backup only
+        /// when AutomaticChangePersistence is on, and are otherwise only written. The
         /// worker handlers are detached last, so a run that is still in flight will not update this
         /// tab afterwards.
         /// </summary>
@@ -730,7 +730,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             if (ViewModelCollection != null)
             {
-                ViewModelCollection.Serialize(this.ConfigurationParameters.AutomaticChangePersistence ? ThematicModelSerialization.Json : ThematicModelSerialization.None);
+                ViewModelCollection.Serialize(this.ConfigurationParameters.AutomaticChangePersistence ? ThematicModelSerialization.SetBackup : ThematicModelSerialization.None);
             }
 
             BgWorker.DoWork -= Bgw_DoWork;
@@ -744,7 +744,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             // worker were already busy.
             if (SelectedViewModel != null && !BgWorker.IsBusy)
             {
-                SelectedViewModel.SelectedCommand = WebApiCommand.LoadCsv;
+                SelectedViewModel.SelectedCommand = WebApiCommand.SelectData;
 
                 KeyValueObject checkRet = SelectedViewModel.CheckSelection();
                 // CheckSelection signals a problem by returning an eType in ObjectValue, with the
@@ -754,7 +754,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 {
                     eType resultType = (eType)checkRet.ObjectValue;
                     MessageBoxType msgBoxtype = MessageBoxType.Ok;
-                    if (resultType == eType.Question)
+                    if (resultType == eType.Decision)
                         msgBoxtype = MessageBoxType.OkCancel;
 
                     SortedList<string, object> MessageContent = new() {
@@ -775,7 +775,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 {
                     SortedList<string, object> MessageContent = new() {
                         {"Msg", "Please select at least 1 line."},
-                        {"MsgType", eType.Question },
+                        {"MsgType", eType.Decision },
                         {"MsgBoxType", MessageBoxType.OkCancel}
                     };
 
@@ -927,7 +927,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 }
                 else if (BgwOperation == BackgoundWorkerOperation.LoadData)
                 {
-                    if (this.SelectedViewModel.SelectedCommand == WebApiCommand.LoadCsv)
+                    if (this.SelectedViewModel.SelectedCommand == WebApiCommand.SelectData)
                     {
                         // The raw DataSet is kept in Data so that an "Update" notification can
                         // rebuild the table (for example with new thresholds or transpose) without
@@ -941,7 +941,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         private void LoadFromDatabaseBGW(DoWorkEventArgs e)
         {
-            if (this.SelectedViewModel.SelectedCommand == WebApiCommand.LoadCsv)
+            if (this.SelectedViewModel.SelectedCommand == WebApiCommand.SelectData)
             {
                 // DoWork runs on a thread-pool thread, so blocking on .Result here does not stall
                 // the UI. Load still reads and edits SelectedViewModel.Lines from this thread.

@@ -388,10 +388,14 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 _workspaceViewModelManager.ResultDbConnectionString = ActiveLine.ResultDb.GetConnectionString(_commonAppWorkspace.SqlServerHost);
                 _workspaceViewModelManager.ParamDbConnectionString = ActiveLine.ParamDb.GetConnectionString(_commonAppWorkspace.SqlServerHost);
 
-                // The module's ViewModel text must match a ThematicModelType name; a value that
-                // does not parse opens nothing and shows no message.
-                if (Enum.TryParse(SelectedModel.ViewModel, out ThematicModelType type)
-                    && CheckPermission(type))
+                // The module's ViewModel text must match a ThematicModelType name; an entry
+                // naming a screen this program does not contain says so.
+                if (!Enum.TryParse(SelectedModel.ViewModel, out ThematicModelType type))
+                {
+                    if (SelectedModel.Children.Count == 0)
+                        UiMessage.Display($"{SelectedModel.Label}: this screen is not part of this program.", UiMessage.eType.Info);
+                }
+                else if (CheckPermission(type))
                 {
                     _workspaceViewModelManager.TriggerViewModel(type);
                 }
@@ -463,7 +467,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             // The non-short-circuit | always calls VerifyWebApiRequest, even when the password is
             // already verified.
             if (_commonAppWorkspace.PermissionModel.VerifyWebApiRequest(ActiveLine.Name, thematicModelType.ToString(),
-                                                            WebApiCommand.Read,
+                                                            WebApiCommand.SelectData,
                                                             _commonAppWorkspace.User.GetUserName(), _commonAppWorkspace.User.GetUserGroups())
                 | PasswordVerified)
             {

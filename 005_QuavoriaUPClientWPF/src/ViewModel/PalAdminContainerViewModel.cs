@@ -378,14 +378,14 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
             {
                 foreach (DatabaseRowDML dmlRow in dmlRowUpdated)
                 {
-                    var target = QueryObjectTarget.None;
+                    var target = QueryObjectTarget.Undefined;
                     switch(dmlRow.ParentTable)
                     {
                         case "ShiftNames":
                             target = QueryObjectTarget.ShiftNames;
                             break;
                         case "AceErrorGroup":
-                            target = QueryObjectTarget.AceErrorGroup;
+                            target = QueryObjectTarget.ErrorGroups;
                             break;
                     }
                     if (dmlRow.CommandType == SqlCommandType.Insert) {
@@ -410,7 +410,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                          * When new names are added, we also need to update the ConfigurationParameter.IdNameTableCollection
                          * Otherwise, they do not become available until the app is closed and re-opened
                          */
-                        foreach (var table in this.ConfigurationParameters.IdNameTableCollection[SelectedLine.Name].Tables)
+                        foreach (DataTable table in this.ConfigurationParameters.IdNameTableCollection[SelectedLine.Name].Tables)
                         {
                             // This is a substring match, so every local table whose name contains
                             // the parent table name receives the row. AcceptChanges marks the

@@ -442,13 +442,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     WriteRejectMessagesToFile(filename);
 
 
-                    Project.UiMessage.Display(LangResources.LangResources.ViewGeneral_ExportSuccess, Project.UiMessage.eType.information);
+                    Project.UiMessage.Display(LangResources.LangResources.ViewGeneral_ExportSuccess, Project.UiMessage.eType.Info);
                 }
             }
             catch (Exception e)
             {
                 string msg = LangResources.LangResources.ViewGeneral_ExportFailure + e.Message;
-                UiMessage.Display(msg, msg, UiMessage.eType.error);
+                UiMessage.Display(msg, msg, UiMessage.eType.Error);
             }
         }
 
@@ -571,7 +571,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 // download location is set.
                 if (string.IsNullOrEmpty(DownloadSettings.DownloadLocation))
                 {
-                    UiMessage.Display("The download location is not defined.", UiMessage.eType.error);
+                    UiMessage.Display("The download location is not defined.", UiMessage.eType.Error);
                     return;
                 }
 
@@ -584,7 +584,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 var messageStrings = new SortedList<string, object>
                         {
                             { "Msg", LangResources.LangResources.General_DownloadSuccess + " " + Path.GetDirectoryName(marvisSelectPath) },
-                            { "MsgType", UiMessage.eType.information },
+                            { "MsgType", UiMessage.eType.Info },
                             { "MsgBoxType", MessageBoxType.Ok },
                         };
 
@@ -596,7 +596,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 var messageStrings = new SortedList<string, object>
                         {
                             { "Msg", message },
-                            { "MsgType", UiMessage.eType.warning },
+                            { "MsgType", UiMessage.eType.Warning },
                             { "MsgBoxType", MessageBoxType.Ok },
                         };
 
@@ -721,7 +721,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 return;
             }
 
-            var svViewModel = SelectedViewModel.Create(ThematicModelType.SvStandard, new List<KeyValueObject>
+            var svViewModel = SelectedViewModel.Create(ThematicModelType.AllSingleValues, new List<KeyValueObject>
             {
                 new KeyValueObject ("PkIdent", pkIdent),
                 new KeyValueObject ("RejectsOnly", false),
@@ -731,13 +731,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             svViewModel.UpdateIdNameTables(ConfigurationParameters.IdNameTableCollection[SelectedLine.Name]);
 
             if (IsWebPalReport)
-                svViewModel.ReturnType = WebApiReturnType.DataSet;
+                svViewModel.ReturnType = WebApiReturnType.Report;
             else
                 svViewModel.ReturnType = WebApiReturnType.DataTable;
 
             ApplicationCallback.CallDelegates("AddWorkspaceViewModel", new SortedList<string, object>
             {
-                { "ThematicModelType", ThematicModelType.SvStandard },
+                { "ThematicModelType", ThematicModelType.AllSingleValues },
                 { "TransferedThematicViewModel", svViewModel },
                 { "TransferedLoadData", true },
                 { "ExternalTrigger", true }
@@ -815,7 +815,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             var messageStrings = new SortedList<string, object>
                         {
                             { "Label", LangResources.LangResources.ActionCommand_Label },
-                            { "MsgType", UiMessage.eType.information },
+                            { "MsgType", UiMessage.eType.Info },
                             { "MsgBoxType", MessageBoxType.Ok },
                         };
 
@@ -884,20 +884,20 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         private void CallRejectMessagesViewModelContainer(string serial)
         {
-            DataViewModels.General.ThematicViewModel viewModel = SelectedViewModel.Create(ThematicModelType.RejectsTestRepetitions, new List<KeyValueObject>
+            DataViewModels.General.ThematicViewModel viewModel = SelectedViewModel.Create(ThematicModelType.AllTests, new List<KeyValueObject>
             {
                 new KeyValueObject ("RejectsOnly", false),
                 new KeyValueObject ("Serial", serial),
             }, SelectedLine, true);
 
             if (IsWebPalReport)
-                viewModel.ReturnType = WebApiReturnType.DataSet;
+                viewModel.ReturnType = WebApiReturnType.Report;
             else
                 viewModel.ReturnType = WebApiReturnType.DataTable;
 
             ApplicationCallback.CallDelegates("AddWorkspaceViewModel", new SortedList<string, object>
             {
-                { "ThematicModelType", ThematicModelType.RejectsTestRepetitions },
+                { "ThematicModelType", ThematicModelType.AllTests },
                 { "TabDisplayName", LangResources.LangResources.Tab_RejectMessagesTestRepetitions },
                 { "TransferedThematicViewModel", viewModel },
                 { "TransferedLoadData", true  },
@@ -907,7 +907,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         private void CallSingleValuesStatisticsViewModelContainer(string serialTime, string testKind, string instrument, string ipParam, string mode, string location, string channel, string bench, string type)
         {
-            var svViewModelStat = SelectedViewModel.Create(ThematicModelType.SvStatistics, new List<KeyValueObject> { }, SelectedLine, true);
+            var svViewModelStat = SelectedViewModel.Create(ThematicModelType.SingleValueStatisticsTimeSeries, new List<KeyValueObject> { }, SelectedLine, true);
             svViewModelStat.UpdateIdNameTables(ConfigurationParameters.IdNameTableCollection[SelectedLine.Name]);
 
             // Extra WHERE conditions carried over from the created model are dropped, so only the
@@ -929,9 +929,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 testTypeQuery.SetSelectedItem4Callback(type);
             }
 
-            if (svViewModelStat.ContainsQueryObjectViewModel(QueryObjectTarget.SIPCBenchMode))
+            if (svViewModelStat.ContainsQueryObjectViewModel(QueryObjectTarget.TestBench))
             {
-                DataViewModels.General.IdNameTableQueryObjectViewModel testTypeQuery = svViewModelStat.GetQueryObjectViewModelByKey(QueryObjectTarget.SIPCBenchMode, false) as DataViewModels.General.IdNameTableQueryObjectViewModel;
+                DataViewModels.General.IdNameTableQueryObjectViewModel testTypeQuery = svViewModelStat.GetQueryObjectViewModelByKey(QueryObjectTarget.TestBench, false) as DataViewModels.General.IdNameTableQueryObjectViewModel;
                 testTypeQuery.IsActive = true;
                 testTypeQuery.SetSelectedItem4Callback(bench);
             }
@@ -944,7 +944,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (!instrumentQuery.SetSelectedItem4Callback(instrument))
                 {
                     string warning = "The Instrument is not part of the selection list: " + instrument;
-                    UiMessage.Display(warning, warning, UiMessage.eType.warning);
+                    UiMessage.Display(warning, warning, UiMessage.eType.Warning);
                     return;
                 }
             }
@@ -953,9 +953,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 return;
             }
 
-            if (svViewModelStat.ContainsQueryObjectViewModel(QueryObjectTarget.IpParam))
+            if (svViewModelStat.ContainsQueryObjectViewModel(QueryObjectTarget.Parameter))
             {
-                DataViewModels.General.IdNameTableQueryObjectViewModel ipParamQuery = svViewModelStat.GetQueryObjectViewModelByKey(QueryObjectTarget.IpParam, false) as DataViewModels.General.IdNameTableQueryObjectViewModel;
+                DataViewModels.General.IdNameTableQueryObjectViewModel ipParamQuery = svViewModelStat.GetQueryObjectViewModelByKey(QueryObjectTarget.Parameter, false) as DataViewModels.General.IdNameTableQueryObjectViewModel;
                 ipParamQuery.IsActive = true;
                 ipParamQuery.SetSelectedItem4Callback(ipParam);
             }
@@ -986,9 +986,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 return;
             }
 
-            if (svViewModelStat.ContainsQueryObjectViewModel(QueryObjectTarget.Channel))
+            if (svViewModelStat.ContainsQueryObjectViewModel(QueryObjectTarget.Instance))
             {
-                DataViewModels.General.IdNameTableQueryObjectViewModel channelQuery = svViewModelStat.GetQueryObjectViewModelByKey(QueryObjectTarget.Channel, false) as DataViewModels.General.IdNameTableQueryObjectViewModel;
+                DataViewModels.General.IdNameTableQueryObjectViewModel channelQuery = svViewModelStat.GetQueryObjectViewModelByKey(QueryObjectTarget.Instance, false) as DataViewModels.General.IdNameTableQueryObjectViewModel;
                 channelQuery.IsActive = true;
                 channelQuery.SetSelectedItem4Callback(channel);
             }
@@ -1008,10 +1008,10 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 return;
             }
 
-            if (svViewModelStat.ContainsQueryObjectViewModel(QueryObjectTarget.DateTime))
+            if (svViewModelStat.ContainsQueryObjectViewModel(QueryObjectTarget.Time))
             {
-                DataViewModels.General.DateTimeQueryObjectViewModel dateTimeQuery = svViewModelStat.GetQueryObjectViewModelByKey(QueryObjectTarget.DateTime, false) as DataViewModels.General.DateTimeQueryObjectViewModel;
-                dateTimeQuery.TimeBase = DateTimeQueryEnum.datetime;
+                DataViewModels.General.DateTimeQueryObjectViewModel dateTimeQuery = svViewModelStat.GetQueryObjectViewModelByKey(QueryObjectTarget.Time, false) as DataViewModels.General.DateTimeQueryObjectViewModel;
+                dateTimeQuery.TimeBase = DateTimeQueryEnum.DateTime;
                 dateTimeQuery.IsActive = true;
 
                 DateTime serialDT;
@@ -1026,22 +1026,22 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 }
             }
 
-            if (svViewModelStat.ContainsQueryObjectViewModel(QueryObjectTarget.TopN))
+            if (svViewModelStat.ContainsQueryObjectViewModel(QueryObjectTarget.LastNMeasurements))
             {
-                DataViewModels.General.TopNQueryObjectViewModel topNQuery = svViewModelStat.GetQueryObjectViewModelByKey(QueryObjectTarget.TopN, false) as DataViewModels.General.TopNQueryObjectViewModel;
+                DataViewModels.General.TopNQueryObjectViewModel topNQuery = svViewModelStat.GetQueryObjectViewModelByKey(QueryObjectTarget.LastNMeasurements, false) as DataViewModels.General.TopNQueryObjectViewModel;
                 topNQuery.IsActive = true;
                 // The result is limited to the top 100 rows.
                 topNQuery.N = 100;
             }
 
             if (IsWebPalReport)
-                svViewModelStat.ReturnType = WebApiReturnType.DataSet;
+                svViewModelStat.ReturnType = WebApiReturnType.Report;
             else
                 svViewModelStat.ReturnType = WebApiReturnType.DataTable;
 
             ApplicationCallback.CallDelegates("AddWorkspaceViewModel", new SortedList<string, object>
             {
-                { "ThematicModelType", ThematicModelType.SvStatistics },
+                { "ThematicModelType", ThematicModelType.SingleValueStatisticsTimeSeries },
                 { "TransferedThematicViewModel", svViewModelStat },
                 { "TransferedLoadData", true },
                 { "ExternalTrigger", true }
@@ -1050,7 +1050,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         private void CallSingleValuesOfSerialViewModelContainer(string serial, string instrument, string ipParam, string mode, string location, string channel)
         {
-            var svViewModelSoS = SelectedViewModel.Create(ThematicModelType.SvOfSerial, new List<KeyValueObject> {
+            var svViewModelSoS = SelectedViewModel.Create(ThematicModelType.SingleValuesOfSerial, new List<KeyValueObject> {
                 new KeyValueObject("Serial", serial),
                 new KeyValueObject("Instrument", instrument),
                 new KeyValueObject("IpParam", ipParam),
@@ -1061,13 +1061,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             svViewModelSoS.UpdateIdNameTables(ConfigurationParameters.IdNameTableCollection[SelectedLine.Name]);
 
             if (IsWebPalReport)
-                svViewModelSoS.ReturnType = WebApiReturnType.DataSet;
+                svViewModelSoS.ReturnType = WebApiReturnType.Report;
             else
                 svViewModelSoS.ReturnType = WebApiReturnType.DataTable;
 
             ApplicationCallback.CallDelegates("AddWorkspaceViewModel", new SortedList<string, object>
             {
-                { "ThematicModelType", ThematicModelType.SvOfSerial },
+                { "ThematicModelType", ThematicModelType.SingleValuesOfSerial },
                 { "TransferedThematicViewModel", svViewModelSoS },
                 { "TransferedLoadData", true  },
                 { "ExternalTrigger", true }
@@ -1094,7 +1094,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     var messageStrings = new SortedList<string, object>
                         {
                             { "Msg", "File not found: " + wavUrl},
-                            { "MsgType", UiMessage.eType.warning },
+                            { "MsgType", UiMessage.eType.Warning },
                             { "MsgBoxType", MessageBoxType.Ok },
                         };
 
@@ -1128,15 +1128,15 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             //then run the command and download the data
             if (IsWebPalReport)
             {
-                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataSet;
+                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Report;
                 // The DataSet mode requests a DataSet carrying the reject records and the
                 // additional info.
-                returnValue = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.XmlProtobuf, typeof(DataSet), true);
+                returnValue = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataSet), true);
             }
             else
             {
                 SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataTable;
-                returnValue = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.XmlProtobuf, typeof(DataTable), true);
+                returnValue = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataTable), true);
             }
           
             return returnValue;
@@ -1147,8 +1147,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             GeneralThematicModel fileDownloadModel = new GeneralThematicModel("DownloadArchiveFile", line, QuavoriaDbType.ResultDb)
             {
-                SelectedCommand = WebApiCommand.DownloadArchiveAndAdditionalInfo,
-                ReturnType = WebApiReturnType.Download
+                SelectedCommand = WebApiCommand.DownloadArchive,
+                ReturnType = WebApiReturnType.File
             };
 
             ((ThematicModel)fileDownloadModel).QueryObjectList.ResultDbConnectionString = SelectedLine.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
@@ -1237,9 +1237,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     {
                         UiMessage.eType type = (UiMessage.eType)validationResult.ObjectValue;
                         var bType = MessageBoxType.Ok;
-                        if (type == UiMessage.eType.warning)
+                        if (type == UiMessage.eType.Warning)
                         {
-                            bType = MessageBoxType.YesNo;
+                            bType = MessageBoxType.OkCancel;
                         }
                         var messageStrings = new SortedList<string, object>
                         {
@@ -1262,7 +1262,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 //Serialize before opening a new tab
                 if (this.IsOpenInNewTab)
                 {
-                    this.ViewModelCollection.Serialize(ThematicModelSerialization.General);
+                    this.ViewModelCollection.Serialize(ThematicModelSerialization.None);
                     Utility.OpenInNewTab(SelectedViewModel, SelectedViewModel.ThematicModel.ThematicModelType);
                     return;
                 }
@@ -1314,9 +1314,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             if (ViewModelCollection != null)
             {
-                // Query selections are persisted on close only when AutomaticChangePersistence is
-                // set; otherwise None is passed.
-                ViewModelCollection.Serialize(ConfigurationParameters.AutomaticChangePersistence ? ThematicModelSerialization.General : ThematicModelSerialization.None);
+                // Query selections become their backup on close only when AutomaticChangePersistence
+                // is set; otherwise None is passed.
+                ViewModelCollection.Serialize(ConfigurationParameters.AutomaticChangePersistence ? ThematicModelSerialization.SetBackup : ThematicModelSerialization.None);
             }
 
             // The handlers are detached so that a worker still running after close does not call
@@ -1546,7 +1546,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                             var messageStrings = new SortedList<string, object>
                             {
                                 { "Msg", LangResources.LangResources.General_NoData },
-                                { "MsgType", UiMessage.eType.information },
+                                { "MsgType", UiMessage.eType.Info },
                                 { "MsgBoxType", MessageBoxType.Ok },
                             };
 
@@ -1566,7 +1566,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                             var messageStrings = new SortedList<string, object>
                             {
                                 { "Msg", LangResources.LangResources.General_DownloadNotFound + " " + Path.GetDirectoryName(downloadPath) },
-                                { "MsgType", UiMessage.eType.warning },
+                                { "MsgType", UiMessage.eType.Warning },
                                 { "MsgBoxType", MessageBoxType.Ok },
                             };
 
@@ -1585,7 +1585,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                             {
                                 { "Msg", LangResources.LangResources.General_DownloadSuccess },
                                 { "Link", Path.GetDirectoryName(downloadPath) },
-                                { "MsgType", UiMessage.eType.information },
+                                { "MsgType", UiMessage.eType.Info },
                                 { "MsgBoxType", MessageBoxType.Ok },
                             };
 
@@ -1603,7 +1603,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                             var messageStrings = new SortedList<string, object>
                             {
                                 { "Msg", LangResources.LangResources.General_DownloadNotFound + " " + Path.GetDirectoryName(downloadPath) },
-                                { "MsgType", UiMessage.eType.warning },
+                                { "MsgType", UiMessage.eType.Warning },
                                 { "MsgBoxType", MessageBoxType.Ok },
                             };
 
@@ -1624,7 +1624,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                             {
                                 { "Msg", LangResources.LangResources.General_DownloadSuccess },
                                 { "Link", Path.GetDirectoryName(downloadPath) },
-                                { "MsgType", UiMessage.eType.information },
+                                { "MsgType", UiMessage.eType.Info },
                                 { "MsgBoxType", MessageBoxType.Ok },
                             };
 
@@ -1699,7 +1699,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             }
             else if (ReportType == RejectMessagesReportType.AllTests)
             {
-                Utility.CreateDefaultModel(container, "Default", ThematicModelType.RejectsTestRepetitions, SelectedLine, DbConnectionString);
+                Utility.CreateDefaultModel(container, "Default", ThematicModelType.AllTests, SelectedLine, DbConnectionString);
             }
             else if(ReportType == RejectMessagesReportType.SerialNumber)
             {
@@ -1710,9 +1710,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             {
                 if (ReportType == RejectMessagesReportType.SerialNumber)
                 {
-                    var included = new List<QueryObjectTarget>() { QueryObjectTarget.DateTime, QueryObjectTarget.RejectsOnly, QueryObjectTarget.SerialNumber };
+                    var included = new List<QueryObjectTarget>() { QueryObjectTarget.Time, QueryObjectTarget.TestResult, QueryObjectTarget.Serial };
                     // The loop repeats the same RemoveAll Count-1 times; one pass already leaves
-                    // only DateTime, RejectsOnly and SerialNumber query objects, so later passes
+                    // only Time, TestResult and Serial query objects, so later passes
                     // remove nothing. With zero or one query object the loop body never runs.
                     for (int index = 0, count = item.ThematicModel.QueryObjectList.QueryObjects.Count() - 1; index < count; index++)
                     {
@@ -1728,12 +1728,12 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
                 if (ReportType == RejectMessagesReportType.SerialNumber)
                 {
-                    if (item.GetQueryObjectViewModelByKey(QueryObjectTarget.DateTime, false) is DataViewModels.General.DateTimeQueryObjectViewModel queryObject)
+                    if (item.GetQueryObjectViewModelByKey(QueryObjectTarget.Time, false) is DataViewModels.General.DateTimeQueryObjectViewModel queryObject)
                     {
                         queryObject.IsActive = true;
                         // Serial-number reports default to the last 12 months, with the filter
                         // active.
-                        queryObject.TimeBase = DateTimeQueryEnum.months;
+                        queryObject.TimeBase = DateTimeQueryEnum.LastNMonths;
                         queryObject.N = 12;
                     }
                 }

@@ -544,7 +544,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
                 .ResetSelection2Default(
                     ViewModelCollection,
                     SelectedViewModel,
-                    ThematicModelType.TsRejectByShift,
+                    ThematicModelType.RejectsByShift,
                     SelectedLine,
                     DbConnectionString,
                     this.ConfigurationParameters.IdNameTableCollection[SelectedLine.Name],
@@ -599,11 +599,11 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
                 SortedList<string, object> messageBoxData;
                 eType messageType = (eType)result.ObjectValue;
 
-                MessageBoxType messageBoxType = MessageBoxType.Info;
+                MessageBoxType messageBoxType = MessageBoxType.Ok;
 
-                if (messageType == eType.Question)
+                if (messageType == eType.Decision)
                 {
-                    messageBoxType = MessageBoxType.Question;
+                    messageBoxType = MessageBoxType.OkCancel;
                 }
 
                 messageBoxData = new SortedList<string, object>()
@@ -618,7 +618,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
                 // An Info warning always aborts the run after it is shown. A Question aborts only
                 // if the user cancels the box.
                 if (messageWindowFactory.IsCancel
-                    || messageBoxType == MessageBoxType.Info)
+                    || messageBoxType == MessageBoxType.Ok)
                 {
                     return;
                 }
@@ -629,7 +629,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
             // worker is used. This tab's data and report stay unchanged.
             if (IsOpenInNewTab)
             {
-                Utility.OpenInNewTab(SelectedViewModel, ThematicModelType.TsRejectByShift);
+                Utility.OpenInNewTab(SelectedViewModel, ThematicModelType.RejectsByShift);
                 return;
             }
             BgwOperation = BackgoundWorkerOperation.LoadData;
@@ -678,7 +678,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
         {
             var container = SelectedViewModel
                 .Create(
-                    ThematicModelType.TsRejectMessages,
+                    ThematicModelType.RejectMessages,
                     new List<KeyValueObject>(),
                     SelectedLine
                 );
@@ -694,15 +694,15 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
                     .GetQueryObjectViewModelByKey(QueryObjectTarget
                         .ErrorSequence, false) as StaticSqlQueryObjectViewModel;
                 qo.IsActive = true;
-                qo.SetSelectedEnum(ErrorSequence.OccursInResult.ToString());
+                qo.SetSelectedEnum(ErrorSequence.AllErrors.ToString());
             }
 
-            if (container.ContainsQueryObjectViewModel(QueryObjectTarget.DateTimeFromRelative4Messages))
+            if (container.ContainsQueryObjectViewModel(QueryObjectTarget.ShiftNames))
             {
                 QueryObjectContainerViewModel qOContainer =
                     container
                         .GetQueryObjectViewModelByKey(
-                        QueryObjectTarget.DateTimeFromRelative4Messages)
+                        QueryObjectTarget.ShiftNames)
                     as QueryObjectContainerViewModel;
                 qOContainer.IsActive = true;
                 if (qOContainer
@@ -771,10 +771,10 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
 
             if (container
                 .ContainsQueryObjectViewModel(QueryObjectTarget
-                    .SelectedR))
+                    .ErrorCode))
             {
                 ValueListQueryObjectViewModel qO4 =
-                    container.GetQueryObjectViewModelByKey(QueryObjectTarget.SelectedR,
+                    container.GetQueryObjectViewModelByKey(QueryObjectTarget.ErrorCode,
                         false)
                         as
                         ValueListQueryObjectViewModel;
@@ -790,11 +790,11 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
 
             if (IsWebPalReport)
             {
-                container.ReturnType = WebApiReturnType.WebPal;
+                container.ReturnType = WebApiReturnType.Report;
             }
             else
             {
-                container.ReturnType = WebApiReturnType.Raw;
+                container.ReturnType = WebApiReturnType.DataTable;
             }
 
             ApplicationCallback
@@ -803,7 +803,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
                     {
                         {
                             "ThematicModelType",
-                            ThematicModelType.TsRejectMessages
+                            ThematicModelType.RejectMessages
                         },
                         {
                             "TransferedThematicViewModel",
@@ -829,7 +829,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
         {
             var container = SelectedViewModel
                 .Create(
-                    ThematicModelType.TsRejectMessages,
+                    ThematicModelType.RejectMessages,
                     new List<KeyValueObject>(),
                     SelectedLine
                 );
@@ -839,11 +839,11 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
 
             if (IsWebPalReport)
             {
-                container.ReturnType = WebApiReturnType.WebPal;
+                container.ReturnType = WebApiReturnType.Report;
             }
             else
             {
-                container.ReturnType = WebApiReturnType.Raw;
+                container.ReturnType = WebApiReturnType.DataTable;
             }
 
             ApplicationCallback
@@ -852,7 +852,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
                     {
                         {
                             "ThematicModelType",
-                            ThematicModelType.TsRejectMessages
+                            ThematicModelType.RejectMessages
                         },
                         {
                             "TransferedThematicViewModel",
@@ -878,7 +878,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
         {
             if (SelectedViewModel
                     .ThematicModel.Target ==
-                QuavoriaDbType.Result)
+                QuavoriaDbType.ResultDb)
             {
                 SelectedViewModel
                         .ThematicModel.QueryObjectList.ResultDbConnectionString =
@@ -889,7 +889,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
             else
             if (SelectedViewModel
                     .ThematicModel.Target ==
-                QuavoriaDbType.Parameter
+                QuavoriaDbType.ParamDb
             )
             {
                 SelectedViewModel
@@ -908,12 +908,12 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
             CmdDelReturn result = new();
 
 
-            // The two modes return different shapes. WebPal returns a DataSet and Raw returns a
+            // The two modes return different shapes. Report returns a DataSet and DataTable a
             // single DataTable. LoadFromDatabaseBGW casts the result according to IsWebPalReport,
             // so the requested type and that flag must stay in step.
             if (IsWebPalReport)
             {
-                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.WebPal;
+                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Report;
                 result = await CommandDelegation
                     .Delegate(
                         IsLocal,
@@ -925,7 +925,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
             }
             else
             {
-                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Raw;
+                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataTable;
                 result = await CommandDelegation
                     .Delegate(
                         IsLocal,
@@ -995,8 +995,8 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
             {
                 ViewModelCollection
                     .Serialize(ConfigurationParameters.AutomaticChangePersistence
-                        ? ThematicModelSerialization.FilteredByDefinition
-                        : ThematicModelSerialization.All);
+                        ? ThematicModelSerialization.SetBackup
+                        : ThematicModelSerialization.None);
             }
 
             BgWorker.DoWork -= Bgw_DoWork;
@@ -1115,7 +1115,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
                     {
                         {"Msg",eMsg},
                         {"MsgType",eType},
-                        {"MsgBoxType",MessageBoxType.Info}
+                        {"MsgBoxType",MessageBoxType.Ok}
                     };
                 messageWindowFactory.CreateNewWindow(messageBoxData);
                 return;
@@ -1183,7 +1183,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
                         {
                             {"Msg", LangResources.LangResources.General_NoData},
                             {"MsgType", eType.Info},
-                            {"MsgBoxType", MessageBoxType.Info}
+                            {"MsgBoxType", MessageBoxType.Ok}
                         };
                         messageWindowFactory.CreateNewWindow(messageBoxData);
                     }
@@ -1249,7 +1249,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
             Utility.CreateDefaultModel(
                 containerViewModel,
                 "Default",
-                ThematicModelType.TsRejectByShift,
+                ThematicModelType.RejectsByShift,
                 SelectedLine,
                 DbConnectionString);
 

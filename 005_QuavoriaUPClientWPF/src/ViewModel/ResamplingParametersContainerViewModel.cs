@@ -83,7 +83,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     // selection, along with its handlers, stays unchanged.
                     if (IsOpenInNewTab)
                     {
-                        Utility.OpenInNewTab(value, ThematicModelType.Resampling);
+                        Utility.OpenInNewTab(value, ThematicModelType.ResamplingParameters);
                         return;
                     }
 
@@ -431,15 +431,15 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 // CheckSelection returns the message in Key and its severity in ObjectValue; when
                 // ObjectValue is not a UiMessage.eType the selection passes without a dialog.
                 KeyValueObject checkResult = SelectedViewModel.CheckSelection();
-                UiMessage.eType msgType = UiMessage.eType.Information;
+                UiMessage.eType msgType = UiMessage.eType.Info;
                 if (checkResult.ObjectValue is UiMessage.eType)
                 {
                     msgType = (UiMessage.eType)checkResult.ObjectValue;
                     // Any message except a warning is shown with a single acknowledge button and
                     // then stops the action; a warning lets the user choose to continue.
-                    MessageBoxType msgBoxType = MessageBoxType.Anykey;
+                    MessageBoxType msgBoxType = MessageBoxType.Ok;
                     if (msgType == UiMessage.eType.Warning)
-                        msgBoxType = MessageBoxType.AbortOrContinue;
+                        msgBoxType = MessageBoxType.OkCancel;
                     SortedList<string, object> sl = new SortedList<string, object>()
                         {
                             { "Msg", checkResult.Key},
@@ -450,7 +450,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     messageWindowFactory.CreateNewWindow(sl);
 
                     // Execution goes ahead only after a warning that the user chose to continue.
-                    if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.Anykey)
+                    if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.Ok)
                         return;
                 }
 
@@ -505,7 +505,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         void GetDistinctColumnValues()
         {
-            DTableViewModel.GetDistinctColumnValues(SelectedViewModel);
+            DTableViewModel.GetDistinctColumnValues(SelectedViewModel, false);
         }
 
         void AdjustSelectionBox(bool enableAll)

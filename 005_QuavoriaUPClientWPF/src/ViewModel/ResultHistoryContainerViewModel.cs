@@ -599,13 +599,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         private void ResetSelection2Default()
         {
-            if (SelectedViewModel.HistoryType == ResultHistoryType.Count)
+            if (SelectedViewModel.HistoryType == ResultHistoryType.ResultHistoryCount)
             {
                 // A reset replaces the model with a fresh default of the same type, and the
                 // selection set is saved at once.
                 SelectedViewModel = (ResultHistoryCountViewModel)Utility.ResetSelection2Default(ViewModelCollection, SelectedViewModel, ThematicModelType.ResultHistoryCount, SelectedLine, DbConnectionString, ConfigurationParameters.IdNameTableCollection[SelectedLine.Name], OnViewModelPropertyChanged);
             }
-            else if (SelectedViewModel.HistoryType == ResultHistoryType.Rejects)
+            else if (SelectedViewModel.HistoryType == ResultHistoryType.ResultHistoryRejects)
             {
                 SelectedViewModel = (ResultHistoryRejectsViewModel)Utility.ResetSelection2Default(ViewModelCollection, SelectedViewModel, ThematicModelType.ResultHistoryRejects, SelectedLine, DbConnectionString, ConfigurationParameters.IdNameTableCollection[SelectedLine.Name], OnViewModelPropertyChanged);
             }
@@ -623,7 +623,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     SortedList<string, object> props = new SortedList<string, object>() {
                             { "Msg", Quavoria.UP.Client.WPF.LangResources.LangResources.SelectedViewModel_ContainsData },
                             { "MsgType", Quavoria.Project.UiMessage.eType.Warning },
-                            { "MsgBoxType", MessageBoxType.YesNo }
+                            { "MsgBoxType", MessageBoxType.OkCancel }
                         };
 
                     messageWindowFactory.CreateNewWindow(props);
@@ -705,7 +705,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             foreach (var item in vals)
             {
                 // Each entry uses the resource key "Enum_ResultHistoryType.<value>", for example
-                // "Enum_ResultHistoryType.Count".
+                // "Enum_ResultHistoryType.ResultHistoryCount".
                 result.Add(new LocalizedEnumWrapperViewModel(new LocalizedEnumWrapper(item.ToString(), "ResultHistoryType", resource + "." + item.ToString())));
             }
             return result;
@@ -752,7 +752,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         SortedList<string, object> props = new SortedList<string, object>() {
                             { "Msg", Quavoria.UP.Client.WPF.LangResources.LangResources.ThematicViewModel_UpdateResultHistory },
                             { "MsgType", Quavoria.Project.UiMessage.eType.Warning },
-                            { "MsgBoxType", MessageBoxType.YesNo }
+                            { "MsgBoxType", MessageBoxType.OkCancel }
                         };
 
                         messageWindowFactory.CreateNewWindow(props);
@@ -768,10 +768,10 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     if (result.ObjectValue is Quavoria.Project.UiMessage.eType)
                     {
                         var msType = (Quavoria.Project.UiMessage.eType)result.ObjectValue;
-                        var msgBoxType = MessageBoxType.OK;
+                        var msgBoxType = MessageBoxType.Ok;
 
                         if (msType == Quavoria.Project.UiMessage.eType.Warning)
-                            msgBoxType = MessageBoxType.YesNo;
+                            msgBoxType = MessageBoxType.OkCancel;
 
                         SortedList<string, object> props = new SortedList<string, object>() {
                             { "Msg", result.Key },
@@ -780,7 +780,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         };
 
                         messageWindowFactory.CreateNewWindow(props);
-                        if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.OK)
+                        if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.Ok)
                         {
                             return;
                         }
@@ -810,7 +810,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             reportEnvironment["Classification"] = ConfigurationParameters.Classification;
             reportEnvironment["ClassificationAddText"] = ConfigurationParameters.ClassificationAddText;
 
-            if (SelectedViewModel.HistoryType == ResultHistoryType.Count)
+            if (SelectedViewModel.HistoryType == ResultHistoryType.ResultHistoryCount)
             {
                 var vm = SelectedViewModel as ResultHistoryCountViewModel;
                 // The count path uses an "as" cast. If HistoryType says Count but the model has
@@ -819,7 +819,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 ResultHistoryCountVM.SetReportEnviroment(reportEnvironment, ViewModelCollection.ZoomSettings);
                 ResultHistoryCountVM.UpdateReport();
             }
-            else if (SelectedViewModel.HistoryType == ResultHistoryType.Rejects)
+            else if (SelectedViewModel.HistoryType == ResultHistoryType.ResultHistoryRejects)
             {
                 ResultHistoryRejectsViewModel vm = SelectedViewModel as ResultHistoryRejectsViewModel;
                 ResultHistoryRejectsVM.InsertData(vm.GetData(), vm.FilterDocRecords, vm.Parameters.GetParameters(), vm.RejectsParameters.GetParameters());
@@ -831,29 +831,29 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         private async Task<CmdDelReturn> LoadData()
         {
             // set correct Connection String, based on selected Target
-            if (SelectedViewModel.ThematicModel.Target == Base.Database.Models.QuavoriaDbType.Result)
+            if (SelectedViewModel.ThematicModel.Target == Base.Database.Models.QuavoriaDbType.ResultDb)
             {
                 // Only the connection string for the chosen target database is replaced; the other
                 // one keeps its earlier value.
                 SelectedViewModel.ThematicModel.QueryObjectList.ResultDbConnectionString = SelectedLine.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
-            else if (SelectedViewModel.ThematicModel.Target == Base.Database.Models.QuavoriaDbType.Parameter)
+            else if (SelectedViewModel.ThematicModel.Target == Base.Database.Models.QuavoriaDbType.ParamDb)
             {
                 SelectedViewModel.ThematicModel.QueryObjectList.ParamDbConnectionString = SelectedLine.ParamDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
 
             CmdDelReturn result = new CmdDelReturn();
-            SelectedViewModel.ThematicModel.SelectedCommand = WebApiCommand.DirectQuery;
+            SelectedViewModel.ThematicModel.SelectedCommand = WebApiCommand.SelectData;
             if (IsWebPalReport)
             {
-                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataSet;
+                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Report;
                 // Count queries come back as a DataSet and rejects as a DataTable.
                 // LoadFromDatabaseBGW casts the result to these same types.
-                if (SelectedViewModel.HistoryType == ResultHistoryType.Count)
+                if (SelectedViewModel.HistoryType == ResultHistoryType.ResultHistoryCount)
                 {
                     result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, Base.WebApi.SerializationType.Binary, typeof(System.Data.DataSet), true);
                 }
-                else if (SelectedViewModel.HistoryType == ResultHistoryType.Rejects)
+                else if (SelectedViewModel.HistoryType == ResultHistoryType.ResultHistoryRejects)
                 {
                     result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, Base.WebApi.SerializationType.Binary, typeof(System.Data.DataTable), true);
                 }
@@ -907,9 +907,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             }
             if (ViewModelCollection != null)
             {
-                // With automatic persistence on, nothing is serialized on close; otherwise only
-                // the selections are kept for the session.
-                ViewModelCollection.Serialize(ConfigurationParameters.AutomaticChangePersistence ? ThematicModelSerialization.Off : ThematicModelSerialization.SelectionOnlyInSession);
+                // With automatic persistence on, the written selections also become their backup;
+                // otherwise they are only written.
+                ViewModelCollection.Serialize(ConfigurationParameters.AutomaticChangePersistence ? ThematicModelSerialization.SetBackup : ThematicModelSerialization.None);
             }
             // The worker handlers are detached, so a late completion cannot update a closed view
             // model.
@@ -950,11 +950,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 var val = (sender as ResultHistoryRejectsParametersViewModel).TopNOrErrorGroups;
                 // Only one of the two filters is shown at a time, and both are deactivated, so a
                 // hidden filter never stays in force.
-                SelectedViewModel.SetQueryObjectViewModelProperty(QueryObjectTarget.FilterErrorGroupReject, "IsVisible", !val);
-                SelectedViewModel.SetQueryObjectViewModelProperty(QueryObjectTarget.FilterErrorGroupReject, "IsActive", false);
+                SelectedViewModel.SetQueryObjectViewModelProperty(QueryObjectTarget.ErrorGroups, "IsVisible", !val);
+                SelectedViewModel.SetQueryObjectViewModelProperty(QueryObjectTarget.ErrorGroups, "IsActive", false);
 
-                SelectedViewModel.SetQueryObjectViewModelProperty(QueryObjectTarget.FilterMltReject, "IsVisible", val);
-                SelectedViewModel.SetQueryObjectViewModelProperty(QueryObjectTarget.FilterMltReject, "IsActive", false);
+                SelectedViewModel.SetQueryObjectViewModelProperty(QueryObjectTarget.ErrorCode, "IsVisible", val);
+                SelectedViewModel.SetQueryObjectViewModelProperty(QueryObjectTarget.ErrorCode, "IsActive", false);
             }
             else if (e.PropertyName == "Update")
             {
@@ -1034,7 +1034,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 SortedList<string, object> props = new SortedList<string, object>() {
                         { "Msg", mes1 },
                         { "MsgType", msTyp },
-                        { "MsgBoxType", MessageBoxType.OK }
+                        { "MsgBoxType", MessageBoxType.Ok }
                     };
 
                 messageWindowFactory.CreateNewWindow(props);
@@ -1101,7 +1101,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                             SortedList<string, object> props = new SortedList<string, object>() {
                                 { "Msg", Quavoria.UP.Client.WPF.LangResources.LangResources.General_NoData },
                                 { "MsgType", Quavoria.Project.UiMessage.eType.Success },
-                                { "MsgBoxType", MessageBoxType.OK }
+                                { "MsgBoxType", MessageBoxType.Ok }
                             };
                             messageWindowFactory.CreateNewWindow(props);
                         }
@@ -1132,11 +1132,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             if (IsWebPalReport)
             {
-                if (SelectedViewModel.HistoryType == ResultHistoryType.Count)
+                if (SelectedViewModel.HistoryType == ResultHistoryType.ResultHistoryCount)
                 {
                     (SelectedViewModel as ResultHistoryCountViewModel).Data = WebPalFunctions.GetResultHistoryCount(data as System.Data.DataSet, (IResultHistory)SelectedViewModel.ThematicModel);
                 }
-                else if (SelectedViewModel.HistoryType == ResultHistoryType.Rejects)
+                else if (SelectedViewModel.HistoryType == ResultHistoryType.ResultHistoryRejects)
                 {
                     (SelectedViewModel as ResultHistoryRejectsViewModel).Data = WebPalFunctions.GetResultHistoryRejects(data as System.Data.DataTable, (IResultHistoryRejects)(SelectedViewModel.ThematicModel));
                 }
@@ -1160,9 +1160,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 vm.Initialize(ConfigurationParameters.IdNameTableCollection[SelectedLine.Name]);
                 vm.AttachPropertyChangedEventHandler(OnViewModelPropertyChanged);
 
-                if (vm.ContainsQueryObjectViewModel(QueryObjectTarget.LastSelection))
+                if (vm.ContainsQueryObjectViewModel(QueryObjectTarget.TestRepetition))
                 {
-                    if (vm.GetQueryObjectViewModelByKey(QueryObjectTarget.LastSelection, false) is StaticSqlQueryObjectViewModel qo)
+                    if (vm.GetQueryObjectViewModelByKey(QueryObjectTarget.TestRepetition, false) is StaticSqlQueryObjectViewModel qo)
                     {
                         // "DirectTest" is removed from this screen's last-selection choices.
                         // First() throws if it is not in the list.

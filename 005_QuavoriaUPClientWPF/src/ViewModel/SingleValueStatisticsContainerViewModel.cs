@@ -955,8 +955,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             var args = new SortedList<string, object>()
             {
                 { "Label", message },
-                { "MsgType", UiMessage.eType.INFO },
-                { "MsgBoxType", MessageBoxType.None }
+                { "MsgType", UiMessage.eType.Info },
+                { "MsgBoxType", MessageBoxType.Ok }
             };
 
             messageWindowFactory.CreateCommandWindow(args, commandCollection);
@@ -990,7 +990,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             if (IsWebPalReport)
             {
-                transferedViewModel.ReturnType = WebApiReturnType.WebPal;
+                transferedViewModel.ReturnType = WebApiReturnType.Report;
             }
             else
             {
@@ -1021,11 +1021,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         private async Task<CmdDelReturn> LoadData()
         {
-            if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.result)
+            if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.ResultDb)
             {
                 SelectedViewModel.ThematicModel.QueryObjectList.ResultDbConnectionString = SelectedLine.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
-            else if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.param)
+            else if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.ParamDb)
             {
                 SelectedViewModel.ThematicModel.QueryObjectList.ParamDbConnectionString = SelectedLine.ParamDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
@@ -1039,22 +1039,22 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 SelectedViewModel.ThematicModel.QueryObjectList.Wildcard2SelectedItems(SelectedViewModel.MultipleSelectionTargets);
             }
 
-            SelectedViewModel.ThematicModel.SelectedCommand = WebApiCommand.SvalStatistic;
+            SelectedViewModel.ThematicModel.SelectedCommand = WebApiCommand.SelectData;
 
             if (IsWebPalReport)
             {
-                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.WebPal;
+                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Report;
 
                 if (SelectedViewModel.StatisticsType == SingleValueStatistics.TimeSeries
                     || SelectedViewModel.StatisticsType == SingleValueStatistics.Table)
                 {
                     // The TimeSeries and Table commands return a DataSet and Boxplot returns a
                     // DataTable; LoadFromDatabaseBGW casts to the matching type.
-                    result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Json, typeof(DataSet), true);
+                    result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataSet), true);
                 }
                 else if (SelectedViewModel.StatisticsType == SingleValueStatistics.Boxplot)
                 {
-                    result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Json, typeof(DataTable), true);
+                    result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataTable), true);
                 }
             }
             else
@@ -1075,28 +1075,28 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         private async Task<CmdDelReturn> LoadProtocolCrossReferenceData()
         {
-            if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.result)
+            if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.ResultDb)
             {
                 SelectedViewModel.ThematicModel.QueryObjectList.ResultDbConnectionString = SelectedLine.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
-            else if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.param)
+            else if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.ParamDb)
             {
                 SelectedViewModel.ThematicModel.QueryObjectList.ParamDbConnectionString = SelectedLine.ParamDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
-            // The cross-reference table is always asked for as a WebPal DataTable, whatever
+            // The cross-reference table is always asked for as a Report DataTable, whatever
             // IsWebPalReport is set to.
-            SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.WebPal;
-            SelectedViewModel.ThematicModel.SelectedCommand = WebApiCommand.ProtocolCrossReference;
-            return await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Json, typeof(DataTable), true);
+            SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Report;
+            SelectedViewModel.ThematicModel.SelectedCommand = WebApiCommand.LoadIdNameTables;
+            return await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataTable), true);
         }
 
         private async Task<CmdDelReturn> DownloadArchiveFile(string pkIdent, FMLine line)
         {
             // A separate throwaway thematic model is used so the download does not change the
             // selected view model's query.
-            GeneralThematicModel thematicModel = new GeneralThematicModel("DownloadArchiveFile", line, QuavoriaDbType.result);
-            thematicModel.SelectedCommand = WebApiCommand.DownloadArchiveFile;
-            thematicModel.ReturnType = WebApiReturnType.FileStream;
+            GeneralThematicModel thematicModel = new GeneralThematicModel("DownloadArchiveFile", line, QuavoriaDbType.ResultDb);
+            thematicModel.SelectedCommand = WebApiCommand.DownloadArchive;
+            thematicModel.ReturnType = WebApiReturnType.File;
             thematicModel.QueryObjectList.ResultDbConnectionString = SelectedLine.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
 
             thematicModel.AddRequestParameter(new KeyValueObject(nameof(DownloadSettings.AverageArchives), DownloadSettings.AverageArchives));
@@ -1151,7 +1151,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 bool isValid = false;
                 // selection
                 var selectionResult = SelectedViewModel.CheckSelection();
-                UiMessage.eType msgType = UiMessage.eType.INFO;
+                UiMessage.eType msgType = UiMessage.eType.Info;
 
                 // CheckSelection signals a problem by putting a UiMessage.eType in ObjectValue. An
                 // INFO or ERROR message (box type None) always stops the run; a WARNING asks
@@ -1159,10 +1159,10 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (selectionResult.ObjectValue is UiMessage.eType)
                 {
                     msgType = (UiMessage.eType)selectionResult.ObjectValue;
-                    MessageBoxType msgBoxType = MessageBoxType.None;
-                    if (msgType == UiMessage.eType.WARNING)
+                    MessageBoxType msgBoxType = MessageBoxType.Ok;
+                    if (msgType == UiMessage.eType.Warning)
                     {
-                        msgBoxType = MessageBoxType.YesNo;
+                        msgBoxType = MessageBoxType.OkCancel;
                     }
 
                     var args = new SortedList<string, object>()
@@ -1173,7 +1173,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     };
 
                     messageWindowFactory.CreateNewWindow(args);
-                    if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.None)
+                    if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.Ok)
                     {
                         return;
                     }
@@ -1187,8 +1187,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     var args = new SortedList<string, object>()
                     {
                         { "Msg", checkPrerequisite },
-                        { "MsgType", UiMessage.eType.WARNING },
-                        { "MsgBoxType", MessageBoxType.YesNo }
+                        { "MsgType", UiMessage.eType.Warning },
+                        { "MsgBoxType", MessageBoxType.OkCancel }
                     };
 
                     messageWindowFactory.CreateNewWindow(args);
@@ -1210,8 +1210,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         var args = new SortedList<string, object>()
                         {
                             { "Msg", msg },
-                            { "MsgType", UiMessage.eType.WARNING },
-                            { "MsgBoxType", MessageBoxType.None }
+                            { "MsgType", UiMessage.eType.Warning },
+                            { "MsgBoxType", MessageBoxType.Ok }
                         };
 
                         messageWindowFactory.CreateNewWindow(args);
@@ -1229,8 +1229,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         var args = new SortedList<string, object>()
                         {
                             { "Msg", msg },
-                            { "MsgType", UiMessage.eType.WARNING },
-                            { "MsgBoxType", MessageBoxType.YesNo }
+                            { "MsgType", UiMessage.eType.Warning },
+                            { "MsgBoxType", MessageBoxType.OkCancel }
                         };
 
                         messageWindowFactory.CreateNewWindow(args);
@@ -1251,8 +1251,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         var args = new SortedList<string, object>()
                         {
                             { "Msg", msg },
-                            { "MsgType", UiMessage.eType.WARNING },
-                            { "MsgBoxType", MessageBoxType.None }
+                            { "MsgType", UiMessage.eType.Warning },
+                            { "MsgBoxType", MessageBoxType.Ok }
                         };
 
                         messageWindowFactory.CreateNewWindow(args);
@@ -1314,9 +1314,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             if (ViewModelCollection != null)
             {
                 // Selections are persisted when the tab closes; with AutomaticChangePersistence
-                // off only the last state is kept.
+                // on they also become their backup.
                 ViewModelCollection.Serialize(
-                    (!ConfigurationParameters.AutomaticChangePersistence) ? ThematicModelSerialization.PersistLast : ThematicModelSerialization.Load);
+                    (!ConfigurationParameters.AutomaticChangePersistence) ? ThematicModelSerialization.None : ThematicModelSerialization.SetBackup);
             }
 
             // Unhooking the handlers means an operation still running after close finishes without
@@ -1474,7 +1474,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 {
                     { "Msg", msg },
                     { "MsgType", pMsgType },
-                    { "MsgBoxType", MessageBoxType.None }
+                    { "MsgBoxType", MessageBoxType.Ok }
                 };
 
                 messageWindowFactory.CreateNewWindow(args);
@@ -1552,8 +1552,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                             var args = new SortedList<string, object>()
                             {
                                 { "Msg", LangResources.LangResources.General_NoData },
-                                { "MsgType", UiMessage.eType.INFO },
-                                { "MsgBoxType", MessageBoxType.None }
+                                { "MsgType", UiMessage.eType.Info },
+                                { "MsgBoxType", MessageBoxType.Ok }
                             };
 
                             messageWindowFactory.CreateNewWindow(args);
@@ -1605,8 +1605,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                             var args = new SortedList<string, object>()
                             {
                                 { "Msg", LangResources.LangResources.General_DownloadNotFound + " " + Path.GetDirectoryName(serialPath) },
-                                { "MsgType", UiMessage.eType.WARNING },
-                                { "MsgBoxType", MessageBoxType.None }
+                                { "MsgType", UiMessage.eType.Warning },
+                                { "MsgBoxType", MessageBoxType.Ok }
                             };
 
                             messageWindowFactory.CreateNewWindow(args);
@@ -1623,8 +1623,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                                 {
                                     { "Msg", LangResources.LangResources.General_DownloadSuccess },
                                     { "Link", Path.GetDirectoryName(serialPath) },
-                                    { "MsgType", UiMessage.eType.INFO },
-                                    { "MsgBoxType", MessageBoxType.None }
+                                    { "MsgType", UiMessage.eType.Info },
+                                    { "MsgBoxType", MessageBoxType.Ok }
                                 };
 
                                 messageWindowFactory.CreateNewWindow(args);

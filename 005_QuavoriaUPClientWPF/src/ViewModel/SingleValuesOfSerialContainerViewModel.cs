@@ -408,7 +408,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     var msgBoxType = MessageBoxType.Ok;
                     // Only a warning offers Cancel, which lets the user continue anyway. Every
                     // other message type uses Ok only, and the check below then always aborts.
-                    if (msgType == eType.WARNING)
+                    if (msgType == eType.Warning)
                         msgBoxType = MessageBoxType.OkCancel;
                     SortedList<string, object> messageBoxBundle = new SortedList<string, object>
                     {
@@ -463,20 +463,20 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         {
             // Only the connection string for the targeted database is refreshed from the selected
             // line. The other one is left as it was.
-            if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.Result)
+            if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.ResultDb)
             {
                 SelectedViewModel.ThematicModel.QueryObjectList.ResultDbConnectionString = SelectedLine.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
-            else if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.Param)
+            else if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.ParamDb)
             {
                 SelectedViewModel.ThematicModel.QueryObjectList.ParamDbConnectionString = SelectedLine.ParamDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
 
-            // A WebPal report needs the table with its description, so DataTableDesc is requested.
+            // A WebPal report needs the table with its description, so Report is requested.
             // Otherwise a plain DataTable is requested.
             if (IsWebPalReport)
             {
-                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataTableDesc;
+                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Report;
             }
             else
             {
@@ -487,9 +487,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 IsLocal,
                 SelectedViewModel.ThematicModel,
                 AppWorkspace,
-                SerializationType.MessagePackLZ4,
-                typeof(DataTable),
-                doGZip: true
+                SerializationType.Xml,
+                typeof(DataTable)
             );
         }
 
@@ -618,7 +617,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                                 SortedList<string, object> messageBoxBundle = new SortedList<string, object>
                                 {
                                     { "Msg", LangResources.LangResources.General_NoData },
-                                    { "MsgType", eType.INFO },
+                                    { "MsgType", eType.Info },
                                     { "MsgBoxType", MessageBoxType.Ok }
                                 };
                                 messageWindowFactory.CreateNewWindow(messageBoxBundle);
@@ -636,9 +635,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         private void LoadFromDatabaseBGW()
         {
             // Runs on the worker thread, so blocking on the task with .Result does not freeze the
-            // UI. The returned value is read with isCompressed false because the delegation call
-            // below already handles compression through MessagePack LZ4 and GZip.
-            object result = LoadData().Result.GetValue(isCompressed: false);
+            // UI.
+            object result = LoadData().Result.GetValue();
             // In non-WebPal mode the loaded result is discarded, and LoadDynamicReport later has
             // nothing to show.
             if (IsWebPalReport)

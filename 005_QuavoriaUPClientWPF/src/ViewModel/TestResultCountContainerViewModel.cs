@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Quavoria.Project;
+using static Quavoria.Project.UiMessage;
 using Quavoria.UP.Base.Database.Models;
 using Quavoria.UP.Base.Models;
 using Quavoria.UP.Base.Models.ResultDatabase;
@@ -454,7 +455,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         /// </summary>
         private void CallTopNRejectsViewModelContainer(string typeName, string benchName)
         {
-            var trvm = SelectedViewModel.Create(ThematicModelType.TopNReject, new List<KeyValueObject>(), SelectedLine, true);
+            var trvm = SelectedViewModel.Create(ThematicModelType.TopNRejects, new List<KeyValueObject>(), SelectedLine, true);
             trvm.UpdateIdNameTables(ConfigurationParameters.IdNameTableCollection[SelectedLine.Name]);
 
             // The flag is inverted. When the counts were grouped by base type, the rejects query
@@ -467,14 +468,14 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 baseTypeOrTypeVM.IsActive = true;
             }
 
-            if (trvm.ContainsQueryObjectViewModel(QueryObjectTarget.ModeType) == true &&
-                trvm.ContainsQueryObjectViewModel(QueryObjectTarget.Type) == true)
+            if (trvm.ContainsQueryObjectViewModel(QueryObjectTarget.Type) == true &&
+                trvm.ContainsQueryObjectViewModel(QueryObjectTarget.BaseType) == true)
             {
-                // ModeType is read into the "type" view and Type into the "baseType" view, and the
+                // Type is read into the "type" view and BaseType into the "baseType" view, and the
                 // inverted flag picks which of them is active. Only one filter is active at a
                 // time, so the two never conflict.
-                var typeVM = trvm.GetQueryObjectViewModelByKey(QueryObjectTarget.ModeType, false) as IdNameTableQueryObjectViewModel;
-                var baseTypeVM = trvm.GetQueryObjectViewModelByKey(QueryObjectTarget.Type, false) as IdNameTableQueryObjectViewModel;
+                var typeVM = trvm.GetQueryObjectViewModelByKey(QueryObjectTarget.Type, false) as IdNameTableQueryObjectViewModel;
+                var baseTypeVM = trvm.GetQueryObjectViewModelByKey(QueryObjectTarget.BaseType, false) as IdNameTableQueryObjectViewModel;
 
                 if (isBaseType)
                 {
@@ -497,20 +498,20 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 benchVM.SetSelectedItem4Callback(benchName == "Total" ? "*" : benchName);
             }
 
-            var topNVM = trvm.GetQueryObjectViewModelByKey(QueryObjectTarget.TopN, false) as TopNQueryObjectViewModel;
+            var topNVM = trvm.GetQueryObjectViewModelByKey(QueryObjectTarget.LastNMeasurements, false) as TopNQueryObjectViewModel;
             // With active non-time filters set, the top-N entry is kept as a real filter and not
             // used as a proxy.
             if (topNVM is not null && topNVM.IsActive == true && trvm.ContainsActiveNonTimeBasedQueryObjectViewModels() == true)
                 topNVM.UseAsProxy = false;
 
             if (IsWebPalReport == true)
-                trvm.ReturnType = WebApiReturnType.WebPal;
+                trvm.ReturnType = WebApiReturnType.Report;
             else
                 trvm.ReturnType = WebApiReturnType.DataTable;
 
             // The new tab is created through the application callback with data loading requested.
             // ExternalTrigger marks it as opened from another view.
-            ApplicationCallback.CallDelegates(nameof(ApplicationCallback.AddWorkspaceViewModel), new SortedList<string, object>() { { "ThematicModelType", ThematicModelType.TopNReject }, { "TransferedThematicViewModel", trvm }, { "TransferedLoadData", true }, { "ExternalTrigger", true } });
+            ApplicationCallback.CallDelegates("AddWorkspaceViewModel", new SortedList<string, object>() { { "ThematicModelType", ThematicModelType.TopNRejects }, { "TransferedThematicViewModel", trvm }, { "TransferedLoadData", true }, { "ExternalTrigger", true } });
         }
 
         /// <summary>
@@ -519,20 +520,20 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         /// </summary>
         private async Task<CmdDelReturn> LoadData()
         {
-            if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.Res)
+            if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.ResultDb)
                 SelectedViewModel.ThematicModel.QueryObjectList.ResultDbConnectionString = SelectedLine.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
-            else if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.Par)
+            else if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.ParamDb)
                 SelectedViewModel.ThematicModel.QueryObjectList.ParamDbConnectionString = SelectedLine.ParamDb.GetConnectionString(AppWorkspace.SqlServerHost);
 
             if (IsWebPalReport == true)
-                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.WebPal;
+                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Report;
             else
                 SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataTable;
 
             // IsBaseType is captured when the query runs, so the report and later rejects
             // drill-downs use the grouping that was actually queried.
             SelectedViewModel.IsBaseType = SelectedViewModel.ThematicModel.QueryObjectList.IsBaseType();
-            return await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.MongoDbBsonSerialization, typeof(DataTable), result: true);
+            return await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataTable));
         }
 
         public void ExecuteAction()
@@ -545,8 +546,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (key.ObjectValue is eType type)
                 {
                     var boxType = MessageBoxType.Ok;
-                    if (type == eType.QUESTION)
-                        boxType = MessageBoxType.YesNo;
+                    if (type == eType.Decision)
+                        boxType = MessageBoxType.OkCancel;
 
                     var parameters = new SortedList<string, object>() { { "Msg", key.Key }, { "MsgType", type }, { "MsgBoxType", boxType } };
                     messageWindowFactory.CreateNewWindow(parameters);
@@ -596,7 +597,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             if (viewModelCollection is not null)
                 viewModelCollection.Serialize(
-                    ConfigurationParameters.AutomaticChangePersistence ? ThematicModelSerialization.ToFile : ThematicModelSerialization.ToString
+                    ConfigurationParameters.AutomaticChangePersistence ? ThematicModelSerialization.SetBackup : ThematicModelSerialization.None
                     );
 
             // The handlers are detached so a worker finishing after close cannot touch this view
@@ -623,7 +624,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (sender is ResultCountOverviewViewModel rcovm)
                     ViewModelCollection.SetZoomSettings(rcovm.ZoomSettings);
             }
-            else if (e.PropertyName == nameof(ResultCountOverviewViewModel.IsFavourite))
+            else if (e.PropertyName == nameof(ThematicViewModel.IsFavourite))
             {
                 OnPropertyChanged(nameof(SelectedViewModel));
             }
@@ -703,7 +704,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                             LoadWebPalReport();
                         else
                         {
-                            var parameters = new SortedList<string, object>() { { "Msg", LangResources.LangResources.General_NoData }, { "MsgType", eType.INFO }, { "MsgBoxType", MessageBoxType.Ok } };
+                            var parameters = new SortedList<string, object>() { { "Msg", LangResources.LangResources.General_NoData }, { "MsgType", eType.Info }, { "MsgBoxType", MessageBoxType.Ok } };
                             messageWindowFactory.CreateNewWindow(parameters);
                         }
                     }

@@ -624,7 +624,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         {
             // IdNameTableCollection is indexed by line name; an unknown name throws
             // KeyNotFoundException.
-            SelectedViewModel = (TopNRejectsViewModel)Utility.ResetSelection2Default(ViewModelCollection, SelectedViewModel, ThematicModelType.TopNReject, SelectedLine, DbConnectionString, ConfigurationParameters.IdNameTableCollection[SelectedLine.Name], OnViewModelPropertyChanged);
+            SelectedViewModel = (TopNRejectsViewModel)Utility.ResetSelection2Default(ViewModelCollection, SelectedViewModel, ThematicModelType.TopNRejects, SelectedLine, DbConnectionString, ConfigurationParameters.IdNameTableCollection[SelectedLine.Name], OnViewModelPropertyChanged);
 
             // The reset result is saved immediately, so the reset survives without a separate
             // Save.
@@ -836,15 +836,15 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         private void CallRejectMessagesViewModelContainer(TopNRejectViewModel vm, string itemName, string itemId)
         {
-            // Without a chosen trigger, drill-down defaults to RejectMessages, which opens an
-            // InspectDb tab.
+            // Without a chosen trigger, drill-down defaults to RejectMessages, which opens a
+            // RejectMessages tab.
             string SelectedTrigger = "RejectMessages";
             if (SelectedEnum != null)
             {
                 SelectedTrigger = SelectedEnum.EnumName;
             }
 
-            ThematicModelType thematicModelType = ThematicModelType.InspectDb;
+            ThematicModelType thematicModelType = ThematicModelType.RejectMessages;
 
             TopNRejectsTrigger tmpEnum = (TopNRejectsTrigger)Enum.Parse(typeof(TopNRejectsTrigger), SelectedTrigger);
             bool UsedWithTrigger = false;
@@ -852,7 +852,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             // forced to ErrorCode.
             if (tmpEnum != TopNRejectsTrigger.RejectMessages)
             {
-                thematicModelType = ThematicModelType.TopNReject;
+                thematicModelType = ThematicModelType.TopNRejects;
                 UsedWithTrigger = true;
             }
 
@@ -880,11 +880,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 TopNGroupBy SelectedViewModelGroupBy = (TopNGroupBy)Enum.Parse(typeof(TopNGroupBy), OvmTopNGroupByContainer.SelectedEnum.EnumName);
                 if (SelectedViewModelGroupBy == TopNGroupBy.ErrorCode)
                 {
-                    if (thematicModelType == ThematicModelType.InspectDb)
+                    if (thematicModelType == ThematicModelType.RejectMessages)
                     {
-                        if (newTVm.ContainsQueryObjectViewModel(QueryObjectTarget.FilterList))
+                        if (newTVm.ContainsQueryObjectViewModel(QueryObjectTarget.ErrorCode))
                         {
-                            ValueListQueryObjectViewModel newTVmErrorCodeQvm = newTVm.GetQueryObjectViewModelByKey(QueryObjectTarget.FilterList, false) as ValueListQueryObjectViewModel;
+                            ValueListQueryObjectViewModel newTVmErrorCodeQvm = newTVm.GetQueryObjectViewModelByKey(QueryObjectTarget.ErrorCode, false) as ValueListQueryObjectViewModel;
                             newTVmErrorCodeQvm.Exclude = false;
                             newTVmErrorCodeQvm.IsActive = true;
 
@@ -896,52 +896,6 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                             }
 
                             newTVmErrorCodeQvm.ValueList.Add(itemName);
-                        }
-                    }
-                }
-                else if (SelectedViewModelGroupBy == TopNGroupBy.ParameterName)
-                {
-                    if (newTVm.ContainsQueryObjectViewModel(QueryObjectTarget.Parameter))
-                    {
-                        IdNameTableQueryObjectViewModel newTVmParameterIdNameTableQvm = newTVm.GetQueryObjectViewModelByKey(QueryObjectTarget.Parameter, false) as IdNameTableQueryObjectViewModel;
-                        newTVmParameterIdNameTableQvm.IsActive = true;
-                        newTVmParameterIdNameTableQvm.SetSelectedItem4Callback(itemName);
-                    }
-                }
-                else if (SelectedViewModelGroupBy == TopNGroupBy.ChannelName)
-                {
-                    // ChannelName and LocationName use the same steps: the BaseTypeOrType
-                    // container is activated and the item is selected in the ChannelId control if
-                    // that control is visible.
-                    if (newTVm.QueryObjectViewModels.Any(i => i is QueryObjectContainerViewModel && (i as QueryObjectContainerViewModel).ViewModelContainerKey == "BaseTypeOrType"))
-                    {
-                        QueryObjectContainerViewModel newTVmBaseTypeOrError = newTVm.QueryObjectViewModels.Where(i => i is QueryObjectContainerViewModel && (i as QueryObjectContainerViewModel).ViewModelContainerKey == "BaseTypeOrType").First() as QueryObjectContainerViewModel;
-                        newTVmBaseTypeOrError.IsActive = true;
-                    }
-                    if (newTVm.ContainsQueryObjectViewModel(QueryObjectTarget.ChannelId))
-                    {
-                        IdNameTableQueryObjectViewModel newTVmChannelIdIdNameTableQvm = newTVm.GetQueryObjectViewModelByKey(QueryObjectTarget.ChannelId, false) as IdNameTableQueryObjectViewModel;
-                        if (newTVmChannelIdIdNameTableQvm.IsVisible)
-                        {
-                            newTVmChannelIdIdNameTableQvm.IsActive = true;
-                            newTVmChannelIdIdNameTableQvm.SetSelectedItem4Callback(itemName);
-                        }
-                    }
-                }
-                else if (SelectedViewModelGroupBy == TopNGroupBy.LocationName)
-                {
-                    if (newTVm.QueryObjectViewModels.Any(i => i is QueryObjectContainerViewModel && (i as QueryObjectContainerViewModel).ViewModelContainerKey == "BaseTypeOrType"))
-                    {
-                        QueryObjectContainerViewModel newTVmBaseTypeOrError = newTVm.QueryObjectViewModels.Where(i => i is QueryObjectContainerViewModel && (i as QueryObjectContainerViewModel).ViewModelContainerKey == "BaseTypeOrType").First() as QueryObjectContainerViewModel;
-                        newTVmBaseTypeOrError.IsActive = true;
-                    }
-                    if (newTVm.ContainsQueryObjectViewModel(QueryObjectTarget.ChannelId))
-                    {
-                        IdNameTableQueryObjectViewModel newTVmLocationIdNameTableQvm = newTVm.GetQueryObjectViewModelByKey(QueryObjectTarget.ChannelId, false) as IdNameTableQueryObjectViewModel;
-                        if (newTVmLocationIdNameTableQvm.IsVisible)
-                        {
-                            newTVmLocationIdNameTableQvm.IsActive = true;
-                            newTVmLocationIdNameTableQvm.SetSelectedItem4Callback(itemName);
                         }
                     }
                 }
@@ -979,9 +933,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
 
 
-            if (newTVm.ContainsQueryObjectViewModel(QueryObjectTarget.TopNN))
+            if (newTVm.ContainsQueryObjectViewModel(QueryObjectTarget.LastNMeasurements))
             {
-                TopNQueryObjectViewModel topNOvm = newTVm.GetQueryObjectViewModelByKey(QueryObjectTarget.TopNN, false) as TopNQueryObjectViewModel;
+                TopNQueryObjectViewModel topNOvm = newTVm.GetQueryObjectViewModelByKey(QueryObjectTarget.LastNMeasurements, false) as TopNQueryObjectViewModel;
                 if (topNOvm != null)
                 {
                     if (topNOvm.IsActive)
@@ -1003,11 +957,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             // The new tab keeps the same output mode as this one.
             if (IsWebPalReport)
             {
-                newTVm.ReturnType = WebApiReturnType.WebPal;
+                newTVm.ReturnType = WebApiReturnType.Report;
             }
             else
             {
-                newTVm.ReturnType = WebApiReturnType.SQLDataTable;
+                newTVm.ReturnType = WebApiReturnType.DataTable;
             }
 
 
@@ -1024,7 +978,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         private void CallRejectMessagesViewModelContainer2()
         {
-            ThematicModelType thematicModelType = ThematicModelType.InspectDb;
+            ThematicModelType thematicModelType = ThematicModelType.RejectMessages;
             List<KeyValueObject> tmp = new List<KeyValueObject>();
             ThematicViewModel newTVm = this.SelectedViewModel.Create(thematicModelType, tmp, this.SelectedLine, true);
 
@@ -1032,11 +986,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             if (IsWebPalReport)
             {
-                newTVm.ReturnType = WebApiReturnType.WebPal;
+                newTVm.ReturnType = WebApiReturnType.Report;
             }
             else
             {
-                newTVm.ReturnType = WebApiReturnType.SQLDataTable;
+                newTVm.ReturnType = WebApiReturnType.DataTable;
             }
 
             SortedList<string, object> prop = new SortedList<string, object>();
@@ -1056,7 +1010,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             {
                 SelectedViewModel.ThematicModel.QueryObjectList.ResultDbConnectionString = SelectedLine.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
-            else if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.ParameterDb)
+            else if (SelectedViewModel.ThematicModel.Target == QuavoriaDbType.ParamDb)
             {
                 SelectedViewModel.ThematicModel.QueryObjectList.ParamDbConnectionString = SelectedLine.ParamDb.GetConnectionString(AppWorkspace.SqlServerHost);
             }
@@ -1066,16 +1020,16 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             if (IsWebPalReport)
             {
                 // TO WebPal 
-                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.WebPal;
+                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Report;
                 // Report mode expects a DataSet back and table mode a DataTable;
                 // LoadFromDatabaseBGW casts the result to match.
-                conDelReturn = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.DataContractBinary, typeof(System.Data.DataSet), true);
+                conDelReturn = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(System.Data.DataSet), true);
             }
             else
             {
                 // TO DataTable
-                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.SQLDataTable;
-                conDelReturn = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.DataContractBinary, typeof(System.Data.DataTable), true);
+                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataTable;
+                conDelReturn = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(System.Data.DataTable), true);
             }
 
             return conDelReturn;
@@ -1093,13 +1047,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 {
                     msgType = (UiMessage.eType)kvb.ObjectValue;
 
-                    MessageBoxType msgBoxType = MessageBoxType.OK;
+                    MessageBoxType msgBoxType = MessageBoxType.Ok;
                     // An error-type check result lets the user continue with Ok or stop with
                     // Cancel.
-                    if (msgType == UiMessage.eType.ErrorMessage)
+                    if (msgType == UiMessage.eType.Error)
                     {
                         // WARNUNG MESSAGE
-                        msgBoxType = MessageBoxType.CancelOk;
+                        msgBoxType = MessageBoxType.OkCancel;
                     }
 
                     // PARAMS
@@ -1112,15 +1066,15 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
                     // Plain information or warning messages always abort the run after being
                     // shown; only the confirmed error path continues.
-                    if (this.messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.OK) { return; }
+                    if (this.messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.Ok) { return; }
                 }
 
                 if (IsOpenInNewTab)
                 {
                     // The collection is cached before the tab opens, so the new tab can start from
                     // the current selections.
-                    this.ViewModelCollection.Serialize(ThematicModelSerialization.ApplicationCache);
-                    Utility.OpenInNewTab(SelectedViewModel, ThematicModelType.TopNReject);
+                    this.ViewModelCollection.Serialize(ThematicModelSerialization.None);
+                    Utility.OpenInNewTab(SelectedViewModel, ThematicModelType.TopNRejects);
                     return;
                 }
 
@@ -1158,12 +1112,12 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         public override void OnClosing()
         {
-            // A running web request is cancelled before closing, and selections are cached only
-            // when automatic persistence is on.
+            // A running web request is cancelled before closing, and selections become their
+            // backup only when automatic persistence is on.
             if (CancelEnabled) { Utility.CancelWebApiCommand(AppWorkspace, messageWindowFactory, IsLocal); }
             if (ViewModelCollection != null)
             {
-                ViewModelCollection.Serialize((!ConfigurationParameters.AutomaticChangePersistence) ? ThematicModelSerialization.None : ThematicModelSerialization.ApplicationCache);
+                ViewModelCollection.Serialize((!ConfigurationParameters.AutomaticChangePersistence) ? ThematicModelSerialization.None : ThematicModelSerialization.SetBackup);
             }
             // The handlers are detached so a worker that finishes late no longer updates this
             // closed view model.
@@ -1189,7 +1143,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (topNRejectVM != null)
                 {
                     // Reject drill-down opens a filtered tab for the clicked item. The second
-                    // variant opens an unfiltered InspectDb tab.
+                    // variant opens an unfiltered RejectMessages tab.
                     if (topNRejectVM.TriggeredViewCommand.Command == "RejectDrillDown")
                     {
                         string itemName;
@@ -1280,7 +1234,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 SortedList<string, object> props = new SortedList<string, object>();
                 props["Msg"] = msg;
                 props["MsgType"] = msgType;
-                props["MsgBoxType"] = MessageBoxType.OK;
+                props["MsgBoxType"] = MessageBoxType.Ok;
 
                 this.messageWindowFactory.CreateNewWindow(props);
 
@@ -1358,8 +1312,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                             // PARAMS
                             SortedList<string, object> props = new SortedList<string, object>();
                             props["Msg"] = LangResources.LangResources.General_NoData;
-                            props["MsgType"] = UiMessage.eType.InformationMessage;
-                            props["MsgBoxType"] = MessageBoxType.OK;
+                            props["MsgType"] = UiMessage.eType.Info;
+                            props["MsgBoxType"] = MessageBoxType.Ok;
 
                             this.messageWindowFactory.CreateNewWindow(props);
 
@@ -1411,7 +1365,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             ContainerViewModel tmp = new ContainerViewModel(fcm, SelectedLine.Name);
             // CREATE DEFAULT
-            Utility.CreateDefaultModel(tmp, "Default", ThematicModelType.TopNReject, this.SelectedLine, this.DbConnectionString);
+            Utility.CreateDefaultModel(tmp, "Default", ThematicModelType.TopNRejects, this.SelectedLine, this.DbConnectionString);
 
             foreach (ThematicViewModel viewModel in tmp.ThematicViewModels)
             {

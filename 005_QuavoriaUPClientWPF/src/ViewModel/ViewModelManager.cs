@@ -673,7 +673,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
                         string note = LangResources.LangResources.ResDict_Favorites_ImportedNote;
                         SortedList<string, object> parameters = new SortedList<string, object>()
-                        {{"Label", note}, { "MsgType", eType.Information }, {"MsgBoxType", MessageBoxType.OkCancel}};
+                        {{"Label", note}, { "MsgType", eType.Info }, {"MsgBoxType", MessageBoxType.OkCancel}};
                         this.messageWindowFactory.CreateFavoritesWindow(parameters, ImportedFavoriteViewModels);
                         // Cancelling the dialog leaves stored favourites and files unchanged.
                         if (this.messageWindowFactory.IsCancel)
@@ -733,42 +733,42 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     containerModel = ContainerModel.Create("TestResultCountContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.TestResultAnalysisLimit)
+                else if (thematicModelType == ThematicModelType.TopNRejects)
                 {
                     containerModel = ContainerModel.Create("TopNRejectsContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.TestResultAnalysisMessage)
+                else if (thematicModelType == ThematicModelType.RejectMessages)
                 {
                     containerModel = ContainerModel.Create("RejectMessagesContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.TestResultAnalysisShift)
+                else if (thematicModelType == ThematicModelType.RejectsByShift)
                 {
                     containerModel = ContainerModel.Create("RejectsByShiftContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.SingleValueCpk
-                         || thematicModelType == ThematicModelType.SingleValueCpkLast
-                         || thematicModelType == ThematicModelType.SingleValueCp
-                         || thematicModelType == ThematicModelType.SingleValueCpLast)
+                else if (thematicModelType == ThematicModelType.SingleValueStatistics
+                         || thematicModelType == ThematicModelType.SingleValueStatisticsTable
+                         || thematicModelType == ThematicModelType.SingleValueStatisticsBoxplot
+                         || thematicModelType == ThematicModelType.SingleValueStatisticsTimeSeries)
                 {
                     containerModel = ContainerModel.Create("SingleValueStatisticsContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.CurrentSpcChart
-                         || thematicModelType == ThematicModelType.SingleValueHistory
-                         || thematicModelType == ThematicModelType.SingleValueHistoryLast)
+                else if (thematicModelType == ThematicModelType.ResultHistory
+                         || thematicModelType == ThematicModelType.ResultHistoryCount
+                         || thematicModelType == ThematicModelType.ResultHistoryRejects)
                 {
                     containerModel = ContainerModel.Create("ResultHistoryContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.AllTestsContainer)
+                else if (thematicModelType == ThematicModelType.AllTests)
                 {
                     containerModel = ContainerModel.Create("AllTestsContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.SerialNumberContainer)
+                else if (thematicModelType == ThematicModelType.SerialNumber)
                 {
                     containerModel = ContainerModel.Create("SerialNumberContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
@@ -991,42 +991,42 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     containerModel = ContainerModel.Create("TestResultCountContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.TestResultAnalysisLimit)
+                else if (thematicModelType == ThematicModelType.TopNRejects)
                 {
                     containerModel = ContainerModel.Create("TopNRejectsContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.TestResultAnalysisMessage)
+                else if (thematicModelType == ThematicModelType.RejectMessages)
                 {
                     containerModel = ContainerModel.Create("RejectMessagesContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.TestResultAnalysisShift)
+                else if (thematicModelType == ThematicModelType.RejectsByShift)
                 {
                     containerModel = ContainerModel.Create("RejectsByShiftContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.SingleValueCpk
-                         || thematicModelType == ThematicModelType.SingleValueCpkLast
-                         || thematicModelType == ThematicModelType.SingleValueCp
-                         || thematicModelType == ThematicModelType.SingleValueCpLast)
+                else if (thematicModelType == ThematicModelType.SingleValueStatistics
+                         || thematicModelType == ThematicModelType.SingleValueStatisticsTable
+                         || thematicModelType == ThematicModelType.SingleValueStatisticsBoxplot
+                         || thematicModelType == ThematicModelType.SingleValueStatisticsTimeSeries)
                 {
                     containerModel = ContainerModel.Create("SingleValueStatisticsContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.CurrentSpcChart
-                         || thematicModelType == ThematicModelType.SingleValueHistory
-                         || thematicModelType == ThematicModelType.SingleValueHistoryLast)
+                else if (thematicModelType == ThematicModelType.ResultHistory
+                         || thematicModelType == ThematicModelType.ResultHistoryCount
+                         || thematicModelType == ThematicModelType.ResultHistoryRejects)
                 {
                     containerModel = ContainerModel.Create("ResultHistoryContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.AllTestsContainer)
+                else if (thematicModelType == ThematicModelType.AllTests)
                 {
                     containerModel = ContainerModel.Create("AllTestsContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.SerialNumberContainer)
+                else if (thematicModelType == ThematicModelType.SerialNumber)
                 {
                     containerModel = ContainerModel.Create("SerialNumberContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
@@ -1036,7 +1036,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     containerModel = ContainerModel.Create("LinesActivityContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
-                else if (thematicModelType == ThematicModelType.RejectsPerHourAndDayInStatusByLineInNewestDataFile)
+                else if (thematicModelType == ThematicModelType.CurrentRejects)
                 {
                     containerModel = ContainerModel.Create("CurrentRejectsContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
@@ -1109,7 +1109,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 {
                     // These two report types take their line from the query parameters. They are
                     // opened right away even if ActiveLine differs, with no line switch first.
-                    List<ThematicModelType> usingLineFromParam = new List<ThematicModelType>() {ThematicModelType.LinesActivity, ThematicModelType.RejectsPerHourAndDayInStatusByLineInNewestDataFile };
+                    List<ThematicModelType> usingLineFromParam = new List<ThematicModelType>() {ThematicModelType.LinesActivity, ThematicModelType.CurrentRejects };
                     // ActiveLine must be set before this point, because its Name is read without a
                     // null check.
                     if (!ActiveLine.Name.Equals(this.SelectionDashboard.SelectedLine) && !usingLineFromParam.Contains(this.SelectionDashboard.ThematicModelType))
@@ -1130,7 +1130,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             {
                 if (!string.IsNullOrEmpty(this.Selection.SelectedLine))
                 {
-                    List<ThematicModelType> usingLineFromParam = new List<ThematicModelType>() { ThematicModelType.LinesActivity, ThematicModelType.RejectsPerHourAndDayInStatusByLineInNewestDataFile };
+                    List<ThematicModelType> usingLineFromParam = new List<ThematicModelType>() { ThematicModelType.LinesActivity, ThematicModelType.CurrentRejects };
                     if (!this.ActiveLine.Name.Equals(this.Selection.SelectedLine) && !usingLineFromParam.Contains(this.Selection.ThematicModelType))
                     {
                         CallOnSelectedLine(this.Selection);
@@ -1206,13 +1206,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             var rndEnumSorting = new SortedList<int, ThematicModelType>()
             {
                 {1, ThematicModelType.TestResultCount },
-                {2, ThematicModelType.TestResultAnalysisShift },
-                {3, ThematicModelType.TestResultAnalysisLimit },
-                {4, ThematicModelType.TestResultAnalysisMessage },
-                {5, ThematicModelType.SerialNumberContainer },
-                {6, ThematicModelType.AllTestsContainer },
-                {7, ThematicModelType.SingleValueCpk },
-                {8, ThematicModelType.CurrentSpcChart },
+                {2, ThematicModelType.RejectsByShift },
+                {3, ThematicModelType.TopNRejects },
+                {4, ThematicModelType.RejectMessages },
+                {5, ThematicModelType.SerialNumber },
+                {6, ThematicModelType.AllTests },
+                {7, ThematicModelType.SingleValueStatistics },
+                {8, ThematicModelType.ResultHistory },
                 {9, ThematicModelType.LinesActivity },
            
             };
@@ -1895,11 +1895,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             // With a remote Web API, report types that the connected API version does not offer
             // are refused with a message, and no tab is opened.
-            if (!this.IsLocal & !ApiVersion.Features.AvailableForCurrentWebApi(thematicModelType))
+            if (!this.IsLocal & !Base.ApiVersion.Features.AvailableForCurrentWebApi(thematicModelType))
             {
                 SortedList<string, object> parameters = new SortedList<string, object>()
                 {
-                    {"Msg", $"{LangResource.CommandDelegation_CommandIncompatibleWithWebApi} {ApiVersion.Versions.This.ToString()}"},
+                    {"Msg", $"{LangResource.CommandDelegation_CommandIncompatibleWithWebApi} {Base.ApiVersion.Versions.This.ToString()}"},
                     {"MsgType", eType.Exception},
                     { "MsgBoxType", MessageBoxType.Ok}
                 };
@@ -1923,73 +1923,72 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             switch (thematicModelType)
             {
-                case ThematicModelType.SingleValueHistoryLast:
+                case ThematicModelType.ResultHistoryRejects:
                     CreateResultHistoryContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName,line);
                     break;
-                case ThematicModelType.SingleValueHistory:
+                case ThematicModelType.ResultHistoryCount:
                     CreateResultHistoryContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName, line);
                     break;
-                case ThematicModelType.CurrentSpcChart:
+                case ThematicModelType.ResultHistory:
                     CreateResultHistoryContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName,line);
                     break;
-                case ThematicModelType.MasterAdmin:
+                case ThematicModelType.PalAdmin:
                     CreatePalAdminContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName);
                     break;
-                case ThematicModelType.SingleValueCpkLast:
+                case ThematicModelType.SingleValueStatisticsTable:
                     CreateSingleValuesStatisticsContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName,line);
                     break;
-                case ThematicModelType.SingleValueCpLast:
+                case ThematicModelType.SingleValueStatisticsTimeSeries:
                     CreateSingleValuesStatisticsContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName,line);
                     break;
-                case ThematicModelType.SingleValueCpk:
+                case ThematicModelType.SingleValueStatistics:
                     CreateSingleValuesStatisticsContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName,line);
                     break;
-                case ThematicModelType.SingleValueCp:
+                case ThematicModelType.SingleValueStatisticsBoxplot:
                     CreateSingleValuesStatisticsContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName,line);
                     break;
-                case ThematicModelType.SingleValueOfSerial:
+                case ThematicModelType.SingleValuesOfSerial:
                     CreateSingleValuesOfSerialContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName);
                     break;
-                case ThematicModelType.TestResultAnalysisShift:
+                case ThematicModelType.RejectsByShift:
                     CreateRejectsByShiftContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName,line);
                     break;
-                case ThematicModelType.StatisticsAll:
+                case ThematicModelType.AllSingleValues:
                     CreateAllSingleValuesContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName);
                     break;
                 case ThematicModelType.TestResultCount:
                     CreateTestResultCountContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName,line);
                     break;
-                case ThematicModelType.AllTestsContainer:
+                case ThematicModelType.AllTests:
                     CreateAllTestsContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName,line);
                     break;
-                case ThematicModelType.SerialNumberContainer:
+                case ThematicModelType.SerialNumber:
                     CreateSerialNumberContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName,line);
                     break;
-                case ThematicModelType.TestResultAnalysisMessage:
+                case ThematicModelType.RejectMessages:
                     CreateRejectMessagesContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName,line);
                     break;
-                case ThematicModelType.TestResultAnalysisLimit:
+                case ThematicModelType.TopNRejects:
                     CreateTopNRejectsContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName, line);
                     break;
                 case ThematicModelType.ResamplingParameters:
                     CreateResamplingParametersContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName);
                     break;
-                case ThematicModelType.ClavisIndexParameters:
+                case ThematicModelType.ClavisIndex:
                     CreateClavisIndexContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName, line);
                     break;
                 case ThematicModelType.LinesActivity:
                     CreateLinesActivityContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName);
                     break;
-                case ThematicModelType.RejectsPerHourAndDayInStatusByLineInNewestDataFile:
+                case ThematicModelType.CurrentRejects:
                     CreateCurrentRejectsContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName);
                     break;
                 case ThematicModelType.DatabaseMonitoring:
                     CreateDatabaseMonitoringContainer(transferedThematicViewModel, loadData, externalTrigger, tabDisplayName);
                     break;
-                // Report types with no case here, including ones listed in the menu, only show an
-                // information message.
+                // Report types with no case here only show an information message.
                 default:
-                    UiMessage.Display("The ContainerViewModel for the ThematicModelType '" + thematicModelType.ToString() + "' does not yet exist.", eType.Information);
+                    UiMessage.Display("The ContainerViewModel for the ThematicModelType '" + thematicModelType.ToString() + "' does not yet exist.", eType.Info);
                     break;
 
             }

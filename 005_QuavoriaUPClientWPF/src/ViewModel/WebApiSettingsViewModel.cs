@@ -397,7 +397,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 						{"MsgType",
 							eType.Error},
 						{"MsgBoxType",
-							MessageBoxType.Error}
+							MessageBoxType.Ok}
 					};
 
 				messageWindowFactory.CreateNewWindow(parameters);
@@ -415,13 +415,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 			CmdDelReturn cmdDelReturn =
 				new CmdDelReturn();
 
-			// With an Undefined persistence type the request store is tested as a web service, and
+			// With a Service persistence type the request store is tested as a web service, and
 			// with Database it is tested as a database. For any other type nothing is tested and
 			// an empty result comes back.
 			if (webServiceType == WebServiceType.SerializationService)
 			{
 				if (AppWorkspace.WebApiRequestPersistanceType ==
-					eConnectionType.Undefined)
+					eConnectionType.Service)
 				{
 					cmdDelReturn =
 						await WebApiCommunicator.SendConnectionTest(
@@ -560,7 +560,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 						{"Msg", errMsg},
 						{"MsgType", msgType },
 						{"MsgBoxType",
-							MessageBoxType.Error}
+							MessageBoxType.Ok}
 					};
 
 				messageWindowFactory.CreateNewWindow(parameters);
@@ -629,9 +629,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 									{"Msg",
 										LangResources.LangResources.WebApiSettings_ConnectSucess},
 									{"MsgType",
-										eType.Information},
+										eType.Info},
 									{"MsgBoxType",
-										MessageBoxType.Error}
+										MessageBoxType.Ok}
 								};
 
 							messageWindowFactory.CreateNewWindow(parameters);
@@ -646,7 +646,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 										{"MsgType",
 											eType.Error},
 										{"MsgBoxType",
-											MessageBoxType.Error}
+											MessageBoxType.Ok}
 								};
 
 							messageWindowFactory.CreateNewWindow(parameters);

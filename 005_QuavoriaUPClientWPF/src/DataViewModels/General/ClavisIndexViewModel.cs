@@ -38,7 +38,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 clavisIndexModel.SelectData = value;
                 // SelectedCommand changes only when a flag is set to true, so the most recent true
                 // flag wins.
-                if (value) SelectedCommand = WebApiCommand.Select;
+                if (value) SelectedCommand = WebApiCommand.SelectData;
                 OnPropertyChanged();
             }
         }
@@ -54,7 +54,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     return;
                 }
                 clavisIndexModel.InsertData = value;
-                if (value) SelectedCommand = WebApiCommand.Insert;
+                if (value) SelectedCommand = WebApiCommand.InsertData;
                 OnPropertyChanged();
             }
         }
@@ -70,7 +70,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     return;
                 }
                 clavisIndexModel.UpdateData = value;
-                if (value) SelectedCommand = WebApiCommand.Update;
+                if (value) SelectedCommand = WebApiCommand.UpdateData;
                 OnPropertyChanged();
             }
         }
@@ -86,7 +86,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     return;
                 }
                 clavisIndexModel.DeleteData = value;
-                if (value) SelectedCommand = WebApiCommand.Delete;
+                if (value) SelectedCommand = WebApiCommand.DeleteData;
                 OnPropertyChanged();
             }
         }
@@ -220,8 +220,8 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         {
             if (triggerChangeNotification)
             {
-                CommandType = SqlCommandType.Unknown;
-                SelectedCommand = WebApiCommand.Select;
+                CommandType = SqlCommandType.Select;
+                SelectedCommand = WebApiCommand.SelectData;
                 Row2Copy = null;
                 Row2Update = null;
                 SingleRow = null;

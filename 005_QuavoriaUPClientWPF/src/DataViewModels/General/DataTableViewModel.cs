@@ -454,7 +454,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             // conditions. This way the server-side UPDATE targets the same rows the grid shows.
             this.TransferRowFilterToQueryObjectCollection();
             this.BgwOperation = BackgoundWorkerOperation.CheckDMLOperation;
-            this.BgWorker.RunWorkerAsync(SqlCommandType.UPDATE);
+            this.BgWorker.RunWorkerAsync(SqlCommandType.Update);
         }
 
         private void Sort(string columnName, ListSortDirection sortDirection, bool clearSorting = false)
@@ -508,7 +508,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                         else
                             dataColumn.ExtendedProperties.Add("MultiSelection", false);
 
-                        if (idNameTableQueryObject.Source == QueryObjectSource.Db2QueryObject)
+                        if (idNameTableQueryObject.Source == QueryObjectSource.Database)
                         {
                             if (dataColumn.ExtendedProperties.ContainsKey("Referenced2Table"))
                                 dataColumn.ExtendedProperties["Referenced2Table"] = true;
@@ -557,7 +557,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         public void Initialize()
         {
             IdNameTableList.ParamDbConnectionString = DbConnectionString;
-            IdNameTableList.QueryTarget = QuavoriaDbType.Quavoria2;
+            IdNameTableList.QueryTarget = QuavoriaDbType.ParamDb;
             IdNameTableList.Initialize(ViewModelName, _thematicViewModel.ThematicModel.IdNameTableDefinitions);
             IdNameTableList.LoadFromDataSet(IdNameTableDataSet);
             IdNameTableList.CreateViewModels();
@@ -589,7 +589,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             if (!BgWorker.IsBusy)
             {
                 this.BgwOperation = BackgoundWorkerOperation.CheckDMLOperation;
-                this.BgWorker.RunWorkerAsync(SqlCommandType.INSERT);
+                this.BgWorker.RunWorkerAsync(SqlCommandType.Insert);
             }
             else
                 Project.UiMessage.Display("The background worker is currently processing another operation.", UiMessage.eType.Info);
@@ -609,7 +609,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             if (!BgWorker.IsBusy)
             {
                 this.BgwOperation = BackgoundWorkerOperation.CheckDMLOperation;
-                this.BgWorker.RunWorkerAsync(SqlCommandType.DELETE);
+                this.BgWorker.RunWorkerAsync(SqlCommandType.Delete);
             }
             else
                 Project.UiMessage.Display("The background worker is currently processing another operation.", UiMessage.eType.Info);
@@ -667,31 +667,31 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         }
 
         /// <summary>
-        /// Uses the GetDistinctColumnValues web command and expects a DataSet. That result becomes
+        /// Uses the UpdateSelection web command and expects a DataSet. That result becomes
         /// DistinctColumnSet.
         /// </summary>
         private async Task<CmdDelReturn> UpdateSelection(bool includeWherePart)
         {
             _thematicViewModel.SetDefaultValues4Properties(false);
             _thematicViewModel.SetValue("IncludeWherePart", includeWherePart);
-            _thematicViewModel.SelectedCommand = WebApiCommand.GetDistinctColumnValues;
+            _thematicViewModel.SelectedCommand = WebApiCommand.UpdateSelection;
 
             return await CommandDelegation.Delegate(LocalOrService, _thematicViewModel.ThematicModel,
-                AppWorkspace, SerializationType.Json, typeof(DataSet), true);
+                AppWorkspace, SerializationType.Xml, typeof(DataSet), true);
         }
 
         /// <summary>
-        /// Table loads use Json serialization, while the DML calls below use Xml with
-        /// command-object lists.
+        /// Table loads expect a DataTable, while the DML calls below expect command-object
+        /// lists.
         /// </summary>
         private async Task<CmdDelReturn> LoadData(bool loadSchemaOnly)
         {
             _thematicViewModel.SetDefaultValues4Properties(false);
             _thematicViewModel.SetValue("LoadSchemaOnly", loadSchemaOnly);
-            _thematicViewModel.SelectedCommand = WebApiCommand.GetDatabaseTable;
+            _thematicViewModel.SelectedCommand = WebApiCommand.SelectData;
 
             return await CommandDelegation.Delegate(LocalOrService, _thematicViewModel.ThematicModel,
-                AppWorkspace, SerializationType.Json, typeof(DataTable), true);
+                AppWorkspace, SerializationType.Xml, typeof(DataTable), true);
         }
 
         /// <summary>
@@ -701,7 +701,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         private async Task<CmdDelReturn> UpdateData(DatabaseRow singleRow)
         {
             _thematicViewModel.SetDefaultValues4Properties(false);
-            _thematicViewModel.SelectedCommand = WebApiCommand.UpdateDataGridRow;
+            _thematicViewModel.SelectedCommand = WebApiCommand.UpdateData;
 
             if (singleRow != null)
                 _thematicViewModel.SetValue("SingleRow", singleRow);
@@ -723,7 +723,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         private async Task<CmdDelReturn> InsertData()
         {
             _thematicViewModel.SetDefaultValues4Properties(false);
-            _thematicViewModel.SelectedCommand = WebApiCommand.InsertIntoDataTable;
+            _thematicViewModel.SelectedCommand = WebApiCommand.InsertData;
 
             DatabaseRow row2Copy;
 
@@ -743,7 +743,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         private async Task<CmdDelReturn> DeleteData()
         {
             _thematicViewModel.SetDefaultValues4Properties(false);
-            _thematicViewModel.SelectedCommand = WebApiCommand.DeleteFromDataTable;
+            _thematicViewModel.SelectedCommand = WebApiCommand.DeleteData;
 
             return await CommandDelegation.Delegate(LocalOrService, _thematicViewModel.ThematicModel, 
                 AppWorkspace, SerializationType.Xml, typeof(List<SqlCommandObject>), true);
@@ -757,18 +757,18 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         private async Task<CmdDelReturn> CheckDmlOperation(SqlCommandType commandType)
         {
             _thematicViewModel.SetDefaultValues4Properties(false);
-            _thematicViewModel.SelectedCommand = WebApiCommand.GenerateDmlCommandStrings;
+            _thematicViewModel.SelectedCommand = WebApiCommand.CheckDmlOperation;
 
-            if (commandType == SqlCommandType.UPDATE)
+            if (commandType == SqlCommandType.Update)
             {
                 this.UpdateRow = DataViewStateCollection.TransferIdNameTableCollectionToDataRow(IdNameTableList.IdNameTableCollection, this.ColumnToEdit);
 
                 if (UpdateRow.ColumnNames.Count != 0)
                     _thematicViewModel.SetValue("UpdateRow", UpdateRow);
 
-                _thematicViewModel.SetValue("CommandType", SqlCommandType.UPDATE);
+                _thematicViewModel.SetValue("CommandType", SqlCommandType.Update);
             }
-            else if (commandType == SqlCommandType.INSERT)
+            else if (commandType == SqlCommandType.Insert)
             {
                 DatabaseRow row2Copy;
 
@@ -780,11 +780,11 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 if (row2Copy.ColumnNames.Count != 0)
                     _thematicViewModel.SetValue("Row2Copy", row2Copy);
 
-                _thematicViewModel.SetValue("CommandType", SqlCommandType.INSERT);
+                _thematicViewModel.SetValue("CommandType", SqlCommandType.Insert);
             }
-            else if (commandType == SqlCommandType.DELETE)
+            else if (commandType == SqlCommandType.Delete)
             {
-                _thematicViewModel.SetValue("CommandType", SqlCommandType.DELETE);
+                _thematicViewModel.SetValue("CommandType", SqlCommandType.Delete);
             }
 
             return await CommandDelegation.Delegate(LocalOrService, _thematicViewModel.ThematicModel, 
@@ -904,7 +904,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             if (e.Error != null)
             {
                 string msg = $"{LangResources.LangResources.General_BgwExceptionPart1} '{this.BgwOperation}' {LangResources.LangResources.General_BgwExceptionPart2}{LangResources.LangResources.General_AppLogDetails}";
-                UiMessage.Display(msg, msg, UiMessage.eType.FatalError);
+                UiMessage.Display(msg, msg, UiMessage.eType.Fatal);
             }
             else if (!e.Cancelled)
             {
@@ -966,7 +966,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                         // Only the first entry's command type picks the next step. An empty list
                         // would throw here, and that surfaces as an unhandled exception on the UI
                         // thread.
-                        if (commandTypes.First().CommandType == SqlCommandType.UPDATE)
+                        if (commandTypes.First().CommandType == SqlCommandType.Update)
                         {
                             // This must be set before the worker starts. UpdateData reads it to
                             // build UpdateRow from the lookup selections, and
@@ -978,12 +978,12 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                             // in SetValue.
                             this.BgWorker.RunWorkerAsync(false);
                         }
-                        else if (commandTypes.First().CommandType == SqlCommandType.INSERT)
+                        else if (commandTypes.First().CommandType == SqlCommandType.Insert)
                         {
                             this.BgwOperation = BackgoundWorkerOperation.InsertIntoDataTable;
                             this.BgWorker.RunWorkerAsync();
                         }
-                        else if (commandTypes.First().CommandType == SqlCommandType.DELETE)
+                        else if (commandTypes.First().CommandType == SqlCommandType.Delete)
                         {
                             this.BgwOperation = BackgoundWorkerOperation.DeleteFromDataTable;
                             this.BgWorker.RunWorkerAsync();
@@ -1013,7 +1013,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
                         DateTime timeNow = DateTime.Now;
 
-                        ApplicationCallback.CallDelegates("DistinctColumnsUpdated");
+                        ApplicationCallback.CallDelegates("DistinctColumnsUpdated", null);
 
                         DateTime timeStop = DateTime.Now;
                         Console.WriteLine(timeStop.Subtract(timeNow).TotalSeconds.ToString() + " Total Duration: After Update DistinctColumnValues");
@@ -1032,7 +1032,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
                         DateTime timeNow = DateTime.Now;
 
-                        ApplicationCallback.CallDelegates("DistinctColumnsUpdated");
+                        ApplicationCallback.CallDelegates("DistinctColumnsUpdated", null);
 
                         Console.WriteLine(DateTime.Now.Subtract(timeNow).TotalSeconds.ToString() + " Total Duration: After Update Selection");
                     }

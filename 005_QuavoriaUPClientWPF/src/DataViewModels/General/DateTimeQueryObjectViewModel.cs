@@ -24,17 +24,17 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         protected DateTimeQueryObject dateTimeQueryObject => (DateTimeQueryObject)_queryObject;
         /// <summary>
         /// In these time bases From and Until are edited directly, so editing a date does not force
-        /// CustomInterval.
+        /// DateTime.
         /// </summary>
         private List<DateTimeQueryEnum> flexibleDateTimeQueryEnums = new List<DateTimeQueryEnum>()
         {
             DateTimeQueryEnum.Day,
-            DateTimeQueryEnum.CustomInterval,
-            DateTimeQueryEnum.NextDays,
-            DateTimeQueryEnum.NextHours,
-            DateTimeQueryEnum.NextMinutes,
-            DateTimeQueryEnum.NextMonths,
-            DateTimeQueryEnum.NextWeeks,
+            DateTimeQueryEnum.DateTime,
+            DateTimeQueryEnum.LastNDaysBefore,
+            DateTimeQueryEnum.LastNHoursBefore,
+            DateTimeQueryEnum.LastNMinutesBefore,
+            DateTimeQueryEnum.LastNMonthsBefore,
+            DateTimeQueryEnum.LastNWeeksBefore,
         };
 
         private ObservableCollection<LocalizedEnumWrapperViewModel> enumValues = new ObservableCollection<LocalizedEnumWrapperViewModel>();
@@ -68,7 +68,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                         // Changing TimeBase here recalculates From and Until for custom-interval
                         // mode before the new date is applied. The date picked by the user then
                         // overwrites only the date part of the value just calculated.
-                        this.TimeBase = DateTimeQueryEnum.CustomInterval;
+                        this.TimeBase = DateTimeQueryEnum.DateTime;
                     }
 
                     // Set the day, month, and year, but keep the hour, minute, second
@@ -91,14 +91,14 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     // Dates can only be set when in the dynamic time base
                     if (!flexibleDateTimeQueryEnums.Contains(this.TimeBase))
                     {
-                        this.TimeBase = DateTimeQueryEnum.CustomInterval;
+                        this.TimeBase = DateTimeQueryEnum.DateTime;
                     }
 
                     // Set the day, month, and year, but keep the hour, minute, second
                     dateTimeQueryObject.Until = new DateTime(value.Year, value.Month, value.Day, dateTimeQueryObject.Until.Hour, dateTimeQueryObject.Until.Minute, dateTimeQueryObject.Until.Second);
-                    // In Day and the Next* modes, Until is the anchor. A new Until date therefore
+                    // In Day and the LastN*Before modes, Until is the anchor. A new Until date therefore
                     // recomputes From, and for Day it recomputes both ends on that date.
-                    if (new List<DateTimeQueryEnum>() { DateTimeQueryEnum.Day, DateTimeQueryEnum.NextMinutes, DateTimeQueryEnum.NextHours, DateTimeQueryEnum.NextDays, DateTimeQueryEnum.NextWeeks, DateTimeQueryEnum.NextMonths }.Contains(this.TimeBase))
+                    if (new List<DateTimeQueryEnum>() { DateTimeQueryEnum.Day, DateTimeQueryEnum.LastNMinutesBefore, DateTimeQueryEnum.LastNHoursBefore, DateTimeQueryEnum.LastNDaysBefore, DateTimeQueryEnum.LastNWeeksBefore, DateTimeQueryEnum.LastNMonthsBefore }.Contains(this.TimeBase))
                     {
                         CalculateFromUntil();
                     }
@@ -236,10 +236,10 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     if (TimeSpan.TryParse(value, out time))
                     {
                         dateTimeQueryObject.Until = new DateTime(dateTimeQueryObject.Until.Year, dateTimeQueryObject.Until.Month, dateTimeQueryObject.Until.Day, time.Hours, time.Minutes, time.Seconds, dateTimeQueryObject.Until.Kind);
-                        // In the Next* modes, a new Until time shifts From so the window keeps its
+                        // In the LastN*Before modes, a new Until time shifts From so the window keeps its
                         // length of N units. Day is not listed, so an Until time typed in Day mode
                         // is kept as typed.
-                        if (new List<DateTimeQueryEnum>() { DateTimeQueryEnum.NextMinutes, DateTimeQueryEnum.NextHours, DateTimeQueryEnum.NextDays, DateTimeQueryEnum.NextWeeks, DateTimeQueryEnum.NextMonths }.Contains(this.TimeBase))
+                        if (new List<DateTimeQueryEnum>() { DateTimeQueryEnum.LastNMinutesBefore, DateTimeQueryEnum.LastNHoursBefore, DateTimeQueryEnum.LastNDaysBefore, DateTimeQueryEnum.LastNWeeksBefore, DateTimeQueryEnum.LastNMonthsBefore }.Contains(this.TimeBase))
                         {
                             CalculateFromUntil();
                         }
@@ -291,7 +291,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             get
             {
                 // These are the time bases whose range depends on N.
-                if (new List<DateTimeQueryEnum>() { DateTimeQueryEnum.LastDays, DateTimeQueryEnum.LastHours, DateTimeQueryEnum.LastMinutes, DateTimeQueryEnum.LastWeeks, DateTimeQueryEnum.LastMonths, DateTimeQueryEnum.LastYears, DateTimeQueryEnum.NextMinutes, DateTimeQueryEnum.NextHours, DateTimeQueryEnum.NextDays, DateTimeQueryEnum.NextWeeks, DateTimeQueryEnum.NextMonths }.Contains(this.TimeBase))
+                if (new List<DateTimeQueryEnum>() { DateTimeQueryEnum.LastNDays, DateTimeQueryEnum.LastNHours, DateTimeQueryEnum.LastNMinutes, DateTimeQueryEnum.LastNWeeks, DateTimeQueryEnum.LastNMonths, DateTimeQueryEnum.LastNYears, DateTimeQueryEnum.LastNMinutesBefore, DateTimeQueryEnum.LastNHoursBefore, DateTimeQueryEnum.LastNDaysBefore, DateTimeQueryEnum.LastNWeeksBefore, DateTimeQueryEnum.LastNMonthsBefore }.Contains(this.TimeBase))
                 {
                     return true;
                 }
@@ -486,7 +486,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
                         break;
                     }
-                case DateTimeQueryEnum.CurrentDay:
+                case DateTimeQueryEnum.Today:
                     {
                         if (this.UseShiftOffset)
                         {
@@ -501,12 +501,12 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
                         break;
                     }
-                case DateTimeQueryEnum.PastDay:
+                case DateTimeQueryEnum.Yesterday:
                     {
                         if (this.UseShiftOffset)
                         {
                             // Yesterday is today's midnight minus one day, with the same optional
-                            // minute offset as CurrentDay.
+                            // minute offset as Today.
                             SetFromUntil(new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0).Subtract(new TimeSpan(1, 0, 0, 0)).AddMinutes(this.ShiftOffset), true);
 
                             SetFromUntil(new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 23, 59, 59).Subtract(new TimeSpan(1, 0, 0, 0)).AddMinutes(this.ShiftOffset), false);
@@ -542,7 +542,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                         SetFromUntil(CalculateLastWeek(false), false);
                         break;
                     }
-                case DateTimeQueryEnum.LastDays:
+                case DateTimeQueryEnum.LastNDays:
                     {
                         // The rolling "last" ranges end at the current instant, not at the end of
                         // a day, and keep the current time of day in From.
@@ -550,19 +550,19 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                         SetFromUntil(DateTime.Now, false);
                         break;
                     }
-                case DateTimeQueryEnum.LastHours:
+                case DateTimeQueryEnum.LastNHours:
                     {
                         SetFromUntil(DateTime.Now.Subtract(new TimeSpan(this.N, 0, 0)), true);
                         SetFromUntil(DateTime.Now, false);
                         break;
                     }
-                case DateTimeQueryEnum.LastMinutes:
+                case DateTimeQueryEnum.LastNMinutes:
                     {
                         SetFromUntil(DateTime.Now.Subtract(new TimeSpan(0, this.N, 0)), true);
                         SetFromUntil(DateTime.Now, false);
                         break;
                     }
-                case DateTimeQueryEnum.LastWeeks:
+                case DateTimeQueryEnum.LastNWeeks:
                     {
                         // A week is counted as exactly seven days, regardless of the culture's
                         // first day of the week.
@@ -570,24 +570,24 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                         SetFromUntil(DateTime.Now, false);
                         break;
                     }
-                case DateTimeQueryEnum.LastMonths:
+                case DateTimeQueryEnum.LastNMonths:
                     {
-                        // LastMonths starts on the first day of the month N months back and runs
+                        // LastNMonths starts on the first day of the month N months back and runs
                         // until now, so the range covers the whole start month.
                         SetFromUntil(CalculateLastNMonths(currentYear, currentMonth, this.N), true);
                         SetFromUntil(DateTime.Now, false);
                         break;
                     }
-                case DateTimeQueryEnum.LastYears:
+                case DateTimeQueryEnum.LastNYears:
                     {
-                        // LastYears starts on 1 January of the year N years back and runs until
+                        // LastNYears starts on 1 January of the year N years back and runs until
                         // now. Example: with N 2, the range includes the whole of the year two
                         // back and the year before this one.
                         SetFromUntil(new DateTime(currentYear - this.N, 1, 1, 0, 0, 0), true);
                         SetFromUntil(DateTime.Now, false);
                         break;
                     }
-                case DateTimeQueryEnum.NextMinutes:
+                case DateTimeQueryEnum.LastNMinutesBefore:
                     {
                         // Until is rebuilt from the clock only when it equals the current instant
                         // exactly. Otherwise Until stays fixed and only From is moved back N
@@ -601,7 +601,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                             SetFromUntil(Until.Subtract(new TimeSpan(0, this.N, 0)), true);
                         break;
                     }
-                case DateTimeQueryEnum.NextHours:
+                case DateTimeQueryEnum.LastNHoursBefore:
                     {
                         if (this.dateTimeQueryObject.Until == DateTime.Now)
                         {
@@ -612,7 +612,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                             SetFromUntil(Until.Subtract(new TimeSpan(this.N, 0, 0)), true);
                         break;
                     }
-                case DateTimeQueryEnum.NextDays:
+                case DateTimeQueryEnum.LastNDaysBefore:
                     {
                         if (this.dateTimeQueryObject.Until == DateTime.Now)
                         {
@@ -623,7 +623,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                             SetFromUntil(Until.Subtract(new TimeSpan(this.N, 0, 0, 0)), true);
                         break;
                     }
-                case DateTimeQueryEnum.NextWeeks:
+                case DateTimeQueryEnum.LastNWeeksBefore:
                     {
                         if (this.dateTimeQueryObject.Until == DateTime.Now)
                         {
@@ -634,7 +634,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                             SetFromUntil(Until.Subtract(new TimeSpan(7 * this.N, 0, 0, 0)), true);
                         break;
                     }
-                case DateTimeQueryEnum.NextMonths:
+                case DateTimeQueryEnum.LastNMonthsBefore:
                     {
                         if (this.dateTimeQueryObject.Until == DateTime.Now)
                         {
@@ -691,7 +691,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                         SetFromUntil(new DateTime(DateTime.Now.Year, 12, 31, 23, 59, 59), false);
                         break;
                     }
-                case DateTimeQueryEnum.CurrentDay:
+                case DateTimeQueryEnum.Today:
                     {
                         if (this.UseShiftOffset)
                         {
@@ -709,7 +709,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
                         break;
                     }
-                case DateTimeQueryEnum.PastDay:
+                case DateTimeQueryEnum.Yesterday:
                     {
                         if (this.UseShiftOffset)
                         {
@@ -748,65 +748,65 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                         SetFromUntil(CalculateLastWeek(false), false);
                         break;
                     }
-                case DateTimeQueryEnum.LastDays:
+                case DateTimeQueryEnum.LastNDays:
                     {
                         SetFromUntil(DateTime.Now.Subtract(new TimeSpan(this.N, 0, 0, 0)), true);
                         SetFromUntil(DateTime.Now, false);
                         break;
                     }
-                case DateTimeQueryEnum.LastHours:
+                case DateTimeQueryEnum.LastNHours:
                     {
                         SetFromUntil(DateTime.Now.Subtract(new TimeSpan(this.N, 0, 0)), true);
                         SetFromUntil(DateTime.Now, false);
                         break;
                     }
-                case DateTimeQueryEnum.LastMinutes:
+                case DateTimeQueryEnum.LastNMinutes:
                     {
                         SetFromUntil(DateTime.Now.Subtract(new TimeSpan(0, this.N, 0)), true);
                         SetFromUntil(DateTime.Now, false);
                         break;
                     }
-                case DateTimeQueryEnum.LastWeeks:
+                case DateTimeQueryEnum.LastNWeeks:
                     {
                         SetFromUntil(DateTime.Now.Subtract(new TimeSpan(7 * this.N, 0, 0, 0)), true);
                         SetFromUntil(DateTime.Now, false);
                         break;
                     }
-                case DateTimeQueryEnum.LastMonths:
+                case DateTimeQueryEnum.LastNMonths:
                     {
                         SetFromUntil(CalculateLastNMonths(currentYear, currentMonth, this.N), true);
                         SetFromUntil(DateTime.Now, false);
                         break;
                     }
-                case DateTimeQueryEnum.LastYears:
+                case DateTimeQueryEnum.LastNYears:
                     {
                         SetFromUntil(new DateTime(currentYear - this.N, 1, 1, 0, 0, 0), true);
                         SetFromUntil(DateTime.Now, false);
                         break;
                     }
-                case DateTimeQueryEnum.NextMinutes:
+                case DateTimeQueryEnum.LastNMinutesBefore:
                     {
-                        // In the Next* modes, Until is left as stored and only From is derived
+                        // In the LastN*Before modes, Until is left as stored and only From is derived
                         // from it.
                         SetFromUntil(Until.Subtract(new TimeSpan(0, this.N, 0)), true);
                         break;
                     }
-                case DateTimeQueryEnum.NextHours:
+                case DateTimeQueryEnum.LastNHoursBefore:
                     {
                         SetFromUntil(Until.Subtract(new TimeSpan(this.N, 0, 0)), true);
                         break;
                     }
-                case DateTimeQueryEnum.NextDays:
+                case DateTimeQueryEnum.LastNDaysBefore:
                     {
                         SetFromUntil(Until.Subtract(new TimeSpan(this.N, 0, 0, 0)), true);
                         break;
                     }
-                case DateTimeQueryEnum.NextWeeks:
+                case DateTimeQueryEnum.LastNWeeksBefore:
                     {
                         SetFromUntil(Until.Subtract(new TimeSpan(7 * this.N, 0, 0, 0)), true);
                         break;
                     }
-                case DateTimeQueryEnum.NextMonths:
+                case DateTimeQueryEnum.LastNMonthsBefore:
                     {
                         SetFromUntil(CalculateLastNMonths(true, this.dateTimeQueryObject.Until, this.N), false);
                         SetFromUntil(CalculateLastNMonths(false, this.dateTimeQueryObject.Until, this.N), true);

@@ -36,7 +36,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     return;
                 }
                 palAdminModel.SelectData = value;
-                if (value) SelectedCommand = WebApiCommand.Select;
+                if (value) SelectedCommand = WebApiCommand.SelectData;
                 OnPropertyChanged();
             }
         }
@@ -119,7 +119,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         {
             if (triggerChangeNotification)
             {
-                SelectedCommand = WebApiCommand.Select;
+                SelectedCommand = WebApiCommand.SelectData;
                 IncludeWherePart = true;
             }
             else palAdminModel.SetDefaultValues4Properties();

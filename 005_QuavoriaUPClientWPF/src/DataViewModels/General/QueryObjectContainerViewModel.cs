@@ -387,9 +387,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
                 if (enumBaseName == nameof(ErrorGroups))
                 {
-                    if (QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.ERROR_GROUP))
+                    if (QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.ErrorGroups))
                     {
-                        var queryObject = QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.ERROR_GROUP).First() as IdNameTableQueryObjectViewModel;
+                        var queryObject = QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.ErrorGroups).First() as IdNameTableQueryObjectViewModel;
 
                         if (queryObject.SelectedItems.Count > 0 && !queryObject.SelectedItems.Any(i => i.Name == "*"))
                         {
@@ -405,9 +405,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 }
                 else if (enumBaseName == nameof(ReferenceUnits))
                 {
-                    if (QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.REFERENCE_UNIT))
+                    if (QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.ReferenceUnits))
                     {
-                        var queryObject = QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.REFERENCE_UNIT).First() as IdNameTableQueryObjectViewModel;
+                        var queryObject = QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.ReferenceUnits).First() as IdNameTableQueryObjectViewModel;
 
                         if (queryObject.SelectedItems.Count > 0 && !queryObject.SelectedItems.Any(i => i.Name == "*"))
                         {
@@ -425,11 +425,11 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     // full-type member provides the listed items.
                     var btot = (BaseTypeOrType)Enum.Parse(typeof(BaseTypeOrType), SelectedEnum.EnumName);
 
-                    if (btot == BaseTypeOrType.Base_Type)
+                    if (btot == BaseTypeOrType.BaseType)
                     {
-                        if (QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.BASE_TYPE))
+                        if (QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.BaseType))
                         {
-                            var queryObject = QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.BASE_TYPE).First() as IdNameTableQueryObjectViewModel;
+                            var queryObject = QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.BaseType).First() as IdNameTableQueryObjectViewModel;
 
                             if (queryObject.SelectedItems.Count > 0 && !queryObject.SelectedItems.Any(i => i.Name == "*"))
                             {
@@ -443,9 +443,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     }
                     else
                     {
-                        if (QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.TYPE))
+                        if (QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.Type))
                         {
-                            var queryObject = QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.TYPE).First() as IdNameTableQueryObjectViewModel;
+                            var queryObject = QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.Type).First() as IdNameTableQueryObjectViewModel;
 
                             if (queryObject.SelectedItems.Count > 0 && !queryObject.SelectedItems.Any(i => i.Name == "*"))
                             {
@@ -460,9 +460,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 }
                 else if (enumBaseName == nameof(AdditionalInfo))
                 {
-                    if (QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.ADDITIONAL_INFO))
+                    if (QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.AdditionalInfo))
                     {
-                        var queryObject = QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.ADDITIONAL_INFO).First() as ValueListQueryObjectViewModel;
+                        var queryObject = QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.AdditionalInfo).First() as ValueListQueryObjectViewModel;
 
                         // A value list has no "*" wildcard, so only an empty list clears the
                         // summary.
@@ -478,9 +478,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 }
                 else if (enumBaseName == nameof(ShiftNames))
                 {
-                    if (QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.SHIFT_NAME))
+                    if (QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.ShiftNames))
                     {
-                        var queryObject = QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.SHIFT_NAME).First() as IdNameTableQueryObjectViewModel;
+                        var queryObject = QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.ShiftNames).First() as IdNameTableQueryObjectViewModel;
 
                         if (queryObject.SelectedItems.Count > 0 && !queryObject.SelectedItems.Any(i => i.Name == "*"))
                         {
@@ -557,7 +557,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         }
 
         /// <summary>
-        /// Only one of the two type members filters at a time: the chosen one is joined with OR and
+        /// Only one of the two type members filters at a time: the chosen one is joined with AND and
         /// shown, the other takes no part in the WHERE clause and is hidden.
         /// </summary>
         private void SetBaseTypeOrType()
@@ -565,14 +565,14 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             IdNameTableQueryObjectViewModel queryObjectBaseType = null;
             IdNameTableQueryObjectViewModel queryObjectType = null;
 
-            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.BASE_TYPE))
+            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.BaseType))
             {
-                queryObjectBaseType = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.BASE_TYPE).First() as IdNameTableQueryObjectViewModel;
+                queryObjectBaseType = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.BaseType).First() as IdNameTableQueryObjectViewModel;
             }
 
-            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.TYPE))
+            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.Type))
             {
-                queryObjectType = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.TYPE).First() as IdNameTableQueryObjectViewModel;
+                queryObjectType = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.Type).First() as IdNameTableQueryObjectViewModel;
             }
 
             // Both members store the same choice so that RestoreSettings can recover it from
@@ -583,17 +583,17 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
             switch (enumValue)
             {
-                case BaseTypeOrType.Base_Type:
-                    queryObjectBaseType.SqlWhereConstruction = SqlWhere.OR;
+                case BaseTypeOrType.BaseType:
+                    queryObjectBaseType.SqlWhereConstruction = SqlWhere.AndConcatenation;
                     queryObjectBaseType.IsVisible = true;
-                    queryObjectType.SqlWhereConstruction = SqlWhere.None;
+                    queryObjectType.SqlWhereConstruction = SqlWhere.Omit;
                     queryObjectType.IsVisible = false;
                     break;
 
-                case BaseTypeOrType.Full_Type:
-                    queryObjectType.SqlWhereConstruction = SqlWhere.OR;
+                case BaseTypeOrType.Type:
+                    queryObjectType.SqlWhereConstruction = SqlWhere.AndConcatenation;
                     queryObjectType.IsVisible = true;
-                    queryObjectBaseType.SqlWhereConstruction = SqlWhere.None;
+                    queryObjectBaseType.SqlWhereConstruction = SqlWhere.Omit;
                     queryObjectBaseType.IsVisible = false;
                     break;
             }
@@ -601,9 +601,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
         private void SetReferenceUnits()
         {
-            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.REFERENCE_UNIT))
+            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.ReferenceUnits))
             {
-                var queryObject = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.REFERENCE_UNIT).First() as IdNameTableQueryObjectViewModel;
+                var queryObject = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.ReferenceUnits).First() as IdNameTableQueryObjectViewModel;
 
                 // Switching GetStaticSqlString on makes the member use the stored enum value when
                 // its SQL is built.
@@ -614,9 +614,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
         private void SetErrorCategories()
         {
-            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.ERROR_CATEGORY))
+            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.ErrorCategories))
             {
-                var queryObject = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.ERROR_CATEGORY).First() as IdNameTableQueryObjectViewModel;
+                var queryObject = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.ErrorCategories).First() as IdNameTableQueryObjectViewModel;
 
                 queryObject.GetStaticSqlString = true;
                 queryObject.StaticSqlStringEnum = (ErrorCategories)Enum.Parse(typeof(ErrorCategories), this.SelectedEnum.EnumName);
@@ -625,9 +625,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
         private void SetErrorGroups()
         {
-            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.ERROR_GROUP))
+            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.ErrorGroups))
             {
-                var queryObject = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.ERROR_GROUP).First() as IdNameTableQueryObjectViewModel;
+                var queryObject = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.ErrorGroups).First() as IdNameTableQueryObjectViewModel;
 
                 queryObject.GetStaticSqlString = true;
                 queryObject.StaticSqlStringEnum = (ErrorGroups)Enum.Parse(typeof(ErrorGroups), this.SelectedEnum.EnumName);
@@ -636,9 +636,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
         private void SetShiftNames()
         {
-            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.SHIFT_NAME))
+            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.ShiftNames))
             {
-                var queryObject = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.SHIFT_NAME).First() as IdNameTableQueryObjectViewModel;
+                var queryObject = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.ShiftNames).First() as IdNameTableQueryObjectViewModel;
 
                 queryObject.GetStaticSqlString = true;
                 queryObject.StaticSqlStringEnum = (ShiftNames)Enum.Parse(typeof(ShiftNames), this.SelectedEnum.EnumName);
@@ -647,9 +647,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
         private void SetAdditionalInfo()
         {
-            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.ADDITIONAL_INFO))
+            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.AdditionalInfo))
             {
-                var queryObject = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.ADDITIONAL_INFO).First() as ValueListQueryObjectViewModel;
+                var queryObject = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.AdditionalInfo).First() as ValueListQueryObjectViewModel;
 
                 queryObject.GetStaticSqlString = true;
                 queryObject.StaticSqlStringEnum = (AdditionalInfo)Enum.Parse(typeof(AdditionalInfo), this.SelectedEnum.EnumName);
@@ -665,9 +665,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         {
             GroupByQueryObjectViewModel queryObject = null;
 
-            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.GROUP_BY))
+            if (this.QueryObjectViewModels.Any(i => i.Target == QueryObjectTarget.TopNGroupBy))
             {
-                queryObject = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.GROUP_BY).First() as GroupByQueryObjectViewModel;
+                queryObject = this.QueryObjectViewModels.Where(i => i.Target == QueryObjectTarget.TopNGroupBy).First() as GroupByQueryObjectViewModel;
             }
 
             var topNGroupBy = (TopNGroupBy)Enum.Parse(typeof(TopNGroupBy), this.SelectedEnum.EnumName);
@@ -676,7 +676,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             // A member without a case here keeps the grouping of the previous choice.
             switch (topNGroupBy)
             {
-                case TopNGroupBy.Itf_Dll_Name:
+                case TopNGroupBy.ErrorCode:
                     // Grouping by error code selects two columns, ErrorCode and RejectMessage;
                     // every other choice selects a single column aliased Name.
                     queryObject.GroupByTarget = "ErrorData.FkInternCode AS ErrorCode, ErrorCodes.Text as RejectMessage";
@@ -688,7 +688,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     queryObject.GroupBy = "TypeId.Name";
                     break;
 
-                case TopNGroupBy.Test_Station:
+                case TopNGroupBy.TestBench:
                     queryObject.GroupByTarget = "BenchId.Name AS Name";
                     queryObject.GroupBy = "BenchId.Name";
                     break;
@@ -698,22 +698,22 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     queryObject.GroupBy = "InstrumentId.Text";
                     break;
 
-                case TopNGroupBy.Quantity:
+                case TopNGroupBy.Parameter:
                     queryObject.GroupByTarget = "InstrParamId.Text AS Name";
                     queryObject.GroupBy = "InstrParamId.Text";
                     break;
 
-                case TopNGroupBy.Range:
+                case TopNGroupBy.Mode:
                     queryObject.GroupByTarget = "ModeId.Text AS Name";
                     queryObject.GroupBy = "ModeId.Text";
                     break;
 
-                case TopNGroupBy.Phase:
+                case TopNGroupBy.Location:
                     queryObject.GroupByTarget = "LocationId.Text AS Name";
                     queryObject.GroupBy = "LocationId.Text";
                     break;
 
-                case TopNGroupBy.Test_Identification:
+                case TopNGroupBy.Channel:
                     queryObject.GroupByTarget = "InstanceId.Text AS Name";
                     queryObject.GroupBy = "InstanceId.Text";
                     break;

@@ -40,7 +40,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 resamplingParametersModel.SelectData = value;
                 // Only a true value picks the command; clearing a flag leaves SelectedCommand as
                 // it was, so the last flag set to true decides the command.
-                if (value) SelectedCommand = WebApiCommand.Select;
+                if (value) SelectedCommand = WebApiCommand.SelectData;
                 OnPropertyChanged();
             }
         }
@@ -56,7 +56,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     return;
                 }
                 resamplingParametersModel.InsertData = value;
-                if (value) SelectedCommand = WebApiCommand.Insert;
+                if (value) SelectedCommand = WebApiCommand.InsertData;
                 OnPropertyChanged();
             }
         }
@@ -72,7 +72,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     return;
                 }
                 resamplingParametersModel.UpdateData = value;
-                if (value) SelectedCommand = WebApiCommand.Update;
+                if (value) SelectedCommand = WebApiCommand.UpdateData;
                 OnPropertyChanged();
             }
         }
@@ -88,7 +88,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     return;
                 }
                 resamplingParametersModel.DeleteData = value;
-                if (value) SelectedCommand = WebApiCommand.Delete;
+                if (value) SelectedCommand = WebApiCommand.DeleteData;
                 OnPropertyChanged();
             }
         }
@@ -224,8 +224,8 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             {
                 // Each assignment goes through a setter that honours IgnorePropertyChanged, so a
                 // pending suppression swallows the first of these resets.
-                CommandType = SqlCommandType.Unknown;
-                SelectedCommand = WebApiCommand.Select;
+                CommandType = SqlCommandType.Select;
+                SelectedCommand = WebApiCommand.SelectData;
                 Row2Copy = null;
                 Row2Update = null;
                 SingleRow = null;

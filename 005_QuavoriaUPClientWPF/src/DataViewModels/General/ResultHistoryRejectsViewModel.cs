@@ -77,9 +77,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             }
             
             //Filter By: Rejects
-            if (ContainsQueryObjectViewModel(QueryObjectTarget.Rejects) == true)
+            if (ContainsQueryObjectViewModel(QueryObjectTarget.ErrorGroups) == true)
             {
-                QueryObjectContainerViewModel queryObjectContainerViewModel = GetQueryObjectViewModelByKey(QueryObjectTarget.Rejects, false) as QueryObjectContainerViewModel;
+                QueryObjectContainerViewModel queryObjectContainerViewModel = GetQueryObjectViewModelByKey(QueryObjectTarget.ErrorGroups, false) as QueryObjectContainerViewModel;
                 if (queryObjectContainerViewModel != null)
                 {
                     bool exclude = false;
@@ -179,18 +179,18 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         }
         
         /// <summary>
-        /// Shows the Rejects filter or the Errors filter depending on TopNOrErrorGroups, and starts
+        /// Shows the ErrorGroups filter or the ErrorCode filter depending on TopNOrErrorGroups, and starts
         /// both inactive so neither narrows the data until the user turns it on.
         /// </summary>
         public override void PostInitialize()
         {
             bool topnOrErrorGroups = RejectsParameters.TopNOrErrorGroups;
             
-            SetQueryObjectViewModelProperty(QueryObjectTarget.Rejects, "IsVisible", !topnOrErrorGroups);
-            SetQueryObjectViewModelProperty(QueryObjectTarget.Rejects, "IsActive", false);
+            SetQueryObjectViewModelProperty(QueryObjectTarget.ErrorGroups, "IsVisible", !topnOrErrorGroups);
+            SetQueryObjectViewModelProperty(QueryObjectTarget.ErrorGroups, "IsActive", false);
             
-            SetQueryObjectViewModelProperty(QueryObjectTarget.Errors, "IsVisible", topnOrErrorGroups);
-            SetQueryObjectViewModelProperty(QueryObjectTarget.Errors, "IsActive", false);
+            SetQueryObjectViewModelProperty(QueryObjectTarget.ErrorCode, "IsVisible", topnOrErrorGroups);
+            SetQueryObjectViewModelProperty(QueryObjectTarget.ErrorCode, "IsActive", false);
         }
 
         /// <summary>

@@ -395,7 +395,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 BgWorker.RunWorkerAsync();
             }
             else
-                UiMessage.Display(LangResources.LangResources.BackgroundWorker_Busy);
+                UiMessage.Display(LangResources.LangResources.BackgroundWorker_Busy, UiMessage.eType.Info);
         }
 
         /// <summary>
@@ -410,7 +410,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 BgWorker.RunWorkerAsync();
             }
             else
-                UiMessage.Display("The background worker is currently processing another operation.");
+                UiMessage.Display("The background worker is currently processing another operation.", UiMessage.eType.Info);
         }
 
         public void AddRow()
@@ -469,20 +469,20 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             // Only the connection string for the target database is set, resolved from the
             // selected line against the workspace SQL Server host; other targets keep whatever the
             // query object list already holds.
-            if (_thematicViewModel.ThematicModel.Target == QuavoriaDbType.Resultdb)
+            if (_thematicViewModel.ThematicModel.Target == QuavoriaDbType.ResultDb)
                 _thematicViewModel.ThematicModel.QueryObjectList.ResultDbConnectionString = SelectedLine.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
-            else if (_thematicViewModel.ThematicModel.Target == QuavoriaDbType.Paramdb)
+            else if (_thematicViewModel.ThematicModel.Target == QuavoriaDbType.ParamDb)
                 _thematicViewModel.ThematicModel.QueryObjectList.ParamDbConnectionString = SelectedLine.ParamDb.GetConnectionString(AppWorkspace.SqlServerHost);
 
-            _thematicViewModel.SelectedCommand = WebApiCommand.LoadFromDatabaseDataTable;
+            _thematicViewModel.SelectedCommand = WebApiCommand.SelectData;
             // The load requests a DataTable, which the completed handler expects; any other result
             // type is silently ignored there.
-            return await CommandDelegation.Delegate(IsLocal, _thematicViewModel.ThematicModel, AppWorkspace, SerializationType.Json, typeof(DataTable));
+            return await CommandDelegation.Delegate(IsLocal, _thematicViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataTable));
         }
 
         private async Task<CmdDelReturn> SaveChanges()
         {
-            _thematicViewModel.SelectedCommand = WebApiCommand.SaveDataTableChanges;
+            _thematicViewModel.SelectedCommand = WebApiCommand.UpdateData;
             // Only the changed rows are sent under the "Rows" key, so the save payload stays
             // proportional to the edits rather than to the table size.
             _thematicViewModel.SetValue("Rows", DView.Table.ConvertChangedRows());
@@ -538,9 +538,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                         SetDataTable(dTable);
 
                         if (DView.Count == 0)
-                            UiMessage.Display(LangResources.LangResources.ViewGeneral_SelectionNoResults);
+                            UiMessage.Display(LangResources.LangResources.ViewGeneral_SelectionNoResults, UiMessage.eType.Info);
                         else
-                            UiMessage.Display(LangResources.LangResources.ViewGeneral_SelectionLoaded);
+                            UiMessage.Display(LangResources.LangResources.ViewGeneral_SelectionLoaded, UiMessage.eType.Info);
 
                         // Send App-Callback
                         ApplicationCallback.CallDelegates("DataTableLoaded", _thematicViewModel.ThematicModel.BaseTables.Tables.First());
@@ -557,7 +557,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                         // next Save sends only rows edited after this point; it runs only on a
                         // successful save, which keeps failed changes pending for a retry.
                         DView.Table.AcceptChanges();
-                        UiMessage.Display(LangResources.LangResources.General_DbChangesSuccess, "");
+                        UiMessage.Display(LangResources.LangResources.General_DbChangesSuccess, UiMessage.eType.Info);
                         Message = "";
                     }
                     else

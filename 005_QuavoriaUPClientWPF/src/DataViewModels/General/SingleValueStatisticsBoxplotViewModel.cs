@@ -154,7 +154,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
             foreach (QueryObjectContainerViewModel queryObjectContainer in QueryObjectViewModels.Where(i => i is QueryObjectContainerViewModel && i.IsActive))
             {
-                foreach (IdNameTableQueryObjectViewModel queryObject in queryObjectContainer.QueryObjectViewModels.Where(i => i is IdNameTableQueryObjectViewModel && MultipleSelectionTargets.Contains(i.Target) && i.IsActive && i.SqlWhereConstruction != SqlQueryMenuItemType.DeActivated))
+                foreach (IdNameTableQueryObjectViewModel queryObject in queryObjectContainer.QueryObjectViewModels.Where(i => i is IdNameTableQueryObjectViewModel && MultipleSelectionTargets.Contains(i.Target) && i.IsActive && i.SqlWhereConstruction != SqlWhere.Omit))
                 {
                     // The non-short-circuit '|' evaluates both sides; both are free of side
                     // effects, so the result equals '||'.
@@ -166,7 +166,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 }
             }
 
-            foreach (IdNameTableQueryObjectViewModel queryObject in QueryObjectViewModels.Where(i => i is IdNameTableQueryObjectViewModel && MultipleSelectionTargets.Contains(i.Target) && i.IsActive && i.SqlWhereConstruction != SqlQueryMenuItemType.DeActivated))
+            foreach (IdNameTableQueryObjectViewModel queryObject in QueryObjectViewModels.Where(i => i is IdNameTableQueryObjectViewModel && MultipleSelectionTargets.Contains(i.Target) && i.IsActive && i.SqlWhereConstruction != SqlWhere.Omit))
             {
                 if (queryObject.IdNameTable.SelectedItems.Count > 1 | (queryObject.IdNameTable.SelectedItems.Count == 1 && queryObject.IdNameTable.SelectedItems.Any(i => i.Name == "*")))
                 {

@@ -127,7 +127,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 }
             }
 
-            var orderByQueryObject = GetQueryObjectByKey(QueryObjectTarget.orderedBy) as OrderByQueryObject;
+            var orderByQueryObject = GetQueryObjectByKey(QueryObjectTarget.OrderBy) as OrderByQueryObject;
             if (orderByQueryObject != null)
             {
                 // Without an order string the records keep their current order.

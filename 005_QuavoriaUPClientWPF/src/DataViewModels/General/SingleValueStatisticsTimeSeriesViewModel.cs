@@ -108,7 +108,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         }
 
         /// <summary>
-        /// Mutates the records in Data in place when the axis is SerialDatetime: ProductionTime is
+        /// Mutates the records in Data in place when the axis is ProdTime: ProductionTime is
         /// overwritten from the serial number on every call.
         /// </summary>
         public List<SvalStatistic_Record> GetData()
@@ -117,7 +117,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 this.Update = false;
             List<SvalStatistic_Record> result = this.Data;
             //--- serialdate to datetime convertierung
-            if (BaseParameters.AxisType == TimeSeriesAxisType.SerialDatetime)
+            if (BaseParameters.AxisType == TimeSeriesAxisType.ProdTime)
             {
                 RegexpMatch regexpMatch = new RegexpMatch(BaseParameters.SerialDateSortRegExp, BaseParameters.SerialDateSortRegExpGrouping);
                 foreach (SvalStatistic_Record i in result)
@@ -143,7 +143,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 if (index_XMax > maxIndex) index_XMax = maxIndex;
 
                 //--- SerialDateTime oder DateTime
-                if (BaseParameters.AxisType == TimeSeriesAxisType.DateTime || BaseParameters.AxisType == TimeSeriesAxisType.SerialDatetime)
+                if (BaseParameters.AxisType == TimeSeriesAxisType.Time || BaseParameters.AxisType == TimeSeriesAxisType.ProdTime)
                 {
                     DateTime minDateTime = DateTime.Now; DateTime maxDateTime = DateTime.Now;
                     if ((index_XMin >= minIndex) && (index_XMin <= maxIndex))

@@ -80,16 +80,15 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         {
             get
             {
-                // The filter document is built only from these five query object targets, not from
-                // every target in the list.
+                // These five measurement-point targets are left out of the filter document.
                 return WebPalFunctions.GetFilterDocRecords(ThematicModel.QueryObjectList,
                     new List<QueryObjectTarget>()
                     {
-                        QueryObjectTarget.xDimension,
-                        QueryObjectTarget.multipleSelection,
-                        QueryObjectTarget.groupedBy,
-                        QueryObjectTarget.readerValue,
-                        QueryObjectTarget.zFilter
+                        QueryObjectTarget.Instrument,
+                        QueryObjectTarget.Parameter,
+                        QueryObjectTarget.Mode,
+                        QueryObjectTarget.Location,
+                        QueryObjectTarget.Instance
                     });
             }
         }
@@ -228,9 +227,8 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
         public string CheckSelectionPrerequisite()
         {
-            // ipConfigId is left out of the prerequisite check, while the other multiple selection
-            // targets are checked.
-            string message = ThematicModel.QueryObjectList.CheckSelectionPrerequisite(MultipleSelectionTargets.Except(new List<QueryObjectTarget>() { QueryObjectTarget.ipConfigId }));
+            // All multiple selection targets are checked.
+            string message = ThematicModel.QueryObjectList.CheckSelectionPrerequisite(MultipleSelectionTargets);
             AddReportName(ref message);
 
             return message;

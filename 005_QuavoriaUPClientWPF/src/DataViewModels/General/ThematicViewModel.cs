@@ -431,9 +431,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
             // The platform container's first editor is watched so that picking a platform with a
             // shift offset can switch UseShiftOffset on.
-            if (this.ContainsQueryObjectViewModel(QueryObjectTarget.Platform))
+            if (this.ContainsQueryObjectViewModel(QueryObjectTarget.ShiftNames))
             {
-                var platformVM = this.GetQueryObjectViewModelByKey(QueryObjectTarget.Platform) as QueryObjectContainerViewModel;
+                var platformVM = this.GetQueryObjectViewModelByKey(QueryObjectTarget.ShiftNames) as QueryObjectContainerViewModel;
                 if (platformVM.QueryObjectViewModels.Count > 0)
                 {
                     var idNameTableQoVM = platformVM.QueryObjectViewModels[0] as IdNameTableQueryObjectViewModel;
@@ -474,11 +474,10 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             // key list for all QueryObjectTargets that are time-based
             List<QueryObjectTarget> excludedTargets = new List<QueryObjectTarget>
             {
-                QueryObjectTarget.From_Datetime,
-                QueryObjectTarget.Until_Datetime
+                QueryObjectTarget.Time
             };
 
-            // The from and until datetime editors are left out, so a selection that has only time
+            // The time editor (from and until) is left out, so a selection that has only time
             // filters counts as having no other active filters.
             if (this.QueryObjectViewModels.Any(i => !excludedTargets.Contains(i.Target) && i.IsActive))
             {
@@ -681,11 +680,11 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     thematicVM = new SingleValueStatisticsTableViewModel(thematicModel as SingleValueStatisticsTableModel);
                     break;
 
-                case ThematicModelType.SingleValuesOfSerialPart:
+                case ThematicModelType.SingleValuesOfSerial:
                     thematicVM = new SingleValuesOfSerialViewModel(thematicModel as SingleValuesOfSerialModel);
                     break;
 
-                case ThematicModelType.PassRatesOfShifts:
+                case ThematicModelType.RejectsByShift:
                     thematicVM = new RejectsByShiftViewModel(thematicModel as RejectsByShiftModel);
                     break;
 
@@ -693,15 +692,15 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     thematicVM = new AllSingleValuesViewModel(thematicModel as AllSingleValuesModel);
                     break;
 
-                case ThematicModelType.RejectMessagesTable:
+                case ThematicModelType.RejectMessages:
                     thematicVM = new RejectMessagesViewModel(thematicModel as RejectMessagesModel);
                     break;
 
-                case ThematicModelType.SingleValueStatisticsRejectMessagesTable:
+                case ThematicModelType.SerialNumber:
                     thematicVM = new RejectMessagesViewModel(thematicModel as RejectMessagesModel);
                     break;
 
-                case ThematicModelType.OverallRejectMessagesTable:
+                case ThematicModelType.AllTests:
                     thematicVM = new RejectMessagesViewModel(thematicModel as RejectMessagesModel);
                     break;
 
@@ -725,7 +724,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     thematicVM = new ClavisIndexViewModel(thematicModel as ClavisIndexModel);
                     break;
 
-                case ThematicModelType.ResampleParameters:
+                case ThematicModelType.ResamplingParameters:
                     thematicVM = new ResamplingParametersViewModel(thematicModel as ResamplingParametersModel);
                     break;
 
@@ -809,38 +808,38 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         /// <returns></returns>
         public virtual KeyValueObject CheckSelection()
         {
-            if (this.ContainsQueryObjectViewModel(QueryObjectTarget.StaticSql))
+            if (this.ContainsQueryObjectViewModel(QueryObjectTarget.TestRepetition))
             {
-                var staticSqlCollection = this.GetQueryObjectViewModelByKey(QueryObjectTarget.StaticSql) as StaticSqlQueryObjectViewModel;
+                var staticSqlCollection = this.GetQueryObjectViewModelByKey(QueryObjectTarget.TestRepetition) as StaticSqlQueryObjectViewModel;
 
                 if ((staticSqlCollection is StaticSqlQueryObjectViewModel) && (staticSqlCollection as StaticSqlQueryObjectViewModel).SelectedEnum != null)
                 {
-                    if ((staticSqlCollection as StaticSqlQueryObjectViewModel).SelectedEnum.EnumName == TestRepetition.Total_Count.ToString())
+                    if ((staticSqlCollection as StaticSqlQueryObjectViewModel).SelectedEnum.EnumName == TestRepetition.AllTests.ToString())
                     {
                         System.Version requiredVersion;
-                        Quavoria.UP.Base.ApiVersion.Versions.TryGetWebServiceVersion(WebServiceType.WebApi_2_2_0_0, out requiredVersion);
+                        Quavoria.UP.Base.ApiVersion.Versions.TryGetWebServiceVersion(WebServiceType.WebApi, out requiredVersion);
                         // Only the major and minor parts of the looked-up version are compared,
                         // and a failed lookup leaves the version null so this check is skipped.
                         if (requiredVersion != null && requiredVersion.Major <= 2 & requiredVersion.Minor < 2)
                         {
                             return new KeyValueObject((staticSqlCollection as StaticSqlQueryObjectViewModel).Label + " (" + (staticSqlCollection as StaticSqlQueryObjectViewModel).SelectedEnum.Name + "): " +
-                                LangResource.CommandDelegation_CommandIncompatibleWithWebApi + " " + Versions.This.ToString(), Quavoria.Project.UiMessage.eType.ERROR);
+                                LangResource.CommandDelegation_CommandIncompatibleWithWebApi + " " + Versions.This.ToString(), Quavoria.Project.UiMessage.eType.Error);
                         }
                     }
                 }
             }
 
-            // The time checks run only when both the From_Datetime and the TimeSelection_LastN
+            // The time checks run only when both the Time and the LastNMeasurements
             // filters exist; a topic with just one of them gets no time-range warning.
-            if (this.ContainsQueryObjectViewModel(QueryObjectTarget.From_Datetime) & this.ContainsQueryObjectViewModel(QueryObjectTarget.TimeSelection_LastN))
+            if (this.ContainsQueryObjectViewModel(QueryObjectTarget.Time) & this.ContainsQueryObjectViewModel(QueryObjectTarget.LastNMeasurements))
             {
-                var fromDatetime = this.GetQueryObjectViewModelByKey(QueryObjectTarget.From_Datetime);
-                var timeSelection = this.GetQueryObjectViewModelByKey(QueryObjectTarget.TimeSelection_LastN);
+                var fromDatetime = this.GetQueryObjectViewModelByKey(QueryObjectTarget.Time);
+                var timeSelection = this.GetQueryObjectViewModelByKey(QueryObjectTarget.LastNMeasurements);
                 // With neither time filter active the query would have no time bound, so this is
                 // reported before any range size is checked.
                 if (!fromDatetime.IsActive & !timeSelection.IsActive)
                 {
-                    return new KeyValueObject(Client.WPF.LangResources.LangResources.General_NoTimeSelection, Project.UiMessage.eType.WARNING);
+                    return new KeyValueObject(Client.WPF.LangResources.LangResources.General_NoTimeSelection, Project.UiMessage.eType.Warning);
                 }
                 else if (timeSelection.IsActive)
                 {
@@ -848,7 +847,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     // still accepted.
                     if (timeSelection is TopNQueryObjectViewModel && (timeSelection as TopNQueryObjectViewModel).N > 10000)
                     {
-                        return new KeyValueObject(Client.WPF.LangResources.LangResources.General_ExcessiveLastNSelection, Project.UiMessage.eType.ERROR);
+                        return new KeyValueObject(Client.WPF.LangResources.LangResources.General_ExcessiveLastNSelection, Project.UiMessage.eType.Error);
                     }
                 }
                 else if (fromDatetime.IsActive)
@@ -859,23 +858,23 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                         // exactly passes and 60.5 days is rejected.
                         if (((fromDatetime as DateTimeQueryObjectViewModel).Until.Subtract((fromDatetime as DateTimeQueryObjectViewModel).From)).TotalDays > 60)
                         {
-                            return new KeyValueObject(Client.WPF.LangResources.LangResources.General_ExcessiveTimeSelection, Project.UiMessage.eType.ERROR);
+                            return new KeyValueObject(Client.WPF.LangResources.LangResources.General_ExcessiveTimeSelection, Project.UiMessage.eType.Error);
                         }
                     }
                 }
                 // This check runs after the range checks, so a range error is returned first even
                 // when a direct test is also selected with a last-N time filter.
-                if (this.ContainsQueryObjectViewModel(QueryObjectTarget.StaticSql))
+                if (this.ContainsQueryObjectViewModel(QueryObjectTarget.TestRepetition))
                 {
-                    var staticSqlVM = this.GetQueryObjectViewModelByKey(QueryObjectTarget.StaticSql);
+                    var staticSqlVM = this.GetQueryObjectViewModelByKey(QueryObjectTarget.TestRepetition);
                     if (staticSqlVM.IsActive && (staticSqlVM.StaticSqlStringEnum != null))
                     {
                         // The stored enum value is cast straight to TestRepetition, so this
                         // filter's enum must hold values of that type.
                         var repetition = (TestRepetition)staticSqlVM.StaticSqlStringEnum;
-                        if (timeSelection.IsActive & (repetition == TestRepetition.Direct_Test))
+                        if (timeSelection.IsActive & (repetition == TestRepetition.DirectTest))
                         {
-                            return new KeyValueObject(Client.WPF.LangResources.LangResources.General_DirectTestInvalid, Project.UiMessage.eType.WARNING);
+                            return new KeyValueObject(Client.WPF.LangResources.LangResources.General_DirectTestInvalid, Project.UiMessage.eType.Warning);
                         }
                     }
                 }
@@ -883,14 +882,14 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
             // Prints a warning if wildcard selections exceed some selections
             // where "Exceed" can mean: selection > * or selection > A,*
-            foreach (var item in this.QueryObjectViewModels.Where(i => i is IdNameTableQueryObjectViewModel & i.IsActive & i.SqlWhereConstruction != SqlWhereConstruction.Null))
+            foreach (var item in this.QueryObjectViewModels.Where(i => i is IdNameTableQueryObjectViewModel & i.IsActive & i.SqlWhereConstruction != SqlWhere.Omit))
             {
                 var idVM = item as IdNameTableQueryObjectViewModel;
                 // A "*" together with any other entry is reported, because the wildcard already
                 // covers everything; "*" on its own passes.
                 if (idVM.SelectedItems.Count > 1 & idVM.SelectedItems.Any(i => i.Name == "*"))
                 {
-                    return new KeyValueObject(Client.WPF.LangResources.LangResources.General_InvalidWildcardSelection, Quavoria.Project.UiMessage.eType.WARNING);
+                    return new KeyValueObject(Client.WPF.LangResources.LangResources.General_InvalidWildcardSelection, Quavoria.Project.UiMessage.eType.Warning);
                 }
             }
 
@@ -1023,7 +1022,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 int calenderShiftOffset = 0;
                 bool isActive = false;
 
-                var platformVM = GetQueryObjectViewModelByKey(QueryObjectTarget.Platform) as QueryObjectContainerViewModel;
+                var platformVM = GetQueryObjectViewModelByKey(QueryObjectTarget.ShiftNames) as QueryObjectContainerViewModel;
                 if (platformVM != null)
                 {
                     if (platformVM.QueryObjectViewModels.Count > 0)
@@ -1041,9 +1040,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
                 // The time range is changed only if the platform filter is active, an offset was
                 // found and a specific-range time editor exists.
-                if (isActive && calenderShiftOffset != 0 && ContainsQueryObjectViewModel(QueryObjectTarget.TimeSelection_SpecificRange))
+                if (isActive && calenderShiftOffset != 0 && ContainsQueryObjectViewModel(QueryObjectTarget.Time))
                 {
-                    var timeSelection = GetQueryObjectViewModelByKey(QueryObjectTarget.TimeSelection_SpecificRange) as DateTimeQueryObjectViewModel;
+                    var timeSelection = GetQueryObjectViewModelByKey(QueryObjectTarget.Time) as DateTimeQueryObjectViewModel;
                     timeSelection.ShiftOffset = calenderShiftOffset;
                     // The parameter value must be a bool, since it is cast directly.
                     if ((bool)(sender as KeyValueObjectViewModel).ObjectValue)
@@ -1082,7 +1081,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     // which in turn reaches ParameterItem_PropertyChanged; "*" never does.
                     if (platform.Name != "*" && platform.AddInfo != null && Convert.ToInt32(platform.AddInfo) != 0)
                     {
-                        var platformVM = GetQueryObjectViewModelByKey(QueryObjectTarget.Platform) as QueryObjectContainerViewModel;
+                        var platformVM = GetQueryObjectViewModelByKey(QueryObjectTarget.ShiftNames) as QueryObjectContainerViewModel;
                         if (platformVM != null)
                         {
                             if (platformVM.QueryObjectViewModels.Count > 0)

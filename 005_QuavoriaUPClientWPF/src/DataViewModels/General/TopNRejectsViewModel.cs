@@ -154,7 +154,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 // list without redoing the work.
                 Update = false;
 
-                if (RejectsLabel == TopNRejectsLabel.Percentage)
+                if (RejectsLabel == TopNRejectsLabel.Percent)
                 {
                     // Each label is that record's share of the sum of all counts, for example
                     // counts 3 and 1 give "75 %" and "25 %" with "p0".
@@ -177,9 +177,8 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 {
                     foreach (TopNReject_Record rec in Data)
                     {
-                        // A label type other than percentage picks between the reject text and the
-                        // other label form by this flag.
-                        rec.SetLabel(RejectsLabel == TopNRejectsLabel.Rejecttext);
+                        // Count shows the count, any other label type the group name.
+                        rec.SetLabel(RejectsLabel == TopNRejectsLabel.Count);
                     }
                 }
                 

@@ -97,13 +97,13 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 // Turning parsing on needs the server API feature; otherwise a warning is shown,
                 // the value stays unchanged and no change is raised, so a bound check box reads
                 // the old value again.
-                if (value && !Features.AvailableForCurrentWebApi(GenericFeature.WebApiVersion2)) //Do not allow parsing serial numbers when API version is not available
+                if (value && !Features.AvailableForCurrentWebApi(GenericFeature.ParseSerialNumber)) //Do not allow parsing serial numbers when API version is not available
                 {
-                    var version = Features.GetVersionByFeature(GenericFeature.WebApiVersion2);
+                    var version = Features.GetVersionByFeature(GenericFeature.ParseSerialNumber);
                     // When no version is known for the feature, the message ends with a bare
                     // space.
                     string message = LangResource.CommandDelegation_CommandIncompatibleWithWebApi + " " + (version == null ? "" : version.ToString());
-                    var options = new SortedList<string, object> { { "Msg", message }, { "MsgType", UiMessage.eType.Warning }, { "MsgBoxType", MessageBoxType.OkOnly } };
+                    var options = new SortedList<string, object> { { "Msg", message }, { "MsgType", UiMessage.eType.Warning }, { "MsgBoxType", MessageBoxType.Ok } };
                     messageWindowFactory.CreateNewWindow(options);
                 }
                 else
@@ -302,8 +302,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             {
                 using (StreamReader reader = new StreamReader(filePath))
                 {
-                    // Empty lines are not skipped here; EvaluateValue passes them unless the
-                    // target is ApplicantId.
+                    // Empty lines are not skipped here; EvaluateValue passes them.
                     while (!reader.EndOfStream)
                     {
                         string line = reader.ReadLine();
@@ -364,16 +363,11 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
         #region Private methods
         /// <summary>
-        /// Returns true for every target except ApplicantId, where only non-negative whole numbers
-        /// pass.
+        /// Returns true for every target.
         /// </summary>
         private bool EvaluateValue(object newValue)
         {
             bool retVal = true;
-
-            //Positive applicant ID list should not have negative applicant IDs added to it.
-            if (valueListQueryObject.Target == QueryObjectTarget.ApplicantId)
-                retVal = EvaluateInt(newValue);
 
             return retVal;
         }

@@ -54,9 +54,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ResultDb
                 if (value == _parameters.AxisType)
                     return;
                 _parameters.AxisType = value;
-                // Ordinal, None and Serial axes are non-time axes; every other axis type is
+                // Index and ProdTime axes are non-time axes; every other axis type is
                 // treated as a time axis, keeping IsTimeAxis in step with AxisType.
-                if (value == TimeSeriesAxisType.Ordinal || value == TimeSeriesAxisType.None || value == TimeSeriesAxisType.Serial)
+                if (value == TimeSeriesAxisType.Index || value == TimeSeriesAxisType.ProdTime)
                     IsTimeAxis = false;
                 else
                     IsTimeAxis = true;

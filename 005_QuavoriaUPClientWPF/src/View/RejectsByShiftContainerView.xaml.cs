@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace Quavoria.UP.Client.WPF.View
+{
+	////////////////////////////////////////////////////////////////////////////////
+	public partial class RejectsByShiftContainerView : UserControl
+	{
+		/// <summary>
+		/// The view is declared entirely in XAML; there is no further code-behind.
+		/// </summary>
+		public RejectsByShiftContainerView()
+		{
+			InitializeComponent();
+		}
+	}
+}
