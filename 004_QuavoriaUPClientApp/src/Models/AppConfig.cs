@@ -113,9 +113,9 @@ namespace Quavoria.UP.Client.App.Models
             this.Configured = false;
             this.IsLocal = true;
             this.User = UserType.DomainUser;
-            this.LocalPersistanceType = ConnectionStoreGeneral.eConnectionType.LocalStorage;
-            this.WebApiRequestPersistanceType = ConnectionStoreGeneral.eConnectionType.WebApiReguest;
-            this.ServerHost = SqlServerHost.UserLocalHost;
+            this.LocalPersistanceType = ConnectionStoreGeneral.eConnectionType.File;
+            this.WebApiRequestPersistanceType = ConnectionStoreGeneral.eConnectionType.Service;
+            this.ServerHost = SqlServerHost.MsSqlServer;
             this.UseTls = true;
             // UseTls was just set to true, so the https addresses are the ones used here.
             if (UseTls)
@@ -142,7 +142,7 @@ namespace Quavoria.UP.Client.App.Models
         }
 
         /// <summary>
-        /// Returns an empty string for LocalStorage and any other type not listed.
+        /// Returns an empty string for File and any other type not listed.
         /// </summary>
         public string GetConnectionString()
         {
@@ -151,14 +151,14 @@ namespace Quavoria.UP.Client.App.Models
             {
                 // A connection string held in ConnectionStoreGeneral takes precedence; the
                 // configured value is only a fallback.
-                case ConnectionStoreGeneral.eConnectionType.DatabaseStorage:
+                case ConnectionStoreGeneral.eConnectionType.Database:
                     temp = ConnectionStoreGeneral.PersistanceDbConnectionString;
                     if (string.IsNullOrEmpty(temp))
                     {
                         temp = SerializationDatabaseConnection;
                     }
                     break;
-                case ConnectionStoreGeneral.eConnectionType.WebApiReguest:
+                case ConnectionStoreGeneral.eConnectionType.Service:
                     temp = ConnectionStoreGeneral.ServiceConnectionString;
                     if (string.IsNullOrEmpty(temp))
                     {

@@ -106,7 +106,7 @@ namespace Quavoria.UP.Client.App.Models
             catch (Exception e)
             {
                 var errMsg = "Error on loading CommonAppWorkspace " + e.ToString();
-                UiMessage.Display(errMsg, errMsg, UiMessage.eType.SystemError);
+                UiMessage.Display(errMsg, errMsg, UiMessage.eType.Fatal);
             }
             
             return succeded;

@@ -79,7 +79,7 @@ namespace Quavoria.UP.Client.App.Models
             {
                 if (infoItem.MessageType == UiMessage.eType.Error |
                     infoItem.MessageType == UiMessage.eType.Warning|
-                    infoItem.MessageType == UiMessage.eType.SystemError)
+                    infoItem.MessageType == UiMessage.eType.Fatal)
                 {
                     Log.Add(infoItem);
                 }
@@ -88,7 +88,7 @@ namespace Quavoria.UP.Client.App.Models
             else if (LogLevel == LogLevel.ErrorsOnly)
             {
                 if (infoItem.MessageType == UiMessage.eType.Error|
-                   infoItem.MessageType == UiMessage.eType.SystemError)
+                   infoItem.MessageType == UiMessage.eType.Fatal)
                 {
                     Log.Add(infoItem);
                 }

@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
+using Utility = Quavoria.UP.Client.WPF.Models.Utility;
 
 namespace Quavoria.UP.Client.App.ViewModels
 {
@@ -149,12 +150,12 @@ namespace Quavoria.UP.Client.App.ViewModels
         {
             get
             {
-                return ParseServerName(Base.Models.WebServiceType.QuavoriaDataService);
+                return ParseServerName(Base.Models.WebServiceType.WebApi);
             }
             set
             {
                 //Web API Server
-                string serverName = ApplyServerName(value, Base.Models.WebServiceType.QuavoriaDataService);
+                string serverName = ApplyServerName(value, Base.Models.WebServiceType.WebApi);
 
                 // An empty result means there was no URL to rebuild, so the stored connection and
                 // config are left as they are.
@@ -170,7 +171,7 @@ namespace Quavoria.UP.Client.App.ViewModels
                 }
 
                 //Serialization Server
-                string serializationServerName = ApplyServerName(value, Base.Models.WebServiceType.QuavoriaDataSerializationService);
+                string serializationServerName = ApplyServerName(value, Base.Models.WebServiceType.SerializationService);
 
                 if (!string.IsNullOrEmpty(serializationServerName))
                 {
@@ -188,13 +189,13 @@ namespace Quavoria.UP.Client.App.ViewModels
         /// </summary>
         public bool Serialization
         {
-            get { return AppWorkspace.CommonAppWorkspace.WebApiRequestPersistanceType == ConnectionStoreGeneral.eConnectionType.Serialization; }
+            get { return AppWorkspace.CommonAppWorkspace.WebApiRequestPersistanceType == ConnectionStoreGeneral.eConnectionType.Service; }
             set
             {
                 if (value)
                 {
-                    App.Config.WebApiRequestPersistanceType = ConnectionStoreGeneral.eConnectionType.Serialization;
-                    AppWorkspace.CommonAppWorkspace.WebApiRequestPersistanceType = ConnectionStoreGeneral.eConnectionType.Serialization;
+                    App.Config.WebApiRequestPersistanceType = ConnectionStoreGeneral.eConnectionType.Service;
+                    AppWorkspace.CommonAppWorkspace.WebApiRequestPersistanceType = ConnectionStoreGeneral.eConnectionType.Service;
                 }
                 else
                 {
@@ -628,15 +629,15 @@ namespace Quavoria.UP.Client.App.ViewModels
         private string ParseServerName(WebServiceType webServiceType)
         {
             string server = _appWorkspace.WebApiServiceConnection;
-            if (webServiceType == WebServiceType.QuavoriaDataSerializationService)
+            if (webServiceType == WebServiceType.SerializationService)
                 server = _appWorkspace.SerializationServiceConnection;
-            if (webServiceType == WebServiceType.HashService)
+            if (webServiceType == WebServiceType.AuthenticationService)
                 server = _appWorkspace.AuthenticationServiceConnection;
 
             string[] serviceParts = _appWorkspace.WebApiServiceConnection.Split('/');
-            if (webServiceType == WebServiceType.QuavoriaDataSerializationService)
+            if (webServiceType == WebServiceType.SerializationService)
                 serviceParts = _appWorkspace.SerializationServiceConnection.Split('/');
-            if (webServiceType == WebServiceType.HashService)
+            if (webServiceType == WebServiceType.AuthenticationService)
                 serviceParts = _appWorkspace.AuthenticationServiceConnection.Split('/');
 
             // The scheme segments are excluded so that the host, not "https:", is taken as the
@@ -654,9 +655,9 @@ namespace Quavoria.UP.Client.App.ViewModels
             string parsedName = ParseServerName(webServiceType);
 
             string[] webServiceParts = _appWorkspace.WebApiServiceConnection.Split('/');
-            if (webServiceType == WebServiceType.QuavoriaDataSerializationService)
+            if (webServiceType == WebServiceType.SerializationService)
                 webServiceParts = _appWorkspace.SerializationServiceConnection.Split('/');
-            if (webServiceType == WebServiceType.HashService)
+            if (webServiceType == WebServiceType.AuthenticationService)
                 webServiceParts = _appWorkspace.AuthenticationServiceConnection.Split('/');
 
             // Every segment equal to the parsed host is replaced, so a path segment that repeats
@@ -706,7 +707,7 @@ namespace Quavoria.UP.Client.App.ViewModels
                 return;
 
             BgwOperation = BackgoundWorkerOperation.TestDatabaseConnection;
-            BgWorker.RunWorkerAsync(new object[] { SelectedLine, QuavoriaDbType.ResultData });
+            BgWorker.RunWorkerAsync(new object[] { SelectedLine, QuavoriaDbType.ResultDb });
         }
 
         /// <summary>
@@ -735,15 +736,15 @@ namespace Quavoria.UP.Client.App.ViewModels
         {
             var curModel = new GeneralThematicModel("DatabaseConnectionTest", line, target)
             {
-                SelectedCommand = Base.Models.WebApiCommand.StartGeneralModel
+                SelectedCommand = Base.Models.WebApiCommand.TestDatabaseConnectivity
             };
 
-            if (target == QuavoriaDbType.ResultData)
+            if (target == QuavoriaDbType.ResultDb)
                 curModel.QueryObjectList.ResultDbConnectionString = SelectedLine.ResultDb.GetConnectionString(_appWorkspace.SqlServerHost);
-            if (target == QuavoriaDbType.ParamData)
+            if (target == QuavoriaDbType.ParamDb)
                 curModel.QueryObjectList.ParamDbConnectionString = SelectedLine.ParamDb.GetConnectionString(_appWorkspace.SqlServerHost);
 
-            return await CommandDelegation.Delegate(IsLocal, curModel, _appWorkspace, requestType: Base.WebApi.SerializationType.Json, responseType: typeof(DbLogin));
+            return await CommandDelegation.Delegate(IsLocal, curModel, _appWorkspace, serializationType: Base.WebApi.SerializationType.Xml, returnType: typeof(DbLogin));
         }
 
         /// <summary>
@@ -805,7 +806,7 @@ namespace Quavoria.UP.Client.App.ViewModels
                         var arguments = new SortedList<string, object>
                         {
                             { "Msg", (LangResource.SqlDbVM_DatabaseConnectionSuccess) },
-                            { "MsgType",  UiMessage.eType.Information },
+                            { "MsgType",  UiMessage.eType.Info },
                             { "MsgBoxType", MessageBoxType.Ok }
                         };
 

@@ -24,6 +24,8 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using WPFLocalizeExtension.Engine;
 using Timer = System.Windows.Forms.Timer;
+using UiMessageQueueContainer = Quavoria.UP.Client.App.Models.UiMessageQueueContainer;
+using Utility = Quavoria.UP.Client.WPF.Models.Utility;
 
 namespace Quavoria.UP.Client.App.ViewModels
 {
@@ -509,7 +511,7 @@ namespace Quavoria.UP.Client.App.ViewModels
         /// Changing the zoom resizes the window inversely. For example, a zoom of 1.2 sets Width
         /// and Height to 0.8 of the current actual size, and 0.9 sets them to 1.1 of it. Each step
         /// scales the current size, not the base size, so repeated steps compound. The value is
-        /// also written to the user settings, which take effect if those settings are saved.
+        /// also written to the user settings and saved.
         /// </summary>
         public double Zoom
         {
@@ -526,6 +528,7 @@ namespace Quavoria.UP.Client.App.ViewModels
                 this.Height = 1 + (1 - zoom);
 
                 Properties.Settings.Default.Zoom = zoom;
+                Properties.Settings.Default.Save();
                 OnPropertyChanged("Zoom");
             }
         }
@@ -594,7 +597,7 @@ namespace Quavoria.UP.Client.App.ViewModels
                 CloseWindow = canCloseWindow;
             }
 
-            if (App.Config.LocalPersistanceType == ConnectionStoreGeneral.eConnectionType.CsvFile)
+            if (App.Config.LocalPersistanceType == ConnectionStoreGeneral.eConnectionType.File)
             {
                 PersistData.StoreToMedium();
             }
@@ -703,7 +706,7 @@ namespace Quavoria.UP.Client.App.ViewModels
         /// </summary>
         protected void OnTestWebApiConnection(object tag)
         {
-            BgwOperation = BackgoundWorkerOperation.GetInitialRequest;
+            BgwOperation = BackgoundWorkerOperation.InitialRequest;
             BgWorker.RunWorkerAsync();
         }
 
@@ -830,8 +833,8 @@ namespace Quavoria.UP.Client.App.ViewModels
                 SortedList<string, Object> setupValues = new SortedList<string, Object>()
                 {
                     {"Label", lbl },
-                    {"MsgType", UiMessage.eType.Information },
-                    {"MsgBoxType", MessageBoxType.CloseOnly },
+                    {"MsgType", UiMessage.eType.Info },
+                    {"MsgBoxType", MessageBoxType.Ok },
                 };
 
                 // The window's return value becomes the new ShowNewFeatures flag, so the window
@@ -1000,8 +1003,8 @@ namespace Quavoria.UP.Client.App.ViewModels
                 // connet to web api and obtain factory models and permissions for user. run task in background
                 if (!BgWorker.IsBusy)
                 {
-                    this.BgwOperation = BackgoundWorkerOperation.WebApiTestConnection;
-                    this.BgwOperationOrigin = BackgoundWorkerOperationOrigin.OpenApplication;
+                    this.BgwOperation = BackgoundWorkerOperation.TestAllServiceConnections;
+                    this.BgwOperationOrigin = BackgoundWorkerOperationOrigin.InitialApiConnectionTest;
                     BgWorker.RunWorkerAsync();
                 }
             }
@@ -1051,7 +1054,7 @@ namespace Quavoria.UP.Client.App.ViewModels
                 if (LogMessageQueue.Dequeue() is InfoItem msg)
                 {
                     this.Msg = msg;
-                    if (msg.MessageType != UiMessage.eType.Information)
+                    if (msg.MessageType != UiMessage.eType.Info)
                     {
                         this.NotifyBell = !this.NotifyBell;
                     }
@@ -1100,7 +1103,7 @@ namespace Quavoria.UP.Client.App.ViewModels
         #region async call to web api
         private async Task<CmdDelReturn> InitialRequest()
         {
-            return await CommandDelegation.InitialRequest(AppWorkspace.CommonAppWorkspace, SerializationType.XmlSerializerSerialization, typeof(InitialRequestObject), "", "", true);
+            return await CommandDelegation.InitialRequest(AppWorkspace.CommonAppWorkspace, SerializationType.Xml, typeof(InitialRequestObject), "", "", true);
         }
         /// <summary>
         /// The argument must be an object[] of at least two items: the file name first and the
@@ -1112,7 +1115,7 @@ namespace Quavoria.UP.Client.App.ViewModels
             object[] val = arg as object[];
             string fileName = val[0].ToString();
             string outputPath = val[1].ToString();
-            return await CommandDelegation.InitialRequest(AppWorkspace.CommonAppWorkspace, SerializationType.FileSerialization, null, fileName, outputPath, true);
+            return await CommandDelegation.InitialRequest(AppWorkspace.CommonAppWorkspace, SerializationType.Custom, null, fileName, outputPath, true);
         }
         #endregion async call to web api
 
@@ -1135,17 +1138,17 @@ namespace Quavoria.UP.Client.App.ViewModels
             StartEnabled = !BgWorker.IsBusy;
             CancelEnabled = BgWorker.IsBusy;
 
-            if (BgwOperation == BackgoundWorkerOperation.WebApiTestConnection)
+            if (BgwOperation == BackgoundWorkerOperation.TestAllServiceConnections)
             {
                 this.TestApiConnectionsBGW(e);
             }
 
-            if (BgwOperation == BackgoundWorkerOperation.GetInitialRequest)
+            if (BgwOperation == BackgoundWorkerOperation.InitialRequest)
             {
                 InitialRequestBGW(e);
             }
 
-            if (BgwOperation == BackgoundWorkerOperation.DownloadFile)
+            if (BgwOperation == BackgoundWorkerOperation.DownloadReportLogo)
             {
                 this.DownloadReportLogoBGW(e);
             }
@@ -1159,7 +1162,7 @@ namespace Quavoria.UP.Client.App.ViewModels
             // error
             if (e.Error != null)
             {
-                if (this.BgwOperation == BackgoundWorkerOperation.WebApiTestConnection)
+                if (this.BgwOperation == BackgoundWorkerOperation.TestAllServiceConnections)
                 {
                     Quavoria.Project.UiMessage.Display(e.Error.Message, e.Error.Message, Quavoria.Project.UiMessage.eType.Error);
                     Quavoria.Project.UiMessage.eType mType = Quavoria.Project.UiMessage.eType.Error;
@@ -1168,7 +1171,7 @@ namespace Quavoria.UP.Client.App.ViewModels
                     {
                         { "Msg", msg },
                         { "MsgType", mType },
-                        { "MsgBoxType", MessageBoxType.CloseOnly },
+                        { "MsgBoxType", MessageBoxType.Ok },
                     };
 
                     this.messageWindowFactory.CreateNewWindow(values);
@@ -1178,7 +1181,7 @@ namespace Quavoria.UP.Client.App.ViewModels
                 // one existed it is only set to null. Otherwise a fresh view model is built over
                 // an emptied factory model with isLocal false, so the second consecutive failure
                 // shows an empty model again.
-                if (this.BgwOperation != BackgoundWorkerOperation.DownloadFile)
+                if (this.BgwOperation != BackgoundWorkerOperation.DownloadReportLogo)
                 {
                     // refresh factory model with data received from web api , this will give an error because no web the service url is not defined or it is not accesible
                     if (FactoryModelVM != null)
@@ -1199,19 +1202,19 @@ namespace Quavoria.UP.Client.App.ViewModels
             // success test web api
             else if (e.Cancelled == false)
             {
-                if (this.BgwOperation == BackgoundWorkerOperation.WebApiTestConnection)
+                if (this.BgwOperation == BackgoundWorkerOperation.TestAllServiceConnections)
                 {
                     // A connection test triggered from elsewhere ends here without loading data;
                     // only the one started at application start continues with the initial
                     // request.
-                    if (this.BgwOperationOrigin == BackgoundWorkerOperationOrigin.OpenApplication)
+                    if (this.BgwOperationOrigin == BackgoundWorkerOperationOrigin.InitialApiConnectionTest)
                     {
                         // test connection success so start getting configuration data from web api
-                        this.BgwOperation = BackgoundWorkerOperation.GetInitialRequest;
+                        this.BgwOperation = BackgoundWorkerOperation.InitialRequest;
                         BgWorker.RunWorkerAsync();
                     }
                 }
-                else if (this.BgwOperation == BackgoundWorkerOperation.GetInitialRequest)
+                else if (this.BgwOperation == BackgoundWorkerOperation.InitialRequest)
                 {
                     // refresh factory model with data received from web api 
                     if (e.Result is InitialRequestObject)
@@ -1252,7 +1255,7 @@ namespace Quavoria.UP.Client.App.ViewModels
                             // "C:\\Reslogo.png".
                             if (!File.Exists(resourcesPath + FactoryModelVM.CustomerLogo.Name))
                             {
-                                this.BgwOperation = BackgoundWorkerOperation.DownloadFile;
+                                this.BgwOperation = BackgoundWorkerOperation.DownloadReportLogo;
                                 object[] arg = { FactoryModelVM.CustomerLogo.Name, resourcesPath };
                                 BgWorker.RunWorkerAsync(arg);
                                 // The worker is busy again now, so no further step must follow in
