@@ -1239,7 +1239,7 @@ namespace Quavoria.UP.Database.Models
         public bool ExecuteAndLogSqlCommands(string user)
         {
             // Logging goes through IParamDbCommands, which SetDbCommandsInstance only provides for
-            // MsSqlParamDb. This throw happens outside the try block, so it reaches the caller
+            // ParamDb. This throw happens outside the try block, so it reaches the caller
             // instead of being displayed.
             if (TargetDb != Base.Database.Models.QuavoriaDbType.ParamDb) throw new Exception("The database must be of type 'ParamDb' in order to execute this function.");
 

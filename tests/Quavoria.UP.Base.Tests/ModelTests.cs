@@ -10,6 +10,9 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
+// ProjectDataPath, the file store and Versions are process-wide.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Quavoria.UP.Base.Tests
 {
     public class ModelTests

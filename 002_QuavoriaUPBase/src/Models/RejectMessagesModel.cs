@@ -115,7 +115,7 @@ namespace Quavoria.UP.Base.Models
             }
             else if (ReturnType == WebApiReturnType.DataTable)
             {
-                // In value mode only the messages table is returned, without element info, and the
+                // In DataTable mode only the messages table is returned, without element info, and the
                 // additional where conditions are left in place.
                 result = (dbManager.DbCommands as IResultDbCommands).GetRejectMessages(dbManager, this);
             }

@@ -65,7 +65,7 @@ namespace Quavoria.UP.Base.Models
 
         /// <summary>
         /// Report returns a DataSet with the rejects table first and the test count overview
-        /// second; Chart returns only the rejects table; any other return type, or a null table,
+        /// second; DataTable returns only the rejects table; any other return type, or a null table,
         /// gives null.
         /// </summary>
         public override async Task<dynamic> ExecuteCommand(IDbManager dbManager)

@@ -158,8 +158,8 @@
                     if (returnCode == 0)
                         return cmdDelReturn;
 
-                    // every serialization type but Custom is answered with an XmlTransferObject
-                    if (serializationType != SerializationType.Custom)
+                    // check serialization type
+                    if (serializationType == SerializationType.Xml)
                     {
                         // get response as Xml serialized string
                         using (var stream = await response.Content.ReadAsStreamAsync())
@@ -708,8 +708,8 @@
         /// <param name="xmlTransferObject">The XmlTransferObject object.</param>
         private static void CheckQuavoriaStatusCode(CmdDelReturn cmdDelReturn, XmlTransferObject xmlTransferObject)
         {
-            // check client version (a 1.x service sends no Communication, which reads as the first member, Compatible)
-            if (xmlTransferObject.Communication.Equals(CommunicationValidation.Compatible) && xmlTransferObject.Major == 1)
+            // check client version
+            if (xmlTransferObject.Communication.Equals(CommunicationValidation.Undefined) && xmlTransferObject.Major == 1)
                 xmlTransferObject.Communication = CommunicationValidation.ServiceOutdated;
 
             switch (xmlTransferObject.Communication)
