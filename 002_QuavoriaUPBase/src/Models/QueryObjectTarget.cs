@@ -100,6 +100,10 @@ namespace Quavoria.UP.Base.Models
         /// </summary>
         ErrorCategories = 50,
 
-        TestResult = 51
+        TestResult = 51,
+
+        ApplicantId = 52,
+
+        ipConfigId = 53
     }
 }

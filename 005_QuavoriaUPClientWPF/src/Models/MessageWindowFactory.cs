@@ -94,7 +94,7 @@ namespace Quavoria.UP.Client.WPF.Models
             string msg = arguments.ContainsKey("Msg") ? arguments["Msg"].ToString() : "";
             string label = arguments.ContainsKey("Label") ? arguments["Label"].ToString() : "";
             UiMessage.eType msgType = arguments.ContainsKey("MsgType") ? (UiMessage.eType)arguments["MsgType"] : UiMessage.eType.UiReject;
-            // The favorites dialog defaults to Yes/No buttons, whereas the other dialogs default
+            // The favorites dialog defaults to OK/Cancel buttons, whereas the other dialogs default
             // to OK.
             MessageBoxType msgBoxType = arguments.ContainsKey("MsgBoxType") ? (MessageBoxType)arguments["MsgBoxType"] : MessageBoxType.OkCancel;
 

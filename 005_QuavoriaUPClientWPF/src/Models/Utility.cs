@@ -567,13 +567,12 @@ namespace Quavoria.UP.Client.WPF.Models
 
         /// <summary>
         /// Looks a text up in this client's resources, then in the base resources. An unknown key
-        /// is returned as it is.
+        /// gives null, so callers fall back to their own text.
         /// </summary>
         public static string GetLocalizedString(string key)
         {
             return LangResources.LangResources.ResourceManager.GetString(key, LangResources.LangResources.Culture)
-                ?? LangResource.ResourceManager.GetString(key, LangResource.Culture)
-                ?? key;
+                ?? LangResource.ResourceManager.GetString(key, LangResource.Culture);
         }
 
         /// <summary>

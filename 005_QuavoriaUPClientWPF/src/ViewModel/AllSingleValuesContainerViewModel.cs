@@ -380,7 +380,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         { "MsgBoxType", msgBoxType }
                     };
                     messageWindowFactory.CreateNewWindow(messageArguments);
-                    // An OK box is information only and always stops here; a Yes/No question
+                    // An OK box is information only and always stops here; a OK/Cancel question
                     // continues only when the user does not cancel.
                     if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.Ok) return;
                 }
@@ -433,12 +433,12 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             if (IsWebPalReport)
             {
                 SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Report;
-                result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataSet), true);
+                result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Custom, typeof(DataSet), true);
             }
             else
             {
                 SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataTable;
-                result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataTable), true);
+                result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Custom, typeof(DataTable), true);
             }
             return result;
         }

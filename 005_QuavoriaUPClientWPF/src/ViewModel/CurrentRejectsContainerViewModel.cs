@@ -671,7 +671,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 pmCommandDelegation = await CommandDelegation.Delegate(IsLocal,
                                                                        SelectedViewModel.ThematicModel,
                                                                        AppWorkspace,
-                                                                       SerializationType.Xml,
+                                                                       SerializationType.Custom,
                                                                        typeof(DataSet),
                                                                        true);
             }
@@ -725,7 +725,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     KeyValueObject check = SelectedViewModel.CheckSelection();
                     Project.UiMessage.eType msgType;
                     // CheckSelection reports a problem by putting a message type in ObjectValue.
-                    // Errors get an OK box, and anything else gets a Yes/No box.
+                    // Errors get an OK box, and anything else gets a OK/Cancel box.
                     if (check.ObjectValue is Project.UiMessage.eType)
                     {
                         msgType = (Project.UiMessage.eType)check.ObjectValue;
@@ -743,7 +743,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         };
 
                         messageWindowFactory.CreateNewWindow(args);
-                        // A Yes/No box always stops the run, whatever the answer. An error box
+                        // A OK/Cancel box always stops the run, whatever the answer. An error box
                         // stops it only when the window reports cancel.
                         if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.OkCancel)
                             return;
@@ -805,7 +805,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             if (e.Error != null)
             {
-                // The message box type is Yes/No here, but no answer is acted on.
+                // The message box type is OK/Cancel here, but no answer is acted on.
                 string msg = Utility.CheckErrorMessage(BgwOperation.ToString(), e.Error.Message, out Project.UiMessage.eType msgtype);
                 SortedList<string, object> args = new SortedList<string, object>
                 {

@@ -592,7 +592,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 SelectedViewModel.ThematicModel.ReturnType = 0;
 
                 del = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace,
-                          SerializationType.Xml, typeof(DataSet), true);
+                          SerializationType.Custom, typeof(DataSet), true);
             }
 
             return del;

@@ -1079,7 +1079,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                 op.AddRequestParameter(new KeyValueObject("UpdateDatabase", false));
             }            
 
-            return await CommandDelegation.Delegate(IsLocal, op, AppWorkspace, SerializationType.Xml, typeof(DataSet));
+            return await CommandDelegation.Delegate(IsLocal, op, AppWorkspace, SerializationType.Binary, typeof(DataSet));
         }
 
         /// <summary>
@@ -1115,7 +1115,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
 
             op.AddRequestParameter(new KeyValueObject("UpdateDatabase", false));
 
-            return await CommandDelegation.Delegate(IsLocal, op, AppWorkspace, SerializationType.Xml, typeof(DataSet));
+            return await CommandDelegation.Delegate(IsLocal, op, AppWorkspace, SerializationType.Binary, typeof(DataSet));
         }
 
         private async Task<CmdDelReturn> RequestDatabaseConnectionTest(FMLine line, QuavoriaDbType target)

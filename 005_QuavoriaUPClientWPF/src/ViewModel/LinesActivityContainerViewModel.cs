@@ -705,7 +705,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
                 this.SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataTable;
 
-                ret = await CommandDelegation.Delegate(this.IsLocal, this.SelectedViewModel.ThematicModel, this.AppWorkspace, SerializationType.Xml, typeof(DataSet), true);
+                ret = await CommandDelegation.Delegate(this.IsLocal, this.SelectedViewModel.ThematicModel, this.AppWorkspace, SerializationType.Custom, typeof(DataSet), true);
 
             }
 

@@ -1251,7 +1251,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         messageWindowFactory.CreateNewWindow(messageStrings);
 
                         // Error and information messages use an Ok box and always abort. A warning
-                        // asks Yes/No and continues only when the user does not cancel.
+                        // asks OK/Cancel and continues only when the user does not cancel.
                         if (messageWindowFactory.IsCancel || bType == MessageBoxType.Ok)
                         {
                             return;

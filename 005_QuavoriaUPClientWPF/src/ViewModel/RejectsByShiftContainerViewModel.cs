@@ -615,7 +615,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
 
                 messageWindowFactory.CreateNewWindow(messageBoxData);
 
-                // An Info warning always aborts the run after it is shown. A Question aborts only
+                // An Info warning always aborts the run after it is shown. A Decision aborts only
                 // if the user cancels the box.
                 if (messageWindowFactory.IsCancel
                     || messageBoxType == MessageBoxType.Ok)
@@ -713,7 +713,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
                         .QueryObjectViewModels.First() as IdNameTableQueryObjectViewModel;
                     // Convert.ToInt32 turns a missing (null) ShiftId into 0 and throws
                     // FormatException for non-numeric text. The shift filter is set on the first
-                    // entry of the relative-date container.
+                    // entry of the shift-name container.
                     qO?.SetSelectedItem4Callback(Convert.ToInt32(shiftId));
                 }
             }

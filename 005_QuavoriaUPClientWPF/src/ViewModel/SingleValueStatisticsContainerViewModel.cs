@@ -1050,11 +1050,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 {
                     // The TimeSeries and Table commands return a DataSet and Boxplot returns a
                     // DataTable; LoadFromDatabaseBGW casts to the matching type.
-                    result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataSet), true);
+                    result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Custom, typeof(DataSet), true);
                 }
                 else if (SelectedViewModel.StatisticsType == SingleValueStatistics.Boxplot)
                 {
-                    result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataTable), true);
+                    result = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Custom, typeof(DataTable), true);
                 }
             }
             else
@@ -1087,7 +1087,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             // IsWebPalReport is set to.
             SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Report;
             SelectedViewModel.ThematicModel.SelectedCommand = WebApiCommand.LoadIdNameTables;
-            return await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataTable), true);
+            return await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Custom, typeof(DataTable), true);
         }
 
         private async Task<CmdDelReturn> DownloadArchiveFile(string pkIdent, FMLine line)
@@ -1154,8 +1154,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 UiMessage.eType msgType = UiMessage.eType.Info;
 
                 // CheckSelection signals a problem by putting a UiMessage.eType in ObjectValue. An
-                // INFO or ERROR message (box type None) always stops the run; a WARNING asks
-                // Yes/No and continues on Yes.
+                // Info or Error message (box type Ok) always stops the run; a Warning asks
+                // OK/Cancel and continues on OK.
                 if (selectionResult.ObjectValue is UiMessage.eType)
                 {
                     msgType = (UiMessage.eType)selectionResult.ObjectValue;
@@ -1219,7 +1219,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 }
                 else if (SelectedViewModel.StatisticsType == SingleValueStatistics.Table)
                 {
-                    // For Table a non-empty permutation-count message is offered as a Yes/No
+                    // For Table a non-empty permutation-count message is offered as a OK/Cancel
                     // prompt; on Yes the run is valid no matter what the count is.
                     var msg = SelectedViewModel.GetSelectionPermutationsCount();
                     if (!string.IsNullOrEmpty(msg))

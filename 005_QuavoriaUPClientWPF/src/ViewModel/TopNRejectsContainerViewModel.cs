@@ -1023,13 +1023,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.Report;
                 // Report mode expects a DataSet back and table mode a DataTable;
                 // LoadFromDatabaseBGW casts the result to match.
-                conDelReturn = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(System.Data.DataSet), true);
+                conDelReturn = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Binary, typeof(System.Data.DataSet), true);
             }
             else
             {
                 // TO DataTable
                 SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataTable;
-                conDelReturn = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(System.Data.DataTable), true);
+                conDelReturn = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace, SerializationType.Binary, typeof(System.Data.DataTable), true);
             }
 
             return conDelReturn;

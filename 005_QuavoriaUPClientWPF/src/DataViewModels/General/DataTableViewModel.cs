@@ -677,12 +677,12 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             _thematicViewModel.SelectedCommand = WebApiCommand.UpdateSelection;
 
             return await CommandDelegation.Delegate(LocalOrService, _thematicViewModel.ThematicModel,
-                AppWorkspace, SerializationType.Xml, typeof(DataSet), true);
+                AppWorkspace, SerializationType.Custom, typeof(DataSet), true);
         }
 
         /// <summary>
-        /// Table loads expect a DataTable, while the DML calls below expect command-object
-        /// lists.
+        /// Table loads use Json serialization, while the DML calls below use Xml with
+        /// command-object lists.
         /// </summary>
         private async Task<CmdDelReturn> LoadData(bool loadSchemaOnly)
         {
@@ -691,7 +691,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             _thematicViewModel.SelectedCommand = WebApiCommand.SelectData;
 
             return await CommandDelegation.Delegate(LocalOrService, _thematicViewModel.ThematicModel,
-                AppWorkspace, SerializationType.Xml, typeof(DataTable), true);
+                AppWorkspace, SerializationType.Custom, typeof(DataTable), true);
         }
 
         /// <summary>

@@ -477,7 +477,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             _thematicViewModel.SelectedCommand = WebApiCommand.SelectData;
             // The load requests a DataTable, which the completed handler expects; any other result
             // type is silently ignored there.
-            return await CommandDelegation.Delegate(IsLocal, _thematicViewModel.ThematicModel, AppWorkspace, SerializationType.Xml, typeof(DataTable));
+            return await CommandDelegation.Delegate(IsLocal, _thematicViewModel.ThematicModel, AppWorkspace, SerializationType.Custom, typeof(DataTable));
         }
 
         private async Task<CmdDelReturn> SaveChanges()

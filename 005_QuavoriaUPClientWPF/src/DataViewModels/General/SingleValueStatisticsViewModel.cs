@@ -227,8 +227,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
         public string CheckSelectionPrerequisite()
         {
-            // All multiple selection targets are checked.
-            string message = ThematicModel.QueryObjectList.CheckSelectionPrerequisite(MultipleSelectionTargets);
+            // ipConfigId is left out of the prerequisite check, while the other multiple selection
+            // targets are checked.
+            string message = ThematicModel.QueryObjectList.CheckSelectionPrerequisite(MultipleSelectionTargets.Except(new List<QueryObjectTarget>() { QueryObjectTarget.ipConfigId }));
             AddReportName(ref message);
 
             return message;

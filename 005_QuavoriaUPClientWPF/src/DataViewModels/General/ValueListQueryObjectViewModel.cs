@@ -302,7 +302,8 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             {
                 using (StreamReader reader = new StreamReader(filePath))
                 {
-                    // Empty lines are not skipped here; EvaluateValue passes them.
+                    // Empty lines are not skipped here; EvaluateValue passes them unless the
+                    // target is ApplicantId.
                     while (!reader.EndOfStream)
                     {
                         string line = reader.ReadLine();
@@ -363,11 +364,16 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
         #region Private methods
         /// <summary>
-        /// Returns true for every target.
+        /// Returns true for every target except ApplicantId, where only non-negative whole numbers
+        /// pass.
         /// </summary>
         private bool EvaluateValue(object newValue)
         {
             bool retVal = true;
+
+            //Positive applicant ID list should not have negative applicant IDs added to it.
+            if (valueListQueryObject.Target == QueryObjectTarget.ApplicantId)
+                retVal = EvaluateInt(newValue);
 
             return retVal;
         }
