@@ -702,7 +702,7 @@ namespace Quavoria.UP.Client.App.ViewModels
         /// <summary>
         /// RunWorkerAsync throws InvalidOperationException if the worker is still busy. Unlike
         /// InitializeViewModels, this path has no IsBusy check. BgwOperationOrigin is left as it
-        /// was, which only matters for WebApiTestConnection.
+        /// was, which only matters for TestAllServiceConnections.
         /// </summary>
         protected void OnTestWebApiConnection(object tag)
         {
@@ -1284,7 +1284,7 @@ namespace Quavoria.UP.Client.App.ViewModels
     /// <summary>
     /// Only the failure matters here: the returned value is discarded, but if GetValue or the
     /// connection test throws, the exception reaches e.Error, and the completed handler then shows
-    /// the error window for WebApiTestConnection.
+    /// the error window for TestAllServiceConnections.
     /// </summary>
     private void TestApiConnectionsBGW(DoWorkEventArgs e)
     {
@@ -1294,7 +1294,7 @@ namespace Quavoria.UP.Client.App.ViewModels
 
     /// <summary>
     /// The download result is not inspected. A thrown exception still sets e.Error, but because the
-    /// operation is DownloadFile, the completed handler leaves the factory model untouched.
+    /// operation is DownloadReportLogo, the completed handler leaves the factory model untouched.
     /// </summary>
     private void DownloadReportLogoBGW(DoWorkEventArgs e)
     {
