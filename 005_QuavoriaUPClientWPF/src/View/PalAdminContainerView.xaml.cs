@@ -1,3 +1,4 @@
+using Quavoria.UP.Client.WPF.Models;
 using System.Windows.Controls;
 
 namespace Quavoria.UP.Client.WPF.View
@@ -5,12 +6,25 @@ namespace Quavoria.UP.Client.WPF.View
 	////////////////////////////////////////////////////////////////////////////////
 	public partial class PalAdminContainerView : UserControl
 	{
-		/// <summary>
-		/// The view is declared entirely in XAML; there is no further code-behind.
-		/// </summary>
 		public PalAdminContainerView()
 		{
 			InitializeComponent();
+		}
+
+		/// <summary>
+		/// Replaces each generated column with one built from the DataTable column of the same
+		/// name. The proxy of the grid's own table template carries its SimpleDataTableViewModel.
+		/// </summary>
+		private void DataGrid_AutoGeneratingColumn
+			(object sender, DataGridAutoGeneratingColumnEventArgs e)
+		{
+			if (sender is DataGrid dataGrid && dataGrid.ItemsSource is System.Data.DataView view)
+			{
+				e.Column =
+					Visuals.GetDataGridColumn2(
+						view.Table.Columns[e.PropertyName],
+						dataGrid.TryFindResource("proxy") as BindingProxy);
+			}
 		}
 	}
 }
