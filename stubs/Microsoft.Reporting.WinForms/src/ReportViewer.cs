@@ -1,6 +1,7 @@
 // Stand-in for the WinForms ReportViewer control of the ReportViewer package (not served here),
-// written from the 010 views that host it. It holds its LocalReport and zoom and raises ZoomChange;
-// it renders nothing, so no link is ever clicked and Hyperlink is never raised.
+// written from the 010 views that host it. It holds its LocalReport and zoom; it renders nothing and
+// has no zoom control, so no user changes the zoom or clicks a link and neither ZoomChange nor
+// Hyperlink is ever raised.
 using System.Windows.Forms;
 
 namespace Microsoft.Reporting.WinForms
@@ -29,54 +30,36 @@ namespace Microsoft.Reporting.WinForms
         }
 
         /// <summary>
-        /// Setting another mode raises ZoomChange with it and the current percent.
+        /// Set by code without raising ZoomChange, as on the control it stands in for.
         /// </summary>
         public ZoomMode ZoomMode
         {
             get { return this.zoomMode; }
-            set
-            {
-                if (value == this.zoomMode)
-                    return;
-
-                this.zoomMode = value;
-                this.OnZoomChange();
-            }
+            set { this.zoomMode = value; }
         }
 
         /// <summary>
-        /// Setting another percent raises ZoomChange with it and the current mode.
+        /// Set by code without raising ZoomChange, as on the control it stands in for.
         /// </summary>
         public int ZoomPercent
         {
             get { return this.zoomPercent; }
-            set
-            {
-                if (value == this.zoomPercent)
-                    return;
-
-                this.zoomPercent = value;
-                this.OnZoomChange();
-            }
+            set { this.zoomPercent = value; }
         }
 
         #endregion // Properties
 
         #region Events
 
+        /// <summary>
+        /// Raised when the user changes the zoom of the rendered report.
+        /// </summary>
         public event ZoomChangedEventHandler ZoomChange;
 
         /// <summary>
         /// Raised by a click on a link of the rendered report.
         /// </summary>
         public event HyperlinkEventHandler Hyperlink;
-
-        private void OnZoomChange()
-        {
-            ZoomChangedEventHandler handler = this.ZoomChange;
-            if (handler != null)
-                handler(this, new ZoomChangeEventArgs(this.zoomMode, this.zoomPercent));
-        }
 
         #endregion // Events
 
