@@ -901,11 +901,19 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 }
                 else
                 {
-                    // If no case matches, an empty key is still added as a where condition.
                     string conditionKey = "";
 
                     switch (SelectedViewModelGroupBy)
                     {
+                        case TopNGroupBy.Type:
+                            conditionKey = "MainData.Type";
+                            break;
+                        case TopNGroupBy.BaseType:
+                            conditionKey = "MainData.BaseType";
+                            break;
+                        case TopNGroupBy.TestBench:
+                            conditionKey = "MainData.TestBench";
+                            break;
                         case TopNGroupBy.Instrument:
                             conditionKey = "ErrorData.FkInstrument";
                             break;
@@ -943,9 +951,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         // When the TopN control is active, N is set to the clicked group's count
                         // and the control is used as a proxy, so the drill-down covers as many
                         // rows as the group reported.
-                        if (vm.GetTopNReject().Any(i => i.GroupName == itemId))
+                        if (vm.GetTopNReject().Any(i => i.ErrorCode.ToString() == itemId))
                         {
-                            TopNReject_Record topNRecord = vm.GetTopNReject().Where(i => i.GroupName == itemId).First();
+                            TopNReject_Record topNRecord = vm.GetTopNReject().Where(i => i.ErrorCode.ToString() == itemId).First();
                             topNOvm.N = topNRecord.Count;
                             topNOvm.UseAsProxy = true;
                         }
