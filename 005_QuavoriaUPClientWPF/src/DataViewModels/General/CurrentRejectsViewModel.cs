@@ -51,9 +51,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             get { return update; }
             set
             {
-                // Setting the same value raises no notification, so a second trigger while Update
-                // is still true does nothing.
-                if (value == update) return;
+                // Raises the notification on every set, so each trigger reaches listeners.
                 update = value;
                 OnPropertyChanged("Update");
             }
