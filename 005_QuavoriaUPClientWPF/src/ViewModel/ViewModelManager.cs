@@ -778,6 +778,16 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     containerModel = ContainerModel.Create("LinesActivityContainerViewModel",
                         this.AppWorkspace.ObjectSerializerContext);
                 }
+                else if (thematicModelType == ThematicModelType.CurrentRejects)
+                {
+                    containerModel = ContainerModel.Create("CurrentRejectsContainerViewModel",
+                        this.AppWorkspace.ObjectSerializerContext);
+                }
+                else if (thematicModelType == ThematicModelType.DatabaseMonitoring)
+                {
+                    containerModel = ContainerModel.Create("DatabaseMonitoringContainerViewModel",
+                        this.AppWorkspace.ObjectSerializerContext);
+                }
 
                 if (containerModel != null)
                 {
