@@ -259,7 +259,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             {
                 if (value == SqlDb.BackupPath) { return; }
                 SqlDb.BackupPath = value;
-                OnPropertyChanged(nameof(BackupPath));
+                OnPropertyChanged(nameof(BackupPath), true);
             }
             
         }
@@ -285,7 +285,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (value != SqlDb.UseEncryption)
                 {
                     SqlDb.UseEncryption = value;
-                    OnPropertyChanged(nameof(UseEncryption));
+                    OnPropertyChanged(nameof(UseEncryption), true);
                 }
             }
         }
@@ -298,7 +298,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (value != SqlDb.Name)
                 {
                     SqlDb.Name = value;
-                    OnPropertyChanged(nameof(Name));
+                    OnPropertyChanged(nameof(Name), true);
                 }
             }
         }
@@ -311,7 +311,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (value != SqlDb.Password)
                 {
                     SqlDb.Password = value;
-                    OnPropertyChanged(nameof(Password));
+                    OnPropertyChanged(nameof(Password), true);
                 }
             }
         }
@@ -324,7 +324,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (value != SqlDb.Server)
                 {
                     SqlDb.Server = value;
-                    OnPropertyChanged(nameof(Server));
+                    OnPropertyChanged(nameof(Server), true);
                 }
             }
         }
@@ -337,7 +337,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (value != SqlDb.User)
                 {
                     SqlDb.User = value;
-                    OnPropertyChanged(nameof(User));
+                    OnPropertyChanged(nameof(User), true);
                 }
             }
         }
@@ -350,7 +350,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (value != SqlDb.UseWindowsAuthentication)
                 {
                     SqlDb.UseWindowsAuthentication = value;
-                    OnPropertyChanged(nameof(UseWindowsAuthentication));
+                    OnPropertyChanged(nameof(UseWindowsAuthentication), true);
                 }
             }
         }
@@ -363,7 +363,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (value != SqlDb.ConnectTimeout)
                 {
                     SqlDb.ConnectTimeout = value;
-                    OnPropertyChanged(nameof(ConnectTimeout));
+                    OnPropertyChanged(nameof(ConnectTimeout), true);
                 }
             }
         }
