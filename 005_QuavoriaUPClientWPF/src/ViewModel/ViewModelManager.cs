@@ -2074,7 +2074,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         /// <summary>
         /// Every tab gets OnClosing before its collection is cleared. Clearing raises Reset, which
-        /// closes the floating window.
+        /// closes the floating window; the floating tabs lose their pop-in handler first, so
+        /// closing their windows does not bring them back into the strip.
         /// </summary>
         private void ClearWorkspaces()
         {
@@ -2092,6 +2093,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             foreach (WorkspaceViewModel viewModel in this.FloatingWorkspaces)
             {
+                viewModel.RequestPopIn -= this.OnWorkspaceRequestPopIn;
                 viewModel.OnClosing();
             }
 
