@@ -426,7 +426,8 @@ namespace Quavoria.Project
                 else
                 {
                     // deserialize with Xml
-                    return DeserializeFromXml(x);
+                    XmlSerializer serializer = new XmlSerializer(typeof(T));
+                    return (T)serializer.Deserialize(new StringReader(ObjectSerializerContext.RemoveCData(x)));
                 }
 
             }
