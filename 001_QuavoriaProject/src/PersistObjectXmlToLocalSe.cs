@@ -112,11 +112,13 @@ namespace Quavoria.Project
         {
             // Sends the key as query string values on a GET request and reads a SerObject back.
             bool result = false;
+            WebClient queryClient = null;
+            Stream responseStream = null;
 
             // Call webservice for value
             try
             {
-                WebClient queryClient = new WebClient();
+                queryClient = new WebClient();
                 // Each value is URL-encoded by hand before it is added to the query string.
                 queryClient.QueryString.Add("Application", HttpUtility.UrlEncode(application));
                 queryClient.QueryString.Add("User", HttpUtility.UrlEncode(user));
@@ -125,7 +127,7 @@ namespace Quavoria.Project
                 queryClient.Headers.Add("Content-type: text/xml;charset=utf-8");
 
                 // Open service GET connection
-                Stream responseStream = queryClient.OpenRead(ConnectionString);
+                responseStream = queryClient.OpenRead(ConnectionString);
                 DataContractSerializer myDeserializer = new DataContractSerializer(typeof(SerObject));
                 SerObject so = (SerObject)myDeserializer.ReadObject(responseStream);
 
@@ -148,6 +150,11 @@ namespace Quavoria.Project
             catch (Exception ex)
             {
                 UiMessage.Display("No connection to serialization service on GET at " + ConnectionString + ". Reason: " + ex.Message.ToString(), ex.StackTrace, UiMessage.eType.Alarm);
+            }
+            finally
+            {
+                responseStream?.Close();
+                queryClient?.Dispose();
             }
             return result;
         }
