@@ -256,7 +256,9 @@ namespace Quavoria.Project
             {
                 // Appends to whatever the caller passed in rather than replacing it.
                 errorString += ex.Message;
-                errorString += $" Connection String: {ConnectionString} ";
+                var shownConnection = new SqlConnectionStringBuilder(ConnectionString);
+                shownConnection.Remove("Password");
+                errorString += $" Connection String: {shownConnection.ConnectionString} ";
                 ok = false;
             }
             finally
