@@ -27,15 +27,15 @@ namespace Quavoria.Project
         {
             get
             {
-                // With no directory set, falls back to the current working directory with a
-                // backslash added.
+                // With no directory set, falls back to the current working directory with the
+                // platform's directory separator added.
                 if (m_applicationDataDir == null)
                 {
                     // Default directory, possibly running as a server
                     string cd = Directory.GetCurrentDirectory();
-                    if (!cd.EndsWith("\\"))
+                    if (!cd.EndsWith(Path.DirectorySeparatorChar.ToString()))
                     {
-                        cd = cd + "\\";
+                        cd = cd + Path.DirectorySeparatorChar;
                     }
                     return cd;
                 }
