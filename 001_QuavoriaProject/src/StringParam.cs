@@ -32,7 +32,7 @@ namespace Quavoria.Project
             xe.Add(new XAttribute("ClassName", "StringParam"));
 
             // Serialize all members here
-            xe.Value = Text;
+            xe.Value = Text ?? string.Empty;
         }
 
         public void Deserialize(XElement xe)
