@@ -75,9 +75,8 @@ namespace Quavoria.UP.Base.Database
         /// <returns>IEnumerable of DataColumns</returns>
         public static IEnumerable<DataColumn> GetChangedColumns(this DataTable table)
         {
-           // GetChanges returns null when nothing changed, and this then throws
-           // NullReferenceException.
-           return table.GetChanges().Rows.Cast<DataRow>().GetChangedColumns();
+           // GetChanges returns null when nothing changed, and this then yields no columns.
+           return (table.GetChanges()?.Rows.Cast<DataRow>() ?? Enumerable.Empty<DataRow>()).GetChangedColumns();
         }
 
         /// <summary>
@@ -264,10 +263,10 @@ namespace Quavoria.UP.Base.Database
             {
                 return dmlRows; //empty list indicate failure - an empty list means: no constraint for row matching available
             }
-            // Insert rows use ItemArray, which holds every column including identity ones, while
-            // ColumnNames lists only non-identity columns, so both lists line up only when the
-            // table has no identity column.
+            // Insert rows take their values from the non-identity columns only, so Values and
+            // ColumnNames line up.
             List<string> nonIdentityColNames = GetNonIdentityColumns(table);
+            List<string> nonIdentityTableColNames = GetNonIdentityColumns(table, false);
             string currentTableName = GetTableName(table);
             DataTable alteredTable = table.GetChanges();
             if (alteredTable != null)
@@ -285,7 +284,7 @@ namespace Quavoria.UP.Base.Database
                             DatabaseRowDML rowData = new DatabaseRowDML()
                             {
                                 ParentTable = currentTableName,
-                                Values = row.ItemArray.ToList(),
+                                Values = nonIdentityTableColNames.Select(c => row[c]).ToList(),
                                 ColumnNames = nonIdentityColNames,
                                 CommandType = SqlCommandType.Insert
                             };
@@ -313,9 +312,9 @@ namespace Quavoria.UP.Base.Database
                             //UPDATE
                             foreach (string colName in idColNames)
                             {
-                                // Current key values are used, so an edited key makes the update
-                                // match on the new value.
-                                idValues.Add(row[colName]);
+                                // Original key values are used, so an edited key still matches
+                                // the stored row.
+                                idValues.Add(row[colName, System.Data.DataRowVersion.Original]);
                             }
                             DataColumn[] changedCols = GetChangedColumns(row).ToArray();
                             List<object> changedValues = new List<object>();
