@@ -126,8 +126,8 @@ namespace Quavoria.UP.Base.Database
         /// <returns></returns>
         private static bool GetNextCommand(StreamReader sr, StringBuilder sqlCommand)
         {
-            // Returns true only when a GO line ends the batch; text after the last GO, or a file
-            // without any GO, is read but never executed.
+            // Returns true when a GO line ends the batch, or when text remains at the end of the
+            // file without a closing GO.
             bool result = false;
 
             try
@@ -151,6 +151,10 @@ namespace Quavoria.UP.Base.Database
                         sqlCommand.Append(line);
                         sqlCommand.Append("\r\n");
                     }
+                }
+                if (!result && sqlCommand.Length > 0)
+                {
+                    result = true;
                 }
             }
             catch (Exception e)
@@ -215,6 +219,7 @@ namespace Quavoria.UP.Base.Database
                 }
                 cmd.CommandTimeout = commandTimeOut;
                 cmd.ExecuteNonQuery();
+                cmd.Parameters.Clear();
             }
 
         }
