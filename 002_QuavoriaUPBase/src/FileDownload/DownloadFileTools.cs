@@ -67,6 +67,7 @@ namespace Quavoria.UP.Base.FileDownload
                 }
                 catch (Exception e)
                 {
+                    location = "";
                     string uiMessage = $"DownloadFileTool.DownloadArchive() threw the following exception: {e.Message}";
                     UiMessage.Display(uiMessage, uiMessage, UiMessage.eType.Error);
                 }
@@ -89,6 +90,18 @@ namespace Quavoria.UP.Base.FileDownload
                         : basePath + "\\" + afi.RelativeFilePath;
 
                 FileInfo fi = new FileInfo(relativeFilePath);
+
+                if (!fi.Exists && !string.IsNullOrEmpty(alternativePath))
+                {
+                    string alternativeFilePath = alternativePath.EndsWith("\\")
+                            ? alternativePath + afi.RelativeFilePath
+                            : alternativePath + "\\" + afi.RelativeFilePath;
+                    FileInfo alternativeFi = new FileInfo(alternativeFilePath);
+                    if (alternativeFi.Exists)
+                    {
+                        fi = alternativeFi;
+                    }
+                }
 
                 if (!fi.Exists)
                 {
