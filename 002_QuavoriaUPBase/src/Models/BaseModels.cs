@@ -503,6 +503,7 @@ namespace Quavoria.UP.Base.Models
 
                 var instanceListSignalSettings = new List<NavigationModule>() { modulePInputSignals,modulePSignalGroups,modulePSignalConfiguration };
                 NavigationModule modulePSignalSettings = new NavigationModule("SignalSettings", "", false, instanceListSignalSettings);
+                instanceListParametrization.Add(modulePSignalSettings);
 
                 var instanceListTestMapping = new List<NavigationModule>() { modulePTestSetup, modulePTrigger, modulePResampling};
                 NavigationModule modulePTestSetupMain = new NavigationModule("TestSetupMain", "", false, instanceListTestMapping);
