@@ -134,7 +134,7 @@ namespace Quavoria.UP.Base.Models
             }
             if (this.IsFalse)
             {
-                return this.IsFalse;
+                return false;
             }
             return null;
         }
