@@ -153,9 +153,20 @@ namespace Quavoria.UP.Base.Models
             copy.Target = Target;
             copy.ReturnType = ReturnType;
             copy.SelectedCommand = SelectedCommand;
-            // The table selection is shared by reference, so AddTables on either model changes
-            // both.
-            copy.BaseTables = BaseTables;
+            // The copy keeps its own table selection, filled with this model's tables and join
+            // rules, so AddTables on either model changes only that model.
+            copy.BaseTables.JoinRules.Clear();
+            foreach (var rule in BaseTables.JoinRules)
+            {
+                copy.BaseTables.JoinRules.Add(rule);
+            }
+            foreach (string table in BaseTables.Tables)
+            {
+                if (!copy.BaseTables.Tables.Contains(table))
+                {
+                    copy.BaseTables.Tables.Add(table);
+                }
+            }
             return copy;
         }
 
