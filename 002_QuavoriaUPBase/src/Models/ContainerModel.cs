@@ -121,10 +121,10 @@ namespace Quavoria.UP.Base.Models
                     ThematicModel backUpModel = model.GetBackup();
                     if (backUpModel != null)
                     {
-                        // The list slot is replaced, but the local model still points to the
-                        // pre-restore object, so the connection-string clearing below acts on that
-                        // object and not on the restored one.
+                        // The list slot and the local model both point to the restored object, so
+                        // the connection-string clearing below acts on the restored one.
                         Models[i] = backUpModel;
+                        model = backUpModel;
                     }
                 }
 
