@@ -46,12 +46,11 @@ namespace Quavoria.UP.Base.Models
             }
         }
         /// <summary>
-        /// UseShiftOffset and ShiftOffset are not copied; the copy keeps the default values of
-        /// those two properties.
+        /// UseShiftOffset and ShiftOffset are copied along with the other date properties.
         /// </summary>
         public override QueryObject MakeCopy()
         {
-            var retQo = new DateTimeQueryObject(Target, MainKey, SubKey, Source, QueryTarget, ChildClassProperties) { From = this.From, Until = this.Until, TimeBase = this.TimeBase, N = this.N };
+            var retQo = new DateTimeQueryObject(Target, MainKey, SubKey, Source, QueryTarget, ChildClassProperties) { From = this.From, Until = this.Until, TimeBase = this.TimeBase, N = this.N, UseShiftOffset = this.UseShiftOffset, ShiftOffset = this.ShiftOffset };
             CopyBaseProperties(retQo);
             return retQo;
         }
