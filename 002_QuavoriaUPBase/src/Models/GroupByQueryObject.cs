@@ -44,12 +44,13 @@ namespace Quavoria.UP.Base.Models
 
         public override QueryObject MakeCopy()
         {
-            // GroupByTarget is not carried into the copy. GetStaticSqlString is reassigned after
+            // GroupByTarget is carried into the copy. GetStaticSqlString is reassigned after
             // the constructor sets it to true, so the copy keeps the source's value.
             GroupByQueryObject newObject = new GroupByQueryObject(this.Target, this.MainKey, this.SubKey, 
                 this.Source, this.QueryTarget, this.ChildClassProperties)
             {
                 Target = this.Target,
+                GroupByTarget = this.GroupByTarget,
                 GroupBy = this.GroupBy,
                 GetStaticSqlString = this.GetStaticSqlString
             };
