@@ -46,6 +46,10 @@ namespace Quavoria.UP.Base.Models
         public IdNameTableQueryObject(QueryObjectTarget target, string mainKey, string subKey,
         QueryObjectSource source) : base()
         {
+            this.Target = target;
+            this.MainKey = mainKey;
+            this.SubKey = subKey;
+            this.Source = source;
             this.SortBy = "Name";
         }
 
