@@ -48,7 +48,7 @@ namespace Quavoria.UP.Base.Models
             {
                 Target = this.Target,
                 OrderByEnumName = this.OrderByEnumName,
-                OrderByItems = this.OrderByItems,
+                OrderByItems = new ObservableCollection<SortObject>(this.OrderByItems),
                 SortBy = this.SortBy,
                 SortDirection = this.SortDirection
             };
