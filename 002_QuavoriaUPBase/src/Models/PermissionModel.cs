@@ -292,7 +292,7 @@ namespace Quavoria.UP.Base.Models
       {
         if (PermissionsXUsers.Any(i => (i.Group == group) && (i.User.Name == user.Name)))
         {
-          PermissionsXUsers.Remove(PermissionsXUsers.Where(i => (i.Group == group) && (i.User.Name == user.Name)).First());
+          PermissionsXUsers.Remove(PermissionsXUsers.Where(i => (i.Group == group) && (i.User.Name == user.Name)).OrderBy(i => i.Line != "*").First());
         }
       }
       else if (PermissionsXUsers.Any(i => (i.Group == group) && (i.User.Name == user.Name) && (i.Line == line)))
@@ -336,7 +336,7 @@ namespace Quavoria.UP.Base.Models
       {
         if (PermissionsXADGroups.Any(i => (i.Group == group) && (i.ADGroup == adGroup)))
         {
-          PermissionsXADGroups.Remove(PermissionsXADGroups.Where(i => (i.Group == group) && (i.ADGroup == adGroup)).First());
+          PermissionsXADGroups.Remove(PermissionsXADGroups.Where(i => (i.Group == group) && (i.ADGroup == adGroup)).OrderBy(i => i.Line != "*").First());
         }
       }
       else if (PermissionsXADGroups.Any(i => (i.Group == group) && (i.ADGroup == adGroup) && (i.Line == line)))
@@ -365,7 +365,7 @@ namespace Quavoria.UP.Base.Models
       }
       if (PermissionsXUsers.Any(i => i.User.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase)))
       {
-        permissionModel.PermissionsXUsers.Add(PermissionsXUsers.Where(i => i.User.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase)).First());
+        permissionModel.PermissionsXUsers.AddRange(PermissionsXUsers.Where(i => i.User.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase)));
       }
       else if (PermissionsXUsers.Any(i => i.User.Name.Equals("*")))
       {
@@ -457,13 +457,13 @@ namespace Quavoria.UP.Base.Models
       }
       else if (applicablePermissionsXApiCommands.Any(i => i.ThematicModel == "*"))
       {
-        if (applicablePermissionsXApiCommands.Any(i => i.Command == webApiCommand))
+        if (applicablePermissionsXApiCommands.Any(i => (i.ThematicModel == "*") && (i.Command == webApiCommand)))
         {
-          isAccepted = (applicablePermissionsXApiCommands.Where(i => i.Command == webApiCommand).First().Permission == PermissionLevel.Allow);
+          isAccepted = (applicablePermissionsXApiCommands.Where(i => (i.ThematicModel == "*") && (i.Command == webApiCommand)).First().Permission == PermissionLevel.Allow);
         }
-        else if (applicablePermissionsXApiCommands.Any(i => i.Command == WebApiCommand.CommandUnknown))
+        else if (applicablePermissionsXApiCommands.Any(i => (i.ThematicModel == "*") && (i.Command == WebApiCommand.CommandUnknown)))
         {
-          isAccepted = (applicablePermissionsXApiCommands.Where(i => i.Command == WebApiCommand.CommandUnknown).First().Permission == PermissionLevel.Allow);
+          isAccepted = (applicablePermissionsXApiCommands.Where(i => (i.ThematicModel == "*") && (i.Command == WebApiCommand.CommandUnknown)).First().Permission == PermissionLevel.Allow);
         }
       }
       return isAccepted;
