@@ -43,7 +43,7 @@ namespace Quavoria.UP.Base.Models
                 if (this.Ignore) return;
 
                 this.baseObject = value;
-                this.Value = value.ToString();
+                this.Value = value is DateTime dt ? dt.ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) : value.ToString();
 
                 if (this.Ignore)
                     this.Ignore = false;
@@ -96,6 +96,8 @@ namespace Quavoria.UP.Base.Models
             switch (t.Name)
             {
                 case "DateTime": obj = DateTime.ParseExact(this.Value, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture); break;
+                case "Double": obj = Convert.ToDouble(this.Value); break;
+                case "Decimal": obj = Convert.ToDecimal(this.Value); break;
                 case "Int64": obj = Convert.ToInt64(this.Value); break;
                 case "Int32": obj = Convert.ToInt32(this.Value); break;
                 case "Int16": obj = Convert.ToInt16(this.Value); break;
@@ -127,7 +129,7 @@ namespace Quavoria.UP.Base.Models
         /// </summary>
         public override bool Equals(object o)
         {
-            return this.BaseObject.Equals(o);
+            return ReferenceEquals(this, o) || (this.BaseObject != null && this.BaseObject.Equals(o));
         }
 
         public override int GetHashCode()
