@@ -184,12 +184,12 @@ public class DistributionModel
             CalculateDistributionParameters();
         }
 
-        // On a log axis x is mapped with ln(x) alone, without the 0.2 factor AddValue applies.
+        // On a log axis x is mapped with the same 0.2 * ln(x) that AddValue applies.
         if (m_axisType == eAxisType.Log)
         {
             if (x < 1.0e-10)
                 x = 1.0e-10;
-            x = Math.Log(x);
+            x = m_factor * Math.Log(x);
         }
         else if (m_axisType == eAxisType.Sqr)
         {
@@ -215,7 +215,7 @@ public class DistributionModel
         }
         else if (m_distributionType == eDistributionType.HighPassNormal)
         {
-            phi = PhiNorm(Math.Sqrt(x), m_average, m_sigmaHp);
+            phi = PhiNorm(x, m_average, m_sigmaHp);
         }
         else
         {
