@@ -184,12 +184,12 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
 				}
 				if (showPcInTable == eshowPc.Percent || ((vde == eValueDescriptor.Good) && (showPcInTable == eshowPc.PPM)))
 				{
-					CountString += $"{RejectPPM:0.0}";						
+					CountString += $"{(all > 0 ? 100f * ((float)count / all) : 0):0.0}";						
 				}
 				else if (showPcInTable == eshowPc.PPM)
 				{
 					// Ppm is shown as a whole number, rounded down.
-					CountString += Math.Floor(RejectPPM).ToString();
+					CountString += Math.Floor(all > 0 ? 1000000f * ((float)count / all) : 0).ToString();
 				}
 			}
 			else
