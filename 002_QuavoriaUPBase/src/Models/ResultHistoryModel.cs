@@ -183,10 +183,10 @@ namespace Quavoria.UP.Base.Models
         }
 
         /// <summary>
-        /// Here the connection string is set after base initialization has already run. Initialize
-        /// is not repeated, so the query objects were built without it.
+        /// The connection string is passed to the base constructor, which sets it before
+        /// Initialize runs, so the query objects are built with it.
         /// </summary>
-        public ResultHistoryCountModel(string displayName, FMLine line, string connectionString) : base(ThematicModelType.ResultHistoryCount, displayName, line)
+        public ResultHistoryCountModel(string displayName, FMLine line, string connectionString) : base(ThematicModelType.ResultHistoryCount, displayName, line, connectionString)
         {
             QueryObjectList.ResultDbConnectionString = connectionString;
             QueryObjectList.QueryTarget = QuavoriaDbType.ResultDb;
@@ -259,13 +259,15 @@ namespace Quavoria.UP.Base.Models
 
         public override ThematicModel MakeCopy(string newName, bool isBackup = false)
         {
-            // Parameters is not copied here, so the copy keeps the defaults from its constructor.
+            // Parameters is copied through Copy, so the copy's parameters are separate from this model's.
             var copy = new ResultHistoryCountModel(newName, Line)
             {
                 QueryObjectList = this.QueryObjectList.MakeCopy(newName, this.Name),
             };
 
             copy.CopyBaseProperties(this, isBackup);
+
+            copy.Parameters = Parameters.Copy();
 
             return copy;
         }
@@ -340,10 +342,10 @@ namespace Quavoria.UP.Base.Models
         }
 
         /// <summary>
-        /// The connection string is set only after base initialization has already run, and
-        /// Initialize is not repeated.
+        /// The connection string is passed to the base constructor, which sets it before
+        /// Initialize runs.
         /// </summary>
-        public ResultHistoryRejectsModel(string displayName, FMLine line, string connectionString) : base(ThematicModelType.ResultHistoryRejects, displayName, line)
+        public ResultHistoryRejectsModel(string displayName, FMLine line, string connectionString) : base(ThematicModelType.ResultHistoryRejects, displayName, line, connectionString)
         {
             QueryObjectList.ResultDbConnectionString = connectionString;
             QueryObjectList.QueryTarget = QuavoriaDbType.ResultDb;
