@@ -222,8 +222,7 @@ namespace Quavoria.UP.Base.Models
         {
             #region Instrument
 
-            // Instrument is the only one of these filters that allows a single selection only,
-            // even though MultipleSelectionTargets lists it.
+            // Instrument allows multiple selection, as listed in MultipleSelectionTargets.
             if (!QueryObjectsDefinitions.Any(i => i.Target == QueryObjectTarget.Instrument))
             {
                 // Display indexes 12 to 16 place these protocol filters in sequence; id 0 is
@@ -237,7 +236,7 @@ namespace Quavoria.UP.Base.Models
                     childClassProperties: new List<KeyValueObject>
                     {
                         new KeyValueObject(@"SqlWhereConstruction", SqlWhere.AndConcatenation),
-                        new KeyValueObject(@"MultiSelection", false),
+                        new KeyValueObject(@"MultiSelection", true),
                         new KeyValueObject(@"DisplayIndex", 12),
                         new KeyValueObject(@"IsActive", true),
                         new KeyValueObject(@"IsMenuExpanded", true),
