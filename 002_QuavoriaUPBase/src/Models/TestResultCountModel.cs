@@ -94,8 +94,8 @@ namespace Quavoria.UP.Base.Models
         public override void Initialize(bool restore = false)
         {
             SelectedCommand = WebApiCommand.SelectData;
-            // The definitions passed here come from base.CreateQueryObjectDefinitions; the private
-            // ErrorGroups definition below is never added by the shown code.
+            // The private ErrorGroups definition is added here as well, so a new model also offers it.
+            InitializeQueryObjectDefinitions();
             QueryObjectList.Initialize(Name, QueryObjectsDefinitions, restore);
         }
 
@@ -134,6 +134,7 @@ namespace Quavoria.UP.Base.Models
         public override void CreateQueryObjectDefinitions()
         {
             base.CreateQueryObjectDefinitions();
+            InitializeQueryObjectDefinitions();
         }
 
         private void InitializeQueryObjectDefinitions()
