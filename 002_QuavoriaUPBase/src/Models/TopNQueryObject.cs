@@ -62,13 +62,14 @@ namespace Quavoria.UP.Base.Models
         }
         public override QueryObject MakeCopy()
         {
-            // TopNTarget is not carried into the copy.
+            // TopNTarget is carried into the copy.
             TopNQueryObject newObject = new TopNQueryObject(this.Target, this.MainKey, this.SubKey,
                 this.Source, this.QueryTarget, this.ChildClassProperties)
             {
                 UseAsProxy = this.UseAsProxy,
                 Target = this.Target,
                 FromPart = this.FromPart,
+                TopNTarget = this.TopNTarget,
                 N = this.N,
                 OrderBy = this.OrderBy,
                 SortDirection = this.SortDirection
