@@ -164,7 +164,11 @@ namespace Quavoria.UP.Base.Models
                 var p = GetType().GetProperty(keyValue.Key);
                 if (p != null)
                 {
-                    p.SetValue(this, Convert.ChangeType(keyValue.ObjectValue, p.PropertyType), null);
+                    object rawValue = keyValue.ObjectValue;
+                    var converted = p.PropertyType.IsEnum
+                        ? (rawValue is string enumText ? Enum.Parse(p.PropertyType, enumText) : Enum.ToObject(p.PropertyType, rawValue))
+                        : Convert.ChangeType(rawValue, p.PropertyType);
+                    p.SetValue(this, converted, null);
                 }
             }
         }
