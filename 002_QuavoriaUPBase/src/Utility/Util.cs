@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using Quavoria.UP.Base.LangResources;
 
@@ -403,8 +404,8 @@ namespace Quavoria.UP.Base.Utility
         }
 
         /// <summary>
-        /// excludeFile is a full path here, used for the directory, yet it is compared with bare
-        /// file names below.
+        /// excludeFile is a full path here, used for the directory; its base name is compared with
+        /// the file names below.
         /// </summary>
         public static void DeleteFilesOnServer(string excludeFile, int backupsToKeep)
         {
@@ -413,11 +414,11 @@ namespace Quavoria.UP.Base.Utility
              */
             foreach (string file in GetFiles(Path.GetDirectoryName(excludeFile), "*.mdf|*.ldf|*.bak", SearchOption.TopDirectoryOnly))
             {
-                if (file.Contains("ParamDb_") && Path.GetFileNameWithoutExtension(file) != excludeFile)
+                if (file.Contains("ParamDb_") && Path.GetFileNameWithoutExtension(file) != Path.GetFileNameWithoutExtension(excludeFile))
                 {
                     File.Delete(file);
                 }
-                if (Path.GetFileName(file) == excludeFile + ".bak")
+                if (Path.GetFileName(file) == Path.GetFileNameWithoutExtension(excludeFile) + ".bak")
                 {
                     File.Delete(file);
                 }
@@ -427,21 +428,22 @@ namespace Quavoria.UP.Base.Utility
              * Delete Backups on Server (*.7z)
              */
             List<string> files = Directory.GetFiles(Path.GetDirectoryName(excludeFile), "*.7z").ToList();
-            // Archives are keyed by the timestamp parsed from name parts 1 and 2 after splitting
-            // on '_', so a name must look like X_yyyy-MM-dd_HH-mm-ss. Any other shape, or two
-            // archives with the same timestamp, throws.
+            // Archives are keyed by the timestamp parsed from the last two name parts after
+            // splitting on '_', so a name must end in _yyyy-MM-dd_HH-mm-ss; other names are
+            // skipped. Two archives with the same timestamp throw.
             SortedList<DateTime, string> paths = new SortedList<DateTime, string>();
             foreach (string file in files)
             {
-                if (file.Contains("ParamDb_") && Path.GetFileNameWithoutExtension(file) != excludeFile)
+                if (file.Contains("ParamDb_") && Path.GetFileNameWithoutExtension(file) != Path.GetFileNameWithoutExtension(excludeFile))
                 {
                     string[] backupDateTime = Path.GetFileNameWithoutExtension(file).Split('_');
-                    string[] backupDate = backupDateTime[1].Split('-');
-                    string[] backupTime = backupDateTime[2].Split('-');
+                    DateTime backup;
 
-                    DateTime backup = new DateTime(Convert.ToInt32(backupDate[0]), Convert.ToInt32(backupDate[1]), Convert.ToInt32(backupDate[2]), Convert.ToInt32(backupTime[0]), Convert.ToInt32(backupTime[1]), Convert.ToInt32(backupTime[2]));
-
-                    paths.Add(backup, file);
+                    if (backupDateTime.Length >= 2
+                        && DateTime.TryParseExact(backupDateTime[backupDateTime.Length - 2] + "_" + backupDateTime[backupDateTime.Length - 1], "yyyy-MM-dd_HH-mm-ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out backup))
+                    {
+                        paths.Add(backup, file);
+                    }
                 }
             }
 
