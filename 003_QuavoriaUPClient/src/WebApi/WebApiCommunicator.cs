@@ -55,9 +55,9 @@
                     // still streamed when it is read below and the status check costs no full
                     // download.
                     var response = await client.GetAsync(builder.Uri, HttpCompletionOption.ResponseHeadersRead, commonAppWorkspace.DbManager.CancellationService.RequestCTS().Token).ConfigureAwait(false);
-                    // CheckStatusCodeAsync returns 0 for any non-OK status, for a missing
-                    // 'success' header and after a 401 retry, so every such case leaves here with
-                    // the error already set on cmdDelReturn.
+                    // CheckStatusCodeAsync returns 0 for any non-OK status (also of a 401 retry)
+                    // and for a missing 'success' header, so every such case leaves here with the
+                    // error already set on cmdDelReturn.
                     int returnCode = await CheckStatusCodeAsync(cmdDelReturn, commonAppWorkspace, builder, authentication, client, response);
                     if (returnCode == 0)
                         return cmdDelReturn;
@@ -651,20 +651,30 @@
                 // retry
                 authentication = await commonAppWorkspace.AuthenticationManager.GetAuthentication();
 
-                // Replacing the header on the shared client makes the retry carry the refreshed
-                // token; the JwtToken custom header set earlier still holds the old token.
+                // Replacing the headers on the shared client makes the retry carry the refreshed
+                // token.
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("bearer", authentication.JwtToken);
-                // The retry always resends as a GET to builder.Uri, so a 401 on the POST upload is
-                // retried as a GET with no body. The retried response is also never handed back,
-                // and this branch returns 0 even when the retry succeeds.
-                response = await client.GetAsync(builder.Uri, HttpCompletionOption.ResponseHeadersRead, commonAppWorkspace.DbManager.CancellationService.RequestCTS().Token).ConfigureAwait(false);
+                client.DefaultRequestHeaders.Remove("JwtToken");
+                client.DefaultRequestHeaders.Add("JwtToken", authentication.JwtToken);
+                // The retry resends the original method and content, and its result is copied
+                // into the caller's response so the checks below and the caller read it.
+                var retryRequest = new HttpRequestMessage(response.RequestMessage.Method, response.RequestMessage.RequestUri) { Content = response.RequestMessage.Content };
+                var retried = await client.SendAsync(retryRequest, HttpCompletionOption.ResponseHeadersRead, commonAppWorkspace.DbManager.CancellationService.RequestCTS().Token).ConfigureAwait(false);
+                response.StatusCode = retried.StatusCode;
+                response.ReasonPhrase = retried.ReasonPhrase;
+                response.Content = retried.Content;
+                response.Headers.Clear();
+                foreach (var header in retried.Headers)
+                    response.Headers.TryAddWithoutValidation(header.Key, header.Value);
 
                 if (response.StatusCode.Equals(System.Net.HttpStatusCode.Unauthorized))
+                {
                     cmdDelReturn.SetError("You are not authorized for refreshing the token.", UiMessage.eType.Error);
-
-                return isValid;
+                    return isValid;
+                }
             }
-            else if (response.StatusCode.Equals(System.Net.HttpStatusCode.NotFound))
+
+            if (response.StatusCode.Equals(System.Net.HttpStatusCode.NotFound))
             {
                 cmdDelReturn.SetError($"The specified web service could not be found at the following URL: {builder.Uri?.ToString()}", UiMessage.eType.Error);
                 return isValid;
