@@ -958,7 +958,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             DayOfWeek fdow = dfi.FirstDayOfWeek;
 
             int currentWeekOfYear = cal.GetWeekOfYear(DateTime.Now, cwr, fdow);
-            int currentYear = DateTime.Now.Year;
+            int currentYear = DateTime.Now.Month == 1 && currentWeekOfYear == cal.GetWeekOfYear(new DateTime(DateTime.Now.Year - 1, 12, 31), cwr, fdow) ? DateTime.Now.Year - 1 : DateTime.Now.Year;
             DateTime fromDate = FirstDateOfWeek(currentYear, currentWeekOfYear, System.Globalization.CultureInfo.CurrentCulture);
 
             // Until is exactly seven days after the week start, which is the first moment of the
@@ -1067,7 +1067,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             DayOfWeek fdow = dfi.FirstDayOfWeek;
 
             int currentWeekOfYear = cal.GetWeekOfYear(DateTime.Now, cwr, fdow);
-            int currentYear = DateTime.Now.Year;
+            int currentYear = DateTime.Now.Month == 1 && currentWeekOfYear == cal.GetWeekOfYear(new DateTime(DateTime.Now.Year - 1, 12, 31), cwr, fdow) ? DateTime.Now.Year - 1 : DateTime.Now.Year;
             DateTime fromDate = FirstDateOfWeek(currentYear, currentWeekOfYear, System.Globalization.CultureInfo.CurrentCulture);
 
             if (isFrom)
