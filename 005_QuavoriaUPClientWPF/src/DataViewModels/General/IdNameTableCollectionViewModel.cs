@@ -85,13 +85,13 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             if (IdNameTableCollection.QueryObjects.Any(i => (i as QueryObject).SubKey == columnName))
             {
                 // The matched object is cast to IdNameTableQueryObject with "as"; if the first
-                // object with this SubKey is another kind, queryObject is null and the next line
-                // throws.
+                // object with this SubKey is another kind, queryObject is null and the result
+                // stays false.
                 var queryObject = IdNameTableCollection.QueryObjects.Where(i => (i as QueryObject).SubKey == columnName).First() as IdNameTableQueryObject;
                 // Counts as multiple when the selection is not exactly one item (so zero selected
                 // also counts) or when any selected item is named "*". The single "|" evaluates
                 // both sides, so SelectedItems must be non-null.
-                if (!(queryObject.IdNameTable.SelectedItems.Count == 1) | queryObject.IdNameTable.SelectedItems.Any(i => i.Name == "*"))
+                if (queryObject != null && (!(queryObject.IdNameTable.SelectedItems.Count == 1) | queryObject.IdNameTable.SelectedItems.Any(i => i.Name == "*")))
                 {
                     multipleSelection = true;
                 }
