@@ -229,9 +229,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 var info = this.GetType().GetProperty(columnName);
                 if (info.PropertyType.Name == "String")
                 {
-                    // Text is only wrapped in single quotes; quotes inside the value are not
+                    // Text is wrapped in single quotes; quotes inside the value are
                     // doubled, and null becomes ''.
-                    EditedColumns.Add(columnName, "'" + value?.ToString() + "'");
+                    EditedColumns.Add(columnName, "'" + value?.ToString().Replace("'", "''") + "'");
                     return;
                 }
                 if (info.PropertyType.Name == "Boolean")
@@ -269,7 +269,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             var propertyInfo = this.GetType().GetProperty(columnName);
             if (propertyInfo.PropertyType.Name == "String")
             {
-                EditedColumns[columnName] = "'" + value?.ToString() + "'";
+                EditedColumns[columnName] = "'" + value?.ToString().Replace("'", "''") + "'";
                 return;
             }
             if (propertyInfo.PropertyType.Name == "Boolean")
