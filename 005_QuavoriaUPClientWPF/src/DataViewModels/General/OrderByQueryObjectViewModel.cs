@@ -289,10 +289,13 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             {
                 values = Enum.GetValues(type);
             }
+            else
+            {
+                return enumvalues;
+            }
 
             string enumkey = "Enum_" + OrderByEnumName;
-            // If the type was not found, values is still null here and the foreach throws
-            // NullReferenceException.
+            // If the type was not found, the empty list has already been returned above.
             foreach (var item in values)
             {
                 enumvalues.Add(new LocalizedEnumWrapperViewModel(new LocalizedEnumWrapper(item.ToString(), OrderByEnumName, enumkey + "." + item.ToString())));
@@ -367,12 +370,12 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         }
         /// <summary>
         /// Restores the combo selections from the saved SortBy and SortDirection, and only when
-        /// nothing is selected yet. First() throws if no enum value matches, or if the list is
-        /// empty.
+        /// nothing is selected yet. First() throws if no enum value matches; an empty list is
+        /// skipped.
         /// </summary>
         public override void RestoreSettings()
         {
-            if (EnumValues != null && SelectedEnum == null)
+            if (EnumValues != null && EnumValues.Any() && SelectedEnum == null)
             {
                 if (!string.IsNullOrEmpty(SortBy))
                 {
@@ -383,7 +386,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     SelectedEnum = EnumValues.First();
                 }
             }
-            if (EnumValuesSortDirection != null && SelectedEnumSortDirection == null)
+            if (EnumValuesSortDirection != null && EnumValuesSortDirection.Any() && SelectedEnumSortDirection == null)
             {
                 // Matches by member name, for example Descending, against the saved SortDirection.
                 SelectedEnumSortDirection = EnumValuesSortDirection.Where(i => i.EnumName == SortDirection.ToString()).First();
