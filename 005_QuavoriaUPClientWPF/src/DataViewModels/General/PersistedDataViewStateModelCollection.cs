@@ -179,8 +179,8 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 {
                     // if QuerObject Exists then test if has ALL Selected
                     var queryObjectIdNameTable = idNameTableCollection.QueryObjects.Where(i => i.QueryKey == item.ColumnName).First() as IdNameTableQueryObject;
-                    // A query object with no selection adds nothing, and any " AND " already
-                    // appended stays at the end.
+                    // A query object with no selection adds nothing; an " AND " left at the end
+                    // is trimmed before returning.
                     if (queryObjectIdNameTable.IdNameTable.SelectedItems.Count > 0)
                     {
                         // Reset so the OR list is built fresh; += on an object stored as string
@@ -247,6 +247,11 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 {
                     filterstring += item.ColumnName + " = '" + item.FilterValue?.ToString().Replace("'", "''") + "'";
                 }
+            }
+
+            if (filterstring.EndsWith(" AND "))
+            {
+                filterstring = filterstring.Substring(0, filterstring.Length - " AND ".Length);
             }
 
             return filterstring;
