@@ -147,13 +147,13 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 {
                     DateTime minDateTime = DateTime.Now; DateTime maxDateTime = DateTime.Now;
                     if ((index_XMin >= minIndex) && (index_XMin <= maxIndex))
-                        minDateTime = result[index_XMin].Time;
+                        minDateTime = result.First(i => i.Index >= index_XMin).Time;
                     else
                         minDateTime = result[minIndex].Time;
                     if ((index_XMax >= minIndex) && (index_XMax <= maxIndex))
-                        maxDateTime = result[index_XMax].Time;
+                        maxDateTime = (result.LastOrDefault(i => i.Index <= index_XMax) ?? result[minIndex]).Time;
                     else
-                        maxDateTime = result[maxIndex].Time;
+                        maxDateTime = result[result.Count - 1].Time;
                     if (minDateTime != BaseParameters.XDateMin && BaseParameters.XDateMin != default(DateTime))
                     {
                         // Nearest by whole days, so a time within the same day counts as distance
