@@ -247,7 +247,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                         SelectedEnum = EnumValues.Where(i => i.EnumName == enumName).Single();
                     }
                 }
-                else
+                else if (EnumValues.Count > 0)
                 {
                     SelectedEnum = EnumValues.First();
                 }
