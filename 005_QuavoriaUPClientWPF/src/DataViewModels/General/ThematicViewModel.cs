@@ -434,7 +434,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             if (this.ContainsQueryObjectViewModel(QueryObjectTarget.ShiftNames))
             {
                 var platformVM = this.GetQueryObjectViewModelByKey(QueryObjectTarget.ShiftNames) as QueryObjectContainerViewModel;
-                if (platformVM.QueryObjectViewModels.Count > 0)
+                if (platformVM != null && platformVM.QueryObjectViewModels.Count > 0)
                 {
                     var idNameTableQoVM = platformVM.QueryObjectViewModels[0] as IdNameTableQueryObjectViewModel;
                     if (idNameTableQoVM != null)
