@@ -359,6 +359,11 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     if (EvaluateValue(values[0]) && !ValueList.Contains(values[0]))
                         ValueList.Add(values[0]);
                 }
+                else
+                {
+                    if (!string.IsNullOrEmpty(clipText) && EvaluateValue(clipText) && !ValueList.Contains(clipText))
+                        ValueList.Add(clipText);
+                }
             }
         }
 
