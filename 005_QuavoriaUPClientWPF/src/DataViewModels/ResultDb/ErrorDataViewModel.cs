@@ -30,6 +30,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ResultDb
 
         public ErrorDataViewModel(int fkIdent, int nr, int errorCode, QuinterViewModel quinterViewModel, float value, float limit, float position, string unit)
         {
+            _errorData = new ErrorData();
             FkIdent = fkIdent;
             Nr = nr;
             ErrorCode = errorCode;
