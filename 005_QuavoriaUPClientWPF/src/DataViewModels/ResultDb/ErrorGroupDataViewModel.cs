@@ -38,6 +38,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ResultDb
 
         public ErrorGroupDataViewModel(int id, int cnt, int errorCode, string rejectMessage, QuinterViewModel quinterViewModel)
         {
+            _errorGroupData = new ErrorGroupData();
             Id = id;
             Cnt = cnt;
             ErrorCode = errorCode;
