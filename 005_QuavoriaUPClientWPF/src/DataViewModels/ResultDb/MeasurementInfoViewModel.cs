@@ -28,6 +28,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ResultDb
         /// </summary>
         public MeasurementInfoViewModel(int pkIdent, int ordinal, string serial, string type, string baseType, string testBench, DateTime timeStamp, int property, int testKind, int result, bool thisLast, DateTime timeOfNextMeasurement)
         {
+            _measurementInfo = new MeasurementInfo();
             PkIdent = pkIdent;
             Ordinal = ordinal;
             Serial = serial;
