@@ -27,6 +27,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ResultDb
         /// </summary>
         public QuinterViewModel(string instrument, string parameter, string mode, string location, string instance)
         {
+            _quinter = new Quinter();
             Instrument = instrument;
             Parameter = parameter;
             Mode = mode;
