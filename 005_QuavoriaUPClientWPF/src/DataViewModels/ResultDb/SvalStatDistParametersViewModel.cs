@@ -378,10 +378,10 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ResultDb {
 
             // Each stored colour is replaced by the item in Colors that has the same Code. The
             // selected item is then an actual member of the list the picker binds to. If no item
-            // matches, the property becomes null.
-            DistributionModelColor = Colors.Where(i => i.Code == DistributionModelColor.Code).FirstOrDefault();
-            CDFColor = Colors.Where(i => i.Code == CDFColor.Code).FirstOrDefault();
-            LimitColor = Colors.Where(i => i.Code == LimitColor.Code).FirstOrDefault();
+            // matches, the stored colour is kept.
+            DistributionModelColor = Colors.Where(i => i.Code == DistributionModelColor?.Code).FirstOrDefault() ?? DistributionModelColor;
+            CDFColor = Colors.Where(i => i.Code == CDFColor?.Code).FirstOrDefault() ?? CDFColor;
+            LimitColor = Colors.Where(i => i.Code == LimitColor?.Code).FirstOrDefault() ?? LimitColor;
         }
 
 
