@@ -38,6 +38,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ResultDb
         /// </summary>
         public TopNErrorItemViewModel(int cnt, int errorCode, string errorText)
         {
+            _topNItem = new TopNErrorItem();
             Cnt = cnt;
             ErrorCode = errorCode;
             TargetErrorCode = true;
@@ -51,6 +52,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ResultDb
         /// </summary>
         public TopNErrorItemViewModel(int cnt, string groupBy)
         {
+            _topNItem = new TopNErrorItem();
             Cnt = cnt;
             GroupBy = groupBy;           
             TargetErrorCode = false;
