@@ -26,6 +26,7 @@ namespace Quavoria.UP.Client.WPF.Models
                 var ic = value as ObservableCollection<QueryObjectViewModel>;
 
                 // Max throws on an empty collection.
+                if (ic.Count == 0) return new ObservableCollection<QueryObjectViewModel>();
                 var maxindex = ic.Max(i => i.DisplayIndex);
 
                 List<int> includedIndexes = new List<int>();
