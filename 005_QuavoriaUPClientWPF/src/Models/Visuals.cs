@@ -159,6 +159,12 @@ namespace Quavoria.UP.Client.WPF.Models
                     cellEditingTemplateDateTime.DataType = typeof(DatePicker);
                     FrameworkElementFactory datePickerFactory = new FrameworkElementFactory(typeof(DatePicker));
                     datePickerFactory.SetValue(FrameworkElement.HeightProperty, System.Convert.ToDouble(20));
+                    System.Windows.Data.Binding bindingDatePicker = new System.Windows.Data.Binding(columnBinding)
+                    {
+                        Mode = System.Windows.Data.BindingMode.TwoWay,
+                        UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged
+                    };
+                    datePickerFactory.SetBinding(DatePicker.SelectedDateProperty, bindingDatePicker);
 
                     //Normal mode
                     DataTemplate cellTemplateLabel = new DataTemplate();
