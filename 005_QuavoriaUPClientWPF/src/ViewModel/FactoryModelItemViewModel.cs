@@ -152,20 +152,20 @@ namespace Quavoria.UP.Client.WPF.ViewModel
     }
 
     /// <summary>
-    /// The child view models here are separate instances from those in Children, so the tree and
-    /// any editors bound to these properties use different objects.
+    /// The child view models here are the instances held in Children, so the tree and any editors
+    /// bound to these properties use the same objects.
     /// </summary>
     public class FMLineViewModel : FactoryModelItemViewModel
     {
         public FMLine Line => (FMLine)BaseItem;
         public FMLineViewModel(FMLine line, FactoryModelItemViewModel parent) : base(line, parent)
         {
-            paramDb = new FMSqlDbViewModel(Line.ParamDb, this);
-            resultDb = new FMSqlDbViewModel(Line.ResultDb, this);
-            sound = new FMSoundViewModel(Line.Sound, this);
-            archive = new FMArchiveViewModel(Line.Archive, this);
-            collector = new FMCollectorViewModel(Line.Collector, this);
-            testStands = new FMTestStandsViewModel(Line.TestStands, this);
+            paramDb = Children.ElementAtOrDefault(3) as FMSqlDbViewModel ?? new FMSqlDbViewModel(Line.ParamDb, this);
+            resultDb = Children.ElementAtOrDefault(2) as FMSqlDbViewModel ?? new FMSqlDbViewModel(Line.ResultDb, this);
+            sound = Children.ElementAtOrDefault(4) as FMSoundViewModel ?? new FMSoundViewModel(Line.Sound, this);
+            archive = Children.ElementAtOrDefault(0) as FMArchiveViewModel ?? new FMArchiveViewModel(Line.Archive, this);
+            collector = Children.ElementAtOrDefault(1) as FMCollectorViewModel ?? new FMCollectorViewModel(Line.Collector, this);
+            testStands = Children.ElementAtOrDefault(5) as FMTestStandsViewModel ?? new FMTestStandsViewModel(Line.TestStands, this);
         }
 
 
