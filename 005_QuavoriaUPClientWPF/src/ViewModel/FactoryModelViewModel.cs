@@ -597,7 +597,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
         /// <summary>
         /// Handlers are detached first, so the tree raises no further events into this instance. A
         /// pending save is then still attempted. When the client is not local, the save only starts
-        /// the worker, and the completion handler is detached right after it.
+        /// the worker, so the worker handlers stay attached while it is busy.
         /// </summary>
         public override void OnClosing(ref bool cancel) {
             ClearCallbacks();
@@ -611,8 +611,10 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
             // Goes through a complete serialization before closing, if set to be modified
             Save();
 
-            BgWorker.DoWork -= Bgw_DoWork;
-            BgWorker.RunWorkerCompleted -= Bgw_RunWorkerCompleted;
+            if (!BgWorker.IsBusy) {
+                BgWorker.DoWork -= Bgw_DoWork;
+                BgWorker.RunWorkerCompleted -= Bgw_RunWorkerCompleted;
+            }
         }
         #endregion
 
@@ -1001,10 +1003,12 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
 
             string lineName = "NewLine";
 
-            // If a line named "NewLine" exists, the count of lines with exactly that name is
+            // If a line named "NewLine" exists, the lowest numeric suffix not yet in use is
             // appended. One existing "NewLine" gives "NewLine1".
             if (Lines.Any(i => i.Name == lineName)) {
-                lineName = "NewLine" + Lines.Where(i => i.Name == lineName).Count().ToString();
+                int suffix = 1;
+                while (Lines.Any(i => i.Name == "NewLine" + suffix.ToString())) { suffix++; }
+                lineName = "NewLine" + suffix.ToString();
             }
 
             FMLineViewModel lineVM = new FMLineViewModel(new FMLine(lineName, true), null);
@@ -1250,6 +1254,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
         /// RequestIdNameTablesBGW as the worker argument.
         /// </summary>
         private void OnLineChanging(FMLineViewModel currentLineVM, FMLineViewModel previousLineVM) {
+            if (BgWorker.IsBusy) {
+                return;
+            }
             BgwOperation = BackgoundWorkerOperation.LoadIdNameTables;
             BgWorker.RunWorkerAsync(currentLineVM.Line);
         }
@@ -1420,7 +1427,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                 FMSqlDbViewModel dbVM = sender as FMSqlDbViewModel;
                 if (dbVM != null) {
                     FMLineViewModel lineVM = dbVM.Parent as FMLineViewModel;
-                    if (lineVM != null) {
+                    if (lineVM != null && !BgWorker.IsBusy) {
 
                         // The processing flag is set on the selected item, not on the sender. This
                         // assumes the database item that fired the trigger is the one selected.
@@ -1441,7 +1448,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                 FMSqlDbViewModel dbVM = sender as FMSqlDbViewModel;
                 if (dbVM != null) {
                     FMLineViewModel lineVM = dbVM.Parent as FMLineViewModel;
-                    if (lineVM != null) {
+                    if (lineVM != null && !BgWorker.IsBusy) {
                         BgwOperation = BackgoundWorkerOperation.UpdateIdNameTables;
                         BgWorker.RunWorkerAsync(new object[] { lineVM.Line, dbVM.DbType });
                     }
@@ -1454,7 +1461,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                 FMSqlDbViewModel dbVM = sender as FMSqlDbViewModel;
                 if (dbVM != null) {
                     FMLineViewModel lineVM = dbVM.Parent as FMLineViewModel;
-                    if (lineVM != null) {
+                    if (lineVM != null && !BgWorker.IsBusy) {
 
                         FMSqlDbViewModel selectedVM = SelectedItemViewModel as FMSqlDbViewModel;
                         selectedVM.DatabaseUpdateProcessing = true;
