@@ -374,8 +374,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         {
             foreach (NavigationTreeItemViewModel model in pvmList)
             {
-                model.Label = GetLanguageResource(model.Instance);
-                model.Info = GetInfoResource(model.Instance);
+                model.Label = model.GetLanguageResource(model.Instance);
+                model.Info = model.GetInfoResource(model.Instance);
 
                 if (model.Children.Count != 0)
                 {
@@ -392,8 +392,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             if (string.IsNullOrEmpty(label))
             {
                 // Falls back to the current Label so a missing translation keeps the previous text
-                // instead of blanking it; for a descendant during propagation this is the label of
-                // the node doing the walk.
+                // instead of blanking it; during propagation this is the descendant's own label.
                 return Label;
             }
             return label;
