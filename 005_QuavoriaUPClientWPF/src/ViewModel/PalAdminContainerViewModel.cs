@@ -100,16 +100,18 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
 
         /// <summary>
         /// The setter calls SwitchBaseTable before it stores the value. That method reads
-        /// ViewModelA, ViewModelB and both table view models, so a category may only be picked once
-        /// the background initialisation has created all four. A null value is not filtered out
-        /// here and is dereferenced for its EnumName.
+        /// ViewModelA, ViewModelB and both table view models, so it is only called once the
+        /// background initialisation has created all four; an earlier pick is applied when it
+        /// completes. A null value is not filtered out here and is dereferenced for its EnumName.
         /// </summary>
         public LocalizedEnumWrapperViewModel SelectedEnum {
             get => selectedEnum;
             set {
                 if (value == selectedEnum) return;
 
-                SwitchBaseTable(value.EnumName);
+                if (ViewModelA != null && ViewModelB != null && DTableViewModelA != null && DTableViewModelB != null) {
+                    SwitchBaseTable(value.EnumName);
+                }
                 selectedEnum = value;
                 OnPropertyChanged("SelectedEnum");
             }
@@ -432,7 +434,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
         /// <param name="tag"></param>
         protected void OnDataTableLoaded(object tag) {
             var nextTable = tag as string;
-            if (nextTable != null && nextTable.Equals(ViewModelA.BaseTables.Tables[0])) {
+            if (nextTable != null && ViewModelA != null && ViewModelA.BaseTables.Tables.Count > 0 && nextTable.Equals(ViewModelA.BaseTables.Tables[0])) {
                 if (DTableViewModelB != null && ViewModelB.BaseTables.Tables.Count > 0) {
                     DTableViewModelB.LoadData(ViewModelB);
                 }
@@ -517,6 +519,10 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                         IsEditEnabled
                     );
                     DTableViewModelB.PropertyChanged += OnViewModelPropertyChanged;
+                }
+
+                if (selectedEnum != null && DTableViewModelA != null && DTableViewModelB != null) {
+                    SwitchBaseTable(selectedEnum.EnumName);
                 }
             }
         }
