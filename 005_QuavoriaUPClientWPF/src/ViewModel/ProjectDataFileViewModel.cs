@@ -142,10 +142,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 string testStand = key.Substring(key.IndexOf("-") + 1);
                 FMTestStand stand = new FMTestStand(line.Name, true) { Name = testStand, IP = ParseIp(value), CompressedWavPath = value };
                 // When a stand with this name already exists, the new stand is dropped and the
-                // existing one keeps its old IP and paths.
+                // existing one keeps its old IP but takes this path.
                 if (line.TestStands.Stands.Any(i => i.Name == testStand))
                 {
                     stand = line.TestStands.Stands.Where(i => i.Name == testStand).First();
+                    stand.CompressedWavPath = value;
                 }
                 else
                 {
@@ -160,6 +161,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (line.TestStands.Stands.Any(i => i.Name == testStand))
                 {
                     stand = line.TestStands.Stands.Where(i => i.Name == testStand).First();
+                    stand.WavPath = value;
                 }
                 else
                 {
