@@ -854,8 +854,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                             }
                             // The end index is the position of ".wav" plus its four characters.
                             // For "D:\\a\\b\\x12.wav", from is 10 and to is 17, giving "x12.wav".
-                            // If ".wav" is absent, IndexOf returns -1 and to becomes 3.
-                            to = wavInfo.AdditionalInfoUrl.IndexOf(".wav") + 4;
+                            // If ".wav" is absent after the start index, the name runs to the end.
+                            int wavIndex = wavInfo.AdditionalInfoUrl.IndexOf(".wav", from, StringComparison.OrdinalIgnoreCase);
+                            to = wavIndex >= 0 ? wavIndex + 4 : wavInfo.AdditionalInfoUrl.Length;
 
                             viewModel.WavName = wavInfo.AdditionalInfoUrl.Substring(from, to - from);
                         }
@@ -1171,7 +1172,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             }
 
             //Add the additional parameters to the query container that are used to adjust the filter for the required data
-            fileDownloadModel.AddRequestParameter(new KeyValueObject("AverageArchives", DownloadSettings.AverageArchives.Archives.Any(i => i.Active) ? DownloadSettings.AverageArchives : new AverageArchiveCollection()));
+            fileDownloadModel.AddRequestParameter(new KeyValueObject("AverageArchives", DownloadSettings.AverageArchives?.Archives?.Any(i => i.Active) == true ? DownloadSettings.AverageArchives : new AverageArchiveCollection()));
             fileDownloadModel.AddRequestParameter(new KeyValueObject("PkIdent", pkIdent));
             fileDownloadModel.AddRequestParameter(new KeyValueObject("BasePath", SelectedLine.Archive.Path));
             fileDownloadModel.AddRequestParameter(new KeyValueObject("AlternativePath", SelectedLine.Archive.AlternativePath));
