@@ -945,11 +945,11 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
 
         public override void UpdateLanguage()
         {
-            ViewModelCollection.UpdateLanguage();
+            ViewModelCollection?.UpdateLanguage();
 
             // Keeps the part from the first "(" to the end, as added when a container is created.
             // For example, "Rejects (2)" becomes the translated title followed by " (2)".
-            // ViewModelCollection must already be set, or this call throws.
+            // The container is updated only once ViewModelCollection has been set.
             string windowTitle =
                 LangResources.LangResources.Tab_RejectsByShiftContainer;
 
