@@ -260,8 +260,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             BgWorker.DoWork += Bgw_DoWork;
             BgWorker.RunWorkerCompleted += Bgw_RunWorkerCompleted;
             BgWorker.WorkerSupportsCancellation = true;
-            // The callbacks are registered before loading begins; OnDistinctColumnsUpdated expects
-            // ViewModelCollection and DTableViewModel to be set by the time it fires.
+            // The callbacks are registered before loading begins; OnDistinctColumnsUpdated does
+            // nothing until ViewModelCollection and DTableViewModel are set.
             Register4Callbacks();
             Initialize();
         }
@@ -560,6 +560,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         protected void OnDistinctColumnsUpdated(object tag)
         {
+            if (ViewModelCollection == null || DTableViewModel == null)
+                return;
             foreach (ThematicViewModel viewModel in ViewModelCollection.ThematicViewModels)
             {
                 Utility.UpdateIdNameTableItemsIsEnabled(viewModel.QueryObjectViewModels, DTableViewModel.DistinctColumnSet);
