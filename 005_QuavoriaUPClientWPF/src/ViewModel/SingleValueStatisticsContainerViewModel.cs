@@ -45,6 +45,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         private readonly ConfigurationParameterModel ConfigurationParameters;
 
         private BackgoundWorkerOperation BgwOperation;
+        private bool rerunAfterCrossReference;
 
         #region properties
 
@@ -1525,6 +1526,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         if (!ConfigurationParameters.IdNameTableCollection[SelectedLine.Name].Tables.Contains("ProtocolCrossReference"))
                         {
                             BgwOperation = BackgoundWorkerOperation.LoadProtocolCrossReference;
+                            rerunAfterCrossReference = true;
                             BgWorker.RunWorkerAsync();
                         }
                         else
@@ -1565,6 +1567,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     if (!ConfigurationParameters.IdNameTableCollection[SelectedLine.Name].Tables.Contains("ProtocolCrossReference"))
                     {
                         BgwOperation = BackgoundWorkerOperation.LoadProtocolCrossReference;
+                        rerunAfterCrossReference = false;
                         BgWorker.RunWorkerAsync();
                     }
                 }
@@ -1588,7 +1591,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
                     // Unlike the InitializeReports branch, this rerun ignores ToBeTriggered and
                     // needs IsStoredLast.
-                    if (TransferedViewModel == null && SelectedViewModel.IsStoredLast && ConfigurationParameters.LoadLastQuery)
+                    bool rerun = rerunAfterCrossReference;
+                    rerunAfterCrossReference = false;
+                    if (rerun && TransferedViewModel == null && SelectedViewModel.IsStoredLast && ConfigurationParameters.LoadLastQuery)
                     {
                         ExecuteAction();
                     }
