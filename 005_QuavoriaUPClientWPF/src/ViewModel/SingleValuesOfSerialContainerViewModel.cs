@@ -494,7 +494,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         public override void UpdateLanguage()
         {
-            ViewModelCollection.UpdateLanguage();
+            ViewModelCollection?.UpdateLanguage();
             var tabName = LangResources.LangResources.Tab_SingleValuesOfSerialContainer;
             // Only the localized part of the tab name is replaced. Any suffix starting at the
             // first '(' is kept. For example, "Old (Line 2)" becomes the new caption followed by "
