@@ -569,7 +569,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         public override void UpdateLanguage()
         {
-            ViewModelCollection.UpdateLanguage();
+            ViewModelCollection?.UpdateLanguage();
 
             var displayname_part = LangResources.LangResources.Tab_TestResultCountContainer;
             // Keeps any "(...)" suffix, for example a line qualifier, behind the translated tab
@@ -716,9 +716,10 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         {
             // Blocks the worker thread on the async call. An exception here reaches e.Error in the
             // completed handler.
+            var targetViewModel = SelectedViewModel;
             var data = LoadData().Result.GetValue(false);
 
-            SelectedViewModel.Data = WebPalFunctions.GetTestCount(data as DataTable);
+            targetViewModel.Data = WebPalFunctions.GetTestCount(data as DataTable);
         }
 
         /// <summary>
