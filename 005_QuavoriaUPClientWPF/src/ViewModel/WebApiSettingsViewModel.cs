@@ -356,7 +356,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 				}
 				else
 				{
-					await SendConnectionTest(WebServiceType.SerializationService);
+					await SendConnectionTest(WebServiceType.AuthenticationService);
 				}
 			}
 			return trackingVersionReturn;
@@ -619,6 +619,10 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 							{
 								serverResult = false;
 							}
+						}
+						else if (webServiceType == WebServiceType.AuthenticationService)
+						{
+							serverResult = result[1] is XmlTransferObject;
 						}
 
 						if (serverResult)
