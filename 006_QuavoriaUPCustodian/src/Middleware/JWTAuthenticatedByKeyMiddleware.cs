@@ -28,7 +28,7 @@ namespace Quavoria.UP.Custodian.Middleware
 
         public async Task Invoke(HttpContext context)
         {
-            var token = context.Request.Headers["Authorization"].FirstOrDefault();
+            var token = context.Request.Headers["Authorization"].FirstOrDefault()?.Split(' ').Last();
             if (context.Request.Headers.ContainsKey("JwtToken"))
             {
                 // To overcome IIS overwrite of Authorization header
