@@ -10,7 +10,7 @@ using Microsoft.IdentityModel.Tokens;
 namespace Quavoria.UP.Custodian.Middleware
 {
     /// <summary>
-    /// Attaches the authenticated Windows user, with the groups from the Groups header if present, to the context.
+    /// Attaches the authenticated Windows user, with those groups from the Groups header, if present, that the user holds, to the context.
     /// </summary>
     public class WindowsAuthenticationMiddleware
     {
@@ -45,7 +45,7 @@ namespace Quavoria.UP.Custodian.Middleware
                 {
                     var groups = context.Request.Headers["Groups"].First();
                     AuthenticationUser userAsIdentifier = new AuthenticationUser(context.User.Identity.Name, groups);
-                    context.Items["User"] = new PermissionUser(userAsIdentifier.GetUserName(), userAsIdentifier.GetUserGroups());
+                    context.Items["User"] = new PermissionUser(userAsIdentifier.GetUserName(), userAsIdentifier.GetUserGroups().Where(g => context.User.IsInRole(g)).ToList());
                 }
                 else
                 {
