@@ -80,6 +80,8 @@ namespace Quavoria.UP.Custodian.Services
                     new Claim("groups", request.User.DomainGroups.Count > 0 ? string.Join(",",request.User.DomainGroups): "")
                 }),
 
+                SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(System.Text.Encoding.ASCII.GetBytes("REPLACE_WITH_SIGNING_KEY_OF_32_BYTES")), SecurityAlgorithms.HmacSha256)
+
             };
             var toHttpToken2 = tokenHandler2.CreateToken(tokenDescriptor2);
             var jwtToken2 = tokenHandler2.WriteToken(toHttpToken2);
