@@ -407,7 +407,7 @@ namespace Quavoria.UP.Database.Models
             List<QueryObject> queryObject = qoc.QueryObjects.Where(i => i.IsActive).ToList();
             if (displayIndex > 0)
             {
-                queryObject = qoc.QueryObjects.Where(i => i.DisplayIndex < displayIndex).ToList();
+                queryObject = queryObject.Where(i => i.DisplayIndex < displayIndex).ToList();
             }
 
             if (qoc.IncludedKeys.Count > 0 & queryObject.Any(i => qoc.IncludedKeys.Contains(i.Target)))
@@ -614,6 +614,10 @@ namespace Quavoria.UP.Database.Models
                         if (qoc.SqlAdditionalWhereConditions.Where(i => i.Key == item.Key).First().UseParameter)
                         {
                             string tag = "@" + item.Key;
+                            if (item.Key.Contains("."))
+                            {
+                                tag = "@" + item.Key.Split('.')[1];
+                            }
 
                             if (String.IsNullOrEmpty(result))
                             {
@@ -714,13 +718,13 @@ namespace Quavoria.UP.Database.Models
 
                         if (qo.From != DateTime.MinValue & !topNActive)
                         {
-                            result += queryObject.QueryKey + " >= @dateFrom AND ";
+                            result += queryObject.QueryKey + " >= @dateFrom";
                             databaseManager.AddParameterWithValueAndType("@dateFrom", SqlDbType.DateTime, qo.From, ParameterDirection.Input);
                         }
 
                         if (qo.Until != DateTime.MinValue)
                         {
-                            result += queryObject.QueryKey + " <= @dateUntil";
+                            result += (String.IsNullOrEmpty(result) ? "" : " AND ") + queryObject.QueryKey + " <= @dateUntil";
                             databaseManager.AddParameterWithValueAndType("@dateUntil", SqlDbType.DateTime, qo.Until, ParameterDirection.Input);
                         }
                     }
@@ -773,6 +777,7 @@ namespace Quavoria.UP.Database.Models
                         {
                             if (qO.ParseSerial)
                             {
+                                result += "(";
                                 foreach (object value in qO.ValueList)
                                 {
                                     if (value.ToString().Contains("-"))
@@ -811,9 +816,10 @@ namespace Quavoria.UP.Database.Models
 
                                     if (value != qO.ValueList.Last())
                                     {
-                                        result += " OR ";
+                                        result += qO.Exclude ? " AND " : " OR ";
                                     }
                                 }
+                                result += ")";
                             }
                             else
                             {
@@ -970,7 +976,11 @@ namespace Quavoria.UP.Database.Models
                             {
                                 if (qO.IdNameTable.SelectedItems.Any(i => i.Name != "*"))
                                 {
-                                    if (!qO.IdNameTable.ReferenceOrBase)
+                                    if (qO.IdNameTable.BaseColumnBitmask & !qO.IdNameTable.ReferenceOrBase | qO.IdNameTable.ReferencedColumnBitmask & qO.IdNameTable.ReferenceOrBase)
+                                    {
+                                        result += "(";
+                                    }
+                                    else if (!qO.IdNameTable.ReferenceOrBase)
                                     {
                                         result += "[" + qO.IdNameTable.BaseTable + "].[" + qO.IdNameTable.BaseColumn + "] In (";
                                     }
@@ -1046,6 +1056,7 @@ namespace Quavoria.UP.Database.Models
                                                 }
                                             }
                                         }
+                                        result += ")";
                                     }
                                     else if (qO.IdNameTable.UseFilterId)
                                     {
@@ -1411,7 +1422,7 @@ namespace Quavoria.UP.Database.Models
                                 {
                                     if (item != qO.IdNameTable.SelectedItems.Last())
                                     {
-                                        sqlString += "dbo.ContainsErrorCategory(ErrorData.FkIdent, " + item.Id.ToString() + ") = 0 OR ";
+                                        sqlString += "dbo.ContainsErrorCategory(ErrorData.FkIdent, " + item.Id.ToString() + ") = 0 AND ";
                                     }
                                     else
                                     {
@@ -1503,7 +1514,7 @@ namespace Quavoria.UP.Database.Models
 
                                     if (item != qO.IdNameTable.SelectedItems.Last())
                                     {
-                                        sqlString += " OR ";
+                                        sqlString += " AND ";
                                     }
                                 }
                                 sqlString += ")";
@@ -1622,7 +1633,7 @@ namespace Quavoria.UP.Database.Models
                 }
             }
 
-            bool topNActiveNoDate = !dateActive & topNActive;
+            bool topNActiveNoDate = !dateActive;
 
             return " (   (MainData.Ordinal = 1)   OR (     (SELECT Count(*) FROM MainData t       WHERE t.Serial = MainData.Serial " + " AND t.Type = MainData.Type   "
             + "  AND t.Time < MainData.Time " + "  AND t.TestKind = MainData.TestKind " + "  AND t.Time < "
@@ -2184,7 +2195,7 @@ namespace Quavoria.UP.Database.Models
         public int ReturnSqlVersionNumber(IDbManager dbManager)
         {
             string versionProduct = dbManager.ReturnVersionNumber();
-            string versionNumber = versionProduct.Substring(0, 2);
+            string versionNumber = versionProduct.Split('.')[0];
             int versionYear = 0;
 
             switch (Convert.ToInt32(versionNumber))
@@ -2205,7 +2216,13 @@ namespace Quavoria.UP.Database.Models
                     versionYear = 2016;
                     break;
                 case 14:
+                    versionYear = 2017;
+                    break;
+                case 15:
                     versionYear = 2019;
+                    break;
+                case 16:
+                    versionYear = 2022;
                     break;
             }
 
