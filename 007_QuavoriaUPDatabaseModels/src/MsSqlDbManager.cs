@@ -1085,9 +1085,9 @@ namespace Quavoria.UP.Database.Models
         
         public void AddParameterWithValue(string parameterName, object value, ParameterDirection direction = ParameterDirection.Input)
         {
-            // The first value added for a name wins; later calls with the same name are ignored
-            // until SqlParameters is cleared.
-            if (SqlParameters.Any(i => i.Name == parameterName)) return;
+            // A later value for the same name replaces the earlier one that has not been cleared
+            // yet.
+            SqlParameters.RemoveAll(i => i.Name == parameterName);
 
             SqlParameters.Add(new Base.Database.Models.SqlParameterObject(parameterName, value, direction));
         }
@@ -1103,7 +1103,7 @@ namespace Quavoria.UP.Database.Models
         
         public void AddParameterWithValueAndType(string parameterName, object type, object value, ParameterDirection direction = ParameterDirection.Input)
         {
-            if (SqlParameters.Any(i => i.Name == parameterName)) return;
+            SqlParameters.RemoveAll(i => i.Name == parameterName);
 
             SqlParameters.Add(new Base.Database.Models.SqlParameterObject(parameterName, type, value, direction));
         }
