@@ -6,6 +6,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Text;
 using System.Data;
+using System.Globalization;
 
 using Quavoria.UP.Base.Database.Models;
 using Services = Quavoria.UP.Base.WebApi;
@@ -139,7 +140,7 @@ namespace Quavoria.UP.Database.Models
 
                                 if (!string.IsNullOrEmpty(columnInfo.AggregateFunction))
                                 {
-                                    columnValue = columnInfo.AggregateFunction + "([" + columnValue + "])";
+                                    columnValue = columnInfo.AggregateFunction + "(" + columnValue + ")";
                                 }
 
                                 if (columnInfo.AliasName != "")
@@ -211,7 +212,7 @@ namespace Quavoria.UP.Database.Models
                             // order sets the join chain.
                             if (rule == tm.BaseTables.JoinRules.First())
                             {
-                                command += "[" + leftTable.TableName + "] " + GetEnumDescription(rule.JoinType) + " [" + rightTable + "]";
+                                command += "[" + leftTable.TableName + "] " + GetEnumDescription(rule.JoinType) + " [" + rightTable.TableName + "]";
                             }
                             else
                             {
@@ -270,8 +271,8 @@ namespace Quavoria.UP.Database.Models
         }
 
         /// <summary>
-        /// Builds a SQL literal from the runtime type name. A null value throws. Other types use
-        /// ToString, so numbers follow the current culture (for example 1.5 may become "1,5").
+        /// Builds a SQL literal from the runtime type name. A null value throws. Other types are
+        /// converted with the invariant culture, so numbers always use a period as decimal separator.
         /// </summary>
         public static string GetSqlConformedValue(object value)
         {
@@ -292,7 +293,7 @@ namespace Quavoria.UP.Database.Models
             }
             else
             {
-                sqlValue = value.ToString();
+                sqlValue = Convert.ToString(value, CultureInfo.InvariantCulture);
             }
             return sqlValue;
         }
