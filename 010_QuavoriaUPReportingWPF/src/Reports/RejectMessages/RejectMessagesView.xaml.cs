@@ -185,6 +185,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectMessages
             _reportViewer.LocalReport.LoadSubreportDefinition("AdditionalInfoSubreport", fopen);
             fopen.Close();
 
+            _reportViewer.LocalReport.SubreportProcessing -= AdditionalInfoOds_OnObjectCreating;
             _reportViewer.LocalReport.SubreportProcessing += AdditionalInfoOds_OnObjectCreating;
         }
 
