@@ -125,14 +125,14 @@ namespace Quavoria.UP.Reporting.WPF.Tools {
             }
 
             // Reference element exists?
-            if (doc1.SelectSingleNode(searchString + "/Palette", m_nsmgr) == null) {
+            if (doc1.SelectSingleNode("nm:Palette", m_nsmgr) == null) {
                 XmlNode newElement = m_doc.CreateElement("Palette", m_nsmgr.LookupNamespace("nm"));
                 newElement.InnerText = "Custom";
                 doc1.AppendChild(newElement);
             }
 
             // Existing custom palette colors? Delete them
-            XmlNode colorsElement = doc1.SelectSingleNode(searchString + "/ChartCustomPaletteColors", m_nsmgr);
+            XmlNode colorsElement = doc1.SelectSingleNode("nm:ChartCustomPaletteColors", m_nsmgr);
             if (colorsElement != null) {
                 // RemoveAll clears the old colors, so the list afterwards holds exactly the given
                 // colors.
