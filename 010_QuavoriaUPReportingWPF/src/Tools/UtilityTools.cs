@@ -39,8 +39,8 @@ namespace Quavoria.UP.Reporting.WPF.Tools {
 
         public static ViewCommand GetViewCommand(string hyperlink) {
             Uri u1 = new Uri(hyperlink);
-            NameValueCollection queryString = HttpUtility.ParseQueryString(u1.AbsoluteUri);
-            SortedList<string, string> queryStringSafe = UtilityTools.ParseQueryString(u1.AbsoluteUri);
+            NameValueCollection queryString = HttpUtility.ParseQueryString(u1.Query);
+            SortedList<string, string> queryStringSafe = UtilityTools.ParseQueryString(u1.Query.TrimStart('?'));
 
             ViewCommand cmd = new ViewCommand();
             // A path of "/RejectDrilldown/" yields the command "RejectDrilldown".
@@ -49,6 +49,9 @@ namespace Quavoria.UP.Reporting.WPF.Tools {
             // Values from ParseQueryString take precedence; HttpUtility values fill keys that it
             // dropped.
             foreach (string key in queryString.Keys) {
+                if (key == null) {
+                    continue;
+                }
                 if (queryStringSafe.ContainsKey(key)) {
                     cmd.Parameters.Add(key, queryStringSafe[key]);
                 } else {
