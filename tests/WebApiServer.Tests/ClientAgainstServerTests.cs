@@ -2,10 +2,12 @@ using Microsoft.AspNetCore.Builder;
 using Quavoria.Project;
 using Quavoria.UP.Base.ApiVersion;
 using Quavoria.UP.Base.Database.Models;
+using Quavoria.UP.Base.Interfaces;
 using Quavoria.UP.Base.LangResources;
 using Quavoria.UP.Base.Models;
 using Quavoria.UP.Base.WebApi;
 using Quavoria.UP.Client.WebApi;
+using Quavoria.UP.Custodian.Interfaces;
 using Quavoria.UP.Custodian.Models;
 using Quavoria.UP.Custodian.Services;
 using Quavoria.UP.Database.Models;
@@ -13,6 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Net;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -179,6 +182,31 @@ namespace WebApiServer.Tests
 
             Assert.True(Assert.IsType<DbInfo>(upload.GetValue()).Success);
             Assert.Equal(File.ReadAllBytes(logo), File.ReadAllBytes((string)download.GetValue()));
+        }
+
+        [Fact]
+        public async Task ExpiredToken_IsRefreshedAndTheUploadSentAgain()
+        {
+            var ws = Workspace(Engineer, "Engineers");
+            ws.AuthenticationManager = new ExpiredUntilRefreshed { User = ws.User };
+            string logo = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Expired.png");
+            File.WriteAllBytes(logo, new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 4 });
+
+            var upload = await CommandDelegation.UploadCustomerLogo(ws, logo);
+
+            Assert.True(Assert.IsType<DbInfo>(upload.GetValue()).Success);
+            Assert.Equal(File.ReadAllBytes(logo), File.ReadAllBytes(Path.Combine(server.Storage, "Logos", "Expired.png")));
+        }
+
+        // Hands out a token the server refuses until the client refreshes it.
+        private class ExpiredUntilRefreshed : IAuthenticationManager
+        {
+            private readonly JWTAuthenticatedByKey key = new JWTAuthenticatedByKey();
+            private bool refreshed;
+            public IUser User { get => key.User; set => key.User = value; }
+            public CookieContainer Cookies => key.Cookies;
+            public async Task<AuthenticationResponse> GetAuthentication(AuthenticateRequest request = null) => refreshed ? await key.GetAuthentication(request) : new AuthenticationResponse { JwtToken = "expired" };
+            public Task<bool> RefreshAuthentication() => Task.FromResult(refreshed = true);
         }
 
         [Fact]
