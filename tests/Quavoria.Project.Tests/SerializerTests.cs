@@ -104,6 +104,20 @@ namespace Quavoria.Project.Tests
             Assert.Contains(Alarms, a => a.StartsWith("ObjectSerializer.Deserialize failed") && a.Contains("InstanceName: Main"));
         }
 
+        [Fact]
+        public void Deserialize_ReportsABrokenXmlObjectAndGivesTheDefaultUnderTheAskedName()
+        {
+            Alarms.Clear();
+            var store = new MemoryStore();
+            store.Docs["App/Ann/Settings/Main"] = "<![CDATA[<Settings><Zoom>3</Settings>]]>";
+            var sc = new ObjectSerializerContext(ConnectionStoreGeneral.eConnectionType.Service, "", "App", "Ann", store, eSerializationFormat.Xml, false);
+
+            var back = ObjectSerializer<Settings>.Deserialize("Main", sc);
+
+            Assert.Equal("Main", back.InstanceName);
+            Assert.Contains(Alarms, a => a.StartsWith("ObjectSerializer.Deserialize failed") && a.Contains("InstanceName: Main"));
+        }
+
         public class Result
         {
             [JsonConverter(typeof(DataSetJsonConverter))]
