@@ -32,6 +32,14 @@ namespace Quavoria.Project.Tests
         }
 
         [Fact]
+        public void ProjectDataPath_WithoutADirectory_LeadsToTheWorkingDirectorysFiles()
+        {
+            ProjectDataPath.ApplicationDataDir = null;
+
+            Assert.Equal(Path.Combine(Directory.GetCurrentDirectory(), "ApplicationData.xml"), ProjectDataPath.ApplicationDataFile);
+        }
+
+        [Fact]
         public void ApplicationSea_KeepsStringParameters()
         {
             var sea = new ApplicationSeaBase();
