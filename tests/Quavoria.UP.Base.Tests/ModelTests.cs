@@ -1,11 +1,13 @@
 using Quavoria.Project;
 using Quavoria.UP.Base.ApiVersion;
+using Quavoria.UP.Base.Database;
 using Quavoria.UP.Base.Database.Models;
 using Quavoria.UP.Base.LangResources;
 using Quavoria.UP.Base.Models;
 using Quavoria.UP.Base.Utility;
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -126,6 +128,50 @@ namespace Quavoria.UP.Base.Tests
             Assert.Equal("OK", LangResource.ResultOK);
             Assert.Equal("First test run", Util.GetLocalizedString("Enum_TestRepetition.FirstTest"));
             Assert.Null(Util.GetLocalizedString("No_Such_Key"));
+        }
+
+        [Fact]
+        public void DeleteFilesOnServer_KeepsTheDatabaseInUseAndTheNewestArchives()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (string name in new[] { "L1_ParamDb_2024-02-01_08-00-00.mdf", "L1_ParamDb_2024-01-01_08-00-00.mdf",
+                "L1_ParamDb_2024-01-01_08-00-00.7z", "L1_ParamDb_2024-01-15_08-00-00.7z" })
+                File.WriteAllText(Path.Combine(dir, name), "");
+
+            Util.DeleteFilesOnServer(Path.Combine(dir, "L1_ParamDb_2024-02-01_08-00-00"), 1);
+
+            Assert.Equal(new[] { "L1_ParamDb_2024-01-15_08-00-00.7z", "L1_ParamDb_2024-02-01_08-00-00.mdf" },
+                Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(i => i, StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public void ConvertChangedRows_InsertsWithoutTheIdentityColumnAndUpdatesByTheStoredKey()
+        {
+            var table = new DataTable("T");
+            foreach (var (name, identity, unique) in new[] { ("T-Id", true, false), ("T-Code", false, true), ("T-Name", false, false) })
+            {
+                DataColumn col = table.Columns.Add(name, identity ? typeof(int) : typeof(string));
+                col.ExtendedProperties.Add("IsIdentity", identity);
+                col.ExtendedProperties.Add("IsUniqueIndexColumn", unique);
+            }
+            table.Rows.Add(1, "A", "first");
+            table.AcceptChanges();
+            table.Rows[0]["T-Code"] = "B";
+            table.Rows.Add(2, "C", "second");
+
+            List<DatabaseRowDML> rows = table.ConvertChangedRows();
+
+            Assert.Equal(new object[] { "A" }, rows.Single(i => i.CommandType == SqlCommandType.Update).IdValues);
+            DatabaseRowDML insert = rows.Single(i => i.CommandType == SqlCommandType.Insert);
+            Assert.Equal(new[] { "Code", "Name" }, insert.ColumnNames);
+            Assert.Equal(new object[] { "C", "second" }, insert.Values);
+        }
+
+        [Fact]
+        public void BooleanQueryObject_SelectedValueOfANoFilterIsFalse()
+        {
+            Assert.Equal(false, new BooleanQueryObject { IsFalse = true }.GetSelectedValue());
         }
     }
 }
