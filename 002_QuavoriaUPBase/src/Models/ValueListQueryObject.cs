@@ -75,11 +75,10 @@ namespace Quavoria.UP.Base.Models
         }
         public override QueryObject MakeCopy()
         {
-            // ValueList is passed by reference, so the copy and the original share one collection.
             ValueListQueryObject newObject = new ValueListQueryObject(this.Target, this.MainKey, this.SubKey, 
                 this.Source, this.QueryTarget, this.ChildClassProperties)
             {
-                ValueList = this.ValueList,
+                ValueList = new ObservableCollection<object>(this.ValueList),
                 Exclude = this.Exclude,
                 ShowExclude = this.ShowExclude,
                 ShowParse = this.ShowParse,
