@@ -369,7 +369,7 @@ namespace Quavoria.UP.Base.Models
       }
       else if (PermissionsXUsers.Any(i => i.User.Name.Equals("*")))
       {
-        permissionModel.PermissionsXUsers.Add(PermissionsXUsers.Where(i => i.User.Name.Equals("*")).First());
+        permissionModel.PermissionsXUsers.AddRange(PermissionsXUsers.Where(i => i.User.Name.Equals("*")));
       }
       return permissionModel;
     }
@@ -402,7 +402,7 @@ namespace Quavoria.UP.Base.Models
       }
       else if (PermissionsXUsers.Any(i => i.User.Name.Equals("*")))
       {
-        applicablePermissionsXUsers.Add(PermissionsXUsers.Where(i => i.User.Name.Equals("*")).First());
+        applicablePermissionsXUsers.AddRange(PermissionsXUsers.Where(i => i.User.Name.Equals("*")));
       }
       if (applicablePermissionsXUsers.Any(i => i.Line == line))
       {
