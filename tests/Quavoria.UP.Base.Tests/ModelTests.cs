@@ -80,6 +80,16 @@ namespace Quavoria.UP.Base.Tests
         }
 
         [Fact]
+        public void VerifyWebApiRequest_ForAnUnlistedModelOnlyWildcardModelRulesDecide()
+        {
+            var pm = new PermissionModel();
+            pm.PermissionsXApiCommands.Add(new PermissionGroupXApiCommand(PermissionGroup.Viewers, "PalAdmin", WebApiCommand.SelectData, PermissionLevel.Deny));
+            pm.PermissionsXApiCommands.Add(new PermissionGroupXApiCommand(PermissionGroup.Viewers, "*", WebApiCommand.CommandUnknown, PermissionLevel.Allow));
+
+            Assert.True(pm.VerifyWebApiRequest("L1", "RejectMessages", WebApiCommand.SelectData, "anna", new List<string>()));
+        }
+
+        [Fact]
         public void ThematicModel_QueryObjectsCarryTheWherePartAndSurviveTheRequestXml()
         {
             var model = new SingleValueStatisticsModel(ThematicModelType.SingleValueStatistics, "Stat", new FMLine("L1"));

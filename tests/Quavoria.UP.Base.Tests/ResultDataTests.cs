@@ -126,6 +126,23 @@ namespace Quavoria.UP.Base.Tests
         }
 
         [Fact]
+        public void DistributionModel_LogAxisPhiPeaksAtTheMeanOfTheStoredValues()
+        {
+            var log = new DistributionModel(DistributionModel.eDistributionType.Normal, DistributionModel.eAxisType.Log, 2);
+            log.AddValue(Math.Exp(1));
+            log.AddValue(Math.Exp(3));
+            Assert.Equal(1 / Math.Sqrt(2 * Math.PI), log.Phi(Math.Exp(2)), 6);
+        }
+
+        [Fact]
+        public void ResultHistoryRejectsRecord_TableShowsPercentWhileTheGraphShowsPpm()
+        {
+            var rec = new ResultHistoryRejects_Record(3, 600, ResultHistoryRejects_Record.eValueDescriptor.Bad, "Bad", 1, 10, 2024,
+                ResultHistoryRejects_Record.eshowPc.PPM, ResultHistoryRejects_Record.eshowPc.Percent, false);
+            Assert.Equal(0.5.ToString("0.0"), rec.CountString);
+        }
+
+        [Fact]
         public void TotalRollup_AddsTotalsAndSortKeys()
         {
             DataTable table = Table("BenchId,TypeId,GoodUnits,BadUnits,AllUnits,BenchName,TypeName,DateFrom,DateUntil",
