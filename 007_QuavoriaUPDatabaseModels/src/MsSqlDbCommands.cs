@@ -1660,7 +1660,7 @@ namespace Quavoria.UP.Database.Models
                 }
             }
 
-            bool topNActiveNoDate = !dateActive & topNActive;
+            bool topNActiveNoDate = !dateActive;
 
             return " (    (MainData.TimeOfNextMeasurement IS NULL)"
                      + "    OR (       (SELECT COUNT(*) FROM MainData t         "
@@ -1689,7 +1689,7 @@ namespace Quavoria.UP.Database.Models
                 }
             }
 
-            bool topNActiveNoDate = !dateActive & topNActive;
+            bool topNActiveNoDate = !dateActive;
 
             return " (  ((MainData.ThisLast = 1) AND (MainData.Ordinal = 1) )  OR  (  (MainData.Ordinal = 1) "
                     + "AND  (MainData.ThisLast = 0)   "
