@@ -839,7 +839,7 @@ namespace Quavoria.UP.Database.Models
 
                                         if (value != qO.ValueList.Last())
                                         {
-                                            result += sqlPartial + valueTag + " OR ";
+                                            result += sqlPartial + valueTag + (qO.Exclude ? " AND " : " OR ");
                                         }
                                         else
                                         {
