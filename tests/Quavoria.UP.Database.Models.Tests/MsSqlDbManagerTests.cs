@@ -40,6 +40,17 @@ namespace Quavoria.UP.Database.Models.Tests
         }
 
         [Fact]
+        public void AddParameterWithValue_ALaterValueReplacesTheOneNotYetSent()
+        {
+            var manager = new MsSqlDbManager();
+
+            manager.AddParameterWithValue("@serial", "A1");
+            manager.AddParameterWithValue("@serial", "B2");
+
+            Assert.Equal("B2", Assert.Single(manager.SqlParameters).Value);
+        }
+
+        [Fact]
         public void SetDbCommandsInstance_PicksTheCommandSetOfTheDatabase()
         {
             var manager = new MsSqlDbManager();
