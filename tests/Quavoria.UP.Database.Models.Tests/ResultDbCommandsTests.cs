@@ -101,6 +101,28 @@ namespace Quavoria.UP.Database.Models.Tests
             Assert.Equal(Until, call.Parameters["@dateUntil"]);
         }
 
+        [Fact]
+        public void TimeFilter_WithOnlyAStartDate_EndsWithoutDanglingAnd()
+        {
+            var model = new RejectMessagesModel("R", new FMLine { Name = "L1" });
+            Qo<TopNQueryObject>(model, QueryObjectTarget.LastNMeasurements).IsActive = false;
+            var time = Qo<DateTimeQueryObject>(model, QueryObjectTarget.Time);
+            time.IsActive = true;
+            time.From = From;
+            time.Until = DateTime.MinValue;
+
+            string where = new MsSqlDbCommands().GetSqlWherePartString(time, new RecordingDbManager(), model.QueryObjectList.QueryObjects);
+
+            Assert.Equal("MainData.Time >= @dateFrom", where);
+        }
+
+        [Fact]
+        public void SqlVersion_MapsTheServerVersionToItsYear()
+        {
+            // RecordingDbManager reports "16.0.1000.6".
+            Assert.Equal(2022, new MsSqlDbCommands().ReturnSqlVersionNumber(new RecordingDbManager()));
+        }
+
         [Theory]
         [InlineData(ListSortDirection.Ascending, "ASC")]
         [InlineData(ListSortDirection.Descending, "DESC")]
