@@ -154,7 +154,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
             Array values = null;
             // Type.GetType returns null for an unknown key. In that case values stays null and the
-            // loop below throws.
+            // loop below yields an empty list.
             System.Type type = System.Type.GetType("Quavoria.UP.Base.Models." + staticSqlQueryObject.ViewModelContainerKey + ", Quavoria.UP.Base");
             if (type != null)
             {
@@ -162,7 +162,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             }
 
             string enumkey = "Enum_" + staticSqlQueryObject.ViewModelContainerKey;
-            foreach (var item in values)
+            foreach (var item in values ?? new object[0])
             {
                 enumvalues.Add(new LocalizedEnumWrapperViewModel(new LocalizedEnumWrapper(item.ToString(), staticSqlQueryObject.ViewModelContainerKey, enumkey + "." + item.ToString())));
             }
