@@ -656,13 +656,13 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ResultDb
             AddColor = Colors.Where(i => i.Code == AdditionalCurveColors[0]).FirstOrDefault();
 
             // Each stored colour is replaced by the Colors entry with the same code; an unknown
-            // code yields null.
-            ValueColor = Colors.Where(i => i.Code == ValueColor.Code).FirstOrDefault();
-            LimitColor = Colors.Where(i => i.Code == LimitColor.Code).FirstOrDefault();
-            ExtraLimitColor = Colors.Where(i => i.Code == ExtraLimitColor.Code).FirstOrDefault();
-            FastAverageColor = Colors.Where(i => i.Code == FastAverageColor.Code).FirstOrDefault();
-            SlowAverageColor = Colors.Where(i => i.Code == SlowAverageColor.Code).FirstOrDefault();
-            DiffAverageColor = Colors.Where(i => i.Code == DiffAverageColor.Code).FirstOrDefault();
+            // code keeps the stored colour.
+            ValueColor = Colors.Where(i => i.Code == ValueColor?.Code).FirstOrDefault() ?? ValueColor;
+            LimitColor = Colors.Where(i => i.Code == LimitColor?.Code).FirstOrDefault() ?? LimitColor;
+            ExtraLimitColor = Colors.Where(i => i.Code == ExtraLimitColor?.Code).FirstOrDefault() ?? ExtraLimitColor;
+            FastAverageColor = Colors.Where(i => i.Code == FastAverageColor?.Code).FirstOrDefault() ?? FastAverageColor;
+            SlowAverageColor = Colors.Where(i => i.Code == SlowAverageColor?.Code).FirstOrDefault() ?? SlowAverageColor;
+            DiffAverageColor = Colors.Where(i => i.Code == DiffAverageColor?.Code).FirstOrDefault() ?? DiffAverageColor;
         }
 
         private void GetEnumValues()
