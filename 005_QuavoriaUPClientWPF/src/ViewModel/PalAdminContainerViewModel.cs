@@ -357,7 +357,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
         /// example, "Admin (Line 2)" becomes the new text followed by " (Line 2)".
         /// </summary>
         public override void UpdateLanguage() {
-            DTableViewModelA.UpdateLanguage();
+            DTableViewModelA?.UpdateLanguage();
             string tempTabName = LangResources.LangResources.Tab_PalAdminContainer;
             if (DisplayName.Contains('(')) {
                 tempTabName += " " + this.DisplayName.Substring(
