@@ -539,8 +539,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         public override void UpdateLanguage()
         {
-            DTableViewModel.UpdateLanguage();
-            ViewModelCollection.UpdateLanguage();
+            DTableViewModel?.UpdateLanguage();
+            ViewModelCollection?.UpdateLanguage();
             string name = LangResources.LangResources.Tab_ResamplingParametersContainer;
             // A trailing part that starts at the first "(" is kept after the translated title, for
             // example "Title (Line 1)" becomes the new title plus " (Line 1)".
