@@ -437,8 +437,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         #region Language
         public override void UpdateLanguage()
         {
-            DTableViewModel.UpdateLanguage();
-            ViewModelCollection.UpdateLanguage();
+            DTableViewModel?.UpdateLanguage();
+            ViewModelCollection?.UpdateLanguage();
 
             string DName = LangResources.LangResources.Tab_ClavisIndexContainer;
             if (DisplayName.Contains('('))
