@@ -1280,7 +1280,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         public override void UpdateLanguage()
         {
-            ViewModelCollection.UpdateLanguage();
+            ViewModelCollection?.UpdateLanguage();
 
             string tabname = LangResources.LangResources.Tab_SingleValueStatisticsContainer;
             // Any suffix starting at the first '(' is kept, so a tab "Stats (2)" becomes the
