@@ -1275,7 +1275,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         public override void UpdateLanguage()
         {
-            ViewModelCollection.UpdateLanguage();
+            ViewModelCollection?.UpdateLanguage();
 
             string displayName = LangResources.LangResources.Tab_RejectMessagesContainer;
             // The title for test repetitions is recognised only while it is still in the current
