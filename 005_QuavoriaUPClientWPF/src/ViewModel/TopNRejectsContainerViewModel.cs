@@ -1094,7 +1094,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         public override void UpdateLanguage()
         {
-            ViewModelCollection.UpdateLanguage();
+            ViewModelCollection?.UpdateLanguage();
             UpdateEnumValues();
 
             string displayName = LangResources.LangResources.Tab_TopNRejectsContainer;
