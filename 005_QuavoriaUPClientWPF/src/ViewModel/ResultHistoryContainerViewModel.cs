@@ -869,7 +869,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         public override void UpdateLanguage()
         {
-            ViewModelCollection.UpdateLanguage();
+            ViewModelCollection?.UpdateLanguage();
             string displayName = Quavoria.UP.Client.WPF.LangResources.LangResources.Tab_ResultHistoryContainer;
             // Keeps a trailing "(…)" suffix across a language change. For "Verlauf (L1)" it
             // becomes the new title + " (L1)".
