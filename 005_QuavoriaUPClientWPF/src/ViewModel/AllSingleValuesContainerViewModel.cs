@@ -445,7 +445,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         public override void UpdateLanguage()
         {
-            ViewModelCollection.UpdateLanguage();
+            ViewModelCollection?.UpdateLanguage();
             var modelType = LangResources.LangResources.Tab_AllSingleValuesContainer;
             // Keeps any "(...)" suffix of the tab name, e.g. "Alle Werte (2)" with a new title
             // "All values" becomes "All values (2)".
