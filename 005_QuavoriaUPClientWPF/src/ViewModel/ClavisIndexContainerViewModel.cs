@@ -463,6 +463,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         protected void OnDistinctColumnsUpdated(object tag)
         {
+            if (ViewModelCollection == null || DTableViewModel == null)
+                return;
+
             UpdateIsEnabledProperty = true;
 
             foreach (var viewModel in ViewModelCollection.ThematicViewModels)
