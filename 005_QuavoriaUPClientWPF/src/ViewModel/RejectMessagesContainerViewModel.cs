@@ -1640,11 +1640,12 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         {
             // Blocking on .Result is acceptable here because this runs on the BackgroundWorker
             // thread and not on the UI thread.
+            var targetViewModel = SelectedViewModel;
             var data = LoadData().Result.GetValue(false);
             // The DataTable mode fills only Data; AdditionalInfo is set only in the DataSet mode.
             if (!IsWebPalReport)
             {
-                SelectedViewModel.Data = WebPalFunctions.GetRejectMessages(data as DataTable, 0);
+                targetViewModel.Data = WebPalFunctions.GetRejectMessages(data as DataTable, 0);
             }
             else
             {
@@ -1653,8 +1654,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 // In the DataSet mode, table 0 holds the reject records and table 1 holds the
                 // additional info. dataTable keeps a reference to table 0.
                 dataTable = dataSet.Tables[0];
-                SelectedViewModel.Data = WebPalFunctions.GetRejectMessages(dataSet.Tables[0], 0);
-                SelectedViewModel.AdditionalInfo = WebPalFunctions.GetAdditionalInfo(dataSet.Tables[1], SelectedLine);
+                targetViewModel.Data = WebPalFunctions.GetRejectMessages(dataSet.Tables[0], 0);
+                targetViewModel.AdditionalInfo = WebPalFunctions.GetAdditionalInfo(dataSet.Tables[1], SelectedLine);
             }
         }
 
