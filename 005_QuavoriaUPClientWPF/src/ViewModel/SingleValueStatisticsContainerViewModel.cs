@@ -1666,21 +1666,22 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         {
             // The query is always sent, but when IsWebPalReport is off LoadData leaves the result
             // empty, and no Data is filled below.
+            var targetViewModel = SelectedViewModel;
             object commandResult = LoadData().Result.GetValue(false);
 
             if (IsWebPalReport)
             {
-                if (SelectedViewModel.StatisticsType == SingleValueStatistics.Boxplot)
+                if (targetViewModel.StatisticsType == SingleValueStatistics.Boxplot)
                 {
-                    (SelectedViewModel as SingleValueStatisticsBoxplotViewModel).Data = WebPalFunctions.GetSingleValueTimeSeriesBoxplot(commandResult as DataTable, (ISingleValueStatisticsBoxplot)SelectedViewModel.ThematicModel);
+                    (targetViewModel as SingleValueStatisticsBoxplotViewModel).Data = WebPalFunctions.GetSingleValueTimeSeriesBoxplot(commandResult as DataTable, (ISingleValueStatisticsBoxplot)targetViewModel.ThematicModel);
                 }
-                else if (SelectedViewModel.StatisticsType == SingleValueStatistics.TimeSeries)
+                else if (targetViewModel.StatisticsType == SingleValueStatistics.TimeSeries)
                 {
-                    (SelectedViewModel as SingleValueStatisticsTimeSeriesViewModel).Data = WebPalFunctions.GetSingleValueTimeSeries(commandResult as DataSet, (ISingleValueStatisticsTimeSeries)SelectedViewModel.ThematicModel);
+                    (targetViewModel as SingleValueStatisticsTimeSeriesViewModel).Data = WebPalFunctions.GetSingleValueTimeSeries(commandResult as DataSet, (ISingleValueStatisticsTimeSeries)targetViewModel.ThematicModel);
                 }
-                else if (SelectedViewModel.StatisticsType == SingleValueStatistics.Table)
+                else if (targetViewModel.StatisticsType == SingleValueStatistics.Table)
                 {
-                    (SelectedViewModel as SingleValueStatisticsTableViewModel).Data = WebPalFunctions.GetSingleValueTimeSeriesTable(commandResult as DataSet, (ISingleValueStatisticsTable)SelectedViewModel.ThematicModel);
+                    (targetViewModel as SingleValueStatisticsTableViewModel).Data = WebPalFunctions.GetSingleValueTimeSeriesTable(commandResult as DataSet, (ISingleValueStatisticsTable)targetViewModel.ThematicModel);
                 }
             }
         }
