@@ -1198,6 +1198,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
         /// </summary>
         private void LoadFromDatabaseBGW()
         {
+            var targetViewModel = SelectedViewModel;
             object dataSet =
                 LoadData()
                     .Result
@@ -1209,7 +1210,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
             if (IsWebPalReport is false)
             {
                 DataTable dataTable = dataSet as DataTable;
-                SelectedViewModel.Data = WebPalFunctions.GetRejectsByShift(dataTable);
+                targetViewModel.Data = WebPalFunctions.GetRejectsByShift(dataTable);
             }
             else
             {
@@ -1217,9 +1218,9 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
                 // table 1 is the test count overview. In Raw mode ResultCount is not touched and
                 // keeps its previous value.
                 DataSet result = dataSet as DataSet;
-                SelectedViewModel.Data =
+                targetViewModel.Data =
                     WebPalFunctions.GetRejectsByShift(result.Tables[0]);
-                SelectedViewModel.ResultCount =
+                targetViewModel.ResultCount =
                     WebPalFunctions.GetTestCountOverview(result.Tables[1]);
             }
         }
