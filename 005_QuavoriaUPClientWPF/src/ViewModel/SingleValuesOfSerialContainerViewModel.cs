@@ -636,6 +636,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         {
             // Runs on the worker thread, so blocking on the task with .Result does not freeze the
             // UI.
+            var targetViewModel = SelectedViewModel;
             object result = LoadData().Result.GetValue();
             // In non-WebPal mode the loaded result is discarded, and LoadDynamicReport later has
             // nothing to show.
@@ -643,7 +644,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             {
                 // When the result is not a DataTable, data is null and is passed on as such.
                 var data = result as DataTable;
-                SelectedViewModel.Data = WebPalFunctions.GetSingleValuesOfSerial(data);
+                targetViewModel.Data = WebPalFunctions.GetSingleValuesOfSerial(data);
             }
         }
         private void InitializeThematicViewModelBGW(DoWorkEventArgs e)
