@@ -1342,6 +1342,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             // Runs on the worker thread, so blocking on .Result cannot deadlock the UI dispatcher.
             // In report mode the data is stored on SelectedViewModel here and e.Result stays null;
             // only table mode hands a DataTable back through e.Result.
+            var targetViewModel = SelectedViewModel;
             object result = LoadData().Result.GetValue(false);
 
             if (IsWebPalReport == true)
@@ -1350,12 +1351,12 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
                 if (tmpDataSet.Tables.Contains("TopNRejects"))
                 {
-                    SelectedViewModel.Data = WebPalFunctions.GetTopNRejects(tmpDataSet.Tables["TopNRejects"], SelectedViewModel.RejectsLabel);
+                    targetViewModel.Data = WebPalFunctions.GetTopNRejects(tmpDataSet.Tables["TopNRejects"], targetViewModel.RejectsLabel);
                 }
 
                 if (tmpDataSet.Tables.Contains("TestCountOverview"))
                 {
-                    SelectedViewModel.ResultCount = WebPalFunctions.GetTestCountOverview(tmpDataSet.Tables["TestCountOverview"]);
+                    targetViewModel.ResultCount = WebPalFunctions.GetTestCountOverview(tmpDataSet.Tables["TestCountOverview"]);
                 }
             }
             else
