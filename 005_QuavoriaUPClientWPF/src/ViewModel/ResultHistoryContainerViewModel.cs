@@ -1122,6 +1122,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         private void LoadFromDatabaseBGW()
         {
+            var targetViewModel = SelectedViewModel;
             var task2 = LoadData();
             // Blocks the background thread until the query finishes, so the completed handler
             // always sees the loaded data; this must only run inside DoWork, never on the UI
@@ -1132,13 +1133,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             if (IsWebPalReport)
             {
-                if (SelectedViewModel.HistoryType == ResultHistoryType.ResultHistoryCount)
+                if (targetViewModel.HistoryType == ResultHistoryType.ResultHistoryCount)
                 {
-                    (SelectedViewModel as ResultHistoryCountViewModel).Data = WebPalFunctions.GetResultHistoryCount(data as System.Data.DataSet, (IResultHistory)SelectedViewModel.ThematicModel);
+                    (targetViewModel as ResultHistoryCountViewModel).Data = WebPalFunctions.GetResultHistoryCount(data as System.Data.DataSet, (IResultHistory)targetViewModel.ThematicModel);
                 }
-                else if (SelectedViewModel.HistoryType == ResultHistoryType.ResultHistoryRejects)
+                else if (targetViewModel.HistoryType == ResultHistoryType.ResultHistoryRejects)
                 {
-                    (SelectedViewModel as ResultHistoryRejectsViewModel).Data = WebPalFunctions.GetResultHistoryRejects(data as System.Data.DataTable, (IResultHistoryRejects)(SelectedViewModel.ThematicModel));
+                    (targetViewModel as ResultHistoryRejectsViewModel).Data = WebPalFunctions.GetResultHistoryRejects(data as System.Data.DataTable, (IResultHistoryRejects)(targetViewModel.ThematicModel));
                 }
             }
         }
