@@ -567,6 +567,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         {
             // DoWork runs on a worker thread, so the async load is blocked on with Result; an
             // exception from the call surfaces here and reaches RunWorkerCompleted as e.Error.
+            var targetViewModel = SelectedViewModel;
             CmdDelReturn task = LoadData().Result;
             var returnObject = task.GetValue(false);
             // With the DataTable path nothing is stored on the selection, which matches
@@ -576,8 +577,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 var dataset = returnObject as DataSet;
                 // The WebPal result is read by position: table 0 holds the single values and table
                 // 1 the reject messages, so the set must carry at least two tables.
-                SelectedViewModel.Data = WebPalFunctions.GetAllSingleValues(dataset.Tables[0]);
-                SelectedViewModel.RejectMessages = WebPalFunctions.GetRejectMessages(dataset.Tables[1], SelectedViewModel.PkIdent);
+                targetViewModel.Data = WebPalFunctions.GetAllSingleValues(dataset.Tables[0]);
+                targetViewModel.RejectMessages = WebPalFunctions.GetRejectMessages(dataset.Tables[1], targetViewModel.PkIdent);
             }
         }
 
