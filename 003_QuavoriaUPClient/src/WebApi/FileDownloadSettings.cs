@@ -37,6 +37,7 @@ namespace Quavoria.UP.Client.WebApi
             if (string.IsNullOrEmpty(DownloadLocation)) DownloadLocation = filePath;
             if (string.IsNullOrEmpty(DownloadedArchiveLocation)) DownloadedArchiveLocation = filePath;
             if (string.IsNullOrEmpty(DownloadedWavLocation)) DownloadedWavLocation = filePath;
+            if (AverageArchives == null) AverageArchives = new AverageArchiveCollection();
             if (AverageArchives.Archives.Count == 0)
             {
                 AverageArchives.Archives.Add(new AverageArchive("<5>", 10, false, 30));
