@@ -86,7 +86,7 @@ namespace Quavoria.UP.Custodian.Tests
         public async Task WindowsMiddleware_TakesTheGroupsHeaderOnlyForAnAuthenticatedUser()
         {
             var withGroups = new DefaultHttpContext();
-            withGroups.User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, @"PLANT\carol") }, "Negotiate"));
+            withGroups.User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, @"PLANT\carol"), new Claim(ClaimTypes.Role, "Viewers"), new Claim(ClaimTypes.Role, "Editors") }, "Negotiate"));
             withGroups.Request.Headers["Groups"] = "Viewers,Editors";
             var anonymous = new DefaultHttpContext();
             anonymous.Request.Headers["Groups"] = "Admins";
