@@ -45,6 +45,18 @@ namespace Quavoria.UP.Custodian.Tests
         }
 
         [Fact]
+        public async Task KeyMiddleware_AttachesTheUserOfTheTokenMadeForARequestAndSentAsBearer()
+        {
+            var request = new Quavoria.UP.Custodian.Models.AuthenticateRequest { User = new PermissionUser("alice", new List<string> { "Viewers" }) };
+            string token = (await new JWTAuthenticatedByKey().GetAuthentication(request)).JwtToken;
+
+            var user = await RunKeyMiddleware("Authorization", "Bearer " + token);
+
+            Assert.Equal("alice", user.Name);
+            Assert.Equal(new List<string> { "Viewers" }, user.DomainGroups);
+        }
+
+        [Fact]
         public async Task KeyMiddleware_AttachesNoUserForATokenOfAnotherKeyOrGarbage()
         {
             var handler = new JwtSecurityTokenHandler();
@@ -99,6 +111,18 @@ namespace Quavoria.UP.Custodian.Tests
             Assert.Equal(@"PLANT\carol", user.Name);
             Assert.Equal(new List<string> { "Viewers", "Editors" }, user.DomainGroups);
             Assert.False(anonymous.Items.ContainsKey("User"));
+        }
+
+        [Fact]
+        public async Task WindowsMiddleware_KeepsOnlyTheHeaderGroupsTheUserHolds()
+        {
+            var context = new DefaultHttpContext();
+            context.User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, @"PLANT\dave"), new Claim(ClaimTypes.Role, "Viewers") }, "Negotiate"));
+            context.Request.Headers["Groups"] = "Viewers,Editors";
+
+            await new WindowsAuthenticationMiddleware(Next, NullLogger<WindowsAuthenticationMiddleware>.Instance).Invoke(context);
+
+            Assert.Equal(new List<string> { "Viewers" }, ((PermissionUser)context.Items["User"]).DomainGroups);
         }
 
         [Fact]
