@@ -17,6 +17,7 @@ using System.Data;
 using System.IO;
 using System.Net;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -184,6 +185,15 @@ namespace WebApiServer.Tests
             Assert.Equal(File.ReadAllBytes(logo), File.ReadAllBytes((string)download.GetValue()));
         }
 
+        // Hands out a token the server's key did not sign; refreshing does not change it.
+        private class InvalidTokenManager : IAuthenticationManager
+        {
+            public IUser User { get; set; }
+            public CookieContainer Cookies { get; } = new CookieContainer();
+            public Task<AuthenticationResponse> GetAuthentication(AuthenticateRequest request = null) => Task.FromResult(new AuthenticationResponse { JwtToken = "not a token" });
+            public Task<bool> RefreshAuthentication() => Task.FromResult(true);
+        }
+
         [Fact]
         public async Task ExpiredToken_IsRefreshedAndTheUploadSentAgain()
         {
@@ -213,8 +223,7 @@ namespace WebApiServer.Tests
         public async Task RequestWithoutAValidToken_GetsNoUserAndIsRefused()
         {
             var ws = Workspace(Engineer, "Engineers");
-            // JWTAuthenticatedByKey makes an unsigned token for an explicit request, and keeps it.
-            await ws.AuthenticationManager.GetAuthentication(new AuthenticateRequest { User = new PermissionUser(Engineer) });
+            ws.AuthenticationManager = new InvalidTokenManager { User = ws.AuthenticationManager.User };
 
             var ret = await CommandDelegation.InitialRequest(ws, SerializationType.Xml, typeof(InitialRequestObject));
 
