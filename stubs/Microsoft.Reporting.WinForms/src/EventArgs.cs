@@ -1,5 +1,5 @@
 // Stand-in for the zoom, hyperlink and subreport event types of the ReportViewer package (not
-// served here), as the handlers in the 010 views read them.
+// served here), as the handlers in the Quavoria.UP.Reporting.WPF views read them.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

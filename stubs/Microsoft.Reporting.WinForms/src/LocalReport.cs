@@ -1,5 +1,5 @@
 // Stand-in for Report and LocalReport of the ReportViewer package (not served here), written from
-// the 010 views and ProcessReport: they hold the report definition, data sources and parameters
+// the Quavoria.UP.Reporting.WPF views and ProcessReport: they hold the report definition, data sources and parameters
 // they are given. Nothing processes them, so SubreportProcessing is never raised.
 using System;
 using System.Collections.Generic;

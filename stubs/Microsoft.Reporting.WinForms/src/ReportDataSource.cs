@@ -1,5 +1,5 @@
 // Stand-in for ReportDataSource of the ReportViewer package (not served here): a named data set
-// value, as the 010 views give it to LocalReport.DataSources.
+// value, as the Quavoria.UP.Reporting.WPF views give it to LocalReport.DataSources.
 namespace Microsoft.Reporting.WinForms
 {
     public class ReportDataSource

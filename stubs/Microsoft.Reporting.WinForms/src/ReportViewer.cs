@@ -1,5 +1,5 @@
 // Stand-in for the WinForms ReportViewer control of the ReportViewer package (not served here),
-// written from the 010 views that host it. It holds its LocalReport and zoom; it renders nothing and
+// written from the Quavoria.UP.Reporting.WPF views that host it. It holds its LocalReport and zoom; it renders nothing and
 // has no zoom control, so no user changes the zoom or clicks a link and neither ZoomChange nor
 // Hyperlink is ever raised.
 using System.Windows.Forms;

@@ -1,5 +1,5 @@
 // Stand-in for the product's web API server and its authentication/storage service (the Custodian),
-// which are not in this repository and cannot be had here. It hosts the Custodian middleware of 006
+// which are not in this repository and cannot be had here. It hosts the Custodian middleware of Quavoria.UP.Custodian
 // as the real server would and answers, in the wire format the client reads (XmlTransferObject
 // envelope, 'success' header, 'FileName' header, ResponseStatus names), only what the client calls.
 // Every reply is computed from the request and the files of its data folder (plant model,

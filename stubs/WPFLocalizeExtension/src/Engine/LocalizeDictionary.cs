@@ -1,5 +1,5 @@
 // Stand-in for the WPFLocalizeExtension package (not served here), written from its callers: it has
-// only what they use, LocalizeDictionary.Instance.Culture (004 MainWindowViewModel.SetCulture).
+// only what they use, LocalizeDictionary.Instance.Culture (Quavoria.UP.Client.App MainWindowViewModel.SetCulture).
 using System.ComponentModel;
 using System.Globalization;
 using System.Threading;
