@@ -31,22 +31,22 @@ namespace Quavoria.Project
         /// </summary>
         public static void Display(String text, eType style)
         {
-            string text1;
+            string prefixedText;
             if (style == UiMessage.eType.Info)
             {
                 // Every style except Info gets the "E!>" prefix, Hidden included. The enum
                 // listener receives the text without this prefix.
-                text1 = "I > ";
+                prefixedText = "I > ";
             }
             else
             {
-                text1 = "E!> ";
+                prefixedText = "E!> ";
             }
 
-            text1 = text1 + text;
+            prefixedText = prefixedText + text;
             if (m_messageDelegate != null)
             {
-                m_messageDelegate.Invoke(text1, (int)style);
+                m_messageDelegate.Invoke(prefixedText, (int)style);
             }
             if (m_messageDelegateEnum != null)
             {
