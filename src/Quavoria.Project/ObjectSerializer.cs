@@ -145,8 +145,7 @@ namespace Quavoria.Project
             switch (PersistanceType)
             {
                 case ConnectionStoreGeneral.eConnectionType.Database:
-                    var ret = new PersistObjectXmlToSqlServerDb(ConnectionString).TestDatabaseConnection(ref errorstring);
-                    return ret;
+                    return new PersistObjectXmlToSqlServerDb(ConnectionString).TestDatabaseConnection(ref errorstring);
                 case ConnectionStoreGeneral.eConnectionType.Service:
                     errorstring = "Service Connectiontest not implementet yet.";
                     return false;
