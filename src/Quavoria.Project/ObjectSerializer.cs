@@ -351,7 +351,7 @@ namespace Quavoria.Project
         /// </summary>
         public static T Deserialize(string instanceName, ObjectSerializerContext sc)
         {
-            string x = "";
+            string xDoc = "";
             try
             {
                 string typename = sc.FullTypeName ? typeof(T).FullName : typeof(T).Name;
@@ -361,14 +361,14 @@ namespace Quavoria.Project
                                                         sc.User,
                                                         typename,
                                                         instanceName,
-                                                        ref x))
+                                                        ref xDoc))
                     {
-                        // An empty x means the item was simply not found, which is not shown as an
+                        // An empty xDoc means the item was simply not found, which is not shown as an
                         // error.
-                        if (!String.IsNullOrEmpty(x))
+                        if (!String.IsNullOrEmpty(xDoc))
                         {
                             string message = "PersistanceStore.Load (Database) failed for : " +
-                                $"Application: {sc.Application}, User: {sc.User}, TypeName: {typename}, InstanceName: {instanceName}, Error: " + x;
+                                $"Application: {sc.Application}, User: {sc.User}, TypeName: {typename}, InstanceName: {instanceName}, Error: " + xDoc;
                             UiMessage.Display(message, message, UiMessage.eType.Alarm);
                         }
                         return DefaultInstance(instanceName);
@@ -380,11 +380,11 @@ namespace Quavoria.Project
                                                         sc.User,
                                                         typename,
                                                         instanceName,
-                                                        ref x))
+                                                        ref xDoc))
                     {
-                        if (!String.IsNullOrEmpty(x))
+                        if (!String.IsNullOrEmpty(xDoc))
                         {
-                            string message = "PersistanceStore.Load (Service) failed for : " + $"Application: {sc.Application}, User: {sc.User}, TypeName: {typename}, InstanceName: {instanceName}, Error: " + x;
+                            string message = "PersistanceStore.Load (Service) failed for : " + $"Application: {sc.Application}, User: {sc.User}, TypeName: {typename}, InstanceName: {instanceName}, Error: " + xDoc;
                             UiMessage.Display(message, message, UiMessage.eType.Alarm);
                         }
                         return DefaultInstance(instanceName);
@@ -397,12 +397,12 @@ namespace Quavoria.Project
                         sc.PersistanceType,
                         typename,
                         instanceName,
-                        ref x))
+                        ref xDoc))
                     {
-                        if (!String.IsNullOrEmpty(x))
+                        if (!String.IsNullOrEmpty(xDoc))
                         {
                             string message = "PersistObjectXmlToFile.Load failed for : " +
-                                $"Application: {sc.Application}, User: {sc.User}, TypeName: {typename}, InstanceName: {instanceName}, Error: " + x;
+                                $"Application: {sc.Application}, User: {sc.User}, TypeName: {typename}, InstanceName: {instanceName}, Error: " + xDoc;
                             UiMessage.Display(message, message, UiMessage.eType.Alarm);
                         }
                         return DefaultInstance(instanceName);
@@ -413,7 +413,7 @@ namespace Quavoria.Project
                 if (sc.Format == eSerializationFormat.Json)
                 {
                     // deserialize with Json
-                    T obj = JsonObjectSerializer.DeSerialize<T>(x);
+                    T obj = JsonObjectSerializer.DeSerialize<T>(xDoc);
                     // JSON data that lacks the name gets the requested one, so the returned object
                     // can be stored again.
                     if (obj.InstanceName == null)
@@ -426,7 +426,7 @@ namespace Quavoria.Project
                 {
                     // deserialize with Xml
                     XmlSerializer serializer = new XmlSerializer(typeof(T));
-                    return (T)serializer.Deserialize(new StringReader(ObjectSerializerContext.RemoveCData(x)));
+                    return (T)serializer.Deserialize(new StringReader(ObjectSerializerContext.RemoveCData(xDoc)));
                 }
 
             }
