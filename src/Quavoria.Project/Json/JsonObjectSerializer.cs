@@ -22,10 +22,7 @@ namespace Quavoria.Project.Json
             options.Converters.Add(new JsonStringEnumConverter());
             options.PropertyNamingPolicy = JsonNamingPolicy.CamelCase;
 
-            String s = JsonSerializer.Serialize(so, options);
-
-
-            return s;
+            return JsonSerializer.Serialize(so, options);
         }
 
 
@@ -40,9 +37,7 @@ namespace Quavoria.Project.Json
             options.Converters.Add(new JsonStringEnumConverter());
             options.PropertyNamingPolicy = JsonNamingPolicy.CamelCase;
 
-            var so = JsonSerializer.Deserialize<T>(s, options);
-
-            return so;
+            return JsonSerializer.Deserialize<T>(s, options);
         }
 
 
