@@ -32,9 +32,7 @@ namespace Quavoria.Project
                 return;
             }
             // style is used as an eType index, for example 4 gives "(A*) text".
-            string merger = UiMessage.MessageType(style) + " " + text;
-
-            m_messageQueue.Enqueue(merger);
+            m_messageQueue.Enqueue(UiMessage.MessageType(style) + " " + text);
         }
     }
     public class TimeStampedUiMessage
@@ -78,10 +76,8 @@ namespace Quavoria.Project
                 return;
             }
             // m_id++ is not atomic, so concurrent callers can get duplicate Ids.
-            var so = new TimeStampedUiMessage(m_id++, DateTime.Now,
-                text + (string.IsNullOrWhiteSpace(detailedMessage) ? "" : "\n <" + detailedMessage + ">"), style);
-
-            m_messageQueue.Enqueue(so);
+            m_messageQueue.Enqueue(new TimeStampedUiMessage(m_id++, DateTime.Now,
+                text + (string.IsNullOrWhiteSpace(detailedMessage) ? "" : "\n <" + detailedMessage + ">"), style));
         }
     }
 }
