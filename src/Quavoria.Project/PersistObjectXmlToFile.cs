@@ -209,14 +209,14 @@ namespace Quavoria.Project
             try
             {
                 StorageNodeHelper sNodeHelper = new StorageNodeHelper(application, user, storageClass, instance, m_xDocument);
-                var bv = sNodeHelper.Load();
-                if (bv == null)
+                var storedElement = sNodeHelper.Load();
+                if (storedElement == null)
                 {
                     // There is no stored value
                     return false;
                 }
                 // Returns the stored element as XML text, including its own tag.
-                xdoc = bv.ToString();
+                xdoc = storedElement.ToString();
                 return true;
             }
             catch
