@@ -91,8 +91,7 @@ namespace Quavoria.Project
             }
             catch (Exception ex)
             {
-                string message = ex.ToString();
-                xdoc = message;
+                xdoc = ex.ToString();
             }
             return ok;
         }
