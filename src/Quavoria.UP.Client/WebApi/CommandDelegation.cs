@@ -26,25 +26,25 @@ namespace Quavoria.UP.Client.WebApi
     {
         public static async Task<CmdDelReturn> Delegate(bool isLocal, ThematicModel thematicModel, CommonAppWorkspace commonAppWorkspace, SerializationType serializationType = SerializationType.Xml, Type returnType = null, bool netFramework = true)
         {
-            var dummyCmdInfo = new CmdDelReturn();
+            var cmdDelReturn = new CmdDelReturn();
             // Base checks run before the token reset so an invalid model or missing DbManager
             // never touches the cancellation service.
-            if (!CheckBaseRequirements(commonAppWorkspace, dummyCmdInfo, thematicModel)) return dummyCmdInfo;
+            if (!CheckBaseRequirements(commonAppWorkspace, cmdDelReturn, thematicModel)) return cmdDelReturn;
 
             // Resets cancellation so a cancel from an earlier command does not abort this one.
             commonAppWorkspace.DbManager.CancellationService.ResetCTS();
 
             if (isLocal)
             {
-                // The local result or error is written into dummyCmdInfo by
+                // The local result or error is written into cmdDelReturn by
                 // CheckLocalRequirements, so its bool result is not needed here.
-                await CheckLocalRequirements(commonAppWorkspace, dummyCmdInfo, thematicModel);
-                return dummyCmdInfo;
+                await CheckLocalRequirements(commonAppWorkspace, cmdDelReturn, thematicModel);
+                return cmdDelReturn;
             }
 
             // Passing true also checks that the selected command is supported by the current web
             // service before sending.
-            if (!CheckWebApiRequirements(commonAppWorkspace, thematicModel, dummyCmdInfo, true)) return dummyCmdInfo;
+            if (!CheckWebApiRequirements(commonAppWorkspace, thematicModel, cmdDelReturn, true)) return cmdDelReturn;
 
             var cmdReturn = await WebApiCommunicator.SendActionRequest(commonAppWorkspace, thematicModel.Line.Name, thematicModel.Name, thematicModel.SelectedCommand, serializationType, returnType, netFramework);
             if (cmdReturn == null)
@@ -89,31 +89,31 @@ namespace Quavoria.UP.Client.WebApi
 
         public static async Task<CmdDelReturn> DownloadArchiveFile(bool isLocal, ThematicModel thematicModel, FileDownloadSettings downloadSettings, CommonAppWorkspace commonAppWorkspace, string pkIdent, string line, bool netFramework = true, IProgress<float> progress = null)
         {
-            var dummyCmdInfo = new CmdDelReturn();
-            if (!CheckBaseRequirements(commonAppWorkspace, dummyCmdInfo, thematicModel)) return dummyCmdInfo;
+            var cmdDelReturn = new CmdDelReturn();
+            if (!CheckBaseRequirements(commonAppWorkspace, cmdDelReturn, thematicModel)) return cmdDelReturn;
 
             commonAppWorkspace.DbManager.CancellationService.ResetCTS();
 
             if (string.IsNullOrEmpty(pkIdent))
             {
-                dummyCmdInfo.SetError(LangResource.CommandDelegation_PkIdentMissing);
-                return dummyCmdInfo;
+                cmdDelReturn.SetError(LangResource.CommandDelegation_PkIdentMissing);
+                return cmdDelReturn;
             }
             // The target folder is checked up front so neither the local nor the web path starts a
             // download without a destination.
             if (string.IsNullOrEmpty(downloadSettings.DownloadedArchiveLocation))
             {
-                dummyCmdInfo.SetError(LangResource.CommandDelegation_DownloadFileLocatioNotDefined);
-                return dummyCmdInfo;
+                cmdDelReturn.SetError(LangResource.CommandDelegation_DownloadFileLocatioNotDefined);
+                return cmdDelReturn;
             }
 
             if (isLocal)
             {
-                var localRequirementCheckOK = await CheckLocalRequirements(commonAppWorkspace, dummyCmdInfo, thematicModel);
-                if (!localRequirementCheckOK) return dummyCmdInfo;
+                var localRequirementCheckOK = await CheckLocalRequirements(commonAppWorkspace, cmdDelReturn, thematicModel);
+                if (!localRequirementCheckOK) return cmdDelReturn;
                 // The local command is expected to return ArchiveDownloadParameters; any other
                 // type counts as an error.
-                var archiveDownloadParameters = dummyCmdInfo.Value as ArchiveDownloadParameters;
+                var archiveDownloadParameters = cmdDelReturn.Value as ArchiveDownloadParameters;
                 if(archiveDownloadParameters != null)
                 {
                     var archiveResult = DownLoadFileTools.DownloadArchive(archiveDownloadParameters, downloadSettings.DownloadedArchiveLocation);
@@ -121,16 +121,16 @@ namespace Quavoria.UP.Client.WebApi
                     // stored value becomes that path.
                     if (string.IsNullOrEmpty(archiveResult))
                     {
-                        dummyCmdInfo.SetError(LangResource.CommandDelegation_ArchiveDownloadFailed + " " + LangResource.General_MessageLogDetails);
+                        cmdDelReturn.SetError(LangResource.CommandDelegation_ArchiveDownloadFailed + " " + LangResource.General_MessageLogDetails);
                     }
-                    else dummyCmdInfo.Value = archiveResult;
+                    else cmdDelReturn.Value = archiveResult;
                 }
-                else dummyCmdInfo.SetError(LangResource.CommandDelegation_ArchiveDownloadWrongObject + LangResource.General_MessageLogDetails);                
+                else cmdDelReturn.SetError(LangResource.CommandDelegation_ArchiveDownloadWrongObject + LangResource.General_MessageLogDetails);                
             }
             else
             {
                 // No compatibility check here, unlike Delegate.
-                if (!CheckWebApiRequirements(commonAppWorkspace, thematicModel, dummyCmdInfo)) return dummyCmdInfo;
+                if (!CheckWebApiRequirements(commonAppWorkspace, thematicModel, cmdDelReturn)) return cmdDelReturn;
                 
                 var cmdReturn = await WebApiCommunicator.SendArchiveDownloadRequest(downloadSettings, commonAppWorkspace, Models.WebApiCommand.DownloadArchive, pkIdent, line, netFramework, progress);
                 if (cmdReturn == null)
@@ -148,33 +148,33 @@ namespace Quavoria.UP.Client.WebApi
                 return cmdReturn;
                 
             }
-            return dummyCmdInfo;
+            return cmdDelReturn;
         }        
 
         public static async Task<CmdDelReturn> DownloadWavFile(FileDownloadSettings downloadSettings, CommonAppWorkspace commonAppWorkspace, string filePath, string line, bool netFramework = true, IProgress<float> progress = null)
         {
-            var dummyCmdInfo = new CmdDelReturn();
+            var cmdDelReturn = new CmdDelReturn();
             // No thematic model exists for WAV downloads, so only DbManager is checked.
-            if (!CheckBaseRequirements(commonAppWorkspace, dummyCmdInfo)) return dummyCmdInfo;
+            if (!CheckBaseRequirements(commonAppWorkspace, cmdDelReturn)) return cmdDelReturn;
 
             commonAppWorkspace.DbManager.CancellationService.ResetCTS();
 
             if (string.IsNullOrEmpty(filePath))
             {
-                dummyCmdInfo.SetError(LangResource.CommandDelegation_FilePathNotDefined);
-                return dummyCmdInfo;
+                cmdDelReturn.SetError(LangResource.CommandDelegation_FilePathNotDefined);
+                return cmdDelReturn;
             }
             if (string.IsNullOrEmpty(downloadSettings.DownloadedWavLocation))
             {
-                dummyCmdInfo.SetError(LangResource.CommandDelegation_DownloadFileLocatioNotDefined);
-                return dummyCmdInfo;
+                cmdDelReturn.SetError(LangResource.CommandDelegation_DownloadFileLocatioNotDefined);
+                return cmdDelReturn;
             }
             // Permission is checked for the line with "*" as the model name, since the request is
             // not tied to a single model.
             if (!commonAppWorkspace.PermissionModel.VerifyWebApiRequest(line, "*", Models.WebApiCommand.DownloadWav, commonAppWorkspace.User.GetUserName(), commonAppWorkspace.User.GetUserGroups()))
             {
-                dummyCmdInfo.SetError(LangResource.CommandDelegation_NotAuthorized);
-                return dummyCmdInfo;
+                cmdDelReturn.SetError(LangResource.CommandDelegation_NotAuthorized);
+                return cmdDelReturn;
             };
             
             var cmdReturn = await WebApiCommunicator.SendWavDownloadRequest(downloadSettings, commonAppWorkspace, line, Models.WebApiCommand.DownloadWav, filePath, netFramework, progress);
@@ -199,12 +199,12 @@ namespace Quavoria.UP.Client.WebApi
         /// </summary>
         public static async Task<CmdDelReturn> UploadCustomerLogo(CommonAppWorkspace commonAppWorkspace, string filePath, bool netFramework = true)
         {
-            var dummyCmdInfo = new CmdDelReturn();            
+            var cmdDelReturn = new CmdDelReturn();            
 
             if (string.IsNullOrEmpty(filePath))
             {
-                dummyCmdInfo.SetError(LangResource.CommandDelegation_FilePathNotDefined);
-                return dummyCmdInfo;
+                cmdDelReturn.SetError(LangResource.CommandDelegation_FilePathNotDefined);
+                return cmdDelReturn;
             }
 
             var cmdReturn  = await WebApiCommunicator.SendCustomerLogoUploadRequest(commonAppWorkspace, typeof(DbInfo), filePath, netFramework);
