@@ -38,10 +38,10 @@ namespace Quavoria.UP.Client.Models
     {
       // The serializer is given the context before the model keeps it, so the model's own copy is
       // set only after loading.
-      LanguageSelectionModel machSettings = ObjectSerializer<LanguageSelectionModel>.Deserialize(instanceName, sc);
-      machSettings.m_objectSerializerContext = sc;
-      machSettings.m_isUnderConstruction = false;
-      return machSettings;
+      LanguageSelectionModel languageSelection = ObjectSerializer<LanguageSelectionModel>.Deserialize(instanceName, sc);
+      languageSelection.m_objectSerializerContext = sc;
+      languageSelection.m_isUnderConstruction = false;
+      return languageSelection;
     }
 
     public void SerializeToXml(ref string xml)
