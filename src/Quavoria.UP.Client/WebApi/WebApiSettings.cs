@@ -36,12 +36,12 @@ namespace Quavoria.UP.Client.WebApi
 
     public static WebApiSettings Create(string instanceName, ObjectSerializerContext sc)
     {
-      WebApiSettings machSettings = ObjectSerializer<WebApiSettings>.Deserialize(instanceName, sc);
+      WebApiSettings settings = ObjectSerializer<WebApiSettings>.Deserialize(instanceName, sc);
       // Deserialized objects skip Initialize, so TestResult is reset here.
-      machSettings.Initialize();
-      machSettings.m_objectSerializerContext = sc;
-      machSettings.m_isUnderConstruction = false;
-      return machSettings;
+      settings.Initialize();
+      settings.m_objectSerializerContext = sc;
+      settings.m_isUnderConstruction = false;
+      return settings;
     }
 
     public void Serialize()
