@@ -94,8 +94,7 @@ namespace Quavoria.UP.Mvvm.WPF.ViewModel
 
             if (propertyChanged != null)
             {
-                var e = new PropertyChangedEventArgs(propertyName);
-                propertyChanged(this, e);
+                propertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 
