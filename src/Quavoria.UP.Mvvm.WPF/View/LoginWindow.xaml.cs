@@ -23,8 +23,7 @@ namespace Quavoria.UP.Mvvm.WPF.View
             InitializeComponent();
 
             this.txbMsg.Text = msg;
-            LoginObject lo = new LoginObject(pw);
-            this.txbPw.DataContext = lo;
+            this.txbPw.DataContext = new LoginObject(pw);
         }
 
         private void btnOk_Click(object sender, RoutedEventArgs e)
