@@ -69,9 +69,9 @@ namespace Quavoria.UP.Custodian.Services
                 return new AuthenticationResponse();
             }
 
-            var tokenHandler2 = new JwtSecurityTokenHandler();
+            var requestTokenHandler = new JwtSecurityTokenHandler();
 
-            var tokenDescriptor2 = new SecurityTokenDescriptor
+            var requestTokenDescriptor = new SecurityTokenDescriptor
             {
                 Subject = new ClaimsIdentity(new Claim[]
                 {
@@ -83,12 +83,12 @@ namespace Quavoria.UP.Custodian.Services
                 SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(System.Text.Encoding.ASCII.GetBytes("REPLACE_WITH_SIGNING_KEY_OF_32_BYTES")), SecurityAlgorithms.HmacSha256)
 
             };
-            var toHttpToken2 = tokenHandler2.CreateToken(tokenDescriptor2);
-            var jwtToken2 = tokenHandler2.WriteToken(toHttpToken2);
+            var requestToHttpToken = requestTokenHandler.CreateToken(requestTokenDescriptor);
+            var requestJwtToken = requestTokenHandler.WriteToken(requestToHttpToken);
 
             _authenticationResponse = new AuthenticationResponse()
             {
-                JwtToken = jwtToken2
+                JwtToken = requestJwtToken
             };
 
             return _authenticationResponse;
