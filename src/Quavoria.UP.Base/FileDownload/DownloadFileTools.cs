@@ -138,7 +138,7 @@ namespace Quavoria.UP.Base.FileDownload
             if (residue > 0)
             {
                 fs.Read(bytes, 0, residue);
-                rs.Write(bytes, 0, (int)residue);
+                rs.Write(bytes, 0, residue);
             }
 
             fs.Close();
@@ -170,7 +170,7 @@ namespace Quavoria.UP.Base.FileDownload
             if (residue > 0)
             {
                 fs.Read(bytes, 0, residue);
-                rs.Write(bytes, 0, (int)residue);
+                rs.Write(bytes, 0, residue);
             }
 
             fs.Close();
