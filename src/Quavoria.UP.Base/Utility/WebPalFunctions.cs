@@ -472,29 +472,29 @@ namespace Quavoria.UP.Base.Utility
 
             foreach (DataRow row in dataTable.Rows)
             {
-                string ss = "";
-                long LongOffset = 0;
-                int pk = 0;
+                string filePath = "";
+                long offset = 0;
+                int pkIdent = 0;
 
-                string bTyp = "";
-                string TestBench = "";
+                string baseType = "";
+                string testBench = "";
 
-                string sns = "";
+                string serial = "";
 
-                if (row["Serial"] != DBNull.Value) { sns = row["Serial"].ToString(); };
-                if (row["BaseType"] != System.DBNull.Value) { bTyp = row["BaseType"].ToString(); }
-                if (row["TestBench"] != System.DBNull.Value) { TestBench = row["TestBench"].ToString(); }
-                if (row["FilePath"] != DBNull.Value) { ss = row["FilePath"].ToString(); }
-                if (row["FileOffset"] != DBNull.Value) { LongOffset = Convert.ToInt64(row["FileOffset"]); }
-                if (row["PkIdent"] != DBNull.Value) { pk = Convert.ToInt32(row["PkIdent"]); }
+                if (row["Serial"] != DBNull.Value) { serial = row["Serial"].ToString(); };
+                if (row["BaseType"] != System.DBNull.Value) { baseType = row["BaseType"].ToString(); }
+                if (row["TestBench"] != System.DBNull.Value) { testBench = row["TestBench"].ToString(); }
+                if (row["FilePath"] != DBNull.Value) { filePath = row["FilePath"].ToString(); }
+                if (row["FileOffset"] != DBNull.Value) { offset = Convert.ToInt64(row["FileOffset"]); }
+                if (row["PkIdent"] != DBNull.Value) { pkIdent = Convert.ToInt32(row["PkIdent"]); }
 
                 FileDownload.ArchiveFileInfo archiveFileInfo = new FileDownload.ArchiveFileInfo(
-                    pk, 
-                    LongOffset, 
-                    ss, 
-                    bTyp, 
-                    TestBench, 
-                    sns);
+                    pkIdent, 
+                    offset, 
+                    filePath, 
+                    baseType, 
+                    testBench, 
+                    serial);
 
                 infos.Add(archiveFileInfo);
             }
