@@ -347,9 +347,9 @@ namespace Quavoria.UP.Base.Utility
             if (dataTable.Columns.Contains("Result"))
             {
                 int all = 0;
-                int smin = 0;
-                int warnings = 0;
                 int ok = 0;
+                int warnings = 0;
+                int nok = 0;
                 foreach (DataRow row in dataTable.Rows)
                 {
                     string category = "";
@@ -362,21 +362,18 @@ namespace Quavoria.UP.Base.Utility
                         case "All":
                             all = result;
                             break;
-                        // The "Ok" count goes into smin and the "Nok" count into ok. They are
-                        // passed to the record in that order, so the constructor's argument order
-                        // decides their meaning.
                         case "Ok":
-                            smin = result;
+                            ok = result;
                             break;
                         case "Warnings":
                             warnings = result;
                             break;
                         case "Nok":
-                            ok = result;
+                            nok = result;
                             break;
                     }
                 }
-                ResultCountOverviewOds_Record record = new ResultCountOverviewOds_Record("RepOverall", smin, warnings, ok, all, 0);
+                ResultCountOverviewOds_Record record = new ResultCountOverviewOds_Record("RepOverall", ok, warnings, nok, all, 0);
                 records.Add(record);
             }
             else if (dataTable.Columns.Contains("Warnings"))
