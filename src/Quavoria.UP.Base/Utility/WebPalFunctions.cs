@@ -1220,11 +1220,11 @@ namespace Quavoria.UP.Base.Utility
             if (item.Name.Contains("(") && item.Name.Contains(")"))
             {
                 int start = item.Name.IndexOf("(");
-                int end = item.Name.IndexOf(")") - start;
+                int distance = item.Name.IndexOf(")") - start;
 
-                // end is the distance from "(" to ")", so end - 1 is the length of the text
+                // distance counts from "(" to ")", so distance - 1 is the length of the text
                 // between them.
-                string timeframe = item.Name.Substring(start + 1, end - 1);
+                string timeframe = item.Name.Substring(start + 1, distance - 1);
 
                 if (timeframe.Contains("-"))
                 {
@@ -1233,12 +1233,12 @@ namespace Quavoria.UP.Base.Utility
                     if (parts.Length == 2)
                     {
                         TimeSpan begin;
-                        TimeSpan end2;
+                        TimeSpan end;
 
                         bool begParsed = TimeSpan.TryParse(parts[0], out begin);
-                        bool end2Parsed = TimeSpan.TryParse(parts[1], out end2);
+                        bool endParsed = TimeSpan.TryParse(parts[1], out end);
 
-                        if (begParsed && end2Parsed && begin > end2)
+                        if (begParsed && endParsed && begin > end)
                         {
                             return true;
                         }
