@@ -1321,7 +1321,7 @@ namespace Quavoria.UP.Base.Utility
                         {
                             // Values come back in bench-name order, because the inner SortedList
                             // orders by key, not by row order.
-                            int diff = Convert.ToInt32(columns[key].Values[i - 1]);
+                            int diff = columns[key].Values[i - 1];
 
                             // The three checks run in order, and each later match overwrites the
                             // label. For a diff inside overlapping ranges, Red beats Orange and
