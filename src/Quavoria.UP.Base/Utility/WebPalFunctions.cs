@@ -1003,8 +1003,7 @@ namespace Quavoria.UP.Base.Utility
             if (isbasetype) { name += "BaseType"; }
             else { name += "Type"; }
 
-            string bt = Util.GetLocalizedString(name);
-            reportParameters.Add("BaseTypeOrType", bt);
+            reportParameters.Add("BaseTypeOrType", Util.GetLocalizedString(name));
             
             return reportParameters;
         }
