@@ -24,8 +24,7 @@ namespace Quavoria.UP.Base.Utility
             foreach (Principal p in groups.OfType<GroupPrincipal>())
             {
                 // make sure to add only group principals
-                string name = p.Name;
-                names.Add(name);
+                names.Add(p.Name);
             }
             return names;
         }
