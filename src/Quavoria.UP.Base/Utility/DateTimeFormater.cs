@@ -44,8 +44,7 @@ namespace Quavoria.UP.Base.Utility
         /// </summary>
         public static DateTime Parse(string timeString)
         {
-            DateTime time = DateTime.Parse(timeString, CultureInfo.CreateSpecificCulture(System.Threading.Thread.CurrentThread.CurrentUICulture.ToString()));
-            return time;
+            return DateTime.Parse(timeString, CultureInfo.CreateSpecificCulture(System.Threading.Thread.CurrentThread.CurrentUICulture.ToString()));
         }
     }
 }
