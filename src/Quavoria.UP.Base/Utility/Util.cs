@@ -108,9 +108,7 @@ namespace Quavoria.UP.Base.Utility
             // inside the brackets each one is then matched literally and replaced by a space.
             string specialChars = System.Text.RegularExpressions.Regex.Escape(@"@&'()<>#*'\,|^?/:");
             string regex = "[" + specialChars + "]";
-            string newString = System.Text.RegularExpressions.Regex.Replace(text, regex, " ");
-
-            return newString;
+            return System.Text.RegularExpressions.Regex.Replace(text, regex, " ");
         }
 
         /// <summary>
