@@ -1,4 +1,4 @@
-using Odf = Quavoria.UP.Base.Models.FilterDocOds_Record;
+using Quavoria.UP.Base.Models;
 using System.Collections.Generic;
 
 namespace Quavoria.UP.Base.Interfaces
@@ -8,6 +8,6 @@ namespace Quavoria.UP.Base.Interfaces
     /// </summary>
     public interface IGetFilterDocOds
     {
-        public List<Odf> GetFilterDocOds();
+        public List<FilterDocOds_Record> GetFilterDocOds();
     }
 }

@@ -1,4 +1,4 @@
-using Rhp = Quavoria.UP.Base.Models.ResultDatabase.ResultHistoryParameters;
+using Quavoria.UP.Base.Models.ResultDatabase;
 
 namespace Quavoria.UP.Base.Interfaces
 {
@@ -9,7 +9,7 @@ namespace Quavoria.UP.Base.Interfaces
     {
         #region Public Methods
 
-        public Rhp GetParameters();
+        public ResultHistoryParameters GetParameters();
 
         #endregion
     }

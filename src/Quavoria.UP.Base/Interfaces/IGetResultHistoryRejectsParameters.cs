@@ -1,4 +1,4 @@
-using Rhr = Quavoria.UP.Base.Models.ResultDatabase.ResultHistoryRejectsParameters;
+using Quavoria.UP.Base.Models.ResultDatabase;
 
 namespace Quavoria.UP.Base.Interfaces
 {
@@ -7,6 +7,6 @@ namespace Quavoria.UP.Base.Interfaces
     /// </summary>
     public interface IGetResultHistoryRejectsParameters
     {
-        public Rhr GetRejectsParameters();
+        public ResultHistoryRejectsParameters GetRejectsParameters();
     }
 }

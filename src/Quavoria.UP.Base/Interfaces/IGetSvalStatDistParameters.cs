@@ -1,4 +1,4 @@
-using Ssp = Quavoria.UP.Base.Models.ResultDatabase.SvalStatDistParameters;
+using Quavoria.UP.Base.Models.ResultDatabase;
 
 namespace Quavoria.UP.Base.Interfaces
 {
@@ -7,6 +7,6 @@ namespace Quavoria.UP.Base.Interfaces
     /// </summary>
     public interface IGetSvalStatDistParameters
     {
-        public Ssp GetSvalStatDistParameters();
+        public SvalStatDistParameters GetSvalStatDistParameters();
     }
 }

@@ -1,4 +1,4 @@
-using Ssp = Quavoria.UP.Base.Models.ResultDatabase.SvalStatParameters;
+using Quavoria.UP.Base.Models.ResultDatabase;
 
 namespace Quavoria.UP.Base.Interfaces
 {
@@ -8,7 +8,7 @@ namespace Quavoria.UP.Base.Interfaces
     public interface IGetSvalStatParameters
     {
         #region Public Methods
-        public Ssp GetSvalStatParameters();
+        public SvalStatParameters GetSvalStatParameters();
         #endregion
     }
 }

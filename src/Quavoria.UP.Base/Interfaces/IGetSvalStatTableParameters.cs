@@ -1,4 +1,4 @@
-using Sstp = Quavoria.UP.Base.Models.ResultDatabase.SvalStatTableParameters;
+using Quavoria.UP.Base.Models.ResultDatabase;
 
 namespace Quavoria.UP.Base.Interfaces
 {
@@ -7,6 +7,6 @@ namespace Quavoria.UP.Base.Interfaces
     /// </summary>
     public interface IGetSvalStatTableParameters
     {
-        public Sstp GetSvalStatTableParameters();
+        public SvalStatTableParameters GetSvalStatTableParameters();
     }
 }

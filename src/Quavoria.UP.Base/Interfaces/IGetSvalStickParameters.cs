@@ -1,4 +1,4 @@
-using Sp = Quavoria.UP.Base.Models.ResultDatabase.SvalStatStickParameters;
+using Quavoria.UP.Base.Models.ResultDatabase;
 
 namespace Quavoria.UP.Base.Interfaces
 {
@@ -9,7 +9,7 @@ namespace Quavoria.UP.Base.Interfaces
     {
         #region Public Methods
 
-        public Sp GetSvalStickParameters();
+        public SvalStatStickParameters GetSvalStickParameters();
 
         #endregion
     }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Kvo = Quavoria.UP.Base.Models.KeyValueObject;
+using Quavoria.UP.Base.Models;
 
 namespace Quavoria.UP.Base.Interfaces
 {
@@ -10,7 +10,7 @@ namespace Quavoria.UP.Base.Interfaces
     {
         #region Public Properties
 
-        List<Kvo> Lines { get; set; }
+        List<KeyValueObject> Lines { get; set; }
 
         #endregion
     }

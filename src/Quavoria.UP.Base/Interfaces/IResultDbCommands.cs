@@ -5,7 +5,6 @@ using Quavoria.UP.Base.Models.ResultDatabase;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Qdv = Quavoria.UP.Base.Models.FMLine;
 using Sty = System.Type;
 
 namespace Quavoria.UP.Base.Interfaces
@@ -47,7 +46,7 @@ namespace Quavoria.UP.Base.Interfaces
         /// <summary>
         /// Unlike GetAdditionalInfo, this variant also needs the line to query.
         /// </summary>
-        List<AdditionalInfoOds_Record> GetAdditionalInfoDO(IDbManager dbManager, IRejectMessages rejectMessagesModel, Qdv line);
+        List<AdditionalInfoOds_Record> GetAdditionalInfoDO(IDbManager dbManager, IRejectMessages rejectMessagesModel, FMLine line);
 
         /// <summary>
         /// Returns the ids of the latest averages for the given key, using the passed archive list.

@@ -1,5 +1,5 @@
 using Rs = Quavoria.UP.Base.Models.ResultDatabase.SvalStatistic_Record;
-using Ssp = Quavoria.UP.Base.Models.ResultDatabase.SvalStatStickParameters;
+using Quavoria.UP.Base.Models.ResultDatabase;
 
 namespace Quavoria.UP.Base.Interfaces
 {
@@ -9,7 +9,7 @@ namespace Quavoria.UP.Base.Interfaces
     public interface ISingleValueStatisticsBoxplot : ISingleValueStatistics
     {
         #region Public Properties
-        public Ssp Parameters { get; set; }
+        public SvalStatStickParameters Parameters { get; set; }
         #endregion
     }
 }
