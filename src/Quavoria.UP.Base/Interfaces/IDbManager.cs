@@ -1,7 +1,6 @@
 using Quavoria.UP.Base.Database.Models;
 using System.Collections.Generic;
 using System.Data;
-using Dml = Quavoria.UP.Base.Database.Models.SqlCommandType;
 
 namespace Quavoria.UP.Base.Interfaces
 {

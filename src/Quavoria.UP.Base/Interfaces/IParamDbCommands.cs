@@ -2,9 +2,6 @@ using Quavoria.UP.Base.Database.Models;
 using Quavoria.UP.Base.Models;
 using System;
 using System.Collections.Generic;
-using Sco = Quavoria.UP.Base.Database.Models.SqlCommandObject;
-using Sct = Quavoria.UP.Base.Database.Models.SqlCommandType;
-using Stv = System.Data.ConnectionState;
 
 namespace Quavoria.UP.Base.Interfaces
 {

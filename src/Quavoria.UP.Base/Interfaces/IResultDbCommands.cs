@@ -5,7 +5,6 @@ using Quavoria.UP.Base.Models.ResultDatabase;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Sty = System.Type;
 
 namespace Quavoria.UP.Base.Interfaces
 {

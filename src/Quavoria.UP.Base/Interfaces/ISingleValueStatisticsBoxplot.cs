@@ -1,4 +1,3 @@
-using Rs = Quavoria.UP.Base.Models.ResultDatabase.SvalStatistic_Record;
 using Quavoria.UP.Base.Models.ResultDatabase;
 
 namespace Quavoria.UP.Base.Interfaces

@@ -1,6 +1,5 @@
 using Quavoria.UP.Base.Models;
 using Quavoria.UP.Base.Models.ResultDatabase;
-using Rs = Quavoria.UP.Base.Models.ResultDatabase.SvalStatistic_Record;
 
 namespace Quavoria.UP.Base.Interfaces
 {
