@@ -53,44 +53,44 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
 		/// </summary>
 		public double AxisInterval ( double maxVal, double minVal, double nrTicks )
 		{
-			double num = maxVal - minVal;
-			num *= 1.05;
-			double num2 = Math.Abs ( num );
-			double num3 = ( num > 0.0 ) ? 1.0 : -1.0;
-			double num4;
+			double range = maxVal - minVal;
+			range *= 1.05;
+			double magnitude = Math.Abs ( range );
+			double sign = ( range > 0.0 ) ? 1.0 : -1.0;
+			double mantissa;
 			
-			if ( Math.Abs ( num2 ) < 0.00001 )
+			if ( Math.Abs ( magnitude ) < 0.00001 )
 			{
-				return 0.00001 * num3;
+				return 0.00001 * sign;
 			}
 
-			num2 /= nrTicks;
-			int num5 = (int)Math.Floor ( Math.Log10 ( num2 ) );
-			double num6 = 1.0;
-			num4 = num2 / Math.Pow ( 10.0, num5 );
-			if ( num4 < 1.5 )
+			magnitude /= nrTicks;
+			int exponent = (int)Math.Floor ( Math.Log10 ( magnitude ) );
+			double step = 1.0;
+			mantissa = magnitude / Math.Pow ( 10.0, exponent );
+			if ( mantissa < 1.5 )
 			{
-				num6 = 1.0;
+				step = 1.0;
 			}
-			else if ( num4 < 2.5 )
+			else if ( mantissa < 2.5 )
 			{
-				num6 = 2.0;
+				step = 2.0;
 			}
-			else if ( num4 < 5.0 )
+			else if ( mantissa < 5.0 )
 			{
-				num6 = 2.5;
+				step = 2.5;
 			}
-			else if ( num4 < 7.5 )
+			else if ( mantissa < 7.5 )
 			{
-				num6 = 5.0;
+				step = 5.0;
 			}
 			else
 			{
-				num6 = 10.0;
+				step = 10.0;
 			}
 
-			num6 *= Math.Pow ( 10.0, num5 );
-			return num6 * num3;
+			step *= Math.Pow ( 10.0, exponent );
+			return step * sign;
 		}
 		/// <summary>
 		/// Start of the axis: minVal rounded down to a whole multiple of the interval, e.g. min 3.7
@@ -98,17 +98,17 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
 		/// </summary>
 		public double AxisStart ( double maxVal, double minVal, double nrTicks )
 		{
-			double num5 = AxisInterval ( maxVal, minVal, nrTicks );
-			double num7;
-			if ( num5 > 0.0 )
+			double interval = AxisInterval ( maxVal, minVal, nrTicks );
+			double start;
+			if ( interval > 0.0 )
 			{
-				num7 = Math.Floor ( minVal / num5 ) * num5;
+				start = Math.Floor ( minVal / interval ) * interval;
 			}
 			else
 			{
-				num7 = (Math.Floor( minVal / num5) + 1.0) * num5;
+				start = (Math.Floor( minVal / interval) + 1.0) * interval;
 			}
-			return num7;
+			return start;
 		}
 		#endregion
 		#region protected methods
