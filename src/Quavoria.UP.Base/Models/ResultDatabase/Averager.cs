@@ -29,11 +29,11 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
 				}
 				else
 				{
-					double num = Math.Exp ( -exponent );
-					f = 1.0 / ( 1.0 + ( 1.0 - expTimeConstant ) / (expTimeConstant - num));
+					double expExponent = Math.Exp ( -exponent );
+					f = 1.0 / ( 1.0 + ( 1.0 - expTimeConstant ) / (expTimeConstant - expExponent));
 				}			
 			}
-			this.m_a1 = (float)f;
+			this.m_alpha = (float)f;
 			this.m_a = (float)( 1.0 - f );
 		}
 		/// <summary>
@@ -54,7 +54,7 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
 				f = ( m_cnt - 1.0 ) / m_cnt;
 			}
 			
-			this.m_a1 = (float)f;
+			this.m_alpha = (float)f;
 			this.m_a = (float)( 1.0 - f );
 		}
 		public Averager ( float timeConstant )
@@ -68,8 +68,8 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
 			NrRunin = (int)timeConstant;
 			m_timeConstant = timeConstant;
 			m_expTimeConstant = (float)Math.Exp ( -1.0 / m_timeConstant );
-			m_a1 = m_expTimeConstant;
-			m_a = 1.0f - m_a1;
+			m_alpha = m_expTimeConstant;
+			m_a = 1.0f - m_alpha;
 		}
 		/// <summary>
 		/// Feeds run-in values until more than NrRunin have been taken; the first value seeds the
@@ -95,7 +95,7 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
 				return true;
 			}
 		}
-		public float Alpha { get => m_a1 ; }
+		public float Alpha { get => m_alpha ; }
 		/// <summary>
 		/// The count only advances while it is within the time constant, so after that the weight
 		/// stays fixed.
@@ -107,7 +107,7 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
 				m_cnt++;
 				NextFactor();
 			}
-			m_aver = m_a1 * m_aver + m_a * x;
+			m_aver = m_alpha * m_aver + m_a * x;
 			return m_aver;
 		}
 		public int NrRunin { get; set; }
@@ -116,7 +116,7 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
 		private float m_aver;
 		private long m_cnt;
 		private float m_a = 0;
-		private float m_a1 = 0;
+		private float m_alpha = 0;
 		private float m_timeConstant;
 		private float m_expTimeConstant;
 	}
