@@ -185,7 +185,7 @@ namespace Quavoria.UP.Base.Models
             // Only public properties declared on this type or its bases are found; unknown names
             // are ignored silently.
             PropertyInfo pi = GetType().GetProperty(propertyName);
-            if (pi != (PropertyInfo)null)
+            if (pi != null)
             {
                 // Convert.ChangeType needs an IConvertible value, so enum or complex property
                 // types may throw here.
