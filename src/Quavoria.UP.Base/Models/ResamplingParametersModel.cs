@@ -149,7 +149,7 @@ namespace Quavoria.UP.Base.Models
         public override void SetValue(string propertyName, object value)
         {
             PropertyInfo pi = GetType().GetProperty(propertyName);
-            if (pi != (PropertyInfo)null)
+            if (pi != null)
             {
                 // Same reflection rule as SetThematicModelProperties: unknown names are skipped
                 // and values must convert with Convert.ChangeType.
@@ -225,7 +225,7 @@ namespace Quavoria.UP.Base.Models
                 if (!kvObject.Key.Contains("."))
                 {
                     PropertyInfo pi = GetType().GetProperty(kvObject.Key);
-                    if (pi != (PropertyInfo)null)
+                    if (pi != null)
                     {
                         pi.SetValue(this, Convert.ChangeType(kvObject.ObjectValue, pi.PropertyType));
                     }
