@@ -62,7 +62,7 @@ namespace Quavoria.UP.Base.Models
         /// </summary>
         public string GetOrderByString()
         {
-            return string.Join(",", this.OrderByItems.Select(i => i.Key + (i.Direction == 0 ? " ASC" : " DESC")));
+            return string.Join(",", this.OrderByItems.Select(i => i.Key + (i.Direction == ListSortDirection.Ascending ? " ASC" : " DESC")));
         }
     }
 }
