@@ -490,8 +490,8 @@ namespace Quavoria.UP.Base.Models
                     modulePErrorCodes
                 };
 
-                NavigationModule modulePSetpoint = new NavigationModule("MeasurementValues", "", false, instanceListMeasurementValues);
-                instanceListParametrization.Add(modulePSetpoint);
+                NavigationModule modulePMeasurementValues = new NavigationModule("MeasurementValues", "", false, instanceListMeasurementValues);
+                instanceListParametrization.Add(modulePMeasurementValues);
 
                 NavigationModule modulePTestSetup = new NavigationModule("TestSetup", "TestSetup", false);
                 NavigationModule modulePTrigger = new NavigationModule("TriggerParameters", "TriggerParameters", true);
@@ -531,33 +531,33 @@ namespace Quavoria.UP.Base.Models
                 Modules.Add(modulesParametrization);
 
                 var instanceListResultAnalyser = new List<NavigationModule>();
-                NavigationModule modulePMeasurementCountMap = new NavigationModule("TestResultCount", "TestResultCount", true);
-                NavigationModule modulePEventlogs = new NavigationModule("RejectsByShift", "RejectsByShift", true);
+                NavigationModule modulePTestResultCount = new NavigationModule("TestResultCount", "TestResultCount", true);
+                NavigationModule modulePRejectsByShift = new NavigationModule("RejectsByShift", "RejectsByShift", true);
                 NavigationModule modulePTopNRejects = new NavigationModule("TopNRejects", "TopNRejects", true);
                 NavigationModule modulePRejectMessages = new NavigationModule("RejectMessages", "RejectMessages", true);
                 NavigationModule modulePSerialNumber = new NavigationModule("SerialNumber", "SerialNumber", true);
                 NavigationModule modulePTests = new NavigationModule("AllTests", "AllTests", true);
-                NavigationModule modulePExcel = new NavigationModule("SingleValueStatistics", "SingleValueStatistics", true);
+                NavigationModule modulePSingleValueStatistics = new NavigationModule("SingleValueStatistics", "SingleValueStatistics", true);
                 NavigationModule modulePResultHistory = new NavigationModule("ResultHistory", "ResultHistory", true);
                 NavigationModule modulePalAdmin = new NavigationModule("PalAdmin", "PalAdmin", true);
 
                 var instanceListLinesOverview = new List<NavigationModule>();
-                NavigationModule moduleRecentlyRejectedMap = new NavigationModule("LinesActivity", "LinesActivity", true);
-                NavigationModule moduleActiveLinesTable = new NavigationModule("CurrentRejects", "CurrentRejects", true);
+                NavigationModule moduleLinesActivity = new NavigationModule("LinesActivity", "LinesActivity", true);
+                NavigationModule moduleCurrentRejects = new NavigationModule("CurrentRejects", "CurrentRejects", true);
                 NavigationModule moduleDatabaseMonitoring = new NavigationModule("DatabaseMonitoring", "DatabaseMonitoring", true);
-                instanceListLinesOverview.Add(moduleRecentlyRejectedMap);
-                instanceListLinesOverview.Add(moduleActiveLinesTable);
+                instanceListLinesOverview.Add(moduleLinesActivity);
+                instanceListLinesOverview.Add(moduleCurrentRejects);
                 instanceListLinesOverview.Add(moduleDatabaseMonitoring);
 
                 NavigationModule modulePLinesOverview = new NavigationModule("LinesOverview", "", false, instanceListLinesOverview);
 
-                instanceListResultAnalyser.Add(modulePMeasurementCountMap);
-                instanceListResultAnalyser.Add(modulePEventlogs);
+                instanceListResultAnalyser.Add(modulePTestResultCount);
+                instanceListResultAnalyser.Add(modulePRejectsByShift);
                 instanceListResultAnalyser.Add(modulePTopNRejects);
                 instanceListResultAnalyser.Add(modulePRejectMessages);
                 instanceListResultAnalyser.Add(modulePSerialNumber);
                 instanceListResultAnalyser.Add(modulePTests);
-                instanceListResultAnalyser.Add(modulePExcel);
+                instanceListResultAnalyser.Add(modulePSingleValueStatistics);
                 instanceListResultAnalyser.Add(modulePResultHistory);
                 instanceListResultAnalyser.Add(modulePalAdmin);
                 instanceListResultAnalyser.Add(modulePLinesOverview);
