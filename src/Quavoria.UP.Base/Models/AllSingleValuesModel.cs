@@ -71,11 +71,11 @@ namespace Quavoria.UP.Base.Models
                 var resultDbCommands = dbManager.DbCommands as IResultDbCommands;
                 // Neither table is null-checked before going into the DataSet, and adding a null
                 // table to it throws.
-                var dataTable = resultDbCommands.GetAllSingleValues(dbManager, this);
-                var dataTable2 = resultDbCommands.GetRejectMessages(dbManager, this);
+                var singleValuesTable = resultDbCommands.GetAllSingleValues(dbManager, this);
+                var rejectMessagesTable = resultDbCommands.GetRejectMessages(dbManager, this);
                 var dataSet = new DataSet
                 {
-                    Tables = { dataTable, dataTable2 }
+                    Tables = { singleValuesTable, rejectMessagesTable }
                 };
                 return dataSet;
             }
