@@ -43,20 +43,20 @@ namespace Quavoria.UP.Base.Models
         public bool ContainsValues(SortedList<string, List<int>> selectedItems)
         {
             bool ret = false;
-            int searchResult = 0;
+            int searchCount = 0;
             foreach (var columnName in selectedItems.Keys)
             {
                 if (selectedItems[columnName].Count > 0)
                 {
                     // Every key with a non-empty selection must be one of the row's columns;
                     // otherwise the -1 index throws.
-                    int sortedListIdx = this.ColumnNames.IndexOf(columnName);
-                    int idValue = this.IdValues[sortedListIdx];
+                    int columnIdx = this.ColumnNames.IndexOf(columnName);
+                    int idValue = this.IdValues[columnIdx];
 
                     if (selectedItems[columnName].Contains(-1))
                     {
                         // First search
-                        if (searchResult == 0)
+                        if (searchCount == 0)
                             ret = true;
                         else if (ret == true)
                             ret = true;
@@ -64,7 +64,7 @@ namespace Quavoria.UP.Base.Models
                     else if (selectedItems[columnName].Contains(idValue))
                     {
                         // First search
-                        if (searchResult == 0)
+                        if (searchCount == 0)
                             ret = true;
                         else if (ret == true)
                             ret = true;
@@ -75,7 +75,7 @@ namespace Quavoria.UP.Base.Models
                         // so once false it stays false.
                         ret = false;
                     }
-                    searchResult++;
+                    searchCount++;
                 }
             }
 
