@@ -125,19 +125,19 @@ namespace Quavoria.UP.Base.Models
 
         public override ThematicModel MakeCopy(string newName, bool isBackup = false)
         {
-            var c = new SingleValueStatisticsTimeSeriesModel(newName, Line)
+            var copy = new SingleValueStatisticsTimeSeriesModel(newName, Line)
             {
                 QueryObjectList = this.QueryObjectList.MakeCopy(newName, Name),
             };
 
-            c.CopyBaseProperties(this, isBackup);
+            copy.CopyBaseProperties(this, isBackup);
 
             // Parameter objects are copied rather than shared, so editing the copy leaves this
             // model unchanged.
-            c.BaseParameters = this.BaseParameters.Copy();
-            c.DistributionParameters = this.DistributionParameters.Copy();
+            copy.BaseParameters = this.BaseParameters.Copy();
+            copy.DistributionParameters = this.DistributionParameters.Copy();
             
-            return c;
+            return copy;
         }
 
         /// <summary>
