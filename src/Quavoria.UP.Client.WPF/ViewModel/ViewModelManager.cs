@@ -1213,7 +1213,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             var resourcesKeyPrefix = enumResourcesKeyPrefix;
 
-            var rndEnumSorting = new SortedList<int, ThematicModelType>()
+            var enumSorting = new SortedList<int, ThematicModelType>()
             {
                 {1, ThematicModelType.TestResultCount },
                 {2, ThematicModelType.RejectsByShift },
@@ -1229,9 +1229,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 
             foreach (var item in enumValueArray)
             {
-                if (rndEnumSorting.Any(i => (ThematicModelType)item == i.Value))
+                if (enumSorting.Any(i => (ThematicModelType)item == i.Value))
                 {
-                    var sortingItem = rndEnumSorting.Where(i => (ThematicModelType)item == i.Value).First();
+                    var sortingItem = enumSorting.Where(i => (ThematicModelType)item == i.Value).First();
                     // The resource key is the prefix plus the member name, for example
                     // "Enum_ThematicModelType.TestResultCount".
                     list.Add(new LocalizedEnumWrapperViewModel(new LocalizedEnumWrapper(item.ToString(), nameof(ThematicModelType), $"{resourcesKeyPrefix}.{item.ToString()}", sortingItem.Key)));
@@ -2272,9 +2272,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         /// </summary>
         private void LoadSerializedModelsBGW(DoWorkEventArgs e)
         {
-            ContainerModel containerModelResult = ContainerModel.Create("TestResultCountContainerViewModel",
+            ContainerModel containerModelTestResultCount = ContainerModel.Create("TestResultCountContainerViewModel",
                 this.AppWorkspace.ObjectSerializerContext);
-            ContainerModel containerModelRejectsByLimits = ContainerModel.Create(
+            ContainerModel containerModelTopNRejects = ContainerModel.Create(
                 "TopNRejectsContainerViewModel",
                 this.AppWorkspace.ObjectSerializerContext);
             ContainerModel containerModelRejectMessages = ContainerModel.Create(
@@ -2286,7 +2286,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             ContainerModel containerModelSingleValueStatistics =
                 ContainerModel.Create("SingleValueStatisticsContainerViewModel",
                     this.AppWorkspace.ObjectSerializerContext);
-            ContainerModel containerModelCurrentSpcChart =
+            ContainerModel containerModelResultHistory =
                 ContainerModel.Create("ResultHistoryContainerViewModel", this.AppWorkspace.ObjectSerializerContext);
             ContainerModel containerModelAllTests =
                 ContainerModel.Create("AllTestsContainerViewModel", this.AppWorkspace.ObjectSerializerContext);
@@ -2301,12 +2301,12 @@ namespace Quavoria.UP.Client.WPF.ViewModel
            
             List<ThematicModel> thematicModels = new List<ThematicModel>();
 
-            thematicModels.AddRange(containerModelResult.Models);
-            thematicModels.AddRange(containerModelRejectsByLimits.Models);
+            thematicModels.AddRange(containerModelTestResultCount.Models);
+            thematicModels.AddRange(containerModelTopNRejects.Models);
             thematicModels.AddRange(containerModelRejectMessages.Models);
             thematicModels.AddRange(containerModelRejectsByShift.Models);
             thematicModels.AddRange(containerModelSingleValueStatistics.Models);
-            thematicModels.AddRange(containerModelCurrentSpcChart.Models);
+            thematicModels.AddRange(containerModelResultHistory.Models);
             thematicModels.AddRange(containerModelAllTests.Models);
             thematicModels.AddRange(containerModelSerialNumber.Models);
             thematicModels.AddRange(containerModelLinesActivity.Models);
