@@ -120,15 +120,15 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 {
                     // DisplayIndex + 1 assumes the grid shows every table column except the first;
                     // if the view shows a different set of columns, the wrong cell is read.
-                    String value1 = rowView.Row[selectedCell.Column.DisplayIndex + 1].ToString();
+                    String cellValue = rowView.Row[selectedCell.Column.DisplayIndex + 1].ToString();
 
-                    if (!String.IsNullOrEmpty(value1))
+                    if (!String.IsNullOrEmpty(cellValue))
                     {
                         try
                         {
                             // A cell that is not valid DatabaseSize JSON is swallowed by the empty
                             // catch, so selecting such a cell does nothing.
-                            WebPalFunctions.DatabaseSize d = JsonObjectSerializer.DeSerialize<WebPalFunctions.DatabaseSize>(value1);
+                            WebPalFunctions.DatabaseSize d = JsonObjectSerializer.DeSerialize<WebPalFunctions.DatabaseSize>(cellValue);
                         }
                         catch { }
                     }
@@ -752,10 +752,10 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             // result is applied.
             if (e.Error != null)
             {
-                String msg = Utility.CheckErrorMessage(BgwOperation.ToString(), e.Error.Message, out eType type1);
+                String msg = Utility.CheckErrorMessage(BgwOperation.ToString(), e.Error.Message, out eType msgType);
                 SortedList<String, object> values = new SortedList<String, object> {
                             { "Msg", msg } ,
-                            { "MsgType", type1 },
+                            { "MsgType", msgType },
                             { "MsgBoxType",  MessageBoxType.Ok } };
                 messageWindowFactory.CreateNewWindow(values);
                 return;
