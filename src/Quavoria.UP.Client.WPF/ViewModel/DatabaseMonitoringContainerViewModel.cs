@@ -588,8 +588,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             if (SelectedViewModel.SelectedCommand == WebApiCommand.SelectData)
             {
-                // The return type is set to 0 before each delegation.
-                SelectedViewModel.ThematicModel.ReturnType = 0;
+                // The return type is set to DataTable before each delegation.
+                SelectedViewModel.ThematicModel.ReturnType = WebApiReturnType.DataTable;
 
                 del = await CommandDelegation.Delegate(IsLocal, SelectedViewModel.ThematicModel, AppWorkspace,
                           SerializationType.Custom, typeof(DataSet), true);
