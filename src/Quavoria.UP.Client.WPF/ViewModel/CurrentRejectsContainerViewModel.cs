@@ -160,12 +160,12 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         // column's display position. The grid's visible columns must therefore
                         // stay offset by exactly one from the DataTable's columns, and reordering
                         // columns in the grid shifts which value is read.
-                        string value1toSerialize = dataRowView.Row[selectedCell.Column.DisplayIndex + 1].ToString();
-                        if (!string.IsNullOrEmpty(value1toSerialize))
+                        string cellValue = dataRowView.Row[selectedCell.Column.DisplayIndex + 1].ToString();
+                        if (!string.IsNullOrEmpty(cellValue))
                         {
                             try
                             {
-                                RejectStatsByBench RejectStatsByBench = JsonObjectSerializer.DeSerialize<RejectStatsByBench>(value1toSerialize);
+                                RejectStatsByBench RejectStatsByBench = JsonObjectSerializer.DeSerialize<RejectStatsByBench>(cellValue);
                                 if (RejectStatsByBench != null)
                                 {
                                     // The test-result view needs the line's id/name tables. If
@@ -403,12 +403,12 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     DataRowView dataRowView = SelectedCell.Item as DataRowView;
                     if (dataRowView != null)
                     {
-                        string value1toSerialize = dataRowView.Row[SelectedCell.Column.DisplayIndex + 1].ToString();
-                        if (!string.IsNullOrEmpty(value1toSerialize))
+                        string cellValue = dataRowView.Row[SelectedCell.Column.DisplayIndex + 1].ToString();
+                        if (!string.IsNullOrEmpty(cellValue))
                         {
                             try
                             {
-                                RejectStatsByBench RejectStatsByBench = JsonObjectSerializer.DeSerialize<RejectStatsByBench>(value1toSerialize);
+                                RejectStatsByBench RejectStatsByBench = JsonObjectSerializer.DeSerialize<RejectStatsByBench>(cellValue);
                                 if (RejectStatsByBench != null)
                                 {
                                     CallTestResultCountViewModelContainer(RejectStatsByBench);
@@ -876,17 +876,17 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             // a placeholder "*" line until a real line is chosen.
             ContainerModel model = ContainerModel.Create("CurrentRejectsContainerViewModel", AppWorkspace.ObjectSerializerContext);
             model.Initialize("*");
-            ContainerViewModel viewModelCollection_ = new ContainerViewModel(model, "*");
+            ContainerViewModel containerViewModel = new ContainerViewModel(model, "*");
             FMLine emptyLine = new FMLine("*", true);
-            Utility.CreateDefaultModel(viewModelCollection_, "Default", ThematicModelType.CurrentRejects, emptyLine, "");
+            Utility.CreateDefaultModel(containerViewModel, "Default", ThematicModelType.CurrentRejects, emptyLine, "");
 
-            foreach (ThematicViewModel item in viewModelCollection_.ThematicViewModels)
+            foreach (ThematicViewModel item in containerViewModel.ThematicViewModels)
             {
                 item.Line = emptyLine;
                 item.Initialize(new DataSet());
                 item.AttachPropertyChangedEventHandler(OnViewModelPropertyChanged);
             }
-            e.Result = viewModelCollection_;
+            e.Result = containerViewModel;
         }
         #endregion Backgorund Worker
         #endregion WebApi
