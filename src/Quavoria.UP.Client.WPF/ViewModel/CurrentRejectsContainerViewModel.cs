@@ -1001,7 +1001,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             get
             {
                 if (_removeSelectionCommand == null)
-                    _removeSelectionCommand = new RelayCommand(param => Utility.RemoveViewModelSelection((CurrentRejectsViewModel)SelectedViewModel, ViewModelCollection, OnViewModelPropertyChanged), param => IsSelectedViewModel);
+                    _removeSelectionCommand = new RelayCommand(param => Utility.RemoveViewModelSelection(SelectedViewModel, ViewModelCollection, OnViewModelPropertyChanged), param => IsSelectedViewModel);
 
                 return _removeSelectionCommand;
             }
