@@ -864,9 +864,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 // dispatcher context, so this wait does not touch the UI thread.
                 CmdDelReturn pmCommandDelegation = Load().Result;
                 object pmResult = pmCommandDelegation.GetValue();
-                DataSet result = pmResult as DataSet;
 
-                e.Result = result;
+                e.Result = pmResult as DataSet;
             }
         }
 
