@@ -990,13 +990,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
             if (standVM != null) {
                 // The stand is added as a sibling to the parent group of the selected stand. It
                 // starts from an empty FMTestStand and copies nothing from the selected stand.
-                FMTestStandViewModel deepCopy = new FMTestStandViewModel(new FMTestStand(), standVM.Parent) {
+                FMTestStandViewModel newStand = new FMTestStandViewModel(new FMTestStand(), standVM.Parent) {
                     Name = "NewTestStand",
                     IsEnabled = true
                 };
 
-                deepCopy.PropertyChanged += OnViewModelPropertyChanged;
-                (standVM.Parent as FMTestStandsViewModel).AddToStands(deepCopy);
+                newStand.PropertyChanged += OnViewModelPropertyChanged;
+                (standVM.Parent as FMTestStandsViewModel).AddToStands(newStand);
 
                 return;
             }
@@ -1237,13 +1237,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
             // the Main WebService is reachable again.
             if (!success) { return returnValue; }
 
-            CmdDelReturn returnValue_2 = await WebApiCommunicator.SendConnectionTest(AppWorkspace, WebServiceType.WebApi, SerializationType.Xml);
-            bool success_2 = false;
-            if (returnValue_2 != null && !returnValue_2.IsException && returnValue_2.Value is XmlTransferObject) { success_2 = true; }
+            CmdDelReturn testReturnValue = await WebApiCommunicator.SendConnectionTest(AppWorkspace, WebServiceType.WebApi, SerializationType.Xml);
+            bool testSuccess = false;
+            if (testReturnValue != null && !testReturnValue.IsException && testReturnValue.Value is XmlTransferObject) { testSuccess = true; }
 
-            if (success_2) { return returnValue; }
+            if (testSuccess) { return returnValue; }
 
-            return returnValue_2;
+            return testReturnValue;
         }
 
         #endregion
@@ -1726,14 +1726,14 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
 
                     // The local copy sets no result, so it ends with a null result and counts as
                     // success here. A server upload gives a DbInfo with its own status.
-                    DbInfo success = e.Result as DbInfo;
-                    if (success != null) {
-                        CustomerLogo.Success = success.Success;
+                    DbInfo uploadInfo = e.Result as DbInfo;
+                    if (uploadInfo != null) {
+                        CustomerLogo.Success = uploadInfo.Success;
 
-                        if (!string.IsNullOrEmpty(success.ErrorMessage)) {
+                        if (!string.IsNullOrEmpty(uploadInfo.ErrorMessage)) {
 
                             SortedList<string, object> para_1 = new SortedList<string, object> {
-                                {"Msg", LangResources.LangResources.SqlDbVM_UploadLogoFailure + success.ErrorMessage },
+                                {"Msg", LangResources.LangResources.SqlDbVM_UploadLogoFailure + uploadInfo.ErrorMessage },
                                 {"MsgType", UiMessage.eType.Error },
                                 {"MsgBoxType", MessageBoxType.Ok }
                             };
