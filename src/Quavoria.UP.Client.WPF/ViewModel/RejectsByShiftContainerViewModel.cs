@@ -725,17 +725,17 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
             if (container.QueryObjectViewModels.Any(
                     i => i is QueryObjectContainerViewModel { ViewModelContainerKey: "BaseTypeOrType" }))
             {
-                QueryObjectContainerViewModel qOContainer2 =
+                QueryObjectContainerViewModel baseTypeOrTypeContainer =
                     container
                         .QueryObjectViewModels
                         .Where(i =>
                             i is QueryObjectContainerViewModel { ViewModelContainerKey: "BaseTypeOrType" })
                         .First() as QueryObjectContainerViewModel;
-                qOContainer2
+                baseTypeOrTypeContainer
                     .SetSelectedEnum(hasReturnType
                         ? BaseTypeOrType.Type.ToString()
                         : BaseTypeOrType.BaseType.ToString());
-                qOContainer2.IsActive = true;
+                baseTypeOrTypeContainer.IsActive = true;
             }
 
             if (container
@@ -745,11 +745,11 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
                     .ContainsQueryObjectViewModel(
                         QueryObjectTarget.BaseType))
             {
-                IdNameTableQueryObjectViewModel qO1 =
+                IdNameTableQueryObjectViewModel typeVM =
                     container.GetQueryObjectViewModelByKey(
                         QueryObjectTarget.Type) as
                         IdNameTableQueryObjectViewModel;
-                IdNameTableQueryObjectViewModel qO2 =
+                IdNameTableQueryObjectViewModel baseTypeVM =
                     container.GetQueryObjectViewModelByKey(
                             QueryObjectTarget
                                 .BaseType) as
@@ -757,15 +757,15 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
 
                 if (hasReturnType)
                 {
-                    qO1.IsActive = true;
+                    typeVM.IsActive = true;
                     // The "Total" row or column stands for all items and is passed as the wildcard
                     // "*". For example, "Total" becomes "*", and "X1" stays "X1".
-                    qO1.SetSelectedItem4Callback("Total" == typeName ? "*" : typeName);
+                    typeVM.SetSelectedItem4Callback("Total" == typeName ? "*" : typeName);
                 }
                 else
                 {
-                    qO2.IsActive = true;
-                    qO2.SetSelectedItem4Callback("Total" == typeName ? "*" : typeName);
+                    baseTypeVM.IsActive = true;
+                    baseTypeVM.SetSelectedItem4Callback("Total" == typeName ? "*" : typeName);
                 }
             }
 
@@ -773,19 +773,19 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
                 .ContainsQueryObjectViewModel(QueryObjectTarget
                     .ErrorCode))
             {
-                ValueListQueryObjectViewModel qO4 =
+                ValueListQueryObjectViewModel errorCodeVM =
                     container.GetQueryObjectViewModelByKey(QueryObjectTarget.ErrorCode,
                         false)
                         as
                         ValueListQueryObjectViewModel;
-                qO4.IsActive = true;
-                if (qO4.ValueList.Count > 0)
+                errorCodeVM.IsActive = true;
+                if (errorCodeVM.ValueList.Count > 0)
                 {
                     // Replaces any default values, so the drill-down filters on exactly one error
                     // code. A null errorCode from a missing parameter is added as a null entry.
-                    qO4.ValueList.Clear();
+                    errorCodeVM.ValueList.Clear();
                 }
-                qO4.ValueList.Add(errorCode);
+                errorCodeVM.ValueList.Add(errorCode);
             }
 
             if (IsWebPalReport)
@@ -1199,7 +1199,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
         private void LoadFromDatabaseBGW()
         {
             var targetViewModel = SelectedViewModel;
-            object dataSet =
+            object data =
                 LoadData()
                     .Result
                     .GetValue();
@@ -1209,7 +1209,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
             // requested.
             if (IsWebPalReport is false)
             {
-                DataTable dataTable = dataSet as DataTable;
+                DataTable dataTable = data as DataTable;
                 targetViewModel.Data = WebPalFunctions.GetRejectsByShift(dataTable);
             }
             else
@@ -1217,7 +1217,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
                 // In WebPal mode the DataSet holds two tables. Table 0 is the reject rows and
                 // table 1 is the test count overview. In Raw mode ResultCount is not touched and
                 // keeps its previous value.
-                DataSet result = dataSet as DataSet;
+                DataSet result = data as DataSet;
                 targetViewModel.Data =
                     WebPalFunctions.GetRejectsByShift(result.Tables[0]);
                 targetViewModel.ResultCount =
