@@ -653,7 +653,7 @@ public class RejectsByShiftContainerViewModel : WorkspaceViewModel
             string baseTypeOrType = "";
             if (reportEnvArgs.ContainsKey("BaseTypeOrType"))
             {
-                baseTypeOrType = (string)reportEnvArgs["BaseTypeOrType"];
+                baseTypeOrType = reportEnvArgs["BaseTypeOrType"];
             }
 
             this.RejectByShiftVM.InsertData(
