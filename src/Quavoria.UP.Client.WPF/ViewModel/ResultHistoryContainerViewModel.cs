@@ -1029,10 +1029,10 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             if (e.Error != null)
             {
                 Quavoria.Project.UiMessage.eType msTyp;
-                string mes1 = Utility.CheckErrorMessage(BgwOperation.ToString(), e.Error.Message, out msTyp);
+                string msg = Utility.CheckErrorMessage(BgwOperation.ToString(), e.Error.Message, out msTyp);
 
                 SortedList<string, object> props = new SortedList<string, object>() {
-                        { "Msg", mes1 },
+                        { "Msg", msg },
                         { "MsgType", msTyp },
                         { "MsgBoxType", MessageBoxType.Ok }
                     };
@@ -1123,11 +1123,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         private void LoadFromDatabaseBGW()
         {
             var targetViewModel = SelectedViewModel;
-            var task2 = LoadData();
+            var loadTask = LoadData();
             // Blocks the background thread until the query finishes, so the completed handler
             // always sees the loaded data; this must only run inside DoWork, never on the UI
             // thread.
-            var resLoadData = task2.Result;
+            var resLoadData = loadTask.Result;
 
             object data = resLoadData.GetValue(false);
 
