@@ -1049,7 +1049,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     ContainerViewModel cVM = e.Result as ContainerViewModel;
                     if (cVM != null)
                     {
-                        ViewModelCollection = cVM as ContainerViewModel;
+                        ViewModelCollection = cVM;
                         if (Utility.PostInitializeThematicViewModel(ViewModelCollection, TransferedViewModel, ExternalTrigger, OnViewModelPropertyChanged) is ResultHistoryViewModel vm)
                         {
                             SelectedViewModel = vm;
@@ -1176,7 +1176,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             // The container travels to the UI thread through e.Result and is assigned there in
             // Bgw_RunWorkerCompleted.
-            e.Result = cVM as ContainerViewModel;
+            e.Result = cVM;
         }
 
         #endregion EventHandler
