@@ -795,11 +795,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             Array values = null;
             // The enum is resolved by assembly-qualified name. If the type cannot be found, values
             // stays null and the foreach below throws.
-            Type myEnumType_1 = Type.GetType("Quavoria.UP.Base.Models.TopNRejectsTrigger, Quavoria.UP.Base");
+            Type triggerEnumType = Type.GetType("Quavoria.UP.Base.Models.TopNRejectsTrigger, Quavoria.UP.Base");
 
-            if (myEnumType_1 != null)
+            if (triggerEnumType != null)
             {
-                values = Enum.GetValues(myEnumType_1);
+                values = Enum.GetValues(triggerEnumType);
             }
 
             string keyBase = "Enum_TopNRejectsTrigger";
@@ -814,11 +814,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             tmp = new ObservableCollection<LocalizedEnumWrapperViewModel>();
             values = null;
-            Type myEnumType_2 = Type.GetType("Quavoria.UP.Base.Models.TopNRejectsLabel, Quavoria.UP.Base");
+            Type labelEnumType = Type.GetType("Quavoria.UP.Base.Models.TopNRejectsLabel, Quavoria.UP.Base");
 
-            if (myEnumType_2 != null)
+            if (labelEnumType != null)
             {
-                values = Enum.GetValues(myEnumType_2);
+                values = Enum.GetValues(labelEnumType);
             }
 
 
