@@ -784,7 +784,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             // Data must be inserted before the environment is set and the report is updated,
             // because UpdateReport renders from both.
-            TopNRejectVM.InsertData(SelectedViewModel.GetData(), SelectedViewModel.ResultCount, SelectedViewModel.FilterDocRecords, (List<StatusMessageSv>)null);
+            TopNRejectVM.InsertData(SelectedViewModel.GetData(), SelectedViewModel.ResultCount, SelectedViewModel.FilterDocRecords, null);
             TopNRejectVM.SetReportEnviroment(environment, this.ViewModelCollection.ZoomSettings);
             TopNRejectVM.UpdateReport();
         }
