@@ -427,18 +427,18 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         {
             try
             {
-                SaveFileDialog saveImageDialog = new SaveFileDialog
+                SaveFileDialog saveFileDialog = new SaveFileDialog
                 {
                     FileName = "CsvExport",
                     DefaultExt = ".csv",
                     Filter = "Csv files (.csv)|*.csv"
                 };
 
-                var result = saveImageDialog.ShowDialog();
+                var result = saveFileDialog.ShowDialog();
                 if (result == true)
                 {
                     // Save document
-                    string filename = saveImageDialog.FileName;
+                    string filename = saveFileDialog.FileName;
                     WriteRejectMessagesToFile(filename);
 
 
@@ -768,7 +768,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         {
             Action<SortedList<string, object>> copySerial2Clipboard = (s) => CopySerial(s);
             Action<SortedList<string, object>> copyWavName2Clipboard = (s) => CopyWavName(s);
-            Action<SortedList<string, object>> copyArchive2Clipboard = (s) => DownloadArchive(s);
+            Action<SortedList<string, object>> downloadArchive = (s) => DownloadArchive(s);
             Action<SortedList<string, object>> triggerAllSvValues = (s) => TriggerAllSingleValues(s);
             Action<SortedList<string, object>> copySerial2List = (s) => CopySerial2List(s);
 
@@ -801,7 +801,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 new CommandActionViewModel(3,
                     LangResources.LangResources.ActionCommand_DownloadArchive,
                     LangResources.LangResources.ActionCommand_Download,
-                    copyArchive2Clipboard,
+                    downloadArchive,
                     parameters),
                 new CommandActionViewModel(4,
                     LangResources.LangResources.ActionCommand_AllSvValues,
@@ -932,9 +932,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             if (svViewModelStat.ContainsQueryObjectViewModel(QueryObjectTarget.TestBench))
             {
-                DataViewModels.General.IdNameTableQueryObjectViewModel testTypeQuery = svViewModelStat.GetQueryObjectViewModelByKey(QueryObjectTarget.TestBench, false) as DataViewModels.General.IdNameTableQueryObjectViewModel;
-                testTypeQuery.IsActive = true;
-                testTypeQuery.SetSelectedItem4Callback(bench);
+                DataViewModels.General.IdNameTableQueryObjectViewModel testBenchQuery = svViewModelStat.GetQueryObjectViewModelByKey(QueryObjectTarget.TestBench, false) as DataViewModels.General.IdNameTableQueryObjectViewModel;
+                testBenchQuery.IsActive = true;
+                testBenchQuery.SetSelectedItem4Callback(bench);
             }
 
             if (svViewModelStat.ContainsQueryObjectViewModel(QueryObjectTarget.Instrument))
