@@ -1152,7 +1152,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 ReturnType = WebApiReturnType.File
             };
 
-            ((ThematicModel)fileDownloadModel).QueryObjectList.ResultDbConnectionString = SelectedLine.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
+            fileDownloadModel.QueryObjectList.ResultDbConnectionString = SelectedLine.ResultDb.GetConnectionString(AppWorkspace.SqlServerHost);
 
             // The null and empty checks guard only the sign flip; the request parameter is built
             // below regardless.
@@ -1491,7 +1491,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     // initialisation, so its PropertyChanged events reach
                     // OnViewModelPropertyChanged.
                     RejectMessagesVM = new Quavoria.UP.Reporting.WPF.Reports.RejectMessages.RejectMessagesViewModel();
-                    ((ViewModelBase)RejectMessagesVM).PropertyChanged += OnViewModelPropertyChanged;
+                    RejectMessagesVM.PropertyChanged += OnViewModelPropertyChanged;
 
                     ContainerViewModel newContainer = e.Result as ContainerViewModel;
                     if (newContainer != null)
