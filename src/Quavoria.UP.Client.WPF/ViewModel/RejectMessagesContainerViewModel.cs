@@ -1210,8 +1210,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             //first setting the provider for the progress reporter
             Progress<float> progressReporter = new Progress<float>(ReportProgress);
 
-            CmdDelReturn returnValue = await CommandDelegation.DownloadArchiveFile(IsLocal, fileDownloadModel, DownloadSettings, AppWorkspace, pkIdent, line.Name, true, progressReporter);
-            return returnValue;
+            return await CommandDelegation.DownloadArchiveFile(IsLocal, fileDownloadModel, DownloadSettings, AppWorkspace, pkIdent, line.Name, true, progressReporter);
         }
 
         private async Task<CmdDelReturn> DownloadWavFile(string filePath, FMLine line)
@@ -1219,8 +1218,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             //first setting the provider for the progress reporter
             Progress<float> progressReporter = new Progress<float>(ReportProgress);
 
-            var returnValue = await CommandDelegation.DownloadWavFile(DownloadSettings, AppWorkspace, filePath, line.Name, true, progressReporter);
-            return returnValue;
+            return await CommandDelegation.DownloadWavFile(DownloadSettings, AppWorkspace, filePath, line.Name, true, progressReporter);
         }
 
         public void ExecuteAction()
