@@ -971,13 +971,13 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             // this throw.
             var target = (SelectedViewModel as SingleValueStatisticsBoxplotViewModel).Parameters.GroupBy;
 
-            string x;
+            string selectedItem;
             // The argument is a comma list where "-1" means no value; the first real entry is
             // used, e.g. "-1,17,-1" gives "17". When every entry is "-1" nothing opens.
             var splitArray = hyperlinkArgument.Split(',').ToList();
             if (splitArray.Any(i => i != "-1"))
             {
-                x = splitArray.Where(i => i != "-1").First();
+                selectedItem = splitArray.Where(i => i != "-1").First();
             }
             else
             {
@@ -986,7 +986,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             if (transferedViewModel.ContainsQueryObjectViewModel(target))
             {
-                (transferedViewModel.GetQueryObjectViewModelByKey(target, false) as IdNameTableQueryObjectViewModel).SetSelectedItem4Callback(x);
+                (transferedViewModel.GetQueryObjectViewModelByKey(target, false) as IdNameTableQueryObjectViewModel).SetSelectedItem4Callback(selectedItem);
             }
 
             if (IsWebPalReport)
@@ -1337,26 +1337,26 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             // a time-series tab, and a table "SvalStatistic" row offers copy or download.
             if (e.PropertyName == "TriggeredViewCommand")
             {
-                var sender4d = sender as SvalStatStickViewModel;
-                if (sender4d != null)
+                var stickSender = sender as SvalStatStickViewModel;
+                if (stickSender != null)
                 {
-                    if (sender4d.TriggeredViewCommand.Command == "RejectDrillDown")
+                    if (stickSender.TriggeredViewCommand.Command == "RejectDrillDown")
                     {
-                        sender4d.TriggeredViewCommand.Parameters.TryGetValue("Argument", out string rejectHyperlinkArgument);
+                        stickSender.TriggeredViewCommand.Parameters.TryGetValue("Argument", out string rejectHyperlinkArgument);
                         CallSingleValueStatisticsContainer(rejectHyperlinkArgument);
                     }
                 }
                 else
                 {
-                    SvalStatTableViewModel sender4sval = sender as SvalStatTableViewModel;
-                    if (sender4sval != null &&
+                    SvalStatTableViewModel tableSender = sender as SvalStatTableViewModel;
+                    if (tableSender != null &&
                         (
-                        sender4sval.TriggeredViewCommand.Command == "SvalStatistic"
+                        tableSender.TriggeredViewCommand.Command == "SvalStatistic"
                         )
                         )
                     {
-                        sender4sval.TriggeredViewCommand.Parameters.TryGetValue("Serial", out string serial);
-                        sender4sval.TriggeredViewCommand.Parameters.TryGetValue("PkIdent", out string pkIdent);
+                        tableSender.TriggeredViewCommand.Parameters.TryGetValue("Serial", out string serial);
+                        tableSender.TriggeredViewCommand.Parameters.TryGetValue("PkIdent", out string pkIdent);
                         CallActionCommandView(pkIdent, serial);
                     }
                 }
@@ -1689,21 +1689,21 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         private void DownloadArchiveBGW(DoWorkEventArgs e)
         {
             // e.Argument is the PkIdent string passed in by CallForDownloadAndOpenArchive.
-            string file = e.Argument.ToString();
-            CmdDelReturn result = DownloadArchiveFile(file, SelectedLine).Result;
+            string pkIdent = e.Argument.ToString();
+            CmdDelReturn result = DownloadArchiveFile(pkIdent, SelectedLine).Result;
             e.Result = result.GetValue(false);
         }
 
         private void InitializeThematicViewModelBGW(DoWorkEventArgs e)
         {
             //Creates the datamodel for WPF
-            ContainerModel viewModel = ContainerModel.Create("SingleValueStatisticsContainerViewModel", AppWorkspace.ObjectSerializerContext);
+            ContainerModel containerModel = ContainerModel.Create("SingleValueStatisticsContainerViewModel", AppWorkspace.ObjectSerializerContext);
 
             //the dataModel will be initialized, because the viewModels needs a initialized dataModel
-            viewModel.Initialize(SelectedLine.Name);
+            containerModel.Initialize(SelectedLine.Name);
 
             //the viewModel which contains the dataviewModels will be initialized with the initialized dataModel
-            var lContainer = new ContainerViewModel(viewModel, SelectedLine.Name);
+            var lContainer = new ContainerViewModel(containerModel, SelectedLine.Name);
 
             //then dataviewModels will be initialized
             Utility.CreateDefaultModel(lContainer, "Default", ThematicModelType.SingleValueStatisticsTimeSeries, SelectedLine, DbConnectionString);
