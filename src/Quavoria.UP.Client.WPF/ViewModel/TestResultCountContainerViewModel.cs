@@ -460,11 +460,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             // The flag is inverted. When the counts were grouped by base type, the rejects query
             // filters on the type that matches that grouping, and the reverse.
-            var isBaseType = !SelectedViewModel.IsBaseType;
+            var isType = !SelectedViewModel.IsBaseType;
             if (trvm.QueryObjectViewModels.Any(i => i is QueryObjectContainerViewModel queryObjectContainer && queryObjectContainer.ViewModelContainerKey == "BaseTypeOrType") == true)
             {
                 var baseTypeOrTypeVM = trvm.QueryObjectViewModels.Where(i => i is QueryObjectContainerViewModel queryObjectContainer && queryObjectContainer.ViewModelContainerKey == "BaseTypeOrType").First() as QueryObjectContainerViewModel;
-                baseTypeOrTypeVM.SetSelectedEnum(isBaseType ? nameof(BaseTypeOrType.Type) : nameof(BaseTypeOrType.BaseType));
+                baseTypeOrTypeVM.SetSelectedEnum(isType ? nameof(BaseTypeOrType.Type) : nameof(BaseTypeOrType.BaseType));
                 baseTypeOrTypeVM.IsActive = true;
             }
 
@@ -477,7 +477,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 var typeVM = trvm.GetQueryObjectViewModelByKey(QueryObjectTarget.Type, false) as IdNameTableQueryObjectViewModel;
                 var baseTypeVM = trvm.GetQueryObjectViewModelByKey(QueryObjectTarget.BaseType, false) as IdNameTableQueryObjectViewModel;
 
-                if (isBaseType)
+                if (isType)
                 {
                     typeVM.IsActive = true;
                     baseTypeVM.IsActive = false;
@@ -735,11 +735,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
             Utility.CreateDefaultModel(containerViewModel, "Default", ThematicModelType.TestResultCount, SelectedLine, DbConnectionString);
 
-            foreach (var qovm in containerViewModel.ThematicViewModels)
+            foreach (var thematicViewModel in containerViewModel.ThematicViewModels)
             {
-                qovm.Line = SelectedLine;
-                qovm.Initialize(ConfigurationParameters.IdNameTableCollection[SelectedLine.Name]);
-                qovm.AttachPropertyChangedEventHandler(OnViewModelPropertyChanged);
+                thematicViewModel.Line = SelectedLine;
+                thematicViewModel.Initialize(ConfigurationParameters.IdNameTableCollection[SelectedLine.Name]);
+                thematicViewModel.AttachPropertyChangedEventHandler(OnViewModelPropertyChanged);
             }
 
             e.Result = containerViewModel;
