@@ -446,11 +446,11 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         public override void UpdateLanguage()
         {
             ViewModelCollection?.UpdateLanguage();
-            var modelType = LangResources.LangResources.Tab_AllSingleValuesContainer;
+            var displayName = LangResources.LangResources.Tab_AllSingleValuesContainer;
             // Keeps any "(...)" suffix of the tab name, e.g. "Alle Werte (2)" with a new title
             // "All values" becomes "All values (2)".
-            if (DisplayName.Contains('(')) modelType = modelType + " " + DisplayName.Substring(DisplayName.IndexOf('('), DisplayName.Length - DisplayName.IndexOf('('));
-            DisplayName = modelType;
+            if (DisplayName.Contains('(')) displayName = displayName + " " + DisplayName.Substring(DisplayName.IndexOf('('), DisplayName.Length - DisplayName.IndexOf('('));
+            DisplayName = displayName;
             // Raised so a bound field picks up the current NewSelectionName after a language
             // switch.
             OnPropertyChanged("NewSelectionName");
@@ -506,9 +506,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     // A new report view model is made on every completed initialization, before
                     // the container is assigned, so LoadWebPalReport always finds one.
                     AllSingleValuesVM = new AllSvValuesViewModel();
-                    if (e.Result is ContainerViewModel containerVMTest)
+                    if (e.Result is ContainerViewModel containerViewModel)
                     {
-                        ViewModelCollection = containerVMTest;
+                        ViewModelCollection = containerViewModel;
                         // If post-initialization yields no AllSingleValuesViewModel, the rest is
                         // skipped, so neither a transferred load nor an automatic load runs.
                         if (Utility.PostInitializeThematicViewModel(ViewModelCollection, TransferedViewModel, ExternalTrigger, OnViewModelPropertyChanged) is AllSingleValuesViewModel newSelection) SelectedViewModel = newSelection; else return;
@@ -568,8 +568,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             // DoWork runs on a worker thread, so the async load is blocked on with Result; an
             // exception from the call surfaces here and reaches RunWorkerCompleted as e.Error.
             var targetViewModel = SelectedViewModel;
-            CmdDelReturn task = LoadData().Result;
-            var returnObject = task.GetValue(false);
+            CmdDelReturn loadResult = LoadData().Result;
+            var returnObject = loadResult.GetValue(false);
             // With the DataTable path nothing is stored on the selection, which matches
             // LoadDynamicReport having no body.
             if (IsWebPalReport)
