@@ -440,15 +440,15 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             DTableViewModel?.UpdateLanguage();
             ViewModelCollection?.UpdateLanguage();
 
-            string DName = LangResources.LangResources.Tab_ClavisIndexContainer;
+            string displayName = LangResources.LangResources.Tab_ClavisIndexContainer;
             if (DisplayName.Contains('('))
             {
-                var indexConfig = DisplayName.IndexOf('(');
-                var lastIndex = DisplayName.Length - DisplayName.IndexOf('(');
-                DName += " " + DisplayName.Substring(indexConfig, lastIndex);
+                var startIndex = DisplayName.IndexOf('(');
+                var length = DisplayName.Length - DisplayName.IndexOf('(');
+                displayName += " " + DisplayName.Substring(startIndex, length);
             }
 
-            DisplayName = DName;
+            DisplayName = displayName;
         }
         #endregion
 
