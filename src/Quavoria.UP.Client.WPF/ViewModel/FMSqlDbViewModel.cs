@@ -398,22 +398,22 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         {
             get
             {
-                string l = "";
+                string label = "";
 
                 if (this.DbType == QuavoriaDbType.ParamDb)
                 {
-                    l = Utility.GetLocalizedString(nameof(LangResources.LangResources.FacMod_ParamDb));
+                    label = Utility.GetLocalizedString(nameof(LangResources.LangResources.FacMod_ParamDb));
                 }
                 else if (this.DbType == QuavoriaDbType.ResultDb)
                 {
-                    l = Utility.GetLocalizedString(nameof(LangResources.LangResources.FacMod_ResultDb));
+                    label = Utility.GetLocalizedString(nameof(LangResources.LangResources.FacMod_ResultDb));
                 }
                 else if (this.DbType == QuavoriaDbType.PersistenceDb)
                 {
-                    l = Utility.GetLocalizedString(nameof(LangResources.LangResources.FacMod_PersistenceDb));
+                    label = Utility.GetLocalizedString(nameof(LangResources.LangResources.FacMod_PersistenceDb));
                 }
                 
-                return l;
+                return label;
             }
         }
 
