@@ -90,9 +90,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         #region caller
         /// <summary>
         /// Constructor.
-        /// <param name="person"></param>
+        /// <param name="module"></param>
         /// </summary>
-        public NavigationTreeItemViewModel(NavigationModule person) : this(person, null)
+        public NavigationTreeItemViewModel(NavigationModule module) : this(module, null)
         {
         }
         #endregion caller
