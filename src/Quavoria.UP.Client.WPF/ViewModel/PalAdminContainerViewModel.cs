@@ -263,12 +263,12 @@ namespace Quavoria.UP.Client.WPF.ViewModel {
                 enums = Enum.GetValues(enumType);
             }
 
-            string lang = "Enum_PalAdmin";
+            string keyBase = "Enum_PalAdmin";
 
             foreach (var value in enums) {
                 result.Add(new LocalizedEnumWrapperViewModel(
                     new LocalizedEnumWrapper(
-                        value.ToString(), "PalAdmin", lang + "." + value.ToString())
+                        value.ToString(), "PalAdmin", keyBase + "." + value.ToString())
                         ));
             }
             return result;
