@@ -142,12 +142,12 @@ namespace Quavoria.UP.Client.WPF.ContainerViewModels
             foreach (ThematicViewModel thematicViewModel in ThematicViewModels)
                 thematicViewModel.SetQueryObjectCollectionSerialize(true);
 
-            var yes = _containerModel.Serialize(thematicModelSerialization);
+            var serialized = _containerModel.Serialize(thematicModelSerialization);
 
             foreach (ThematicViewModel thematicViewModel in ThematicViewModels)
                 thematicViewModel.SetQueryObjectCollectionSerialize(false);
 
-            return yes;
+            return serialized;
 
         }
 
