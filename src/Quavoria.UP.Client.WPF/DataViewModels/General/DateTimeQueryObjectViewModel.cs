@@ -1105,16 +1105,16 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
         private DateTime FirstDateOfWeek(int year, int weekOfYear, System.Globalization.CultureInfo ci)
         {
-            DateTime jan1 = new DateTime(year, 7, 1);
+            DateTime july1 = new DateTime(year, 7, 1);
 
-            while (jan1.DayOfWeek != ci.DateTimeFormat.FirstDayOfWeek)
-                jan1 = jan1.AddDays(1);
+            while (july1.DayOfWeek != ci.DateTimeFormat.FirstDayOfWeek)
+                july1 = july1.AddDays(1);
 
-            int firstWeek = ci.Calendar.GetWeekOfYear(jan1, ci.DateTimeFormat.CalendarWeekRule, ci.DateTimeFormat.FirstDayOfWeek);
+            int firstWeek = ci.Calendar.GetWeekOfYear(july1, ci.DateTimeFormat.CalendarWeekRule, ci.DateTimeFormat.FirstDayOfWeek);
 
             int weekNum = weekOfYear - firstWeek;
 
-            return jan1.AddDays(weekNum * 7);
+            return july1.AddDays(weekNum * 7);
         }
         #endregion Convenience Methods
 
