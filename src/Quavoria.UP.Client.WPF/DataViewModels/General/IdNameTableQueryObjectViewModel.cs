@@ -38,7 +38,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             {
                 item.PropertyChanged += Item_PropertyChanged;
             }
-            parameters = new ObservableCollection<KeyValueObjectViewModel>(((QueryObject)idNameTableQueryObject).Parameters
+            parameters = new ObservableCollection<KeyValueObjectViewModel>(idNameTableQueryObject.Parameters
                 .Select(item => new KeyValueObjectViewModel(item))
                 .ToList());
         }
