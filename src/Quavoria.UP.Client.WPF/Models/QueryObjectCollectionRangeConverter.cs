@@ -32,7 +32,7 @@ namespace Quavoria.UP.Client.WPF.Models
                 List<int> includedIndexes = new List<int>();
 
                 int start = 0;
-                int end = (int)maxindex;
+                int end = maxindex;
 
                 if (rangedef.Contains(";"))
                 {
@@ -49,7 +49,7 @@ namespace Quavoria.UP.Client.WPF.Models
                             // An end of 0 means up to the highest DisplayIndex, so a range that
                             // really ends at index 0 can only be written as "0:0" in which case it
                             // still expands to the whole span.
-                            if (end == 0) end = (int)maxindex;
+                            if (end == 0) end = maxindex;
                             for (int i = start; i <= end; i++)
                             {
                                 includedIndexes.Add(i);
@@ -62,7 +62,7 @@ namespace Quavoria.UP.Client.WPF.Models
                 {
                     start = System.Convert.ToInt32(rangedef.Split(':')[0]);
                     end = System.Convert.ToInt32(rangedef.Split(':')[1]);
-                    if (end == 0) end = (int)maxindex;
+                    if (end == 0) end = maxindex;
                     for (int i = start; i <= end; i++)
                     {
                         includedIndexes.Add(i);
