@@ -82,12 +82,12 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             var multipleSelection = false;
             // Returns false when no query object has this SubKey as its column name; only the
             // first match is looked at.
-            if (IdNameTableCollection.QueryObjects.Any(i => (i as QueryObject).SubKey == columnName))
+            if (IdNameTableCollection.QueryObjects.Any(i => i.SubKey == columnName))
             {
                 // The matched object is cast to IdNameTableQueryObject with "as"; if the first
                 // object with this SubKey is another kind, queryObject is null and the result
                 // stays false.
-                var queryObject = IdNameTableCollection.QueryObjects.Where(i => (i as QueryObject).SubKey == columnName).First() as IdNameTableQueryObject;
+                var queryObject = IdNameTableCollection.QueryObjects.Where(i => i.SubKey == columnName).First() as IdNameTableQueryObject;
                 // Counts as multiple when the selection is not exactly one item (so zero selected
                 // also counts) or when any selected item is named "*". The single "|" evaluates
                 // both sides, so SelectedItems must be non-null.
