@@ -810,11 +810,11 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         {
             if (this.ContainsQueryObjectViewModel(QueryObjectTarget.TestRepetition))
             {
-                var staticSqlCollection = this.GetQueryObjectViewModelByKey(QueryObjectTarget.TestRepetition) as StaticSqlQueryObjectViewModel;
+                var staticSqlVM = this.GetQueryObjectViewModelByKey(QueryObjectTarget.TestRepetition) as StaticSqlQueryObjectViewModel;
 
-                if ((staticSqlCollection is StaticSqlQueryObjectViewModel) && staticSqlCollection.SelectedEnum != null)
+                if ((staticSqlVM is StaticSqlQueryObjectViewModel) && staticSqlVM.SelectedEnum != null)
                 {
-                    if (staticSqlCollection.SelectedEnum.EnumName == TestRepetition.AllTests.ToString())
+                    if (staticSqlVM.SelectedEnum.EnumName == TestRepetition.AllTests.ToString())
                     {
                         System.Version requiredVersion;
                         Quavoria.UP.Base.ApiVersion.Versions.TryGetWebServiceVersion(WebServiceType.WebApi, out requiredVersion);
@@ -822,7 +822,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                         // and a failed lookup leaves the version null so this check is skipped.
                         if (requiredVersion != null && requiredVersion.Major <= 2 & requiredVersion.Minor < 2)
                         {
-                            return new KeyValueObject(staticSqlCollection.Label + " (" + staticSqlCollection.SelectedEnum.Name + "): " +
+                            return new KeyValueObject(staticSqlVM.Label + " (" + staticSqlVM.SelectedEnum.Name + "): " +
                                 LangResource.CommandDelegation_CommandIncompatibleWithWebApi + " " + Versions.This.ToString(), Quavoria.Project.UiMessage.eType.Error);
                         }
                     }
