@@ -97,7 +97,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     _updateCommand = new RelayCommand(param => this.TriggerUpdate(), param => this.CanUpdate);
                 }
 
-                return (ICommand)_updateCommand;
+                return _updateCommand;
             }
         }
 
