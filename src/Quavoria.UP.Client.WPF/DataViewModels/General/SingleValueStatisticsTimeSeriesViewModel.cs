@@ -278,10 +278,10 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 return data;
 
             // Max and Min throw if no record has ValOrLim == 0.
-            if (maxValue == 0) maxValue = data.Where(i => i.ValOrLim == 0).Max(i => i.Value);
-            if (minValue == 0) minValue = data.Where(i => i.ValOrLim == 0).Min(i => i.Value);
+            if (maxValue == 0) maxValue = data.Where(i => i.ValOrLim == SvalStatistic_Record.ValSequence).Max(i => i.Value);
+            if (minValue == 0) minValue = data.Where(i => i.ValOrLim == SvalStatistic_Record.ValSequence).Min(i => i.Value);
             List<int> outliers = new List<int>();
-            foreach (SvalStatistic_Record item in data.Where(i=>i.ValOrLim == 0)) 
+            foreach (SvalStatistic_Record item in data.Where(i=>i.ValOrLim == SvalStatistic_Record.ValSequence)) 
             {
                 if (item.Value >= maxValue)
                     outliers.Add(item.Index);
