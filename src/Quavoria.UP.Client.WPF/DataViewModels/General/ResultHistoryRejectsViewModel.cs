@@ -107,18 +107,18 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                             List<string> names = idNameTableQueryObjectViewModel.SelectedItems.Select(i => i.Name).ToList();
                             // Filtering applies only when at least one selected name matches a
                             // record with ValueId 3; otherwise all records stay.
-                            if (Data.Any(i => names.Contains(i.ValueDescriptor) & i.ValueId == 3))
+                            if (Data.Any(i => names.Contains(i.ValueDescriptor) & i.ValueId == (int)ResultHistoryRejects_Record.eValueDescriptor.Specific))
                             {
                                 if (exclude)
                                 {
                                     // Records with ValueId other than 3 always pass; only ValueId
                                     // 3 records are tested against the names. & binds tighter than
                                     // |, so this reads (match and ValueId 3) or not ValueId 3.
-                                    ret = Data.Where(i => !names.Contains(i.ValueDescriptor) & i.ValueId == 3 | !(i.ValueId == 3)).ToList();
+                                    ret = Data.Where(i => !names.Contains(i.ValueDescriptor) & i.ValueId == (int)ResultHistoryRejects_Record.eValueDescriptor.Specific | !(i.ValueId == (int)ResultHistoryRejects_Record.eValueDescriptor.Specific)).ToList();
                                 }
                                 else
                                 {
-                                    ret = Data.Where(i => names.Contains(i.ValueDescriptor) & i.ValueId == 3 | !(i.ValueId == 3)).ToList();
+                                    ret = Data.Where(i => names.Contains(i.ValueDescriptor) & i.ValueId == (int)ResultHistoryRejects_Record.eValueDescriptor.Specific | !(i.ValueId == (int)ResultHistoryRejects_Record.eValueDescriptor.Specific)).ToList();
                                 }
                             }
                             
@@ -131,7 +131,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             // reject-type filter.
             if (RejectsParameters.ShowOthers == false)
             {
-                return ret.Where(i => i.ValueId != 99).ToList();
+                return ret.Where(i => i.ValueId != (int)ResultHistoryRejects_Record.eValueDescriptor.Other).ToList();
             }
             
             
