@@ -687,7 +687,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ResultDb
 
             EnumValues = list;
 
-            var list2 = new ObservableCollection<LocalizedEnumWrapperViewModel>();
+            var curveList = new ObservableCollection<LocalizedEnumWrapperViewModel>();
             vals = null;
             type = Type.GetType("Quavoria.UP.Base.Models.TimeSeriesAdditionalCurve, Quavoria.UP.Base");
             if (type != null)
@@ -698,10 +698,10 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ResultDb
             baseString = "Enum_TimeSeriesAdditionalCurve";
             foreach (var val in vals)
             {
-                list2.Add(new LocalizedEnumWrapperViewModel(new LocalizedEnumWrapper(val.ToString(), "TimeSeriesAdditionalCurve", baseString + "." + val.ToString())));
+                curveList.Add(new LocalizedEnumWrapperViewModel(new LocalizedEnumWrapper(val.ToString(), "TimeSeriesAdditionalCurve", baseString + "." + val.ToString())));
             }
 
-            EnumCurveValues = list2;
+            EnumCurveValues = curveList;
         }
 
         /// <summary>
