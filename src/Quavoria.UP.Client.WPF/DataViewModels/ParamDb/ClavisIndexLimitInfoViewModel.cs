@@ -237,13 +237,13 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ParamDb
         /// Filter match over the enabled keys; FilterKeys must hold all five keys, and compared
         /// items must be non-null.
         /// </summary>
-        public bool Compare(ClavisIndexLimitInfoViewModel excivm, SortedList<string, bool> FilterKeys)
+        public bool Compare(ClavisIndexLimitInfoViewModel other, SortedList<string, bool> FilterKeys)
         {
-            if (FilterKeys["LimitType"] ? LimitType.Id == excivm.LimitType.Id : true)
-                if (FilterKeys["Evaluation"] ? Evaluation.Id == excivm.Evaluation.Id : true)
-                    if (FilterKeys["StoreLimit"] ? StoreLimit == excivm.StoreLimit : true)
-                        if (FilterKeys["EvalEnum"] ? EvalEnum.Id == excivm.EvalEnum.Id : true)
-                            if (FilterKeys["OverrideProtected"] ? OverrideProtected == excivm.OverrideProtected : true)
+            if (FilterKeys["LimitType"] ? LimitType.Id == other.LimitType.Id : true)
+                if (FilterKeys["Evaluation"] ? Evaluation.Id == other.Evaluation.Id : true)
+                    if (FilterKeys["StoreLimit"] ? StoreLimit == other.StoreLimit : true)
+                        if (FilterKeys["EvalEnum"] ? EvalEnum.Id == other.EvalEnum.Id : true)
+                            if (FilterKeys["OverrideProtected"] ? OverrideProtected == other.OverrideProtected : true)
                                 return true;
 
             return false;
