@@ -955,18 +955,18 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 }
                 else if (this.BgwOperation == BackgoundWorkerOperation.CheckDMLOperation)
                 {
-                    if (e.Result is List<SqlDmlOperation> commandTypes)
+                    if (e.Result is List<SqlDmlOperation> dmlOperations)
                     {
                         // Cancel in the preview dialog ends the chain. No DML runs,
                         // UpdateWholeColumn stays false, and BgwOperation is left at
                         // CheckDMLOperation.
-                        if (Utility.ShowResultDialog(commandTypes) == MessageBoxResult.Cancel)
+                        if (Utility.ShowResultDialog(dmlOperations) == MessageBoxResult.Cancel)
                             return;
 
                         // Only the first entry's command type picks the next step. An empty list
                         // would throw here, and that surfaces as an unhandled exception on the UI
                         // thread.
-                        if (commandTypes.First().CommandType == SqlCommandType.Update)
+                        if (dmlOperations.First().CommandType == SqlCommandType.Update)
                         {
                             // This must be set before the worker starts. UpdateData reads it to
                             // build UpdateRow from the lookup selections, and
@@ -978,12 +978,12 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                             // in SetValue.
                             this.BgWorker.RunWorkerAsync(false);
                         }
-                        else if (commandTypes.First().CommandType == SqlCommandType.Insert)
+                        else if (dmlOperations.First().CommandType == SqlCommandType.Insert)
                         {
                             this.BgwOperation = BackgoundWorkerOperation.InsertIntoDataTable;
                             this.BgWorker.RunWorkerAsync();
                         }
-                        else if (commandTypes.First().CommandType == SqlCommandType.Delete)
+                        else if (dmlOperations.First().CommandType == SqlCommandType.Delete)
                         {
                             this.BgwOperation = BackgoundWorkerOperation.DeleteFromDataTable;
                             this.BgWorker.RunWorkerAsync();
