@@ -89,20 +89,20 @@ namespace Quavoria.UP.Database.Models
             query += @"MainData.TestBench as BenchId, SUM(dbo.HasResult(MainData.Result,1)) AS GoodUnits, SUM(dbo.HasResult(MainData.Result,2)) + SUM(dbo.HasResult(MainData.Result,4)) AS BadUnits, COUNT(*) AS AllUnits,  MIN([Time]) as DateFrom, MAX([Time]) as DateUntil FROM MainData";
 
             string whereString = dbManager.DbCommands.GetSqlWhereString(dbManager, tm.QueryObjectList, 0, false);
-            string query2 = query + whereString;
+            string fullQuery = query + whereString;
 
             if (bBaseType)
             {
-                query2 += @" GROUP BY MainData.BaseType, MainData.TestBench ";
+                fullQuery += @" GROUP BY MainData.BaseType, MainData.TestBench ";
 
             }
             else
             {
-                query2 += @" GROUP BY MainData.[Type], MainData.TestBench";
+                fullQuery += @" GROUP BY MainData.[Type], MainData.TestBench";
             }
 
-            query2 += ") main";
-            return dbManager.GetDataTable("Data", query2);
+            fullQuery += ") main";
+            return dbManager.GetDataTable("Data", fullQuery);
         }
 
         /// <summary>
@@ -218,16 +218,16 @@ namespace Quavoria.UP.Database.Models
                 List<QueryObjectTarget> inactiveTargets = new List<QueryObjectTarget>();
                 tm.QueryObjectList.QueryObjects.Select(i => { return i.Target; }).ToList();
 
-                foreach (var lao in tm.QueryObjectList.QueryObjects)
+                foreach (var qo in tm.QueryObjectList.QueryObjects)
                 {
-                    if (lao.SqlWhereConstruction == SqlWhere.Omit)
+                    if (qo.SqlWhereConstruction == SqlWhere.Omit)
                     {
-                        inactiveTargets.Add(lao.Target);
+                        inactiveTargets.Add(qo.Target);
                     }
 
-                    if (!queryObjectTargets.Contains(lao.Target))
+                    if (!queryObjectTargets.Contains(qo.Target))
                     {
-                        lao.SqlWhereConstruction = SqlWhere.Omit;
+                        qo.SqlWhereConstruction = SqlWhere.Omit;
                     }
                 }
 
@@ -293,8 +293,8 @@ namespace Quavoria.UP.Database.Models
             string queryFiltered = GetTestCountFiltered(dbManager, tm);
             // UNION removes duplicate rows, so if both rows have the same counts only one remains.
             // Category still tells Overall from Filtered.
-            string queryOveralll = GetTestCountOverall(dbManager, tm) + " UNION " + queryFiltered;
-            return dbManager.GetDataTable("TestCountOverview", queryOveralll);
+            string queryOverall = GetTestCountOverall(dbManager, tm) + " UNION " + queryFiltered;
+            return dbManager.GetDataTable("TestCountOverview", queryOverall);
         }
 
         /// <summary>
@@ -708,12 +708,12 @@ namespace Quavoria.UP.Database.Models
         /// <returns></returns>
         public List<AdditionalInfoOds_Record> GetAdditionalInfoDO(IDbManager dbManager, IRejectMessages rejectMessagesModel, FMLine line)
         {
-            DataTable reset = GetAdditionalInfo(dbManager, rejectMessagesModel);
-            if (reset == null)
+            DataTable resset = GetAdditionalInfo(dbManager, rejectMessagesModel);
+            if (resset == null)
             {
                 throw new Exception("GetAdditionalInfo returned a null object.");
             }
-            return WebPalFunctions.GetAdditionalInfo(reset, line);
+            return WebPalFunctions.GetAdditionalInfo(resset, line);
         }
         #endregion
         #region interfaceIRejectsByShift
@@ -749,8 +749,8 @@ namespace Quavoria.UP.Database.Models
 
             string whereString = dbManager.DbCommands.GetSqlWhereString(dbManager, rejectsByShiftModel.QueryObjectList, 0, false);
             whereString += " AND ErrorData.Nr = 0";
-            string query2 = query + whereString + ") main";
-            return dbManager.GetDataTable("RejectsByShift", query2);
+            string fullQuery = query + whereString + ") main";
+            return dbManager.GetDataTable("RejectsByShift", fullQuery);
         }
 
         /// <summary>
@@ -761,12 +761,12 @@ namespace Quavoria.UP.Database.Models
         /// <returns></returns>
         public List<TbRejectSv_Record> GetRejectsByShiftDO(IDbManager dbManager, IRejectsByShift rejectsByShiftModel)
         {
-            DataTable reset = GetRejectsByShift(dbManager, rejectsByShiftModel);
-            if (reset == null)
+            DataTable resset = GetRejectsByShift(dbManager, rejectsByShiftModel);
+            if (resset == null)
             {
                 throw new Exception("GetRejectsByShift returned a null object.");
             }
-            return WebPalFunctions.GetRejectsByShift(reset);
+            return WebPalFunctions.GetRejectsByShift(resset);
         }
         #endregion
         #region interface ISingleValueStatistics
@@ -781,8 +781,8 @@ namespace Quavoria.UP.Database.Models
         {
             DataSet dataSet = new DataSet();
             string query = "";
-            string whereString2 = "";
-            string query3 = "";
+            string whereString = "";
+            string fullQuery = "";
             query = "SELECT MainData.Time AS Time, MainData.Ordinal AS Ordinal, MainData.Serial AS Serial, ProtocolData.Value AS Value, ProtocolData.ULimit AS ULimit, MainData.Result AS ResultIdx FROM ProtocolData INNER JOIN MainData ON ProtocolData.FkIdent = MainData.PkIdent ";
 
             // Additional conditions are removed before permutations are built, and they are not
@@ -800,7 +800,7 @@ namespace Quavoria.UP.Database.Models
             {
                 foreach (List<IdNameTableItem> combination in combinations) 
                 {
-                    whereString2 = dbManager.DbCommands.GetSqlWhereString(dbManager, timeSeriesModel.QueryObjectList, 0, false, combination);
+                    whereString = dbManager.DbCommands.GetSqlWhereString(dbManager, timeSeriesModel.QueryObjectList, 0, false, combination);
 
                     if (timeSeriesModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.LastNMeasurements; }))
                     {
@@ -816,16 +816,16 @@ namespace Quavoria.UP.Database.Models
                                 // so other queries are not narrowed.
                                 timeSeriesModel.QueryObjectList.IncludedKeys = new List<QueryObjectTarget>
                                     { QueryObjectTarget.Instrument, QueryObjectTarget.Parameter, QueryObjectTarget.Mode, QueryObjectTarget.Location, QueryObjectTarget.Instance };
-                                whereString2 += " AND " + dbManager.DbCommands.GetSqlWhereStringOnly(dbManager, timeSeriesModel.QueryObjectList, 0, true, combination);
+                                whereString += " AND " + dbManager.DbCommands.GetSqlWhereStringOnly(dbManager, timeSeriesModel.QueryObjectList, 0, true, combination);
                                 timeSeriesModel.QueryObjectList.ClearIncludedKeys();
                             }
                         }
                     }
 
-                    query3 = query + whereString2 + " ORDER BY [Time] ASC";
+                    fullQuery = query + whereString + " ORDER BY [Time] ASC";
                     // IndexOf gives each table a distinct name as long as the combinations are
                     // distinct. A duplicate combination would reuse the name.
-                    DataTable d = dbManager.GetDataTable("TimeSeries" + combinations.IndexOf(combination).ToString(), query3);
+                    DataTable d = dbManager.GetDataTable("TimeSeries" + combinations.IndexOf(combination).ToString(), fullQuery);
                     if (d != null)
                     {
                         if (combination.Count == 1)
@@ -843,7 +843,7 @@ namespace Quavoria.UP.Database.Models
             }
             else 
             {
-                whereString2 = dbManager.DbCommands.GetSqlWhereString(dbManager, timeSeriesModel.QueryObjectList, 0, false);
+                whereString = dbManager.DbCommands.GetSqlWhereString(dbManager, timeSeriesModel.QueryObjectList, 0, false);
 
                 if (timeSeriesModel.QueryObjectList.QueryObjects.Any(i => { return i.Target == QueryObjectTarget.LastNMeasurements; }))
                 {
@@ -856,15 +856,15 @@ namespace Quavoria.UP.Database.Models
                             timeSeriesModel.QueryObjectList.IncludedKeys = new List<QueryObjectTarget>
                                     { QueryObjectTarget.Instrument, QueryObjectTarget.Parameter, QueryObjectTarget.Mode, QueryObjectTarget.Location, QueryObjectTarget.Instance };
 
-                            whereString2 += " AND " + dbManager.DbCommands.GetSqlWhereStringOnly(dbManager, timeSeriesModel.QueryObjectList, 0, true);
+                            whereString += " AND " + dbManager.DbCommands.GetSqlWhereStringOnly(dbManager, timeSeriesModel.QueryObjectList, 0, true);
                             timeSeriesModel.QueryObjectList.ClearIncludedKeys();
                         }
                     }
                 }
 
-                query3 = query + whereString2 + " ORDER BY [Time] ASC";
+                fullQuery = query + whereString + " ORDER BY [Time] ASC";
 
-                DataTable d = dbManager.GetDataTable("TimeSeries", query3);
+                DataTable d = dbManager.GetDataTable("TimeSeries", fullQuery);
                 dataSet.Tables.Add(d);
 
             }
@@ -1015,7 +1015,7 @@ namespace Quavoria.UP.Database.Models
             DataSet dataSet = new DataSet();
             string query = "";
             string whereString = "";
-            string query2 = "";
+            string fullQuery = "";
 
             query = @"SELECT MainData.PkIdent AS PkIdent, MainData.Time AS Time, MainData.Ordinal AS Ordinal, MainData.Serial AS Serial, ProtocolData.Value AS Value, ProtocolData.ULimit AS Limit, MainData.Result AS ResultIdx, ResultId.Text AS Result, TypeId.Name AS Type, BaseTypeId.Text AS BaseType, BenchId.Name AS Bench FROM ProtocolData INNER JOIN MainData ON ProtocolData.FkIdent = MainData.PkIdent INNER JOIN ResultId ON MainData.Result = ResultId.Id INNER JOIN TypeId ON MainData.Type = TypeId.Id INNER JOIN BaseTypeId ON MainData.BaseType = BaseTypeId.Id INNER JOIN BenchId ON MainData.TestBench = BenchId.Id ";
 
@@ -1045,17 +1045,17 @@ namespace Quavoria.UP.Database.Models
                         }
                     }
 
-                    query2 = query + whereString;
+                    fullQuery = query + whereString;
                     string orderby = dbManager.DbCommands.GetSqlOrderByString(tableModel.QueryObjectList);
                     if (String.IsNullOrEmpty(orderby))
                     {
-                        query2 += " ORDER BY [Time] DESC";
+                        fullQuery += " ORDER BY [Time] DESC";
                     }
                     else
                     {
-                        query2 += orderby;
+                        fullQuery += orderby;
                     }
-                    DataTable d = dbManager.GetDataTable("Table" + combinations.IndexOf(combination).ToString(), query2);
+                    DataTable d = dbManager.GetDataTable("Table" + combinations.IndexOf(combination).ToString(), fullQuery);
                     dataSet.Tables.Add(d);
                 }
             }
@@ -1078,17 +1078,17 @@ namespace Quavoria.UP.Database.Models
                     }
                 }
 
-                query2 = query + whereString;
+                fullQuery = query + whereString;
                 string orderby = dbManager.DbCommands.GetSqlOrderByString(tableModel.QueryObjectList);
                 if (String.IsNullOrEmpty(orderby))
                 {
-                    query2 += " ORDER BY [Time] DESC";
+                    fullQuery += " ORDER BY [Time] DESC";
                 }
                 else
                 {
-                    query2 += orderby;
+                    fullQuery += orderby;
                 }
-                DataTable d = dbManager.GetDataTable("Table", query2);
+                DataTable d = dbManager.GetDataTable("Table", fullQuery);
                 dataSet.Tables.Add(d);
             }
             return dataSet;
@@ -1259,8 +1259,8 @@ namespace Quavoria.UP.Database.Models
                 // named serial and TestKind 5, no older than DaysToInclude days before the given
                 // record. Math.Abs makes a negative day count work too.
                 string query = string.Format(@"SELECT TOP {0} PkIdent FROM MainData WHERE MainData.TestBench = (SELECT TestBench FROM MainData WHERE PkIdent = {1}) AND MainData.BaseType  =  (SELECT BaseType FROM MainData WHERE PkIdent = {1}) AND MainData.Serial  =    '{2}' AND MainData.TestKind  =  {3} AND MainData.Time < (SELECT [Time] FROM MainData WHERE PkIdent = {1}) AND MainData.Time >= (SELECT DATEADD(DD,-{4},(SELECT [Time] FROM MainData WHERE PkIdent = {1}))) ORDER BY MainData.Time DESC", new object[] { average.NrAveragesToLoad.ToString(), pkIdent, EscapeSqlString(average.Name), 5, Math.Abs(average.DaysToInclude) });
-                DataTable dir = dbManager.GetDataTable("ArchiveFileInfo", query);
-                foreach (DataRow row in dir.Rows)
+                DataTable idTable = dbManager.GetDataTable("ArchiveFileInfo", query);
+                foreach (DataRow row in idTable.Rows)
                 {
                     if (row["PkIdent"] != DBNull.Value)
                     {
@@ -1385,13 +1385,13 @@ namespace Quavoria.UP.Database.Models
             {
                 if (historyCount.QueryObjectList.QueryObjects
                     .Where(i => { return i.Target == QueryObjectTarget.Time; })
-                    .First() as DateTimeQueryObject is DateTimeQueryObject forValue)
+                    .First() as DateTimeQueryObject is DateTimeQueryObject fromValue)
                 {
                     // DateTime.MinValue marks an unset bound, and an unset bound falls back to the
                     // current time.
-                    if (forValue.From != DateTime.MinValue)
+                    if (fromValue.From != DateTime.MinValue)
                     {
-                        from = forValue.From;
+                        from = fromValue.From;
                     }
                 }
 
@@ -1552,11 +1552,11 @@ namespace Quavoria.UP.Database.Models
             {
                 if (historyCount.QueryObjectList.QueryObjects
                     .Where(i => { return i.Target == QueryObjectTarget.Time; })
-                    .First() as DateTimeQueryObject is DateTimeQueryObject forValue)
+                    .First() as DateTimeQueryObject is DateTimeQueryObject fromValue)
                 {
-                    if (forValue.From != DateTime.MinValue)
+                    if (fromValue.From != DateTime.MinValue)
                     {
-                        from = forValue.From;
+                        from = fromValue.From;
                     }
                 }
             }
@@ -1988,7 +1988,7 @@ namespace Quavoria.UP.Database.Models
 
             string query;
             string whereString;
-            string query2;
+            string fullQuery;
 
             foreach (KeyValueObject line in currentRejectsModel.Lines)
             {
@@ -2004,9 +2004,9 @@ namespace Quavoria.UP.Database.Models
                 // latest result.
                 whereString = @" WHERE ThisLast = 1 AND MainData.Time > dateadd(hh, -24, (SELECT MAX(Time) FROM MainData)) ";
 
-                query2 = query + whereString;
-                query2 += " GROUP BY DATEPART(DAY, MainData.Time), DATEPART(HOUR, MainData.Time)";
-                query2 += " ORDER BY Day ASC, Hour ASC";
+                fullQuery = query + whereString;
+                fullQuery += " GROUP BY DATEPART(DAY, MainData.Time), DATEPART(HOUR, MainData.Time)";
+                fullQuery += " ORDER BY Day ASC, Hour ASC";
 
                 // dbManager is repointed to each line's connection string and keeps the last one
                 // after the loop. A line that fails the connection test adds no table, so table
@@ -2014,7 +2014,7 @@ namespace Quavoria.UP.Database.Models
                 dbManager.ConnectionString = line.ObjectValue.ToString();
                 if (dbManager.TestDatabaseConnection(3).Success)
                 {
-                    var table = dbManager.GetDataTable("Data", query2);
+                    var table = dbManager.GetDataTable("Data", fullQuery);
                     dataSet.Tables.Add(table);
                 }
             }
@@ -2034,7 +2034,7 @@ namespace Quavoria.UP.Database.Models
 
             string query;
             string whereString;
-            string query2;
+            string fullQuery;
 
             foreach (KeyValueObject line in currentRejectsModel.Lines)
             {
@@ -2053,14 +2053,14 @@ namespace Quavoria.UP.Database.Models
                     whereString += " AND MainData.TestKind = 1";
                 }
 
-                query2 = query + whereString;
-                query2 += " GROUP BY MainData.TestBench, BenchId.Name";
-                query2 += " ORDER BY BenchId.Name ASC";
+                fullQuery = query + whereString;
+                fullQuery += " GROUP BY MainData.TestBench, BenchId.Name";
+                fullQuery += " ORDER BY BenchId.Name ASC";
 
                 dbManager.ConnectionString = line.ObjectValue.ToString();
                 if (dbManager.TestDatabaseConnection(3).Success)
                 {
-                    var table = dbManager.GetDataTable(line.Key, query2);
+                    var table = dbManager.GetDataTable(line.Key, fullQuery);
                     if (table != null)
                     {
                         dataSet.Tables.Add(table);
