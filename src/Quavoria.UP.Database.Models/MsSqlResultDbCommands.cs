@@ -806,7 +806,7 @@ namespace Quavoria.UP.Database.Models
                     {
                         if (timeSeriesModel.QueryObjectList.QueryObjects
                             .Where(i => { return i.Target == QueryObjectTarget.LastNMeasurements; })
-                            .First() as TopNQueryObject is TopNQueryObject topNQueryObject)
+                            .First() is TopNQueryObject topNQueryObject)
                         {
                             if (topNQueryObject.N > 0)
                             {
@@ -849,7 +849,7 @@ namespace Quavoria.UP.Database.Models
                 {
                     if (timeSeriesModel.QueryObjectList.QueryObjects
                         .Where(i => { return i.Target == QueryObjectTarget.LastNMeasurements; })
-                        .First() as TopNQueryObject is TopNQueryObject topNQueryObject)
+                        .First() is TopNQueryObject topNQueryObject)
                     {
                         if (topNQueryObject.N > 0)
                         {
@@ -964,7 +964,7 @@ namespace Quavoria.UP.Database.Models
             {
                 if (boxplotModel.QueryObjectList.QueryObjects
                     .Where(i => { return i.Target == QueryObjectTarget.LastNMeasurements; })
-                    .First() as TopNQueryObject is TopNQueryObject topNQueryObject)
+                    .First() is TopNQueryObject topNQueryObject)
                 {
                     if (topNQueryObject.N > 0)
                     {
@@ -1031,7 +1031,7 @@ namespace Quavoria.UP.Database.Models
                     {
                         if (tableModel.QueryObjectList.QueryObjects
                             .Where(i => { return i.Target == QueryObjectTarget.LastNMeasurements; })
-                            .First() as TopNQueryObject is TopNQueryObject topNQueryObject)
+                            .First() is TopNQueryObject topNQueryObject)
                         {
                             if (topNQueryObject.N > 0)
                             {
@@ -1066,7 +1066,7 @@ namespace Quavoria.UP.Database.Models
                 {
                     if (tableModel.QueryObjectList.QueryObjects
                         .Where(i => { return i.Target == QueryObjectTarget.LastNMeasurements; })
-                        .First() as TopNQueryObject is TopNQueryObject topNQueryObject) 
+                        .First() is TopNQueryObject topNQueryObject) 
                     {
                         if (topNQueryObject.N > 0) 
                         {
@@ -1385,7 +1385,7 @@ namespace Quavoria.UP.Database.Models
             {
                 if (historyCount.QueryObjectList.QueryObjects
                     .Where(i => { return i.Target == QueryObjectTarget.Time; })
-                    .First() as DateTimeQueryObject is DateTimeQueryObject fromValue)
+                    .First() is DateTimeQueryObject fromValue)
                 {
                     // DateTime.MinValue marks an unset bound, and an unset bound falls back to the
                     // current time.
@@ -1397,7 +1397,7 @@ namespace Quavoria.UP.Database.Models
 
                 if (historyCount.QueryObjectList.QueryObjects
                     .Where(i => { return i.Target == QueryObjectTarget.Time; })
-                    .First() as DateTimeQueryObject is DateTimeQueryObject untilValue)
+                    .First() is DateTimeQueryObject untilValue)
                 {
                     if (untilValue.Until != DateTime.MinValue)
                     {
@@ -1552,7 +1552,7 @@ namespace Quavoria.UP.Database.Models
             {
                 if (historyCount.QueryObjectList.QueryObjects
                     .Where(i => { return i.Target == QueryObjectTarget.Time; })
-                    .First() as DateTimeQueryObject is DateTimeQueryObject fromValue)
+                    .First() is DateTimeQueryObject fromValue)
                 {
                     if (fromValue.From != DateTime.MinValue)
                     {
@@ -1568,7 +1568,7 @@ namespace Quavoria.UP.Database.Models
             {
                 if (historyCount.QueryObjectList.QueryObjects
                     .Where(i => { return i.Target == QueryObjectTarget.Time; })
-                    .First() as DateTimeQueryObject is DateTimeQueryObject untilValue)
+                    .First() is DateTimeQueryObject untilValue)
                 {
                     if (untilValue.Until != DateTime.MinValue)
                     {
@@ -1593,7 +1593,7 @@ namespace Quavoria.UP.Database.Models
             {
                 if (historyCount.QueryObjectList.QueryObjects
                     .Where(i => { return i.Target == QueryObjectTarget.TestRepetition; })
-                    .First() as StaticSqlQueryObject is StaticSqlQueryObject staticSqlValue)
+                    .First() is StaticSqlQueryObject staticSqlValue)
                 {
                     if (staticSqlValue.Parameters != null && staticSqlValue.Parameters.Count > 0)
                     {
