@@ -389,7 +389,7 @@ namespace Quavoria.UP.Database.Models
 
                     foreach (SortObject item in qO.OrderByItems)
                     {
-                        sqlString += item.Key + ((int)item.Direction == 0 ? " ASC" : " DESC");
+                        sqlString += item.Key + (item.Direction == ListSortDirection.Ascending ? " ASC" : " DESC");
 
                         if (item != qO.OrderByItems.Last())
                         {
