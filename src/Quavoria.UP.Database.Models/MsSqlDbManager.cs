@@ -534,9 +534,7 @@ namespace Quavoria.UP.Database.Models
                     //
                     // Define and instantiate the command object.
                     //
-                    var tmpCmd = new SqlCommand(cmd, conSqlConnection) { CommandTimeout = timeout };
-
-                    using (var sqlCommand = tmpCmd)
+                    using (var sqlCommand = new SqlCommand(cmd, conSqlConnection) { CommandTimeout = timeout })
                     {
                         CancellationService.RegisterDelegate(sqlCommand.Cancel);
 
@@ -789,9 +787,7 @@ namespace Quavoria.UP.Database.Models
                 {
                     // The adapter opens and closes the connection itself, so it is never opened
                     // explicitly here.
-                    var tmpCmd = new SqlCommand(cmd, con) { CommandTimeout = timeout };
-
-                    using (var sqlCommand = tmpCmd)
+                    using (var sqlCommand = new SqlCommand(cmd, con) { CommandTimeout = timeout })
                     {
                         CancellationService.RegisterDelegate(sqlCommand.Cancel);
 
@@ -859,9 +855,7 @@ namespace Quavoria.UP.Database.Models
             {
                 using (var con = new SqlConnection(SqlConStringBuilder.ConnectionString))
                 {
-                    var tmpCmd = new SqlCommand(cmd, con) { CommandTimeout = timeout };
-
-                    using (var sqlCommand = tmpCmd)
+                    using (var sqlCommand = new SqlCommand(cmd, con) { CommandTimeout = timeout })
                     {
                         CancellationService.RegisterDelegate(sqlCommand.Cancel);
 
@@ -924,9 +918,7 @@ namespace Quavoria.UP.Database.Models
             {
                 using (var con = new SqlConnection(SqlConStringBuilder.ConnectionString))
                 {
-                    var tmpCmd = new SqlCommand(cmd, con) { CommandTimeout = timeout };
-
-                    using (var sqlCommand = tmpCmd)
+                    using (var sqlCommand = new SqlCommand(cmd, con) { CommandTimeout = timeout })
                     {
                         CancellationService.RegisterDelegate(sqlCommand.Cancel);
 
@@ -995,9 +987,7 @@ namespace Quavoria.UP.Database.Models
             {
                 using (var con = new SqlConnection(SqlConStringBuilder.ConnectionString))
                 {
-                    var tmpCmd = new SqlCommand(cmd, con) { CommandTimeout = timeout };
-
-                    using (var sqlCommand = tmpCmd)
+                    using (var sqlCommand = new SqlCommand(cmd, con) { CommandTimeout = timeout })
                     {
                         CancellationService.RegisterDelegate(sqlCommand.Cancel);
                         AddCommandParameters(sqlCommand, includeParamters);
