@@ -313,7 +313,7 @@ namespace Quavoria.UP.Database.Models
                             // Execute the command and return the number 
                             // of affected rows.
                             //
-                            result = Convert.ToInt32(sqlCommand.ExecuteNonQuery());
+                            result = sqlCommand.ExecuteNonQuery();
 
                             //
                             // Clear the parameters if part of arguments.
@@ -382,7 +382,7 @@ namespace Quavoria.UP.Database.Models
 
                             AddCommandParameters(sqlCommand, includeParamters);
 
-                            result = Convert.ToInt32(sqlCommand.ExecuteNonQuery());
+                            result = sqlCommand.ExecuteNonQuery();
 
                             if (clearParametersThereafter) SqlParameters.Clear();
                         }
