@@ -1533,11 +1533,11 @@ namespace Quavoria.UP.Database.Models
             var result = "";
             var connectionStringParts = connectionString.Split(';');
 
-            foreach (var i in connectionStringParts)
+            foreach (var part in connectionStringParts)
             {
-                if (i.TrimStart().StartsWith("Password", StringComparison.OrdinalIgnoreCase)) continue;
+                if (part.TrimStart().StartsWith("Password", StringComparison.OrdinalIgnoreCase)) continue;
 
-                result += i + ";";
+                result += part + ";";
             }
 
             return result;
