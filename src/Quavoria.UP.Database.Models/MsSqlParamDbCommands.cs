@@ -27,9 +27,7 @@ namespace Quavoria.UP.Database.Models
         {
             // No query is run, so the caller always gets an empty list, whatever tables or command
             // type it passes.
-            List<SqlDmlOperation> _dml = new List<SqlDmlOperation>();
-
-            return _dml;
+            return new List<SqlDmlOperation>();
         }
 
         /// <summary>
