@@ -35,9 +35,7 @@ namespace Quavoria.UP.Database.Models
 
             dbManager.AddParameterWithValueAndType("@key", SqlDbType.NVarChar, (object)key ?? DBNull.Value, ParameterDirection.Input);
 
-            DataTable _dataTable = dbManager.GetDataTable("CustomerLogo", _mainCommand, 360);
-
-            return _dataTable;
+            return dbManager.GetDataTable("CustomerLogo", _mainCommand, 360);
         }
 
         /// <summary>
