@@ -87,12 +87,12 @@ namespace Quavoria.UP.Client.App.Models
             try
             {
                
-                using (FileStream fsout = new FileStream(filename, FileMode.Open))
+                using (FileStream fsin = new FileStream(filename, FileMode.Open))
                 {
                     try
                     {
                         XmlSerializer xs = new XmlSerializer(typeof(T));
-                        return (T)xs.Deserialize(fsout);
+                        return (T)xs.Deserialize(fsin);
                     }
                     catch (Exception)
                     {
