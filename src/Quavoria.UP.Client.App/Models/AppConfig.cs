@@ -18,10 +18,10 @@ namespace Quavoria.UP.Client.App.Models
         /// </summary>
         public static AppConfig GetAppConfig()
         {
-            var identifier = new AppConfig() { WorkingDirectory = Environment.CurrentDirectory };
+            var template = new AppConfig() { WorkingDirectory = Environment.CurrentDirectory };
             // Returns a new instance from the file; the template object only supplies the working
             // directory.
-            var appConfig = identifier.RestoreFromXML();
+            var appConfig = template.RestoreFromXML();
             return appConfig;
         }
     }
@@ -146,27 +146,27 @@ namespace Quavoria.UP.Client.App.Models
         /// </summary>
         public string GetConnectionString()
         {
-            var temp = "";
+            var connectionString = "";
             switch (this.LocalPersistanceType)
             {
                 // A connection string held in ConnectionStoreGeneral takes precedence; the
                 // configured value is only a fallback.
                 case ConnectionStoreGeneral.eConnectionType.Database:
-                    temp = ConnectionStoreGeneral.PersistanceDbConnectionString;
-                    if (string.IsNullOrEmpty(temp))
+                    connectionString = ConnectionStoreGeneral.PersistanceDbConnectionString;
+                    if (string.IsNullOrEmpty(connectionString))
                     {
-                        temp = SerializationDatabaseConnection;
+                        connectionString = SerializationDatabaseConnection;
                     }
                     break;
                 case ConnectionStoreGeneral.eConnectionType.Service:
-                    temp = ConnectionStoreGeneral.ServiceConnectionString;
-                    if (string.IsNullOrEmpty(temp))
+                    connectionString = ConnectionStoreGeneral.ServiceConnectionString;
+                    if (string.IsNullOrEmpty(connectionString))
                     {
-                        temp = SerializationServiceConnection;
+                        connectionString = SerializationServiceConnection;
                     }
                     break;
             }
-            return temp;
+            return connectionString;
         }
                
 
