@@ -81,8 +81,8 @@ namespace Quavoria.UP.Client.App.Models
                 {
                     var applicationData = new AuthenticationApplicationData();
                     applicationData.Connection = appConfig.AuthenticationServiceConnection;
-                    var au = new AuthenticateRequest() {Authentication= "Dummy Authentication Key",ClientIdentifier = osc.Application };
-                    authenticationManager = new JWTAuthenticatedByService(Options.Create(applicationData),au);
+                    var authenticateRequest = new AuthenticateRequest() {Authentication= "Dummy Authentication Key",ClientIdentifier = osc.Application };
+                    authenticationManager = new JWTAuthenticatedByService(Options.Create(applicationData),authenticateRequest);
                 }
                 // ConfigurationParameters must already be loaded here because SelectedLine is
                 // copied from it.
