@@ -155,14 +155,14 @@ namespace Quavoria.UP.Client.App.ViewModels
             set
             {
                 //Web API Server
-                string serverName = ApplyServerName(value, Base.Models.WebServiceType.WebApi);
+                string webApiConnection = ApplyServerName(value, Base.Models.WebServiceType.WebApi);
 
                 // An empty result means there was no URL to rebuild, so the stored connection and
                 // config are left as they are.
-                if (!string.IsNullOrEmpty(serverName))
+                if (!string.IsNullOrEmpty(webApiConnection))
                 {
-                    _appWorkspace.WebApiServiceConnection = serverName;
-                    App.Config.WebApiServiceConnection = serverName;
+                    _appWorkspace.WebApiServiceConnection = webApiConnection;
+                    App.Config.WebApiServiceConnection = webApiConnection;
 
                     // LocalhostWarning and WebApiUrl are both derived from the web API connection,
                     // so bindings to them must be refreshed here.
@@ -171,12 +171,12 @@ namespace Quavoria.UP.Client.App.ViewModels
                 }
 
                 //Serialization Server
-                string serializationServerName = ApplyServerName(value, Base.Models.WebServiceType.SerializationService);
+                string serializationConnection = ApplyServerName(value, Base.Models.WebServiceType.SerializationService);
 
-                if (!string.IsNullOrEmpty(serializationServerName))
+                if (!string.IsNullOrEmpty(serializationConnection))
                 {
-                    _appWorkspace.SerializationServiceConnection = serializationServerName;
-                    App.Config.SerializationServiceConnection = serializationServerName;
+                    _appWorkspace.SerializationServiceConnection = serializationConnection;
+                    App.Config.SerializationServiceConnection = serializationConnection;
 
                     OnPropertyChanged("SerializationService");
                 }
@@ -650,7 +650,7 @@ namespace Quavoria.UP.Client.App.ViewModels
 
         private string ApplyServerName(string value, WebServiceType webServiceType)
         {
-            string webApiServer = "";
+            string serviceConnection = "";
 
             string parsedName = ParseServerName(webServiceType);
 
@@ -665,14 +665,14 @@ namespace Quavoria.UP.Client.App.ViewModels
             foreach (string part in webServiceParts.Where(i => !string.IsNullOrEmpty(i)))
             {
                 if (part.Equals(parsedName))
-                    webApiServer += value + "/";
+                    serviceConnection += value + "/";
                 else if (part.Equals("https:") | part.Equals("http:"))
-                    webApiServer += part + "//";
+                    serviceConnection += part + "//";
                 else
-                    webApiServer += part + "/";
+                    serviceConnection += part + "/";
             }
 
-            return webApiServer;
+            return serviceConnection;
         }
 
         /// <summary>
