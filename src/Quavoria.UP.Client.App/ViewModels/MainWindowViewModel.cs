@@ -743,11 +743,11 @@ namespace Quavoria.UP.Client.App.ViewModels
             {
                 return;
             }
-            string langugeName = tag.ToString();
+            string languageName = tag.ToString();
 
             if (LanguageOption != null)
             {
-                LanguageOption.SelectedLanguageName = langugeName;
+                LanguageOption.SelectedLanguageName = languageName;
             }
 
             UpdateLanguage();
@@ -771,7 +771,7 @@ namespace Quavoria.UP.Client.App.ViewModels
                 this.LanguageModelVM.UpdateLanguage();
             }
 
-            this.languageModelVM.ShowInfoNote(langugeName);
+            this.languageModelVM.ShowInfoNote(languageName);
         }
         #endregion initializations
         #region call features
@@ -1079,24 +1079,24 @@ namespace Quavoria.UP.Client.App.ViewModels
         /// </summary>
         private void wait(int seconds)
         {
-            Timer timer1 = new Timer();
+            Timer timer = new Timer();
             if (seconds == 0 || seconds < 0)
             {
                 return;
             }
 
-            timer1.Interval = seconds * 1000;
-            timer1.Enabled = true;
-            timer1.Start();
+            timer.Interval = seconds * 1000;
+            timer.Enabled = true;
+            timer.Start();
 
-            timer1.Tick += (object s, EventArgs e) =>
+            timer.Tick += (object s, EventArgs e) =>
             {
                 if (this.Msg != null)
                 {
                     this.Msg = null;
                 }
 
-                timer1.Stop();
+                timer.Stop();
             };
         }
 
