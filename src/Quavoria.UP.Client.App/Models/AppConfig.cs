@@ -21,8 +21,7 @@ namespace Quavoria.UP.Client.App.Models
             var template = new AppConfig() { WorkingDirectory = Environment.CurrentDirectory };
             // Returns a new instance from the file; the template object only supplies the working
             // directory.
-            var appConfig = template.RestoreFromXML();
-            return appConfig;
+            return template.RestoreFromXML();
         }
     }
 
