@@ -106,9 +106,7 @@ namespace Quavoria.UP.Client.App.Models
         {
             // Reads from the process current directory, while SaveToXML writes to a relative file
             // name.
-            var restoredItem = LocalObjectSerializer<InfoLog>.Deserialize(this, Environment.CurrentDirectory);
-            
-            return restoredItem;
+            return LocalObjectSerializer<InfoLog>.Deserialize(this, Environment.CurrentDirectory);
         }
 
     }
