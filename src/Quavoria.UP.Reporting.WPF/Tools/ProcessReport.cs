@@ -119,27 +119,27 @@ namespace Quavoria.UP.Reporting.WPF.Tools {
         public void InsertPalette(string chartName, string[] colors) {
             string searchString = string.Format("//nm:Chart[@Name='{0}']", chartName);
             // A missing chart leaves the document unchanged.
-            XmlNode doc1 = m_doc.DocumentElement.SelectSingleNode(searchString, m_nsmgr);
-            if (doc1 == null) {
+            XmlNode chartNode = m_doc.DocumentElement.SelectSingleNode(searchString, m_nsmgr);
+            if (chartNode == null) {
                 return;
             }
 
             // Reference element exists?
-            if (doc1.SelectSingleNode("nm:Palette", m_nsmgr) == null) {
+            if (chartNode.SelectSingleNode("nm:Palette", m_nsmgr) == null) {
                 XmlNode newElement = m_doc.CreateElement("Palette", m_nsmgr.LookupNamespace("nm"));
                 newElement.InnerText = "Custom";
-                doc1.AppendChild(newElement);
+                chartNode.AppendChild(newElement);
             }
 
             // Existing custom palette colors? Delete them
-            XmlNode colorsElement = doc1.SelectSingleNode("nm:ChartCustomPaletteColors", m_nsmgr);
+            XmlNode colorsElement = chartNode.SelectSingleNode("nm:ChartCustomPaletteColors", m_nsmgr);
             if (colorsElement != null) {
                 // RemoveAll clears the old colors, so the list afterwards holds exactly the given
                 // colors.
                 colorsElement.RemoveAll();
             } else {
                 colorsElement = m_doc.CreateElement("ChartCustomPaletteColors", m_nsmgr.LookupNamespace("nm"));
-                doc1.AppendChild(colorsElement);
+                chartNode.AppendChild(colorsElement);
             }
 
             // Palette order follows the array order; an empty array leaves an empty color list.
@@ -188,8 +188,8 @@ namespace Quavoria.UP.Reporting.WPF.Tools {
             // The group must exist and its parent must already hold a SortExpressions element;
             // neither lookup is checked for null.
             string searchString = string.Format("//nm:Group[@Name='{0}']", groupName);
-            XmlNode doc1 = m_doc.SelectSingleNode(searchString, m_nsmgr);
-            XmlNode sortNode = doc1.ParentNode.SelectSingleNode("nm:SortExpressions", m_nsmgr);
+            XmlNode groupNode = m_doc.SelectSingleNode(searchString, m_nsmgr);
+            XmlNode sortNode = groupNode.ParentNode.SelectSingleNode("nm:SortExpressions", m_nsmgr);
 
             sortNode.RemoveAll();
 
@@ -222,39 +222,39 @@ namespace Quavoria.UP.Reporting.WPF.Tools {
         public void SetCategoryAxisModeScalar(string chartName, bool isScalar) {
             // Only the Primary category axis of the chart area named Default is changed.
             string searchString = string.Format("//nm:Chart[@Name='{0}']/nm:ChartAreas/nm:ChartArea[@Name='Default']/nm:ChartCategoryAxes/nm:ChartAxis[@Name='Primary']", chartName);
-            XmlNode doc1 = m_doc.SelectSingleNode(searchString, m_nsmgr);
-            if (doc1 == null) {
+            XmlNode axisNode = m_doc.SelectSingleNode(searchString, m_nsmgr);
+            if (axisNode == null) {
                 return;
             }
 
             // Read element exists?
-            XmlNode doc2 = doc1.SelectSingleNode("nm:Scalar", m_nsmgr);
+            XmlNode scalarNode = axisNode.SelectSingleNode("nm:Scalar", m_nsmgr);
             // An absent Scalar element already means false.
-            if ((null == doc2) && (!isScalar)) {
+            if ((null == scalarNode) && (!isScalar)) {
                 // setting to false, nothing to do since the element is just missin
                 return;
             }
 
-            if(doc2 != null) {
-                if ((isScalar) && (doc2.InnerText == "true")) {
+            if(scalarNode != null) {
+                if ((isScalar) && (scalarNode.InnerText == "true")) {
                     // Already set
                     return;
                 }
             }
             
             // Element not exists?
-            if (null == doc2) {
+            if (null == scalarNode) {
                 if(isScalar) {
                     XmlElement newElement = m_doc.CreateElement("Scalar", m_nsmgr.LookupNamespace("nm"));
                     newElement.InnerXml = "true";
-                    doc1.AppendChild(newElement);
+                    axisNode.AppendChild(newElement);
                 }
             }
 
             // Element exists and setting is "false"
-            if ((null != doc2) && (!isScalar)) {
+            if ((null != scalarNode) && (!isScalar)) {
                 // Removing the element returns the axis to the default, non-scalar mode.
-                doc1.RemoveChild(doc2);
+                axisNode.RemoveChild(scalarNode);
             }
         }
 
