@@ -38,13 +38,13 @@ namespace Quavoria.UP.Reporting.WPF.Tools {
         }
 
         public static ViewCommand GetViewCommand(string hyperlink) {
-            Uri u1 = new Uri(hyperlink);
-            NameValueCollection queryString = HttpUtility.ParseQueryString(u1.Query);
-            SortedList<string, string> queryStringSafe = UtilityTools.ParseQueryString(u1.Query.TrimStart('?'));
+            Uri uri = new Uri(hyperlink);
+            NameValueCollection queryString = HttpUtility.ParseQueryString(uri.Query);
+            SortedList<string, string> queryStringSafe = UtilityTools.ParseQueryString(uri.Query.TrimStart('?'));
 
             ViewCommand cmd = new ViewCommand();
             // A path of "/RejectDrilldown/" yields the command "RejectDrilldown".
-            cmd.Command = u1.LocalPath.Trim(new char[] { '/' });
+            cmd.Command = uri.LocalPath.Trim(new char[] { '/' });
 
             // Values from ParseQueryString take precedence; HttpUtility values fill keys that it
             // dropped.
