@@ -183,10 +183,10 @@ namespace Quavoria.UP.Reporting.WPF.Reports.TopNReject {
         /// <param name="name"></param>
         /// <param name="dataSource"></param>
         private void AddDataSource(string name, object dataSource) {
-            var reportParameter = new ReportDataSource();
-            reportParameter.Name = name;
-            reportParameter.Value = dataSource;
-            _reportViewer.LocalReport.DataSources.Add(reportParameter);
+            var reportDataSource = new ReportDataSource();
+            reportDataSource.Name = name;
+            reportDataSource.Value = dataSource;
+            _reportViewer.LocalReport.DataSources.Add(reportDataSource);
         }
 
         /// <summary>
