@@ -111,22 +111,22 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectMessages
 				_reportViewer.Hyperlink += new HyperlinkEventHandler(_reportViewer_Hyperlink);
 				ReadSubReport();
 
-				var parameters = ((IGetReportEnvironment)DataContext).GetReportEnvironment();
+				var reportEnvironment = ((IGetReportEnvironment)DataContext).GetReportEnvironment();
 
 				List<ReportParameter> repParameters = new List<ReportParameter>()
 				{	
-					new ReportParameter("Title", parameters.LineName + " " + Quavoria.UP.Reporting.LangResource.RepLangResource.ProductionStatistics),
-					new ReportParameter("SubTitle", (parameters.ExampleReport ? "Example report for " : "") + Quavoria.UP.Reporting.LangResource.RepLangResource.RepRejectReport + ": " + parameters.SubtitleInfo),
+					new ReportParameter("Title", reportEnvironment.LineName + " " + Quavoria.UP.Reporting.LangResource.RepLangResource.ProductionStatistics),
+					new ReportParameter("SubTitle", (reportEnvironment.ExampleReport ? "Example report for " : "") + Quavoria.UP.Reporting.LangResource.RepLangResource.RepRejectReport + ": " + reportEnvironment.SubtitleInfo),
 					new ReportParameter("HostUrl","localhost"),
 					new ReportParameter("Locale", Thread.CurrentThread.CurrentUICulture.ToString()),
-					new ReportParameter("CustomerReportLogo" , parameters.CustomerReportLogo),
-					new ReportParameter("QuavoriaReportLogo" , parameters.QuavoriaReportLogo),
-					new ReportParameter("ExampleReport", parameters.ExampleReport.ToString())
+					new ReportParameter("CustomerReportLogo" , reportEnvironment.CustomerReportLogo),
+					new ReportParameter("QuavoriaReportLogo" , reportEnvironment.QuavoriaReportLogo),
+					new ReportParameter("ExampleReport", reportEnvironment.ExampleReport.ToString())
 				};	
 
-				if (parameters.ShowClassification) 
+				if (reportEnvironment.ShowClassification) 
 				{
-					repParameters.Add(new ReportParameter("Classification" , parameters.Classification));
+					repParameters.Add(new ReportParameter("Classification" , reportEnvironment.Classification));
 				}
 
 				Base.Models.ZoomSettings zoomSetting = ((IGetZoomSettings)DataContext).GetZoomSettings();
@@ -144,7 +144,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectMessages
 
 				// Example reports stay hidden. The flag also stops ConnectUpdateCommandToViewmodel
 				// from showing the container.
-				if (parameters.ExampleReport)
+				if (reportEnvironment.ExampleReport)
 				{
 					_isExampleReport = true;
 					_reportContainer.Visibility = Visibility.Hidden;
@@ -207,11 +207,11 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectMessages
 
         private void _reportViewer_Hyperlink(object sender, HyperlinkEventArgs e)
         {
-            var args = UtilityTools.GetViewCommand(e.Hyperlink);
+            var viewCommand = UtilityTools.GetViewCommand(e.Hyperlink);
 
             if (!e.Cancel)
             {
-                ((IProcessViewCommand)DataContext).ProcessViewCommand(args);
+                ((IProcessViewCommand)DataContext).ProcessViewCommand(viewCommand);
             }
 
             // The viewer never navigates itself. Links become view commands, and they are
