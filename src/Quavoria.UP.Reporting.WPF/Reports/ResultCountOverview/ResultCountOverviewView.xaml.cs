@@ -195,11 +195,11 @@ namespace Quavoria.UP.Reporting.WPF.Reports.ResultCountOverview
         //event handle the hyperlink
         private void _reportViewer_Hyperlink(object sender, HyperlinkEventArgs e)
         {
-            ViewCommand param = UtilityTools.GetViewCommand(e.Hyperlink);
+            ViewCommand viewCommand = UtilityTools.GetViewCommand(e.Hyperlink);
 
             if (!e.Cancel) //only handle known command, otherwise the linked hyperlink in datafile will be open
             {
-                ((IProcessViewCommand)this.DataContext).ProcessViewCommand(param);
+                ((IProcessViewCommand)this.DataContext).ProcessViewCommand(viewCommand);
 
             }
             e.Cancel = true;
