@@ -200,11 +200,11 @@ namespace Quavoria.UP.Reporting.WPF.Reports.ResultCountHistory
         //event handle the hyperlink
         private void _reportViewer_Hyperlink(object sender, HyperlinkEventArgs e)
         {
-            ViewCommand param = UtilityTools.GetViewCommand(e.Hyperlink);
+            ViewCommand viewCommand = UtilityTools.GetViewCommand(e.Hyperlink);
 
             if (!e.Cancel) //execute only known commands, otherwise the linked hyperlink in datafile will be open
             {
-                ((IProcessViewCommand)this.DataContext).ProcessViewCommand(param);
+                ((IProcessViewCommand)this.DataContext).ProcessViewCommand(viewCommand);
 
             }
             e.Cancel = true;
