@@ -662,9 +662,9 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
             for (int i = 0; i < 1000; i++)
             {
                 double value = SampleGaussian(random, 50.0, 3.0);
-                var s1 = new Base.Models.ResultDatabase.SvalStatistic_Record(i, present, "0", 0, Base.LangResources.LangResource.SingleValueStatistics_Value, $"Sn {i:D6}", value,false,0);
+                var valueRecord = new Base.Models.ResultDatabase.SvalStatistic_Record(i, present, "0", 0, Base.LangResources.LangResource.SingleValueStatistics_Value, $"Sn {i:D6}", value,false,0);
                 slowAverage = remainder * slowAverage + coefficient * value;
-                var s2 = new Base.Models.ResultDatabase.SvalStatistic_Record(i, present, "1", 1, Base.LangResources.LangResource.SingleValueStatistics_Limit, $"Sn {i:D6}", slowAverage+5,true,0);
+                var limitRecord = new Base.Models.ResultDatabase.SvalStatistic_Record(i, present, "1", 1, Base.LangResources.LangResource.SingleValueStatistics_Limit, $"Sn {i:D6}", slowAverage+5,true,0);
                 present = present.AddMinutes(5);
                 // After sample 500 an extra gap of 250 minutes is inserted, which gives the time
                 // axes a visible break.
@@ -674,8 +674,8 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
                 }
 
 
-                m_svalStatistic.Add(s1);
-                m_svalStatistic.Add(s2);
+                m_svalStatistic.Add(valueRecord);
+                m_svalStatistic.Add(limitRecord);
             }
             // The average flags are set before AddAverageAndTrend, because it builds only the
             // curves whose flags are set.
@@ -799,9 +799,9 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
                     {
                         // The extra limit is a flat curve: one record per value record, with the
                         // same index, time and serial and the constant ExtraLimit as its value.
-                        var s3 = new SvalStatistic_Record(record.Index, record.Time, record.ValueDescriptor, 2,
+                        var extraLimitRecord = new SvalStatistic_Record(record.Index, record.Time, record.ValueDescriptor, 2,
                             Base.LangResources.LangResource.SingleValueStatistics_ExtraLimit, record.Serial, m_svalStatParameters.ExtraLimit, record.IsTimeOfSerial);
-                        extra.Add(s3);
+                        extra.Add(extraLimitRecord);
                     }
                 }
                 m_svalStatistic.AddRange(extra);
