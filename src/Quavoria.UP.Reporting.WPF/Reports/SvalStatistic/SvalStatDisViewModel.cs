@@ -43,11 +43,11 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
             if (!m_svalStatParameters.MultipleCurves)
             {
                 List<int> seriesId = new List<int>();
-                if (m_svalStatParameters.ShowValue) { seriesId.Add(0); }
-                if (m_svalStatParameters.ShowLimit) { seriesId.Add(1); }
-                if (m_svalStatParameters.ShowExtraLimit) { seriesId.Add(2); }
-                if (m_svalStatParameters.ShowSlowAverage) { seriesId.Add(4); }
-                if (m_svalStatParameters.ShowFastAverage) { seriesId.Add(3); }
+                if (m_svalStatParameters.ShowValue) { seriesId.Add(SvalStatistic_Record.ValSequence); }
+                if (m_svalStatParameters.ShowLimit) { seriesId.Add(SvalStatistic_Record.LimSequence); }
+                if (m_svalStatParameters.ShowExtraLimit) { seriesId.Add(SvalStatistic_Record.ExtralimSequence); }
+                if (m_svalStatParameters.ShowSlowAverage) { seriesId.Add(SvalStatistic_Record.SlowAverageSequence); }
+                if (m_svalStatParameters.ShowFastAverage) { seriesId.Add(SvalStatistic_Record.FastAverageSequence); }
                 if (m_svalStatParameters.ShowDiffAverage) { seriesId.Add(5); }
                 return m_svalStatistic.Where(i => seriesId.Contains(i.ValOrLim)).ToList();
             }
@@ -662,9 +662,9 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
             for (int i = 0; i < 1000; i++)
             {
                 double value = SampleGaussian(random, 50.0, 3.0);
-                var valueRecord = new Base.Models.ResultDatabase.SvalStatistic_Record(i, present, "0", 0, Base.LangResources.LangResource.SingleValueStatistics_Value, $"Sn {i:D6}", value,false,0);
+                var valueRecord = new Base.Models.ResultDatabase.SvalStatistic_Record(i, present, "0", SvalStatistic_Record.ValSequence, Base.LangResources.LangResource.SingleValueStatistics_Value, $"Sn {i:D6}", value,false,0);
                 slowAverage = remainder * slowAverage + coefficient * value;
-                var limitRecord = new Base.Models.ResultDatabase.SvalStatistic_Record(i, present, "1", 1, Base.LangResources.LangResource.SingleValueStatistics_Limit, $"Sn {i:D6}", slowAverage+5,true,0);
+                var limitRecord = new Base.Models.ResultDatabase.SvalStatistic_Record(i, present, "1", SvalStatistic_Record.LimSequence, Base.LangResources.LangResource.SingleValueStatistics_Limit, $"Sn {i:D6}", slowAverage+5,true,0);
                 present = present.AddMinutes(5);
                 // After sample 500 an extra gap of 250 minutes is inserted, which gives the time
                 // axes a visible break.
@@ -694,7 +694,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
             int av = 0;
             foreach (var record in m_svalStatistic)
             {
-                if (record.ValOrLim == 0)
+                if (record.ValOrLim == SvalStatistic_Record.ValSequence)
                 {
                     // Run-in feeds only the first fastAverTc and slowAverTc value records into
                     // each averager; with constants 10 and 50, the fast averager gets records 0 to
@@ -717,13 +717,13 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
             // Average and difference records from an earlier run are removed first, so that
             // calling this again on the same list replaces those curves instead of adding a second
             // copy.
-            if ( m_svalStatistic.Any((i => i.ValOrLim == 3)))
+            if ( m_svalStatistic.Any((i => i.ValOrLim == SvalStatistic_Record.FastAverageSequence)))
             {
-                m_svalStatistic.RemoveAll( i => i.ValOrLim == 3);
+                m_svalStatistic.RemoveAll( i => i.ValOrLim == SvalStatistic_Record.FastAverageSequence);
             }
-            if (m_svalStatistic.Any((i => i.ValOrLim == 4)))
+            if (m_svalStatistic.Any((i => i.ValOrLim == SvalStatistic_Record.SlowAverageSequence)))
             {
-                m_svalStatistic.RemoveAll(i => i.ValOrLim == 4);
+                m_svalStatistic.RemoveAll(i => i.ValOrLim == SvalStatistic_Record.SlowAverageSequence);
             }
             if (m_svalStatistic.Any((i => i.ValOrLim == 5)))
             {
@@ -733,7 +733,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
             var averages = new List<SvalStatistic_Record>();
             foreach (var record  in m_svalStatistic)
             {
-                if (record.ValOrLim == 0 )
+                if (record.ValOrLim == SvalStatistic_Record.ValSequence )
                 {
                     // Both averages start at zero, so when only one average is shown the other
                     // stays zero; the difference test below also requires both flags, so a zero
@@ -744,7 +744,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
                     {
                         fastAver = fastAverager.NextAverage((float)record.Value);
 
-                        var averRecord = new SvalStatistic_Record(record.Index, record.Time, record.ValueDescriptor, 3,
+                        var averRecord = new SvalStatistic_Record(record.Index, record.Time, record.ValueDescriptor, SvalStatistic_Record.FastAverageSequence,
                             Base.LangResources.LangResource.SingleValueStatistics_FastAverage, record.Serial, fastAver, record.IsTimeOfSerial);
                         averages.Add(averRecord);
                     }
@@ -755,7 +755,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
                         // averager state for this pass.
                         slowAver = slowAverager.NextAverage((float)record.Value);
 
-                        var averRecord = new SvalStatistic_Record(record.Index, record.Time, record.ValueDescriptor, 4,
+                        var averRecord = new SvalStatistic_Record(record.Index, record.Time, record.ValueDescriptor, SvalStatistic_Record.SlowAverageSequence,
                             Base.LangResources.LangResource.SingleValueStatistics_SlowAverage, record.Serial, slowAver, record.IsTimeOfSerial);
                         averages.Add(averRecord);
                     }
@@ -788,18 +788,18 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
             {
                 // Existing extra-limit records are removed before new ones are built, so repeated
                 // preparation keeps a single extra-limit curve.
-                if (m_svalStatistic.Any((i => i.ValOrLim == 2)))
+                if (m_svalStatistic.Any((i => i.ValOrLim == SvalStatistic_Record.ExtralimSequence)))
                 {
-                    m_svalStatistic.RemoveAll(i => i.ValOrLim == 2);
+                    m_svalStatistic.RemoveAll(i => i.ValOrLim == SvalStatistic_Record.ExtralimSequence);
                 }
                 List<SvalStatistic_Record> extra = new List<SvalStatistic_Record>();
                 foreach (SvalStatistic_Record record in m_svalStatistic)
                 {
-                    if (record.ValOrLim == 0)
+                    if (record.ValOrLim == SvalStatistic_Record.ValSequence)
                     {
                         // The extra limit is a flat curve: one record per value record, with the
                         // same index, time and serial and the constant ExtraLimit as its value.
-                        var extraLimitRecord = new SvalStatistic_Record(record.Index, record.Time, record.ValueDescriptor, 2,
+                        var extraLimitRecord = new SvalStatistic_Record(record.Index, record.Time, record.ValueDescriptor, SvalStatistic_Record.ExtralimSequence,
                             Base.LangResources.LangResource.SingleValueStatistics_ExtraLimit, record.Serial, m_svalStatParameters.ExtraLimit, record.IsTimeOfSerial);
                         extra.Add(extraLimitRecord);
                     }
