@@ -141,8 +141,8 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
                 processReport.Localize();
 
                 string[] PossibleCurveColors = (DataContext as IGetSvalStatParameters).GetSvalStatParameters().TsCurveColors;
-                string[] GreenSet = ExtractUsedColors(PossibleCurveColors, (DataContext as IGetUsedCurveColors).GetUsedCurveColors());
-                processReport.InsertPalette("chart1", GreenSet);
+                string[] curvePalette = ExtractUsedColors(PossibleCurveColors, (DataContext as IGetUsedCurveColors).GetUsedCurveColors());
+                processReport.InsertPalette("chart1", curvePalette);
 
                 var distributionColors = (DataContext as IGetSvalStatDistParameters).GetSvalStatDistParameters().DistributionColors;
                 processReport.InsertPalette("Distribution", distributionColors);
@@ -246,15 +246,15 @@ namespace Quavoria.UP.Reporting.WPF.Reports.SvalStatistic
         /// </summary>
         string[] ExtractUsedColors(string[] possibleCurveColors, List<int> usedColors)
         {
-            string[] greenSet = new string[usedColors.Count];
+            string[] selectedColors = new string[usedColors.Count];
 
             int indexer = 0;
             foreach (var val in usedColors.OrderBy(p => p))
             {
-                greenSet[indexer] = possibleCurveColors[val];
+                selectedColors[indexer] = possibleCurveColors[val];
                 indexer++;
             }
-            return greenSet;
+            return selectedColors;
         }
 
         void AddDataSource(string name, object dataSource)
