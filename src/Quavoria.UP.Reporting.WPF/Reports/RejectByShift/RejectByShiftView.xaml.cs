@@ -126,7 +126,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.RejectByShift
                 // A zero or negative percent keeps the viewer's current percent and only applies
                 // the mode.
                 if (zoomSettings.ZoomPercent > 0) { _reportViewer.ZoomPercent = zoomSettings.ZoomPercent; }
-                ((Report)_reportViewer.LocalReport).SetParameters(reportParameters);
+                _reportViewer.LocalReport.SetParameters(reportParameters);
 
                 _reportViewer.RefreshReport();
                 if (reportEnvironment.ExampleReport)
