@@ -186,7 +186,7 @@ namespace Quavoria.UP.Reporting.WPF.Reports.ResultCountHistory
 				m_rejects = reject_Records;
 			}
 
-			if ((object)parameters != null) 
+			if (parameters != null) 
 			{
 				m_parameters = parameters;
 			}		
