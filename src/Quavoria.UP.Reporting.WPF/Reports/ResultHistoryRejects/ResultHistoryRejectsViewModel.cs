@@ -214,14 +214,12 @@ namespace Quavoria.UP.Reporting.WPF.Reports.ResultHistoryRejects
                 m_rejects = reject_Records;
             }
 
-            // The cast to object makes this a reference null check. It bypasses any == operator
-            // these parameter types might overload.
-            if ((object)parameters != null)
+            if (parameters != null)
             {
                m_parameters = parameters;
             }
 
-            if ((object)rejectsParameters != null)
+            if (rejectsParameters != null)
             {
                 m_rejectsParameters = rejectsParameters;
             }
