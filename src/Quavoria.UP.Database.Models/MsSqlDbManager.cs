@@ -5,7 +5,7 @@ using System.Data.Common;
 using Microsoft.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using Ap = Quavoria.Project.UiMessage;
+using Quavoria.Project;
 using Base = Quavoria.UP.Base;
 
 namespace Quavoria.UP.Database.Models
@@ -240,7 +240,7 @@ namespace Quavoria.UP.Database.Models
                                        "ConnectionString: " + ParseConnectionString(SqlConStringBuilder.ConnectionString) + Environment.NewLine +
                                        "Command: " + cmd;
 
-                    Ap.Display(errorMessage, exc.Message, Ap.eType.Error);
+                    UiMessage.Display(errorMessage, exc.Message, UiMessage.eType.Error);
                 }
                 finally
                 {
@@ -348,7 +348,7 @@ namespace Quavoria.UP.Database.Models
                             //
                             // Display the exception message.
                             //
-                            Ap.Display(message, exc.Message, Ap.eType.Error);
+                            UiMessage.Display(message, exc.Message, UiMessage.eType.Error);
                         }
                     }
                     finally
@@ -404,7 +404,7 @@ namespace Quavoria.UP.Database.Models
                                       "ConnectionString: " + ParseConnectionString(SqlConStringBuilder.ConnectionString) + Environment.NewLine +
                                       "Command: " + cmd;
 
-                        Ap.Display(message, exc.Message, Ap.eType.Error);
+                        UiMessage.Display(message, exc.Message, UiMessage.eType.Error);
                     }
                 }
             }
@@ -493,7 +493,7 @@ namespace Quavoria.UP.Database.Models
                                       "ConnectionString: " + ParseConnectionString(SqlConStringBuilder.ConnectionString) + Environment.NewLine +
                                       "Command: " + cmd;
 
-                        Ap.Display(message, exc.Message, Ap.eType.Error);
+                        UiMessage.Display(message, exc.Message, UiMessage.eType.Error);
                     }
                 }
                 finally
@@ -574,7 +574,7 @@ namespace Quavoria.UP.Database.Models
 
                         // With notifyOnException false, the error is only recorded in IsException
                         // and ExceptionMessage.
-                        if (notifyOnException) Ap.Display(message, exc.Message, Ap.eType.Error);
+                        if (notifyOnException) UiMessage.Display(message, exc.Message, UiMessage.eType.Error);
                     }
                 }
                 finally
@@ -658,7 +658,7 @@ namespace Quavoria.UP.Database.Models
                                       "ConnectionString: " + ParseConnectionString(SqlConStringBuilder.ConnectionString) + Environment.NewLine +
                                       "Command: " + cmd;
 
-                        Ap.Display(message, exc.Message, Ap.eType.Error);
+                        UiMessage.Display(message, exc.Message, UiMessage.eType.Error);
                     }
                 }
                 finally
@@ -753,7 +753,7 @@ namespace Quavoria.UP.Database.Models
                                       "ConnectionString: " + ParseConnectionString(SqlConStringBuilder.ConnectionString) + Environment.NewLine +
                                       "Procedure: " + procedure;
 
-                        Ap.Display(message, exc.Message, Ap.eType.Error);
+                        UiMessage.Display(message, exc.Message, UiMessage.eType.Error);
                     }
                 }
                 finally
@@ -825,7 +825,7 @@ namespace Quavoria.UP.Database.Models
                     message += "ConnectionString: " + ParseConnectionString(SqlConStringBuilder.ConnectionString) + Environment.NewLine;
                     message += "Command: " + cmd;
 
-                    Ap.Display(message, exc.Message, Ap.eType.Error);
+                    UiMessage.Display(message, exc.Message, UiMessage.eType.Error);
                 }
 
                 // Returns null instead of the empty table, so callers must check for null.
@@ -893,7 +893,7 @@ namespace Quavoria.UP.Database.Models
                     message += "ConnectionString: " + ParseConnectionString(SqlConStringBuilder.ConnectionString) + Environment.NewLine;
                     message += "Command: " + cmd;
 
-                    Ap.Display(message, exc.Message, Ap.eType.Error);
+                    UiMessage.Display(message, exc.Message, UiMessage.eType.Error);
                 }
             }
 
@@ -958,7 +958,7 @@ namespace Quavoria.UP.Database.Models
                     message += "ConnectionString: " + ParseConnectionString(SqlConStringBuilder.ConnectionString) + Environment.NewLine;
                     message += "Command: " + cmd;
 
-                    Ap.Display(message, exc.Message, Ap.eType.Error);
+                    UiMessage.Display(message, exc.Message, UiMessage.eType.Error);
                 }
 
                 return false;
@@ -1024,7 +1024,7 @@ namespace Quavoria.UP.Database.Models
                                   "ConnectionString: " + ParseConnectionString(SqlConStringBuilder.ConnectionString) + Environment.NewLine +
                                   "Command: " + cmd;
 
-                    Ap.Display(message, exc.Message, Ap.eType.Error);
+                    UiMessage.Display(message, exc.Message, UiMessage.eType.Error);
                 }
             }
 
@@ -1154,7 +1154,7 @@ namespace Quavoria.UP.Database.Models
                     var message = ExceptionMessage + Environment.NewLine +
                                   "ConnectionString: " + ParseConnectionString(SqlConStringBuilder.ConnectionString) + Environment.NewLine;
 
-                    Ap.Display(message, exc.Message, Ap.eType.Error);
+                    UiMessage.Display(message, exc.Message, UiMessage.eType.Error);
                 }
                 finally
                 {
@@ -1208,7 +1208,7 @@ namespace Quavoria.UP.Database.Models
 
                     // Unlike the other methods, this one does not set IsException or
                     // ExceptionMessage; the error is returned only in the result.
-                    Ap.Display(errorMessage, errorMessage, Ap.eType.Error);
+                    UiMessage.Display(errorMessage, errorMessage, UiMessage.eType.Error);
 
                     return new Base.Database.Models.DbLogin(true) { ErrorMessage = exc.Message };
                 }
@@ -1285,7 +1285,7 @@ namespace Quavoria.UP.Database.Models
                                   "ConnectionString: " + ParseConnectionString(SqlConStringBuilder.ConnectionString) + Environment.NewLine +
                                   "Command: " + cmd;
 
-                    Ap.Display(message, exc.Message, Ap.eType.Error);
+                    UiMessage.Display(message, exc.Message, UiMessage.eType.Error);
                 }
                 finally
                 {
@@ -1341,7 +1341,7 @@ namespace Quavoria.UP.Database.Models
                                   "ConnectionString: " + ParseConnectionString(SqlConStringBuilder.ConnectionString) + Environment.NewLine +
                                   "Command: " + cmd;
 
-                    Ap.Display(message, exc.Message, Ap.eType.Error);
+                    UiMessage.Display(message, exc.Message, UiMessage.eType.Error);
                 }
                 finally
                 {
@@ -1412,7 +1412,7 @@ namespace Quavoria.UP.Database.Models
                     result.Success = false;
                     result.ErrorMessage = errorMessage;
 
-                    Ap.Display(errorMessage, errorMessage, Ap.eType.Error);
+                    UiMessage.Display(errorMessage, errorMessage, UiMessage.eType.Error);
                 }
                 finally
                 {
@@ -1434,11 +1434,11 @@ namespace Quavoria.UP.Database.Models
 
             if (e.Errors[0].Class > 16)
             {
-                Ap.Display(message, message, Ap.eType.Error);
+                UiMessage.Display(message, message, UiMessage.eType.Error);
             }
             else
             {
-                Ap.Display(message, message, Ap.eType.Message);
+                UiMessage.Display(message, message, UiMessage.eType.Message);
             }
         }
 
@@ -1510,7 +1510,7 @@ namespace Quavoria.UP.Database.Models
                     result.Success = false;
                     result.ErrorMessage = errorMessage;
 
-                    Ap.Display(errorMessage, errorMessage, Ap.eType.Error);
+                    UiMessage.Display(errorMessage, errorMessage, UiMessage.eType.Error);
                 }
                 finally
                 {
