@@ -1,5 +1,4 @@
 using Quavoria.UP.Base.Database.Models;
-using Sqt = Quavoria.UP.Base.Database.Models.SqlCommandType;
 
 namespace Quavoria.UP.Base.Interfaces
 {
