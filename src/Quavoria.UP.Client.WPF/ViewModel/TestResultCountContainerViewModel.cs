@@ -458,8 +458,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             var trvm = SelectedViewModel.Create(ThematicModelType.TopNRejects, new List<KeyValueObject>(), SelectedLine, true);
             trvm.UpdateIdNameTables(ConfigurationParameters.IdNameTableCollection[SelectedLine.Name]);
 
-            // The flag is inverted. When the counts were grouped by base type, the rejects query
-            // filters on the type that matches that grouping, and the reverse.
+            // When the counts were grouped by base type, the rejects query filters on the base
+            // type, else on the type.
             var isType = !SelectedViewModel.IsBaseType;
             if (trvm.QueryObjectViewModels.Any(i => i is QueryObjectContainerViewModel queryObjectContainer && queryObjectContainer.ViewModelContainerKey == "BaseTypeOrType") == true)
             {
@@ -472,7 +472,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 trvm.ContainsQueryObjectViewModel(QueryObjectTarget.BaseType) == true)
             {
                 // Type is read into the "type" view and BaseType into the "baseType" view, and the
-                // inverted flag picks which of them is active. Only one filter is active at a
+                // flag isType picks which of them is active. Only one filter is active at a
                 // time, so the two never conflict.
                 var typeVM = trvm.GetQueryObjectViewModelByKey(QueryObjectTarget.Type, false) as IdNameTableQueryObjectViewModel;
                 var baseTypeVM = trvm.GetQueryObjectViewModelByKey(QueryObjectTarget.BaseType, false) as IdNameTableQueryObjectViewModel;
