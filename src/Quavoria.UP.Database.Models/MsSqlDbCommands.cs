@@ -1616,7 +1616,6 @@ namespace Quavoria.UP.Database.Models
         private string GetFirstTest(List<QueryObject> queryObjects)
         {
             bool dateActive = false;
-            bool topNActive = false;
 
             if (queryObjects.Any(i => i.Target == QueryObjectTarget.Time))
             {
@@ -1625,25 +1624,15 @@ namespace Quavoria.UP.Database.Models
                     dateActive = true;
                 }
             }
-            if (queryObjects.Any(i => i.Target == QueryObjectTarget.LastNMeasurements))
-            {
-                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.LastNMeasurements).First() as TopNQueryObject).IsActive)
-                {
-                    topNActive = true;
-                }
-            }
-
-            bool topNActiveNoDate = !dateActive;
 
             return " (   (MainData.Ordinal = 1)   OR (     (SELECT Count(*) FROM MainData t       WHERE t.Serial = MainData.Serial " + " AND t.Type = MainData.Type   "
             + "  AND t.Time < MainData.Time " + "  AND t.TestKind = MainData.TestKind " + "  AND t.Time < "
-            + (topNActiveNoDate ? "GETDATE()" : "@dateUntil") +  ")      = 0 )  ) ";
+            + (dateActive ? "@dateUntil" : "GETDATE()") +  ")      = 0 )  ) ";
         }
 
         private string GetLastTest(List<QueryObject> queryObjects)
         {
             bool dateActive = false;
-            bool topNActive = false;
 
             if (queryObjects.Any(i => i.Target == QueryObjectTarget.Time))
             {
@@ -1652,27 +1641,17 @@ namespace Quavoria.UP.Database.Models
                     dateActive = true;
                 }
             }
-            if (queryObjects.Any(i => i.Target == QueryObjectTarget.LastNMeasurements))
-            {
-                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.LastNMeasurements).First() as TopNQueryObject).IsActive)
-                {
-                    topNActive = true;
-                }
-            }
-
-            bool topNActiveNoDate = !dateActive;
 
             return " (    (MainData.TimeOfNextMeasurement IS NULL)"
                      + "    OR (       (SELECT COUNT(*) FROM MainData t         "
                      + "  WHERE t.Serial = MainData.Serial " + " AND t.Type = MainData.Type  " + " AND t.Time > MainData.Time"
-                     + " AND  t.Time < " + (topNActiveNoDate ? "GETDATE()" : "@dateUntil") + "  " + " AND t.TestKind = MainData.TestKind) "
+                     + " AND  t.Time < " + (dateActive ? "@dateUntil" : "GETDATE()") + "  " + " AND t.TestKind = MainData.TestKind) "
                      + "    = 0)  ) ";
         }
 
         private string GetCurrentRejects(List<QueryObject> queryObjects)
         {
             bool dateActive = false;
-            bool topNActive = false;
 
             if (queryObjects.Any(i => i.Target == QueryObjectTarget.Time))
             {
@@ -1681,15 +1660,6 @@ namespace Quavoria.UP.Database.Models
                     dateActive = true;
                 }
             }
-            if (queryObjects.Any(i => i.Target == QueryObjectTarget.LastNMeasurements))
-            {
-                if ((queryObjects.Where(i => i.Target == QueryObjectTarget.LastNMeasurements).First() as TopNQueryObject).IsActive)
-                {
-                    topNActive = true;
-                }
-            }
-
-            bool topNActiveNoDate = !dateActive;
 
             return " (  ((MainData.ThisLast = 1) AND (MainData.Ordinal = 1) )  OR  (  (MainData.Ordinal = 1) "
                     + "AND  (MainData.ThisLast = 0)   "
@@ -1698,7 +1668,7 @@ namespace Quavoria.UP.Database.Models
                     + "AND e.Type = MainData.Type  "
                     + "AND e.TestKind = MainData.TestKind     "
                     + "AND e.Time > = MainData.Time "
-                    + "AND  e.Time <  " + (topNActiveNoDate ? "GETDATE()" : "@dateUntil")
+                    + "AND  e.Time <  " + (dateActive ? "@dateUntil" : "GETDATE()")
                     + "   AND e.Result <> MainData.Result)"
                     + "  = 0  )  OR  (  (MainData.Ordinal > 1) "
                     + "AND  (MainData.ThisLast = 1)  "
@@ -1724,7 +1694,7 @@ namespace Quavoria.UP.Database.Models
                         + "( SELECT COUNT(*) FROM  MainData e WHERE e.Serial = MainData.Serial     "
                         + "AND e.Type = MainData.Type AND e.TestKind = MainData.TestKind      "
                         + "AND e.Time > MainData.Time AND  e.Time < "
-                        + (topNActiveNoDate ? "GETDATE()" : "@dateUntil") + "     "
+                        + (dateActive ? "@dateUntil" : "GETDATE()") + "     "
                         + "AND e.Result <> MainData.Result)  "
                         + "= 0    )  )  )";
         }
