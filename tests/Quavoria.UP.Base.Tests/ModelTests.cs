@@ -183,5 +183,22 @@ namespace Quavoria.UP.Base.Tests
         {
             Assert.Equal(false, new BooleanQueryObject { IsFalse = true }.GetSelectedValue());
         }
+
+        [Fact]
+        public void LineRename_ReplacesTheNameInAPathEndingWithABackslash()
+        {
+            var line = new FMLine("A") { ReplaceLineNameInProperties = true };
+            line.Sound.WavPath = @"D:\Sound\A\";
+            line.Name = "B";
+            Assert.Equal(@"D:\Sound\B\", line.Sound.WavPath);
+        }
+
+        [Fact]
+        public void SingleValueModels_KeepTheConnectionStringTheyAreBuiltWith()
+        {
+            var line = new FMLine("L1");
+            Assert.Equal("Server=x", new AllSingleValuesModel("S", line, "Server=x").QueryObjectList.ResultDbConnectionString);
+            Assert.Equal("Server=x", new SingleValuesOfSerialModel("S", line, "Server=x").QueryObjectList.ResultDbConnectionString);
+        }
     }
 }

@@ -39,9 +39,9 @@ namespace Quavoria.UP.Base.Models
         public AllSingleValuesModel(string displayName, FMLine line, string connectionString)
             : base(ThematicModelType.AllSingleValues, displayName, line, QuavoriaDbType.ResultDb)
         {
+            Initialize();
             QueryObjectList.ResultDbConnectionString = connectionString;
             QueryObjectList.QueryTarget = QuavoriaDbType.ResultDb;
-            Initialize();
         }
 
         #endregion
@@ -96,8 +96,8 @@ namespace Quavoria.UP.Base.Models
         {
             SelectedCommand = WebApiCommand.SelectData;
             RejectsOnly = false;
-            // The query object list is replaced with an empty collection, so a list set up by the
-            // constructor is discarded, and restore has no effect here.
+            // The query object list is replaced with an empty collection, and restore has no effect
+            // here; the constructor sets the connection string and target afterwards.
             QueryObjectList = new QueryObjectCollection();
         }
 

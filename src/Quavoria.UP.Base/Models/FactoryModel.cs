@@ -286,13 +286,6 @@ namespace Quavoria.UP.Base.Models
                     return "";
                 }
                 int copyIndexFrom = index + oldLineName.Length;
-                // A trailing backslash makes the copy start one character earlier. Example:
-                // "D:\Sound\A\" with old "A" and new "B": index 9, copy from 10-1=9, giving
-                // "D:\Sound\B" followed by "A\", that is "D:\Sound\BA\".
-                if (property.EndsWith(@"\"))
-                {
-                    copyIndexFrom--;
-                }
                 int length = property.Length - copyIndexFrom;
                 return property.Substring(0, index) + newLineName + (length > 0 ? property.Substring(copyIndexFrom, length) : "");
             }

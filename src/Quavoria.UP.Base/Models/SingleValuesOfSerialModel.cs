@@ -44,9 +44,9 @@ namespace Quavoria.UP.Base.Models
         public SingleValuesOfSerialModel(string displayName, FMLine line, string connectionString)
             : base(ThematicModelType.SingleValuesOfSerial, displayName, line, QuavoriaDbType.ResultDb)
         {
+            Initialize();
             QueryObjectList.ResultDbConnectionString = connectionString;
             QueryObjectList.QueryTarget = QuavoriaDbType.ResultDb;
-            Initialize();
         }
 
         #endregion
