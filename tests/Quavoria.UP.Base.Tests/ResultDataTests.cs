@@ -123,6 +123,10 @@ namespace Quavoria.UP.Base.Tests
             float next = averager.NextAverage(10);
             Assert.Equal((float)Math.Exp(-0.25), averager.Alpha, 5);
             Assert.Equal(5 * averager.Alpha + 10 * (1 - averager.Alpha), next, 4);
+            var runin = new Averager(4);
+            Assert.Equal(new[] { true, true, true }, new[] { 2f, 4f, 6f }.Select(runin.FirstAverRunin));
+            Assert.Equal(2f / 3, runin.Alpha, 5);                                                            // the third value weighs a third
+            Assert.Equal(new[] { true, true, false }, new[] { 8f, 10f, 12f }.Select(runin.FirstAverRunin));  // run-in takes NrRunin + 1 values
         }
 
         [Fact]

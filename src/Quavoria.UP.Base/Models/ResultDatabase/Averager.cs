@@ -86,12 +86,12 @@ namespace Quavoria.UP.Base.Models.ResultDatabase
 				if ( m_cnt == 0 )
 				{
 					m_aver = value;
+					++ m_cnt;
 				}
 				else
 				{
 					NextAverage ( value );
 				}
-				++ m_cnt;
 				return true;
 			}
 		}
