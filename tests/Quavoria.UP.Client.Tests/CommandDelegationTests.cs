@@ -64,6 +64,7 @@ namespace Quavoria.UP.Client.Tests
             listener.Stop();
             var model = ChangeNotification($"Data Source=tcp:127.0.0.1,{port};Initial Catalog=p;Connect Timeout=1;Integrated Security=false;User ID=u;Password=p");
             var ws = Workspace();
+            Assert.True(ws.Initialize());
 
             var ret = await CommandDelegation.Delegate(true, model, ws, SerializationType.Xml, typeof(ChangeNotificationObject));
 

@@ -70,8 +70,7 @@ namespace Quavoria.UP.Client.WebApi
         }        
 
         /// <summary>
-        /// Always returns false, even on success; errors are shown to the user instead of being
-        /// thrown.
+        /// Returns false on an error, which is shown to the user instead of being thrown.
         /// </summary>
         public bool Initialize()
         {
@@ -91,6 +90,7 @@ namespace Quavoria.UP.Client.WebApi
                 {
                     DbManager = new MsSqlDbManager();
                 }
+                success = true;
             }
             catch (Exception e)
             {
