@@ -145,6 +145,9 @@ namespace Quavoria.Project.Tests
             Assert.Equal(20, bt.Columns["Bench"].MaxLength);
             Assert.Equal(t.Rows[0].ItemArray, bt.Rows[0].ItemArray);
             Assert.Equal(t.Rows[1].ItemArray, bt.Rows[1].ItemArray);
+
+            var options = new System.Text.Json.JsonSerializerOptions();
+            Assert.Equal(JsonObjectSerializer.Serialize(t.TableName, options), JsonObjectSerializer.Serialize(t.TableName, options));
         }
     }
 }

@@ -12,12 +12,11 @@ namespace Quavoria.Project.Json
     {
         /// <summary>
         /// Adds a string enum converter to the options and sets camelCase names. A caller's options
-        /// object is modified, and passing the same one twice adds the converter again.
+        /// object is copied, not modified, so it can be passed again.
         /// </summary>
         public static String Serialize<T>(T so, JsonSerializerOptions options = null)
         {
-            if(options == null)
-                options = new JsonSerializerOptions();
+            options = options == null ? new JsonSerializerOptions() : new JsonSerializerOptions(options);
 
             options.Converters.Add(new JsonStringEnumConverter());
             options.PropertyNamingPolicy = JsonNamingPolicy.CamelCase;
