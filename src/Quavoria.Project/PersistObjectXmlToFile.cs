@@ -189,8 +189,12 @@ namespace Quavoria.Project
                 }
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                if (ProjectDataPath.CheckApplicationDataFile())
+                {
+                    UiMessage.Display("Can not read XML Application data file (" + ProjectDataPath.ApplicationDataFile + "). Reason: " + ex.Message.ToString(), ex.StackTrace, UiMessage.eType.Alarm);
+                }
                 m_xDocument = null;
                 return false;
             }
@@ -198,9 +202,9 @@ namespace Quavoria.Project
 
         public static bool Load(string application, string user, ConnectionStoreGeneral.eConnectionType persistanceType, string storageClass, string instance, ref string xdoc)
         {
-            // When loading fails, Load carries on with an empty document, so lookups just find
-            // nothing. Store, by contrast, returns false in that case.
-            if (!VerifyLoadedXDocument(persistanceType))
+            // When there is no data file, Load carries on with an empty document, so lookups just
+            // find nothing. A data file that can't be read gets no document, so nothing overwrites it.
+            if (!VerifyLoadedXDocument(persistanceType) && !ProjectDataPath.CheckApplicationDataFile())
             {
                 // There is no document
                 m_xDocument = new XDocument();

@@ -54,6 +54,15 @@ namespace Quavoria.Project.Tests
             ProjectDataPath.ApplicationDataDir = dir;
             var sc = new ObjectSerializerContext(ConnectionStoreGeneral.eConnectionType.File, "", "App", "Ann");
 
+            // A data file that can't be read is reported and kept.
+            File.WriteAllText(Path.Combine(dir, "ApplicationData.xml"), "<Root>");
+            Assert.Equal(0, ObjectSerializer<Settings>.Deserialize("Main", sc).Zoom);
+            Assert.Contains(Alarms, a => a.Contains("Can not read"));
+            Assert.False(ObjectSerializer<Settings>.Serialize(new Settings { InstanceName = "Main" }, sc));
+            PersistData.StoreToMedium(sc);
+            Assert.Equal("<Root>", File.ReadAllText(Path.Combine(dir, "ApplicationData.xml")));
+            File.Delete(Path.Combine(dir, "ApplicationData.xml"));
+
             // A missing data file is reported and the program starts with defaults.
             var so = ObjectSerializer<Settings>.Deserialize("Main", sc);
             Assert.Contains(Alarms, a => a.Contains("not found"));
