@@ -41,7 +41,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         private SortedList<string, object> parameters;
 
         /// <summary>
-        /// The parameterless constructor leaves action unset.
+        /// The parameterless constructor leaves action unset, so its command does nothing.
         /// </summary>
         public CommandActionViewModel()
         {
@@ -59,7 +59,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
         private void InvokeAction() 
         {
-            action.Invoke(parameters);
+            action?.Invoke(parameters);
         }
     }
 
@@ -71,7 +71,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
     {
         public readonly string Name;
         ObservableCollection<CommandActionViewModel> _commands = new();
-        private CommandViewModel selectedCommand;
+        private CommandActionViewModel selectedCommand;
 
         public ObservableCollection<CommandActionViewModel> Commands
         {
@@ -84,16 +84,16 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         }
 
         /// <summary>
-        /// When nothing is selected, the getter returns a new empty CommandViewModel rather than
-        /// null, so bindings always have an object. That placeholder has no Command.
+        /// When nothing is selected, the getter returns a new empty CommandActionViewModel rather
+        /// than null, so bindings always have an object. That placeholder's command does nothing.
         /// </summary>
-        public CommandViewModel SelectedCommand
+        public CommandActionViewModel SelectedCommand
         {
             get
             {
                 if (selectedCommand == null)
                 {
-                    return new CommandViewModel();
+                    return new CommandActionViewModel();
                 }
 
                 return selectedCommand;
@@ -106,9 +106,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 // selection.
                 if (value != null && selectedCommand.Command != null)
                 {
-                    // The entry's ParentObjectKey is passed as the parameter. Selecting the same
-                    // entry again runs it again, since there is no equality check.
-                    selectedCommand.Command.Execute(selectedCommand.ParentObjectKey);
+                    // The entry runs with its stored parameters. Selecting the same entry again
+                    // runs it again, since there is no equality check.
+                    selectedCommand.Command.Execute(null);
                 }
 
                 OnPropertyChanged("SelectedCommand");
@@ -127,7 +127,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             Commands = commands;
         }
         /// <summary>
-        /// Runs the current selection again with a caller-given parameter.
+        /// Runs the current selection again. Its command ignores the caller-given parameter.
         /// </summary>
         public void ExecuteCommand(string param)
         {
