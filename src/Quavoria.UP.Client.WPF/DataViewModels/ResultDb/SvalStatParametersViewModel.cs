@@ -51,15 +51,16 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ResultDb
             get { return _parameters.AxisType; }
             set
             {
-                if (value == _parameters.AxisType)
-                    return;
-                _parameters.AxisType = value;
                 // Index and ProdTime axes are non-time axes; every other axis type is
-                // treated as a time axis, keeping IsTimeAxis in step with AxisType.
+                // treated as a time axis, keeping IsTimeAxis in step with AxisType, also when
+                // the value is unchanged.
                 if (value == TimeSeriesAxisType.Index || value == TimeSeriesAxisType.ProdTime)
                     IsTimeAxis = false;
                 else
                     IsTimeAxis = true;
+                if (value == _parameters.AxisType)
+                    return;
+                _parameters.AxisType = value;
                 OnPropertyChanged(nameof(AxisType));
             }
         }
