@@ -454,9 +454,8 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.ResultDb
                 {
                     int pos = (int)Enum.Parse(typeof(TimeSeriesAdditionalCurve), selectedCurveEnum.EnumName);
                     // Writes the element in place; AdditionalCurveColors therefore raises no
-                    // change notification here. A null addColor throws at this point when a curve
-                    // is selected.
-                    if (AdditionalCurveColors[pos] != addColor.Code) 
+                    // change notification here. A null addColor keeps the stored colour.
+                    if (addColor != null && AdditionalCurveColors[pos] != addColor.Code) 
                         AdditionalCurveColors[pos] = addColor.Code;
                 }
                 OnPropertyChanged(nameof(AddColor));
