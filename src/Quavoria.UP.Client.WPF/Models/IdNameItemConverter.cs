@@ -85,7 +85,7 @@ namespace Quavoria.UP.Client.WPF.Models
        
         /// <summary>
         /// Returns the code of the parameter when it is checked; when it is unchecked, or the
-        /// parameter is unknown, it returns 0, which is the Off code.
+        /// parameter is unknown, it leaves the source unchanged.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -130,8 +130,9 @@ namespace Quavoria.UP.Client.WPF.Models
                 }
             }
             #endregion
-            // Unchecking any option writes 0, so a binding that clears "On" sets the state to Off.
-            return 0;
+            // Unchecking an option writes nothing, so the option checked in its place keeps its
+            // code.
+            return Binding.DoNothing;
         }
 
 
