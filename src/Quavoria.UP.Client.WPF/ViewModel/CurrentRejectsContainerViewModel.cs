@@ -743,9 +743,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                         };
 
                         messageWindowFactory.CreateNewWindow(args);
-                        // A OK/Cancel box always stops the run, whatever the answer. An error box
-                        // stops it only when the window reports cancel.
-                        if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.OkCancel)
+                        // An error box always stops the run. A OK/Cancel box stops it only when
+                        // the window reports cancel.
+                        if (messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.Ok)
                             return;
                     }
 

@@ -1056,9 +1056,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     msgType = (UiMessage.eType)kvb.ObjectValue;
 
                     MessageBoxType msgBoxType = MessageBoxType.Ok;
-                    // An error-type check result lets the user continue with Ok or stop with
+                    // A warning-type check result lets the user continue with Ok or stop with
                     // Cancel.
-                    if (msgType == UiMessage.eType.Error)
+                    if (msgType == UiMessage.eType.Warning)
                     {
                         // WARNUNG MESSAGE
                         msgBoxType = MessageBoxType.OkCancel;
@@ -1072,8 +1072,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
                     this.messageWindowFactory.CreateNewWindow(props);
 
-                    // Plain information or warning messages always abort the run after being
-                    // shown; only the confirmed error path continues.
+                    // Error or plain information messages always abort the run after being
+                    // shown; only the confirmed warning path continues.
                     if (this.messageWindowFactory.IsCancel || msgBoxType == MessageBoxType.Ok) { return; }
                 }
 
