@@ -1128,6 +1128,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     }
                     else
                     {
+                        // No line switch is awaited, so the pending flag is cleared here.
+                        this.TriggerDashboard = false;
                         TriggerViewModel(this.SelectionDashboard.ThematicModelType, null, null, false, false, "", this.SelectionDashboard.SelectedLine);
                     }
                 }
@@ -1148,7 +1150,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     }
                     else
                     {
-                        // This is where the first TriggerViewModel is being called.
+                        // This is where the first TriggerViewModel is being called. No line switch
+                        // is awaited, so the pending flag is cleared here.
+                        this.TriggerStoredSelection = false;
                         TriggerViewModel(
                             this.Selection.ThematicModelType, null, null, false, false, "", this.Selection.SelectedLine);
                     }
@@ -1159,7 +1163,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
         /// <summary>
         /// Writes the container file first, so that only the chosen query is flagged ToBeTriggered,
         /// and then sets the matching pending flag. If the selection names another line, the open
-        /// tab is only built later, when the SelectedLineChanged callback arrives.
+        /// tab is only built later, when the SelectedLineChanged callback arrives; otherwise the tab
+        /// opens at once and the flag is cleared.
         /// </summary>
         private void TriggerSelection(ThematicModel thematicModel, bool triggerDashboard = false)
         {
