@@ -35,13 +35,11 @@ namespace Quavoria.UP.Database.Models
         {
             string query = "SELECT * FROM (SELECT dbo.IsoWeek([Time]) as CWeek, dateadd(DAY, 0, datediff(day, 0, [Time])) as CDay, COUNT(Serial) As Number, Ordinal, Result FROM MainData";
 
-            // The repetition filter is only added when other filters exist. With no filters the
-            // where string becomes a bare WHERE, and the text that follows has to supply the
-            // condition.
+            // With no other filters the repetition filter is the whole where string.
             string whereString = dbManager.DbCommands.GetSqlWhereString(dbManager, repetitiveAnalysisModel.QueryObjectList, 0, false);
             if (String.IsNullOrEmpty(whereString))
             {
-                whereString = " WHERE ";
+                whereString = " WHERE Ordinal <= " + repetitiveAnalysisModel.MaxRepetitions.ToString();
             }
             else
             {
@@ -160,7 +158,7 @@ namespace Quavoria.UP.Database.Models
             string whereString = dbManager.DbCommands.GetSqlWhereString(dbManager, tm.QueryObjectList, 0, false);
             // Keeping only ErrorData.Nr 0 or no error row stops the left join from producing one
             // row per error, so each unit is counted once.
-            whereString += " AND (ErrorData.Nr = 0 OR ErrorData.Nr IS NULL)) q";
+            whereString += (String.IsNullOrEmpty(whereString) ? " WHERE" : " AND") + " (ErrorData.Nr = 0 OR ErrorData.Nr IS NULL)) q";
 
             // The filters are switched back to AND so the same model can produce the filtered
             // query next. GetTestCountFiltered relies on this restore.
@@ -237,7 +235,7 @@ namespace Quavoria.UP.Database.Models
                 }
 
                 whereString = dbManager.DbCommands.GetSqlWhereString(dbManager, tm.QueryObjectList, 0, false);
-                whereString += " AND (ErrorData.Nr = 0 OR ErrorData.Nr IS NULL)";
+                whereString += (String.IsNullOrEmpty(whereString) ? " WHERE" : " AND") + " (ErrorData.Nr = 0 OR ErrorData.Nr IS NULL)";
 
                 foreach (var qo in tm.QueryObjectList.QueryObjects)
                 {
@@ -264,14 +262,14 @@ namespace Quavoria.UP.Database.Models
 
             if (useProxyQuery)
             {
-                whereString += " AND (ErrorData.Nr = 0 OR ErrorData.Nr IS NULL)) q";
+                whereString += (String.IsNullOrEmpty(whereString) ? " WHERE" : " AND") + " (ErrorData.Nr = 0 OR ErrorData.Nr IS NULL)) q";
             }
             else 
             {
                 // The proxy subquery carries the date and TOP N selection, while the outer where
                 // string applies the remaining filters. Together they restrict the filtered row to
                 // units that match both.
-                whereString += " AND (ErrorData.Nr = 0 OR ErrorData.Nr IS NULL) AND PkIdent IN (" + proxyQuery + ")) q";
+                whereString += (String.IsNullOrEmpty(whereString) ? " WHERE" : " AND") + " (ErrorData.Nr = 0 OR ErrorData.Nr IS NULL) AND PkIdent IN (" + proxyQuery + ")) q";
             }
             return query + whereString;
         }
@@ -348,7 +346,7 @@ namespace Quavoria.UP.Database.Models
             whereString = dbManager.DbCommands.GetSqlWhereString(dbManager, topNRejectsModel.QueryObjectList, 0, false);
             // ErrorData.Nr 0 is the first error of a unit, so each reject counts under a single
             // cause.
-            whereString += " AND ErrorData.Nr = 0";
+            whereString += (String.IsNullOrEmpty(whereString) ? " WHERE" : " AND") + " ErrorData.Nr = 0";
 
             // Additional where condition depending on the "IsCallback" field.
             if (topNRejectsModel is ThematicModel model) 
@@ -748,7 +746,7 @@ namespace Quavoria.UP.Database.Models
                                         " ON ErrorData.FkIdent = MainData.PkIdent ";
 
             string whereString = dbManager.DbCommands.GetSqlWhereString(dbManager, rejectsByShiftModel.QueryObjectList, 0, false);
-            whereString += " AND ErrorData.Nr = 0";
+            whereString += (String.IsNullOrEmpty(whereString) ? " WHERE" : " AND") + " ErrorData.Nr = 0";
             string fullQuery = query + whereString + ") main";
             return dbManager.GetDataTable("RejectsByShift", fullQuery);
         }
@@ -836,9 +834,8 @@ namespace Quavoria.UP.Database.Models
                         {
                             d.ExtendedProperties.Add("TimeSeriesDescriptor", String.Join("/", combination.Select(i => { return i.Name; })));
                         }
+                        dataSet.Tables.Add(d);
                     }
-                    // A null table is also added here, and DataTableCollection rejects null.
-                    dataSet.Tables.Add(d);
                 }
             }
             else 
@@ -1056,7 +1053,8 @@ namespace Quavoria.UP.Database.Models
                         fullQuery += orderby;
                     }
                     DataTable d = dbManager.GetDataTable("Table" + combinations.IndexOf(combination).ToString(), fullQuery);
-                    dataSet.Tables.Add(d);
+                    if (d != null)
+                        dataSet.Tables.Add(d);
                 }
             }
             else 

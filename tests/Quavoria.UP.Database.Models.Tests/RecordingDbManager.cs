@@ -10,7 +10,7 @@ namespace Quavoria.UP.Database.Models.Tests
 {
     /// <summary>
     /// Stands in for a SQL Server session: records each query with the parameters queued for it
-    /// and answers with an empty table of the asked name.
+    /// and answers with an empty table of the asked name (null for FailingTable).
     /// </summary>
     public class RecordingDbManager : IDbManager
     {
@@ -22,6 +22,8 @@ namespace Quavoria.UP.Database.Models.Tests
         }
 
         public List<Call> Calls { get; } = new List<Call>();
+        /// <summary>The table whose query fails: the manager answers null, as on a database error.</summary>
+        public string FailingTable { get; set; }
 
         public ICancellationService CancellationService { get; set; } = new CancellationService();
         public bool IsException { get; set; }
@@ -35,7 +37,7 @@ namespace Quavoria.UP.Database.Models.Tests
         {
             Calls.Add(new Call { TableName = tableName, Sql = cmd, Parameters = SqlParameters.ToDictionary(p => p.Name, p => p.Value) });
             if (clearParametersThereafter) SqlParameters.Clear();
-            return new DataTable(tableName);
+            return tableName == FailingTable ? null : new DataTable(tableName);
         }
 
         public void AddParameterWithValue(string parameterName, object value, ParameterDirection direction = ParameterDirection.Input)

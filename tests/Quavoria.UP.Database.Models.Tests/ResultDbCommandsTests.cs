@@ -102,6 +102,44 @@ namespace Quavoria.UP.Database.Models.Tests
         }
 
         [Fact]
+        public void WithoutActiveFilters_TheFixedConditionsOpenTheWhereClause()
+        {
+            var line = new FMLine { Name = "L1" };
+            var topN = new TopNRejectsModel("T", line) { TopNCount = 5 };
+            var repetitions = new RepetitiveAnalysisModel("R", line) { MaxRepetitions = 3 };
+            var shifts = new RejectsByShiftModel("S", line);
+            foreach (var qo in new ThematicModel[] { topN, repetitions, shifts }.SelectMany(m => m.QueryObjectList.QueryObjects))
+                qo.IsActive = false;
+            var db = new RecordingDbManager();
+            var commands = new MsSqlResultDbCommands();
+
+            commands.GetTopNRejects(db, topN);
+            commands.GetTestCountOverview(db, topN);
+            commands.GetRepetitionCount(db, repetitions);
+            commands.GetRejectsByShift(db, shifts);
+
+            Assert.All(db.Calls, c => Assert.DoesNotContain("ErrorData.FkIdent AND", c.Sql));
+            Assert.Contains("InstanceId.Id  WHERE ErrorData.Nr = 0 GROUP BY", db.Calls[0].Sql);
+            Assert.Contains("MainData WHERE Ordinal <= 3 GROUP BY", db.Calls[2].Sql);
+            Assert.EndsWith("MainData.PkIdent  WHERE ErrorData.Nr = 0) main", db.Calls[3].Sql);
+        }
+
+        [Fact]
+        public void TimeSeries_AFailedCombinationLeavesTheOthers()
+        {
+            var model = new SingleValueStatisticsTimeSeriesModel("S", new FMLine { Name = "L1" });
+            var instrument = Qo<IdNameTableQueryObject>(model, QueryObjectTarget.Instrument);
+            instrument.IsActive = true;
+            instrument.IdNameTable.AddToSelectedItems(new IdNameTableItem(1, "I1"));
+            instrument.IdNameTable.AddToSelectedItems(new IdNameTableItem(2, "I2"));
+            var db = new RecordingDbManager { FailingTable = "TimeSeries0" };
+
+            var tables = new MsSqlResultDbCommands().GetSingleValuesTimeSeries(db, model).Tables;
+
+            Assert.Equal("TimeSeries1", Assert.Single(tables.Cast<System.Data.DataTable>()).TableName);
+        }
+
+        [Fact]
         public void TimeFilter_WithOnlyAStartDate_EndsWithoutDanglingAnd()
         {
             var model = new RejectMessagesModel("R", new FMLine { Name = "L1" });
