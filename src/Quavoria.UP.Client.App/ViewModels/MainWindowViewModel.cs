@@ -700,14 +700,16 @@ namespace Quavoria.UP.Client.App.ViewModels
         }
 
         /// <summary>
-        /// RunWorkerAsync throws InvalidOperationException if the worker is still busy. Unlike
-        /// InitializeViewModels, this path has no IsBusy check. BgwOperationOrigin is left as it
-        /// was, which only matters for TestAllServiceConnections.
+        /// As in InitializeViewModels, nothing is started while the worker is still busy.
+        /// BgwOperationOrigin is left as it was, which only matters for TestAllServiceConnections.
         /// </summary>
         protected void OnTestWebApiConnection(object tag)
         {
-            BgwOperation = BackgoundWorkerOperation.InitialRequest;
-            BgWorker.RunWorkerAsync();
+            if (!BgWorker.IsBusy)
+            {
+                BgwOperation = BackgoundWorkerOperation.InitialRequest;
+                BgWorker.RunWorkerAsync();
+            }
         }
 
         /// <summary>
