@@ -122,6 +122,7 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         // BackgroundWorker
         readonly BackgroundWorker BgWorker = new BackgroundWorker();
         private BackgoundWorkerOperation BgwOperation;
+        private Dictionary<DataRow, object[]> savedRows = new Dictionary<DataRow, object[]>();
 
         private PersistedDataViewStateModelCollection dataViewStateCollection = new PersistedDataViewStateModelCollection();
         private SortedList<string, CommandViewModelCollection> commandCollection = new SortedList<string, CommandViewModelCollection>();
@@ -484,7 +485,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         {
             _thematicViewModel.SelectedCommand = WebApiCommand.UpdateData;
             // Only the changed rows are sent under the "Rows" key, so the save payload stays
-            // proportional to the edits rather than to the table size.
+            // proportional to the edits rather than to the table size. The collected rows and
+            // their values are kept, so that a successful save accepts only these.
+            savedRows = DView.Table.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Unchanged).ToDictionary(r => r, r => r.RowState == DataRowState.Deleted ? null : r.ItemArray);
             _thematicViewModel.SetValue("Rows", DView.Table.ConvertChangedRows());
             return await CommandDelegation.Delegate(IsLocal, _thematicViewModel.ThematicModel, AppWorkspace, default(SerializationType), typeof(bool));
         }
@@ -553,10 +556,16 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                     // going through the e.Error branch.
                     if ((bool)e.Result == true)
                     {
-                        // AcceptChanges clears the Added, Modified and Deleted row states, so the
-                        // next Save sends only rows edited after this point; it runs only on a
-                        // successful save, which keeps failed changes pending for a retry.
-                        DView.Table.AcceptChanges();
+                        // AcceptChanges clears the Added, Modified and Deleted row states of the
+                        // rows this save sent, so the next Save sends only rows edited after this
+                        // point; a row edited or deleted again while the save ran stays pending. It
+                        // runs only on a successful save, which keeps failed changes pending for a
+                        // retry.
+                        foreach (KeyValuePair<DataRow, object[]> savedRow in savedRows)
+                        {
+                            if (savedRow.Value == null || (savedRow.Key.RowState != DataRowState.Deleted && savedRow.Key.RowState != DataRowState.Detached && savedRow.Key.ItemArray.SequenceEqual(savedRow.Value)))
+                                savedRow.Key.AcceptChanges();
+                        }
                         UiMessage.Display(LangResources.LangResources.General_DbChangesSuccess, UiMessage.eType.Info);
                         Message = "";
                     }
