@@ -905,6 +905,8 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             {
                 string msg = $"{LangResources.LangResources.General_BgwExceptionPart1} '{this.BgwOperation}' {LangResources.LangResources.General_BgwExceptionPart2}{LangResources.LangResources.General_AppLogDetails}";
                 UiMessage.Display(msg, msg, UiMessage.eType.Fatal);
+                // A failed step ends a whole-column cycle as well.
+                this.UpdateWholeColumn = false;
             }
             else if (!e.Cancelled)
             {
@@ -931,12 +933,14 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
                     // The local view is rewritten only for a whole-column update that the server
                     // reports as touching more than one row. A single-row cell edit already shows
-                    // the value in the grid.
+                    // the value in the grid. Otherwise a whole-column cycle ends here.
                     if (this.UpdateWholeColumn && commandObjects != null && commandObjects.Count > 0 && commandObjects[0].Result > 1)
                     {
                         this.BgwOperation = BackgoundWorkerOperation.UpdateDataView;
                         this.BgWorker.RunWorkerAsync();
                     }
+                    else
+                        this.UpdateWholeColumn = false;
 
                     // Listeners are notified even when the result was not a command list, and then
                     // receive a null entry.
@@ -944,8 +948,9 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
                 }
                 else if (this.BgwOperation == BackgoundWorkerOperation.UpdateDataView)
                 {
-                    // The cycle started by SetValue ends here. Clearing the flag and the edit
-                    // fields lets DataTable_ColumnChanged react to single cell edits again.
+                    // After a view rewrite the cycle started by SetValue ends here. Clearing the
+                    // flag and the edit fields lets DataTable_ColumnChanged react to single cell
+                    // edits again.
                     if (this.UpdateWholeColumn)
                         this.UpdateWholeColumn = false;
 
