@@ -442,10 +442,17 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
         /// <summary>
         /// Starts the confirm-then-update flow. The server first generates the DML for preview
-        /// (CheckDMLOperation), and the update only runs after the user accepts it.
+        /// (CheckDMLOperation), and the update only runs after the user accepts it. If the worker
+        /// is busy the request is dropped with an info message.
         /// </summary>
         private void SetValue(string columnName)
         {
+            if (BgWorker.IsBusy)
+            {
+                Project.UiMessage.Display("The background worker is currently processing another operation.", UiMessage.eType.Info);
+                return;
+            }
+
             if (!this.CheckValidity(columnName))
                 return;
 
