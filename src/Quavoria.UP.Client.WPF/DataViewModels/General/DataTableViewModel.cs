@@ -801,33 +801,37 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
         /// <summary>
         /// Runs only while UpdateWholeColumn is true, so the edits made here do not trigger
         /// DataTable_ColumnChanged and a round trip per row. Only rows visible in DView are
-        /// changed, matching the filtered set the server updated.
+        /// changed, matching the filtered set the server updated. The rows are changed on the UI
+        /// thread through the dispatcher, since the grid is bound to DView.
         /// </summary>
         private void UpdateDataViewBGW(DoWorkEventArgs e)
         {
-            foreach (DataRowView rowView in DView)
+            Application.Current.Dispatcher.Invoke(() =>
             {
-                rowView.BeginEdit();
-
-                foreach (string columnName in UpdateRow.ColumnNames)
+                foreach (DataRowView rowView in DView)
                 {
-                    int dataTableIndex = baseTable.Columns.IndexOf(columnName);
-                    int databaseRowColumnIndex = UpdateRow.ColumnNames.IndexOf(columnName);
-                    DataColumn column = baseTable.Columns[dataTableIndex];
+                    rowView.BeginEdit();
 
-                    if (ValueToSet.Equals(true))
-                        ValueToSet = 1;
-                    else if (ValueToSet.Equals(false))
-                        ValueToSet = 0;
+                    foreach (string columnName in UpdateRow.ColumnNames)
+                    {
+                        int dataTableIndex = baseTable.Columns.IndexOf(columnName);
+                        int databaseRowColumnIndex = UpdateRow.ColumnNames.IndexOf(columnName);
+                        DataColumn column = baseTable.Columns[dataTableIndex];
 
-                    // Each value is converted to the column's DataType. A value that cannot be
-                    // converted throws, and the error is reported through e.Error in the
-                    // completion handler.
-                    rowView[columnName] = Convert.ChangeType(UpdateRow.Values[databaseRowColumnIndex], column.DataType);
+                        if (ValueToSet.Equals(true))
+                            ValueToSet = 1;
+                        else if (ValueToSet.Equals(false))
+                            ValueToSet = 0;
+
+                        // Each value is converted to the column's DataType. A value that cannot be
+                        // converted throws, and the error is reported through e.Error in the
+                        // completion handler.
+                        rowView[columnName] = Convert.ChangeType(UpdateRow.Values[databaseRowColumnIndex], column.DataType);
+                    }
+
+                    rowView.EndEdit();
                 }
-
-                rowView.EndEdit();
-            }
+            });
         }
 
         private void UpdateSelectionBGW(DoWorkEventArgs e)
