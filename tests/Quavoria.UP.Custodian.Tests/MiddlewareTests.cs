@@ -57,6 +57,24 @@ namespace Quavoria.UP.Custodian.Tests
         }
 
         [Fact]
+        public async Task KeyMiddleware_SignsAndValidatesWithTheConfiguredKey()
+        {
+            var alice = new AuthenticationUser("alice", "Viewers");
+            string byDefault = (await new JWTAuthenticatedByKey() { User = alice }.GetAuthentication()).JwtToken;
+            Environment.SetEnvironmentVariable("QUAVORIA_JWT_SIGNING_KEY", "another-key-of-thirty-two-bytes!");
+            try
+            {
+                string configured = (await new JWTAuthenticatedByKey() { User = alice }.GetAuthentication()).JwtToken;
+                Assert.Equal("alice", (await RunKeyMiddleware("JwtToken", configured)).Name);
+                Assert.Null(await RunKeyMiddleware("JwtToken", byDefault));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("QUAVORIA_JWT_SIGNING_KEY", null);
+            }
+        }
+
+        [Fact]
         public async Task KeyMiddleware_AttachesNoUserForATokenOfAnotherKeyOrGarbage()
         {
             var handler = new JwtSecurityTokenHandler();

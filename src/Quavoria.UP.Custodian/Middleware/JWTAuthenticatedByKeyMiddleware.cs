@@ -52,7 +52,7 @@ namespace Quavoria.UP.Custodian.Middleware
             try
             {
                 var tokenHandler = new JwtSecurityTokenHandler();
-                var key = new SymmetricSecurityKey(System.Text.Encoding.ASCII.GetBytes("REPLACE_WITH_SIGNING_KEY_OF_32_BYTES"));
+                var key = new SymmetricSecurityKey(Services.JWTAuthenticatedByKey.SigningKey);
                 tokenHandler.ValidateToken(token, new TokenValidationParameters
                 {
                     ValidateIssuerSigningKey = true,

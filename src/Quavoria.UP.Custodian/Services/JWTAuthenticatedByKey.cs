@@ -22,6 +22,12 @@ namespace Quavoria.UP.Custodian.Services
         public Base.Interfaces.IUser User { get; set; }
 
         /// <summary>
+        /// The key that signs the tokens and that <see cref="Middleware.JWTAuthenticatedByKeyMiddleware"/>
+        /// validates them with: the environment setting QUAVORIA_JWT_SIGNING_KEY, else the default.
+        /// </summary>
+        public static byte[] SigningKey => System.Text.Encoding.ASCII.GetBytes(Environment.GetEnvironmentVariable("QUAVORIA_JWT_SIGNING_KEY") ?? "REPLACE_WITH_SIGNING_KEY_OF_32_BYTES");
+
+        /// <summary>
         /// Default constructor. If no <see cref="AuthenticateRequest"/> if passed to it, then uses its own info.
         /// </summary>
         /// <param name="authenticationRequest"></param>
@@ -44,7 +50,7 @@ namespace Quavoria.UP.Custodian.Services
                 if (User != null)
                 {
                     var tokenHandler = new JwtSecurityTokenHandler();
-                    var key = System.Text.Encoding.ASCII.GetBytes("REPLACE_WITH_SIGNING_KEY_OF_32_BYTES");
+                    var key = SigningKey;
                     var tokenDescriptor = new SecurityTokenDescriptor
                     {
                         Subject = new ClaimsIdentity(new Claim[]
@@ -80,7 +86,7 @@ namespace Quavoria.UP.Custodian.Services
                     new Claim("groups", request.User.DomainGroups.Count > 0 ? string.Join(",",request.User.DomainGroups): "")
                 }),
 
-                SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(System.Text.Encoding.ASCII.GetBytes("REPLACE_WITH_SIGNING_KEY_OF_32_BYTES")), SecurityAlgorithms.HmacSha256)
+                SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(SigningKey), SecurityAlgorithms.HmacSha256)
 
             };
             var requestToHttpToken = requestTokenHandler.CreateToken(requestTokenDescriptor);
