@@ -48,7 +48,7 @@ namespace Quavoria.UP.Custodian.Tests
                 if (c.Request.Headers["Authorization"] != "Bearer fresh") c.Response.StatusCode = 401; else await next(c);
             });
             _app.MapPost("/api/authentication/validate", (ValidationRequest r) => new ValidationResponse()
-                { Valid = r.Token == "good", User = new PermissionUser("bob", new List<string> { "Admins" }) });
+                { Valid = r.Token != "bad", User = new PermissionUser("bob", new List<string> { "Admins" }) });
             _app.MapPost("/api/storage/load", (SerObject o) => new SerObject() { XDoc = "<" + o.Instance + "/>", IsSuccess = o.User == "alice" });
             await _app.StartAsync();
             _url = _app.Urls.First();
@@ -61,9 +61,22 @@ namespace Quavoria.UP.Custodian.Tests
         {
             var service = new QuavoriaValidationService(Options.Create(new AuthenticationApplicationData() { Connection = _url }), new TestAuthenticationManager());
 
-            Assert.Equal("bob", (await service.ValidateToken("good")).Name);
-            Assert.Equal("bob", (await service.ValidateToken("good")).Name);
+            string good = Token(DateTime.UtcNow.AddMinutes(5));
+            Assert.Equal("bob", (await service.ValidateToken(good)).Name);
+            Assert.Equal("bob", (await service.ValidateToken(good)).Name);
             Assert.Equal(2, _calls);
+
+            // An expired token is asked about again, whatever the answer was while it was valid.
+            string expired = Token(DateTime.UtcNow.AddMinutes(-1));
+            await service.ValidateToken(expired);
+            await service.ValidateToken(expired);
+            Assert.Equal(4, _calls);
+        }
+
+        private static string Token(DateTime expires)
+        {
+            var handler = new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler();
+            return handler.WriteToken(new System.IdentityModel.Tokens.Jwt.JwtSecurityToken(notBefore: expires.AddMinutes(-10), expires: expires));
         }
 
         [Fact]

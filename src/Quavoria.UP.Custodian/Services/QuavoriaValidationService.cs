@@ -45,8 +45,9 @@ namespace Quavoria.UP.Custodian.Services
         public async Task<Base.Models.PermissionUser> ValidateToken(string token)
         {
             // We buffer a valid response so if the token happens to be the same then we return the same valid answer
-            // this should reduce the amount of computation roundtrips
-            if (_lastSuccesfulRequest.Token != null && _lastSuccesfulRequest.Token.Equals(token) && _lastSuccesfulResponse.Valid)
+            // until the token expires; this should reduce the amount of computation roundtrips
+            if (_lastSuccesfulRequest.Token != null && _lastSuccesfulRequest.Token.Equals(token) && _lastSuccesfulResponse.Valid
+                && new System.IdentityModel.Tokens.Jwt.JwtSecurityToken(token).ValidTo > DateTime.UtcNow)
             {
                 return _lastSuccesfulResponse.User;
             }
