@@ -2262,7 +2262,11 @@ namespace Quavoria.UP.Database.Models
 
                 string queryCommand = "BACKUP DATABASE [" + database.Replace("]", "]]") + "] TO DISK = '"+ fullName.Replace("'", "''") + "' WITH INIT";	
             
-                if (dbManager.ExecuteNonQuery(queryCommand, null, 3600, true, true) > 0) {
+                // BACKUP reports no affected rows, so a run without an exception or cancel is
+                // the success.
+                dbManager.IsException = false;
+                dbManager.ExecuteNonQuery(queryCommand, null, 3600, true, true);
+                if (!dbManager.IsException && !dbManager.CancellationService.IsCancelled) {
                     return true;
                 }
                 else { 

@@ -40,6 +40,21 @@ namespace Quavoria.UP.Database.Models.Tests
         }
 
         [Fact]
+        public void BackupDatabase_SucceedsUnlessTheCommandFails()
+        {
+            // A BACKUP statement affects no rows; only an exception makes it fail.
+            Assert.True(new MsSqlDbCommands().BackupDatabase(new RecordingDbManager(), "results", @"D:\Backup", new System.DateTime(2026, 12, 1)));
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var manager = new MsSqlDbManager("Data Source=tcp:127.0.0.1," + port + ";Initial Catalog=x;Connect Timeout=1;Integrated Security=false;User ID=u;Password=p");
+
+            Assert.False(new MsSqlDbCommands().BackupDatabase(manager, "results", @"D:\Backup", new System.DateTime(2026, 12, 1)));
+        }
+
+        [Fact]
         public void AddParameterWithValue_ALaterValueReplacesTheOneNotYetSent()
         {
             var manager = new MsSqlDbManager();
