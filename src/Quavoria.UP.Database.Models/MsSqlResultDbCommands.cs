@@ -1995,7 +1995,7 @@ namespace Quavoria.UP.Database.Models
                 // marks hours on the newest record's calendar day.
                 query = @" SELECT CASE 
                                            WHEN DATEPART(DAY, MainData.Time) = DATEPART(DAY, (SELECT MAX(Time) FROM MainData)) THEN 1
-                                           WHEN DATEPART(DAY, MainData.Time) < DATEPART(DAY, (SELECT MAX(Time) FROM MainData)) THEN 0 END AS DayIndex,
+                                           WHEN DATEPART(DAY, MainData.Time) <> DATEPART(DAY, (SELECT MAX(Time) FROM MainData)) THEN 0 END AS DayIndex,
                                            DATEPART(DAY, MainData.Time) as Day, DATEPART(HOUR, MainData.Time) as Hour,  SUM(dbo.HasResult(MainData.Result,1)) AS GoodUnits, SUM(dbo.HasResult(MainData.Result,2)) + SUM(dbo.HasResult(MainData.Result,4)) AS BadUnits, COUNT(*) AS AllUnits FROM MainData";
 
                 // Only ThisLast = 1 rows are counted, so a retested serial counts once with its
