@@ -1120,9 +1120,8 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                     // These two report types take their line from the query parameters. They are
                     // opened right away even if ActiveLine differs, with no line switch first.
                     List<ThematicModelType> usingLineFromParam = new List<ThematicModelType>() {ThematicModelType.LinesActivity, ThematicModelType.CurrentRejects };
-                    // ActiveLine must be set before this point, because its Name is read without a
-                    // null check.
-                    if (!ActiveLine.Name.Equals(this.SelectionDashboard.SelectedLine) && !usingLineFromParam.Contains(this.SelectionDashboard.ThematicModelType))
+                    // With no active line yet, the selected line is switched to first.
+                    if (ActiveLine?.Name != this.SelectionDashboard.SelectedLine && !usingLineFromParam.Contains(this.SelectionDashboard.ThematicModelType))
                     {
                         CallOnSelectedLine(this.SelectionDashboard);
                     }
@@ -1143,7 +1142,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
                 if (!string.IsNullOrEmpty(this.Selection.SelectedLine))
                 {
                     List<ThematicModelType> usingLineFromParam = new List<ThematicModelType>() { ThematicModelType.LinesActivity, ThematicModelType.CurrentRejects };
-                    if (!this.ActiveLine.Name.Equals(this.Selection.SelectedLine) && !usingLineFromParam.Contains(this.Selection.ThematicModelType))
+                    if (this.ActiveLine?.Name != this.Selection.SelectedLine && !usingLineFromParam.Contains(this.Selection.ThematicModelType))
                     {
                         CallOnSelectedLine(this.Selection);
                         // This is where the second TriggerViewModel is being called.
@@ -2110,7 +2109,7 @@ namespace Quavoria.UP.Client.WPF.ViewModel
 
         /// <summary>
         /// A new window is shown for each popped-out tab, but FloatingWindow keeps only the most
-        /// recent one. Reset closes that window.
+        /// recent one. Reset closes every floating window.
         /// </summary>
         private void FloatingWorkspaces_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -2121,9 +2120,9 @@ namespace Quavoria.UP.Client.WPF.ViewModel
             }
             else if (e.Action == NotifyCollectionChangedAction.Reset)
             {
-                if (this.FloatingWindow != null)
+                foreach (ViewModelHost floatingWindow in Application.Current.Windows.OfType<ViewModelHost>().ToList())
                 {
-                    this.FloatingWindow.Close();
+                    floatingWindow.Close();
                 }
             }
 
