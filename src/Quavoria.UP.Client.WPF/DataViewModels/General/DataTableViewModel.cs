@@ -527,12 +527,12 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             }
 
             // Order matters. The command menus are built before ColumnChanged is hooked up, and a
-            // new DataView is created last. The new view starts without the previous Sort or
-            // RowFilter strings.
+            // new DataView is created last. The new view takes over the previous Sort and RowFilter
+            // strings, as the kept column states still hold them.
             baseTable = dTable;
             this.InitializeCollections();
             baseTable.ColumnChanged += DataTable_ColumnChanged;
-            DView = new DataView(baseTable);
+            DView = new DataView(baseTable, DView.RowFilter, DView.Sort, DataViewRowState.CurrentRows);
         }
 
         /// <summary>
@@ -734,9 +734,10 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
 
             DatabaseRow row2Copy;
 
-            // & evaluates both sides. The row index is used against baseTable.Rows.
-            if ((this.SelectedIndex > -1) & (baseTable.Rows.Count != 0))
-                row2Copy = ConvertDataRow(baseTable.Rows[this.SelectedIndex]);
+            // & evaluates both sides. The grid's row index is used against the sorted and filtered
+            // DView.
+            if ((this.SelectedIndex > -1) & (DView.Count != 0))
+                row2Copy = ConvertDataRow(DView[this.SelectedIndex].Row);
             else
                 row2Copy = DataViewStateCollection.TransferIdNameTableCollectionToDataRow(IdNameTableList.IdNameTableCollection);
 
@@ -779,8 +780,8 @@ namespace Quavoria.UP.Client.WPF.DataViewModels.General
             {
                 DatabaseRow row2Copy;
 
-                if ((this.SelectedIndex > -1) & (baseTable.Rows.Count != 0))
-                    row2Copy = ConvertDataRow(baseTable.Rows[this.SelectedIndex]);
+                if ((this.SelectedIndex > -1) & (DView.Count != 0))
+                    row2Copy = ConvertDataRow(DView[this.SelectedIndex].Row);
                 else
                     row2Copy = DataViewStateCollection.TransferIdNameTableCollectionToDataRow(IdNameTableList.IdNameTableCollection);
 
